@@ -1,0 +1,130 @@
+using Newtonsoft.Json;
+
+using System.Collections.Generic;
+
+using Dravavik.Common.Contracts;
+using Dravavik.Common.Models.App.UserSettings;
+using Dravavik.Common.Services;
+using Dravavik.Common.UI.Helpers;
+
+namespace Dravavik.Bootstrapper.ViewModels.UserSettings
+{
+    /// <summary>
+    /// Opt-in serialization: only SelectedLocale goes into the JSON snapshot used for dirty
+    /// tracking.
+    /// </summary>
+    [JsonObject(MemberSerialization.OptIn)]
+    public class LanguageSettingsVm : SettingsVmBase
+    {
+        private LocaleService _localeExtensions;
+
+        string _selectedLocaleDesc;
+
+        [JsonIgnore]
+        public string SelectedLocaleDesc
+        {
+            get { return _selectedLocaleDesc; }
+            private set { SetProperty(ref _selectedLocaleDesc, value); }
+        }
+
+        string _selectedLocale;
+
+        [JsonProperty]
+        public string SelectedLocale
+        {
+            get
+            {
+                return _selectedLocale;
+            }
+            set
+            {
+                SetProperty(ref _selectedLocale, value);
+
+                // The indexer throws KeyNotFoundException when the locale is missing from
+                // LocaleList.
+                if (!string.IsNullOrWhiteSpace(value) && LocaleList != null)
+                {
+                    SelectedLocaleDesc = LocaleList[SelectedLocale];
+                }
+            }
+        }
+
+        Dictionary<string, string> fieldName;
+
+        public Dictionary<string, string> LocaleList
+        {
+            get { return fieldName; }
+            set { SetProperty(ref fieldName, value); }
+        }
+
+        /// <summary>
+        /// _localeExtensions is null when the service is not a LocaleService; Init and Cancel would
+        /// then throw.
+        /// </summary>
+        public LanguageSettingsVm(ILocaleService LocaleExtensions)
+        {
+            SubscribeLocaleChange();
+
+            Order = 4;
+            IconKey = IconKeys.Language;
+            Header = "language";
+            _localeExtensions = LocaleExtensions as LocaleService;
+            LocaleList = _localeExtensions?.LocaleStrings;
+            
+            Help = "Select the desired language from the available translations (Words missing translation will still be shown in English)";
+        }
+
+        public override void Init(UserSettingsModel userSettings)
+        {
+            // Taking the snapshot right after loading makes the stored locale the clean state.
+            SelectedLocale = userSettings.LocalSettings.SelectedLocale;
+            UpdateClonedObject();
+            // Loads the stored locale right away, so the interface language follows the settings
+            // before anything is saved.
+            _localeExtensions.LoadLocale(SelectedLocale);
+        }
+
+        protected override void UpdateClonedObject()
+        {
+            Cloned = JsonConvert.DeserializeObject<LanguageSettingsVm>(JsonConvert.SerializeObject(this));
+        }
+
+        public override void Save(IUserSettingsService userSettingsService)
+        {
+            // A blank selection leaves the stored locale unchanged.
+            if (!string.IsNullOrWhiteSpace(SelectedLocale))
+            {
+                userSettingsService.UserSettings.LocalSettings.SelectedLocale = SelectedLocale;
+            }
+        }
+
+        public override void Cancel()
+        {
+            // Returns the selection to the locale the service has loaded, not to the snapshot.
+            SelectedLocale = _localeExtensions.CurrentLocale;
+        }
+
+        public override bool IsDirty => !Equals(Cloned as LanguageSettingsVm);
+
+        /// <summary>
+        /// With no snapshot this counts as equal, so the view model is not dirty before Init.
+        /// </summary>
+        bool Equals(LanguageSettingsVm other)
+        {
+            if (other == null)
+            {
+                return true;
+            }
+
+            return SelectedLocale == other.SelectedLocale;
+        }
+
+        public override void Reset()
+        {
+            // Throws when there is no snapshot yet, since Cloned is only set by Init.
+            LanguageSettingsVm other = Cloned as LanguageSettingsVm;
+
+            SelectedLocale = other.SelectedLocale;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Dravavik.Common.Models.Alarms;
+
+/// <summary>
+/// None is zero and is the default.
+/// </summary>
+public enum Scope
+{
+    None,
+    SingleEvent,
+    MultipleEvents
+}

@@ -1,0 +1,14 @@
+namespace Dravavik.Common.Models.App;
+
+/// <summary>
+/// Unknown is zero, the value of an unset state.
+/// </summary>
+public enum State
+{
+    Unknown,
+    Activated,
+    Error,
+    Expired,
+    Free,
+    Trial
+}

@@ -1,0 +1,7 @@
+namespace Dravavik.Common.Models.Configuration
+{
+    public class VaxInfo
+    {
+        public bool Hide { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Dravavik.Common.Models
+{
+    public class ExternalEventResourceModel : ResourceModel
+    {
+        public ExternalEventResourceModel()
+        {
+            ResourceType = ResourceType.ExternalEvent;
+        }
+    }
+
+}

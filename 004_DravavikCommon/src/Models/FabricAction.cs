@@ -1,0 +1,11 @@
+namespace Dravavik.Common.Models
+{
+    /// <summary>
+    /// Operations carried between cooperating clients.
+    /// </summary>
+    public enum FabricAction
+    {
+        UpdateMonitoringState,
+        ExportOperation,
+    }
+}

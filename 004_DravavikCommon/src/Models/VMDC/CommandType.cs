@@ -1,0 +1,12 @@
+namespace Dravavik.Common.Models.VMDC;
+
+public enum CommandType
+{
+    /// <summary>
+    /// Notification is zero and is the default.
+    /// </summary>
+    Notification,
+    Command,
+    NotificationRequest,
+    NotificationResponse
+}

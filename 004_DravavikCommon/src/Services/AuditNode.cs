@@ -1,0 +1,16 @@
+namespace Dravavik.Common.Services;
+
+/// <summary>
+/// Holds the parent key and the latest id for one audit key. Both are null until set.
+/// </summary>
+public class AuditNode
+{
+    public AuditNode(string? key, string? id)
+    {
+        Id = id;
+        ParentKey = key;
+    }
+
+    public string? Id { get; set; }
+    public string? ParentKey { get; set; }
+}

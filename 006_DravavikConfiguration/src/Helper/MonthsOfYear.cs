@@ -1,0 +1,21 @@
+namespace Dravavik.Configuration.Helper
+{
+    /// <summary>
+    /// Starts at 1 so a value casts straight to and from DateTime.Month, where January is 1.
+    /// </summary>
+    public enum MonthsOfYear
+    {
+        January = 1,
+        February = 2,
+        March = 3,
+        April = 4,
+        May = 5,
+        June = 6,
+        July = 7,
+        August = 8,
+        September = 9,
+        October = 10,
+        November = 11,
+        December = 12
+    }
+}

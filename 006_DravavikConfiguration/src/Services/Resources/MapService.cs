@@ -1,0 +1,82 @@
+using System;
+using System.Threading.Tasks;
+using Dravavik.Common.Contracts;
+using Dravavik.Common.Models;
+using Dravavik.Common.Models.App;
+using Dravavik.Configuration.Contracts;
+using Dravavik.Configuration.Models;
+using Dravavik.Configuration.ViewModels.Resources.Maps;
+
+namespace Dravavik.Configuration.Services.Resources
+{
+    /// <summary>
+    /// Creates, updates and deletes maps and uploads map files and icons.
+    /// </summary>
+    public class MapService : IMapService
+    {
+        private readonly IWebApiClient _webApiClient;
+
+        public MapService(IWebApiClient webApiClient)
+        {
+            _webApiClient = webApiClient;
+        }
+
+        public async Task<CreateResponse> CreateMap(MapCommonModel mapModel)
+        {
+            var url = $"/AppServer/api/v1/maps";
+
+            // Failed results come back as the return value rather than as an exception.
+            var result = await _webApiClient.PostAsync<CreateResponse, MapCommonModel>(url, mapModel, throwExceptionForFailedResult:false).ConfigureAwait(false);
+            return result;
+        }
+
+        public async Task<bool> UpdateMap(MapCommonModel mapModel)
+        {
+            var url = $"/AppServer/api/v1/maps/{mapModel.Id}";
+            var result = await _webApiClient.PutAsync(url, mapModel).ConfigureAwait(false);
+            return result;
+        }
+
+        public async Task<bool> UpdatedMapVisibility(Guid id, bool visibility)
+        {
+            // The visibility flag goes into the path, so it is sent as "True" or "False".
+            var url = $"/AppServer/api/v1/maps/{id}/{visibility}";
+            var result = await _webApiClient.PutAsync(url).ConfigureAwait(false);
+            return result;
+        }
+
+        public async Task<bool> DeleteMap(Guid mapId)
+        {
+            var url = $"/AppServer/api/v1/maps/{mapId}";
+            var result = await _webApiClient.DeleteAsync(url).ConfigureAwait(false);
+
+            return result;
+        }
+
+        /// <summary>
+        /// The upload result is discarded and the method always returns null, so callers cannot see
+        /// upload errors from this return value.
+        /// </summary>
+        public async Task<ResponseModel<byte[], ErrorModel>> UploadMapFile(Guid mapId, string fileName)
+        {
+            var url = $"/AppServer/api/v1/map-files/{mapId}";
+            await _webApiClient.UploadDataAsync<byte[], ErrorModel>(url, fileName).ConfigureAwait(false);
+            return null;
+        }
+
+        public async Task<ChangeIcon[]> UploadResourceIcon(MapIconUpdateModel[] payload)
+        {
+            var url = $"/AppServer/api/v1/map-icon-files";
+            // Like CreateMap, failures are not thrown.
+            var result = await _webApiClient.PostAsync<ChangeIcon[], MapIconUpdateModel[]>(url, payload, throwExceptionForFailedResult: false).ConfigureAwait(false);
+            return result;
+        }
+
+        public async Task<ChangeIcon[]> GetResourceIcon()
+        {
+             var url = $"/AppServer/api/v1/map-icon-files";
+            var result = await _webApiClient.GetAsync<ChangeIcon[]>(url).ConfigureAwait(false);
+             return result;
+        }
+    }
+}

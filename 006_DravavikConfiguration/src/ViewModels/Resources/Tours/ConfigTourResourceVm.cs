@@ -1,0 +1,33 @@
+using Prism.Commands;
+using Dravavik.Common.Models.Libraries;
+using Dravavik.Common.Services.ObjectModel;
+using Dravavik.Common.UI.ViewModels;
+using System;
+
+namespace Dravavik.Configuration.ViewModels.Resources.Tours
+{
+    /// <summary>
+    /// Tour entry in the configuration tree; the resource model is reached through the
+    /// IConfigResource interface and backed by the base class property.
+    /// </summary>
+    public class ConfigTourResourceVm : TourResourceVm, Common.UI.Contracts.IConfigResource, Common.Contracts.IMonitoringResource, IDisposable, Common.Contracts.IVmdcResource
+    {
+        public bool ShowCustomHeader { get; set; }
+
+        public object MetaInfo { get; set; }
+
+        /// <summary>
+        /// Explicit implementation that forwards to the inherited ResourceModel, so both views
+        /// share one value.
+        /// </summary>
+        Common.Models.ResourceModel Common.UI.Contracts.IConfigResource.ResourceModel { get => base.ResourceModel; set => base.ResourceModel = value; }
+
+        public Common.Contracts.IChangeNotifier ChangeNotifier { get; }
+
+        public DelegateCommand<ConfigTourResourceVm> RemoveItemCommand { get; set; }
+
+        public DelegateCommand<ConfigTourResourceVm> SelectItemCommand { get; set; }
+
+        public DelegateCommand<ConfigTourResourceVm> MultiSelectCommand { get; set; }
+    }
+}

@@ -1,0 +1,3 @@
+namespace Dravavik.Dashboard.Models
+{
+}

@@ -1,0 +1,100 @@
+using System.Reactive.Linq;
+using System.Windows;
+using Dravavik.Common.Contracts;
+using Dravavik.Common.Models;
+using Dravavik.Common.UI.ViewModels;
+using Dravavik.Dashboard.Contracts;
+using Dravavik.Dashboard.Models;
+
+namespace Dravavik.Dashboard.ViewModels.Home
+{
+    /// <summary>
+    /// Camera tile that counts affected devices as well as raw warning and error events.
+    /// </summary>
+    public class CameraTileVm : TileVm
+    {
+        public CameraTileVm(ContentType contentType, IDashboardService dashboardService,
+            IObservable<HealthInfo> observable, Common.Contracts.INavigationService navigationService,
+            IDashboardNotificationService dashboardNotificationService, IResourceService resourceService) :
+            base(contentType, dashboardService, observable, navigationService, dashboardNotificationService, resourceService)
+        {
+        }
+        List<ResourceModel> _resources;
+        protected override void Initialize()
+        {
+            // Throttle passes on only the last snapshot after one quiet second. Each snapshot
+            // holds the full list, so the counters restart from zero.
+            _disposables.Add(_dashboardNotificationService.SubscribeHealthStatus(TileVm.GetResourceCategory(ContentType)).Throttle(TimeSpan.FromSeconds(1)).Subscribe(async v =>
+            {
+                _warningCount = 0;
+                _errorCount = 0;
+                _notificationModelList = v.NotificationModelList();
+                // dic holds devices with only warnings, deviceIds those with any error. An error
+                // moves a device out of dic, and later warnings for it are skipped. Example: A
+                // warns then errs, B warns: dic {B}, deviceIds {A}, 2 affected devices.
+                var dic = new Dictionary<Guid, Models.NotificationModel>(1);
+                var deviceIds = new Dictionary<Guid, Models.NotificationModel>(1);
+                _notificationModelList.ForEach(k =>
+                {
+                    var deviceInfo = _dashboardService.GetDeviceResourcePair(k.SystemEvent);
+                    // Events that resolve to no device add to neither count.
+                    if (deviceInfo.Item1 is not null)
+                    {
+                        if (k.WarningType == WarningType.Warning)
+                        {
+                            _warningCount++;
+                            if (!deviceIds.ContainsKey(deviceInfo.Item1.Id))
+                            {
+                                dic.TryAdd(deviceInfo.Item1.Id, k);
+                            }
+                        }
+                        else if (k.WarningType == WarningType.Error)
+                        {
+                            _errorCount++;
+                            deviceIds.TryAdd(deviceInfo.Item1.Id, k);
+                            dic.Remove(deviceInfo.Item1.Id);
+                        }
+                    }
+                });
+                _tempErrorCount = dic.Count + deviceIds.Count;
+                // Subtracts distinct notification Ids among non-error entries. Example: total 10,
+                // entries with Ids X, X, Y give 10 - 2 = 8.
+                var okCount = TotalNumber - _notificationModelList.Where(l => l.WarningType != WarningType.Error).GroupBy(g => g.Id).Count();
+                var modelItem = new HealthInfo()
+                {
+                    ErrorCount = _errorCount,
+                    TotalCount = TotalNumber,
+                    WarningCount = _warningCount,
+                    OkCount = okCount,
+                };
+                Application.Current?.Dispatcher.InvokeAsync(() =>
+                  {
+                      AddHealthStatus(modelItem, _notificationModelList, ContentType);
+                  });
+            }));
+        }
+
+        /// <summary>
+        /// The stream supplies the total. Outside Security, the counts come from the last snapshot,
+        /// and healthy = total minus affected devices, e.g. 20 - 3 = 17.
+        /// </summary>
+        protected override void ProcessNotification(HealthInfo v)
+        {
+            var d = v;
+            TotalNumber = d.TotalCount;
+              if (ContentType != ContentType.Security)
+            {
+                d.WarningCount = _warningCount;
+                d.ErrorCount = _errorCount;
+                HealthyCount = TotalNumber - _tempErrorCount;
+            }
+            AddHealthStatus(d, _notificationModelList, ContentType);
+        }
+        public override void CleanUp()
+        {
+            base.CleanUp();
+            _warningCount = 0; _errorCount = 0;
+        }
+
+    }
+}

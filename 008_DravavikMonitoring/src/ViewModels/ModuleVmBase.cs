@@ -1,0 +1,13 @@
+using Dravavik.Common.UI.ViewModels;
+using Dravavik.Monitoring;
+using Dravavik.Common;
+namespace Dravavik.Monitoring.ViewModels;
+public class ModuleVmBase : ViewModelBase
+{
+    /// <summary>
+    /// Every derived monitoring view model reports the monitoring module unless it overrides this.
+    /// </summary>
+    public override string ModuleName { get; set; } = Modules.MonitoringModule;
+
+    public override string ModuleHeaderKey { get; set; } = "Monitoring";
+}

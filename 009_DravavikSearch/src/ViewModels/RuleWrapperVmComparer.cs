@@ -1,0 +1,21 @@
+using System.Collections.Generic;
+
+namespace Dravavik.Search.ViewModels
+{
+	public class RuleWrapperVmComparer : IEqualityComparer<RuleWrapperVm>
+	{
+		public bool Equals(RuleWrapperVm x, RuleWrapperVm y)
+		{
+			// Two wrappers are equal only if both selections are of the same type and the first
+			// validates the second; with no selection on the first they are never equal.
+			return x.SelectedRule?.GetType().Equals(y.SelectedRule?.GetType()) == true && x.SelectedRule.Validate(y.SelectedRule);
+		}
+
+		public int GetHashCode(RuleWrapperVm ruleWrapperVm)
+		{
+			// This hash does not match Equals, so equal wrappers can land in different buckets of
+			// hashed collections.
+			return ruleWrapperVm.GetHashCode();
+		}
+	}
+}
