@@ -58,7 +58,7 @@ namespace Dravavik.Bootstrapper
                 .Register<IFloatingViewService, FloatingViewService>()
                 .Register<IWebSocketClient, WebSocketClient>()
                 .Register<IWebSocketAdapter, WebSocketAdapter>()
-                .Register<IAVStrategyVisitor, AvStrategyVisitor>("AvStrategyVisitor")
+                .Register<IAVStrategyVisitor, AVStrategyVisitor>("AvStrategyVisitor")
                 .Register<IAVStrategyVisitor, RemovedCameraStrategyVisitor>("RemovedCameraStrategyVisitor")
                 .Register<ITimelineThumbnailService, TimeLineThumbnailService>()
                 .Register<IExportService, ExportService>()

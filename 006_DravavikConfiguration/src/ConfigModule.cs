@@ -16,6 +16,9 @@ using Dravavik.Configuration.Services.Resources;
 using Dravavik.Configuration.Services.System;
 using Dravavik.Configuration.Services.UserManagement;
 using Dravavik.Configuration.ViewModels;
+// CONFIG_LEFT_OUT is never defined: its lines name view models that are not in the build yet
+// (README: "Left out of the build"). Each line leaves the #if as its class comes in.
+#if CONFIG_LEFT_OUT
 using Dravavik.Configuration.ViewModels.Advanced.Alarms;
 using Dravavik.Configuration.ViewModels.Advanced.ExternalEvents;
 using Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy;
@@ -59,9 +62,12 @@ using Dravavik.Configuration.ViewModels.System.Networking;
 using Dravavik.Configuration.ViewModels.UserManagement.Authentication;
 using Dravavik.Configuration.ViewModels.UserManagement.AuthorizationRules;
 using Dravavik.Configuration.ViewModels.UserManagement.UserManager;
+#endif
 using Dravavik.Configuration.Views;
+#if CONFIG_LEFT_OUT
 using AudioChannelSetting = Dravavik.Configuration.ViewModels.Resources.AudioChannels.AudioChannelSetting;
 using VideoChannelSetting = Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannelSetting;
+#endif
 
 namespace Dravavik.Configuration
 {
@@ -119,9 +125,11 @@ namespace Dravavik.Configuration
             // Both visitors implement the same interface. Distinct names keep the second from
             // replacing the first, and each must be resolved by its class name. They are
             // transient, so every resolve gets a new visitor.
+#if CONFIG_LEFT_OUT
             containerRegistry
                 .Register<IConfigAvStrategyVisitor, NvrVideoStrategyVisitor>(nameof(NvrVideoStrategyVisitor)) //register for video
                 .Register<IConfigAvStrategyVisitor, NvrAudioStrategyVisitor>(nameof(NvrAudioStrategyVisitor)); //register for audio
+#endif
 
             #endregion
 
@@ -140,6 +148,7 @@ namespace Dravavik.Configuration
                 .Register<ConfigHomeVm>()
                 .Register<ConfigDetailsVm>()
                 .Register<ConfigOptionTreeVm>()
+#if CONFIG_LEFT_OUT
                 .Register<ScheduleManager>()
                 .Register<SettingBaseVm, CredentialsVm>(nameof(CredentialsVm))
                 .Register<SettingBaseVm, NetworkVm>(nameof(NetworkVm))
@@ -158,7 +167,9 @@ namespace Dravavik.Configuration
                 .Register<AudioChannelSetting.SettingBaseVm, AudioChannelSetting.RecordingSettingVm>(nameof(AudioChannelSetting.RecordingSettingVm))
                 .Register<ViewModels.Resources.Common.ResourceTreeVm>()
                 .Register<ViewModels.Advanced.GroupsHierarchy.ResourceTreeVm>()
+#endif
                 .RegisterSingleton<IGroupsHierarchyConfigService, GroupsHierarchyConfigService>()
+#if CONFIG_LEFT_OUT
                 .Register<ResourceTreeGroupVm>()
                 .Register<ViewContainerVm>()
                 .Register<TourContainerVm>()
@@ -206,6 +217,9 @@ namespace Dravavik.Configuration
                 .Register<ConfigSectionBaseVm, BackupConfigVm>(nameof(BackupConfigVm))
                 .Register<ConfigSectionBaseVm, RestoreConfigVm>(nameof(RestoreConfigVm))
                 .Register<ConfigSectionBaseVm, LogCollectionConfigVm>(nameof(LogCollectionConfigVm));
+#else
+                ;
+#endif
 
             #endregion
 

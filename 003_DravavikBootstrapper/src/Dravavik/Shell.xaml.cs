@@ -120,6 +120,7 @@ public partial class ShellWindow : MetroWindow, IShellView, IFloatingViewContain
     {
         // Sign-in status is read at Closing, before shutdown can change it.
         _disposeProcess = !_authService.IsLoggedIn;
+        (DataContext as ShellVm)?.ShutdownCommand.Execute(null);
         _playerService.DisposeGST();
         // This kill is always scheduled, 5 s after closing starts.
         Task.Run(async () =>

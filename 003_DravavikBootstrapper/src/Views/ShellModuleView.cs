@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using Dravavik.Bootstrapper.Layout;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.UI.Controls;
 using Dravavik.Common.UI.Contracts;
@@ -22,6 +21,12 @@ namespace Dravavik.Bootstrapper.Views
 
         private void tab_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+        }
+
+        // The module tabs are up after the first login: the last display is restored now.
+        private void ModuleView_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as ViewModels.ShellVm)?.LoadStateCommand.Execute(null);
         }
 
         /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using Dravavik.Common.Contracts.Abstractions;
 
 namespace Dravavik.Common.Contracts
 {

@@ -45,11 +45,11 @@ public interface IWebApiClient
     /// </summary>
     Task<T> PostAsync<T, TK>(string url, TK content, CancellationToken token, bool parseErrorResponse = false);
     Task<T> PostAsync<T, TK>(TK content, CancellationToken cancellationToken, string url);
-    Task<bool> PostAsync<T>(string url, T content, CancellationToken cancellationToken);
+    Task<bool> PostAsync<T>(string url, T content, CancellationToken cancellationToken = default);
     Task<T> PostAsync<T>(string url, CancellationToken cancellationToken);
     Task<byte[]> PostAsyncDownload<TK>(string url, TK content, CancellationToken cancellationToken);
     Task<ResponseModel<T, TK>> PostAsyncWithErrorResponse<T, TK, TC>(string urlPart, TC content, CancellationToken cancellationToken) where T : class where TK : ErrorModel;
-    Task<bool> PutAsync<T>(string url, T content, CancellationToken cancellationToken);
+    Task<bool> PutAsync<T>(string url, T content, CancellationToken cancellationToken = default);
     Task<bool> PutAsync<T>(T content, CancellationToken cancellationToken, string url);
     Task<T> PutAsync<T, TK>(string url, TK content, CancellationToken cancellationToken, bool errorResponse = false);
     Task<T> PutAsync<T>(string urlPart, CancellationToken cancellationToken);

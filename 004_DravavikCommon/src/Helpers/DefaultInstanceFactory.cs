@@ -1,5 +1,4 @@
 using Dravavik.Common.Models.App;
-using Dravavik.Common.Models.Push;
 
 namespace Dravavik.Common.Helpers
 {

@@ -28,5 +28,11 @@ public enum ResourceType
     ExternalEvent,
     FacialRecognitionResource,
     AudioOutput,
-    PlaybackAudioOutput
+    PlaybackAudioOutput,
+    Form,
+    PointerLock,
+    PopUp,
+    SameOrigin,
+    Script,
+    TopNavigation
 }

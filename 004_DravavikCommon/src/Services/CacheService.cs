@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using Prism.Events;
 using System.Configuration;
+using System.IO;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;

@@ -1,4 +1,5 @@
 using System.Collections.Concurrent;
+using System.IO;
 using System.Media;
 using System.Reflection;
 using Dravavik.Common.Contracts;

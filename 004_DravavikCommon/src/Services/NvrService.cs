@@ -1,3 +1,8 @@
+using Dravavik.Common.Contracts;
+using Dravavik.Common.Models;
+using Dravavik.Common.Models.App;
+using Dravavik.Common.Models.Configuration;
+using Dravavik.Common.Models.NVR;
 namespace Dravavik.Common.Services;
 
 /// <summary>

@@ -4,6 +4,9 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 
+using Dravavik.Common.Contracts;
+using Dravavik.Common.Contracts.PLC;
+using Dravavik.Common.Models.PLC.Commands;
 namespace Dravavik.Common.Services;
 
 /// <summary>

@@ -2,6 +2,9 @@ using System.Collections.Concurrent;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 
+using Dravavik.Common.Contracts;
+using Dravavik.Common.Models.Enums;
+using Dravavik.Common.Models.Notifications;
 namespace Dravavik.Common.Services;
 
 /// <summary>

@@ -718,7 +718,7 @@ namespace Dravavik.Common.Services
                     var json0 = v.GetObject()?.Value;
                     if (json0 == null) return null;
                     return JsonConvert.DeserializeObject<ResourceData>(json0);
-                }).Where(r => r != null && r.Data != null && r.Name == nameof(PartnerDetails)).ToList();
+                }).Where(r => r != null && r.Data != null && r.Name == nameof(SourceType.PartnerDetails)).ToList();
                 if (canHandleAddedPartnerDetail.Any()) HandleAddedActionPlan(@event);
             }
         }
@@ -871,7 +871,7 @@ namespace Dravavik.Common.Services
                     var data = (JObject)jObj["Data"];
                     return data.SelectToken(nameof(BaseStream.SourceType)).ToObject<SourceType>() switch
                     {
-                        SourceType.VideoSource => data.ToObject<VideoStream>(),
+                        SourceType.VideoSource => (BaseStream)data.ToObject<VideoStream>(),
                         SourceType.AudioSource or SourceType.AudioOutput => data.ToObject<AudioStream>(),
                         _ => null
                     };
@@ -1199,7 +1199,7 @@ namespace Dravavik.Common.Services
                         var data = (JObject)jObj["Data"];
                         return data.SelectToken(nameof(BaseStream.SourceType)).ToObject<SourceType>() switch
                         {
-                            SourceType.VideoSource => data.ToObject<VideoStream>(),
+                            SourceType.VideoSource => (BaseStream)data.ToObject<VideoStream>(),
                             SourceType.AudioSource or SourceType.AudioOutput => data.ToObject<AudioStream>(),
                             _ => null
                         };

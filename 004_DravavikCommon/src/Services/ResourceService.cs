@@ -2099,6 +2099,25 @@ public class ResourceService : IResourceService
     }
 
     /// <summary>
+    /// Replaces the known resource of the same Id in the stream its type belongs to.
+    /// </summary>
+    public void UpdateResource(ResourceModel resourceModel)
+    {
+        switch (resourceModel.ResourceType)
+        {
+            case ResourceType.DigitalInput:
+                UpdateResource(_digitalResources, resourceModel, _digitalResources.OnNext);
+                break;
+            case ResourceType.RelayOutput:
+                UpdateResource(_relayResources, resourceModel, _relayResources.OnNext);
+                break;
+            default:
+                UpdateCachedResource(_cachedResources, resourceModel);
+                break;
+        }
+    }
+
+    /// <summary>
     /// The replayed list is changed in place, and an Id that is not present leaves everything
     /// unchanged. Alarm and view streams are republished only when the replaced item is of their
     /// type.

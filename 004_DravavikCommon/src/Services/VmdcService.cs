@@ -5,7 +5,6 @@ using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Dravavik.Common.Contracts;
-using Dravavik.Common.Exceptions;
 using Dravavik.Common.Helpers;
 using Dravavik.Common.Models.App;
 using Dravavik.Common.Models.Enums;

@@ -1,7 +1,7 @@
+using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Formatting;
-using System.Net.Http.Json;
 using System.Reactive.Subjects;
 using System.Web;
 using Downloader;
@@ -107,7 +107,7 @@ public class WebApiClient : IWebApiClient
 
             var httpRequestMessage = new HttpRequestMessage
             {
-                Content = JsonContent.Create(content),
+                Content = System.Net.Http.Json.JsonContent.Create(content),
                 Method = HttpMethod.Delete
             };
 
@@ -655,6 +655,8 @@ public class WebApiClient : IWebApiClient
             downloadService.DownloadStarted += (_, _) =>
             {
             };
+            downloadService.DownloadProgressChanged += OnProgressChanged;
+            downloadService.DownloadFileCompleted += OnCompleted;
 
             var downloadBuilder = downloadService.DownloadFileTaskAsync(url, filePath, cancellationToken);
         }
@@ -688,7 +690,7 @@ public class WebApiClient : IWebApiClient
 
             _logger.Info("Calling PatchAsync for " + url);
 
-            var httpResponse = await client.PatchAsync(url, JsonContent.Create(content), cancellationToken);
+            var httpResponse = await client.PatchAsync(url, System.Net.Http.Json.JsonContent.Create(content), cancellationToken);
 
             DebugLog(url, httpResponse);
 

@@ -1,6 +1,7 @@
 using CoolWebSocketClient;
 using System.Collections.Concurrent;
 using System.Diagnostics;
+using System.IO;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using Dravavik.Common.Contracts;
@@ -8,7 +9,6 @@ using Dravavik.Common.Models;
 using Dravavik.Common.Models.App;
 using Dravavik.Common.Models.Enums;
 using Dravavik.Common.Models.Notifications;
-using Dravavik.Common.Services.Const;
 
 namespace Dravavik.Common.Services
 {

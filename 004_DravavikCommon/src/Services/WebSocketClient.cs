@@ -1,7 +1,7 @@
 using CoolWebSocketClient;
+using System.IO;
 using System.Net.WebSockets;
 using Dravavik.Common.Contracts;
-using Dravavik.Common.Services.Const;
 
 namespace Dravavik.Common.Services
 {

@@ -329,7 +329,7 @@ namespace Dravavik.Common.UI.ViewModels
             return recordingStream == null ? null : GetUiModel(recordingStream, recordingStartTime.GetValueOrDefault(), recSections, isForward);
         }
 
-        public virtual Task<UIModel> ConfigureModelForRecordingLive(CancellationToken token) { return null; }
+        public virtual Task<UIModel> ConfigureModelForRecordingLive(CancellationToken token = default) { return null; }
 
         public override async Task AwaitContentLoad()
         {

@@ -11,13 +11,13 @@ namespace Dravavik.Common.UI.ViewModels;
 /// One row in an export list: a resource with its own time range, masking toggle and selection
 /// state.
 /// </summary>
-public class ExportResource : LocaleVm
+public class ExportResourceVm : LocaleVm
 {
     /// <summary>
     /// Defaults to editable; callers set it per item.
     /// </summary>
     public bool IsDateRangeEditable { get; set; } = true;
-    public ExportResource()
+    public ExportResourceVm()
     {
         // Subscribes to locale changes when constructed so localized text can refresh.
         SubscribeLocaleChange();
@@ -61,8 +61,8 @@ public class ExportResource : LocaleVm
     /// Row commands are assigned by the owner and take the row itself as the parameter, so one
     /// handler can serve every row.
     /// </summary>
-    public DelegateCommand<ExportResource> ShowRangeDialogCommand { get; set; }
-    public DelegateCommand<ExportResource> DeleteCommand { get; set; }
+    public DelegateCommand<ExportResourceVm> ShowRangeDialogCommand { get; set; }
+    public DelegateCommand<ExportResourceVm> DeleteCommand { get; set; }
     public bool AllowPlayBackMode { get; set; }
     private bool _selectable;
     public bool IsSelected

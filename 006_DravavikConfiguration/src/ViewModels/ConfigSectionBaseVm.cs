@@ -171,6 +171,16 @@ namespace Dravavik.Configuration.ViewModels
             set => SetProperty(ref _displayName, value);
         }
 
+        private bool _showGlobalSpinner;
+        /// <summary>
+        /// Set by the sections while they load or save.
+        /// </summary>
+        public bool ShowGlobalSpinner
+        {
+            get => _showGlobalSpinner;
+            set => SetProperty(ref _showGlobalSpinner, value);
+        }
+
         public SectionCategory SectionCategory { get; set; }
         public int Order { get; set; }
 

@@ -4,8 +4,6 @@ using Dravavik.Common.Contracts;
 using Dravavik.Common.UI.Model;
 using Dravavik.Monitoring.Persistence;
 using Dravavik.Monitoring.ViewModels;
-using AlarmVm = Dravavik.Common.UI.ViewModels.AlarmVm;
-using RuleVm = Dravavik.Common.UI.ViewModels.RuleVm;
 
 namespace Dravavik.Monitoring.Helpers;
 

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using Dravavik.Common.UI.Helpers;
 using Dravavik.Monitoring.Persistence;
 using GridVm = Dravavik.Monitoring.ViewModels.GridVm;
-using WebPageVm = Dravavik.Common.UI.ViewModels.WebPageVm;
 using UserControl = System.Windows.Controls.UserControl;
 
 namespace Dravavik.Monitoring.Helpers;

@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using Dravavik.Common.Models;
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using Dravavik.Common.UI.TypeConverter;
 
 namespace Dravavik.Search.ViewModels
 {

@@ -17,7 +17,6 @@ using Dravavik.Common.Models.Search;
 using Dravavik.Common.UI.Contracts;
 using Dravavik.Common.UI.Helpers;
 using Dravavik.Common.UI.ViewModels;
-using Dravavik.Search.Extensions;
 using Dravavik.Search.Helpers;
 using Dravavik.Search.Services;
 using AlertErrorVm = Dravavik.Common.UI.ViewModels.AlertErrorVm;

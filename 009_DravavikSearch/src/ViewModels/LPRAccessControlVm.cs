@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Dravavik.Common.Contracts;
-using Dravavik.Common.Enums;
 using Dravavik.Common.Models.Search;
 using Prism.Commands;
 

@@ -21,8 +21,6 @@ using System.Windows.Input;
 using Dravavik.Common.Models.Resources;
 using Dravavik.Common.Models.Search;
 using Dravavik.Common.UI.Commands;
-using Dravavik.Common.UI.ViewModels.Search;
-using Dravavik.Search.Common;
 using Dravavik.Common.Services;
 
 /// <summary>

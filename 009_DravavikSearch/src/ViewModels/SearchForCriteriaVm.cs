@@ -11,12 +11,9 @@ using Prism.Commands;
 using Prism.Events;
 
 using Dravavik.Common.Contracts;
-using Dravavik.Common.Events;
 using Dravavik.Common.Helpers;
 using Dravavik.Common.Models;
 using Dravavik.Common.Models.Events;
-using Dravavik.Common.Models.Events.AppModels;
-using Dravavik.Common.Models.Event.State;
 using Dravavik.Common.Models.Resources;
 using Dravavik.Common.Models.Search;
 using Dravavik.Common.UI;

@@ -3,19 +3,11 @@ using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;
 using Dravavik.Common.Contracts;
-using Dravavik.Common.Contracts.Search;
-using Dravavik.Common.Events;
 using Dravavik.Common.Models;
 using Dravavik.Common.Models.Alarms;
 using Dravavik.Common.Models.Configuration;
 using Dravavik.Common.Models.Search;
-using Dravavik.Common.Models.Telemetry;
-using Dravavik.Common.Events.Video;
-using Dravavik.Common.Models.Video;
 using Dravavik.Common.UI.ViewModels;
-using Dravavik.Search.Events;
-using Dravavik.Search.ViewModels.AdvancedVm;
-using Dravavik.Search.ViewModels.BaseSearchVm;
 
 namespace Dravavik.Search.ViewModels
 {

@@ -13,7 +13,6 @@ using Dravavik.Common.UI.Helpers;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Search.Helpers;
 using System;
-using Dravavik.Search.Pages;
 using System.Windows.Input;
 using System.Threading;
 using System.Xml;

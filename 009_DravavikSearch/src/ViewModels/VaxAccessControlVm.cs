@@ -3,7 +3,6 @@ using Dravavik.Common.Contracts;
 using Dravavik.Common.Models;
 using Dravavik.Common.Models.Alarms;
 using Dravavik.Common.Models.Search;
-using Dravavik.Search.ViewModels.BaseSearchVm;
 
 namespace Dravavik.Search.ViewModels;
 

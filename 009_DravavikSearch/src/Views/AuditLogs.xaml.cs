@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using Dravavik.Common.Contracts;
-using Dravavik.Common.SearchTypes;
+using Dravavik.Common;
 using Dravavik.Common.UI.Contracts;
 using Dravavik.Common.UI.Helpers;
 

@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Helpers;
-using Dravavik.Common.Modules;
+using Dravavik.Common;
 using Dravavik.Common.UI.Behaviors;
 using Dravavik.Common.UI.Commands;
 using Dravavik.Common.UI.Contracts;

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Dravavik.Common;
 using Dravavik.Common.Contracts;
-using Dravavik.Common.Events;
 using Dravavik.Common.UI.Controls.FloatingView;
 using Dravavik.Common.UI.Helpers;
 

@@ -6,7 +6,6 @@ using Dravavik.Common.Contracts;
 using static Dravavik.Common.SearchTypes;
 using Dravavik.Common.UI.Controls.FloatingView;
 using Dravavik.Common.UI.Helpers;
-using Dravavik.Common.UI.Utilities;
 
 namespace Dravavik.Search.Views;
 /// <summary>

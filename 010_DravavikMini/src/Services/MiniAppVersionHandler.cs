@@ -1,3 +1,5 @@
+using System.Threading.Tasks;
+using System.Collections.Generic;
 using System;
 using System.Reactive.Subjects;
 using Dravavik.Common.Contracts;
@@ -19,5 +21,18 @@ namespace Dravavik.Mini.Services
         private Subject<AppServerInfo> _appServerInfo;
         public IObservable<AppServerInfo> AppServerInfoStream => _appServerInfo 
                                                                       ?? new Subject<AppServerInfo>();
-    }
+    
+        private readonly Subject<List<UpgradeFilesInfo>> _upgradeFilesInfo = new Subject<List<UpgradeFilesInfo>>();
+        public IObservable<List<UpgradeFilesInfo>> UpgradeFilesInfoStream => _upgradeFilesInfo;
+
+        public Task<bool> UpdateAdvancedLogging(AdvanceLoggingPayload model, bool start, bool isNvr)
+        {
+            return Task.FromResult(false);
+        }
+
+        public Task GetUpgradeFileInfo()
+        {
+            return Task.CompletedTask;
+        }
+}
 }

@@ -48,13 +48,29 @@ namespace Dravavik.Mini.Services
         /// <summary>
         /// Does nothing because there is no session to end.
         /// </summary>
-        public void Logout()
+        public Task Logout()
         {
+            return Task.CompletedTask;
         }
 
         public Task<bool> ReLogin()
         {
             return Task.FromResult(false);
         }
-    }
+    
+        public IObservable<bool?> IsActiveDirectoryEnabledStream => new Subject<bool?>();
+
+        public Task<bool> LoginAfterLogout()
+        {
+            return Task.FromResult(false);
+        }
+
+        public void RestoreInitiated()
+        {
+        }
+
+        public void NotifyUserMode(bool active)
+        {
+        }
+}
 }

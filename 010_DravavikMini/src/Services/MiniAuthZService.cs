@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using System;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
@@ -39,7 +40,7 @@ namespace Dravavik.Mini.Services
         public bool AllowQueryResultOnDoubleClick => false;
         public bool AllowAuditLogs => false;
         public bool AllowCreatingSnapshot => false;
-        public bool AllowControlledMonitors => false;
+        public bool AllowControlledMonitors(int monitorId) => false;
         public bool AllowNetworkDevices => false;
         public bool AllowResources => false;
         public bool AllowSystem => false;
@@ -60,5 +61,63 @@ namespace Dravavik.Mini.Services
         /// </summary>
         public LicenseInfo LicenseInfo => null;
         public UserAccount CurrentUserAccount => null;
-    }
+    
+        public bool IsAdmin => false;
+        public bool AllowTwoWayAudioResource => false;
+        public bool AllowWiperAndWasher => false;
+        public bool AllowConfigResourceAccess => false;
+        public bool AllowDashboardApplicationServer => false;
+        public bool AllowDashboardRecordingServers => false;
+        public bool AllowDashboardCameras => false;
+        public bool AllowDashboardInternetGateways => false;
+        public bool AllowDashboardCyberSecurity => false;
+        public bool AllowDashboardActivityMapping => false;
+        public bool AllowSnapshot => false;
+        public bool AllowSendToAll => false;
+        public int LicMediaDevicesRange => 0;
+        public int LicValnebexMediaDevicesRange => 0;
+        public int LicConcurrentUsersRange => 0;
+        public int LicRecordingRetentionRange => 0;
+        public int LicVideoAnalyticsDevicesRange => 0;
+        public int LicVideoAnalyticsForensicSearchDevicesRange => 0;
+        public bool LicAllowActiveDirectory => false;
+        public bool LicAllowEventsFrameworkServer => false;
+        public bool LicAllowValnebexNetGateway => false;
+        public bool LicAllowRedundancy => false;
+        public bool LicAllowFailoverNVRs => false;
+        public bool LicAllowVideoAnalyticsServer => false;
+        public bool LicAllowThumbnailSearch => false;
+        public bool LicAllowEpisodeSearch => false;
+        public bool LicAllow360LensDewarp => false;
+        public bool LicAllowCentralUpgrade => false;
+        public bool LicAllowSystemStatistics => false;
+        public bool LicAllowKeypadandPLC => false;
+        public bool LicAllowIPV6Support => false;
+        public bool LicAllowEventsSearch => false;
+        public bool LicAllowMaps => false;
+        public bool LicAllowBookmarks => false;
+        public bool LicAllowAuditLogs => false;
+        public bool LicAllowPartnerIntegration => false;
+        public bool LicAllowDravavikDecoder => false;
+        public bool LicAllowGeoMaps => false;
+        public bool LicAllowCreatingSnapshot => false;
+        public bool LicAllowMobileAppToSendStreamingVideo => false;
+        public bool LicAllowAlarmManagement => false;
+        public bool LicAllowProcedures => false;
+        public bool LicAllowIntegrationPartnerLPR_NeuralLabs => false;
+        public bool LicAllowNotSync => false;
+        public bool LicAllowVAXAccessControl => false;
+        public bool LicAllowAccessList => false;
+        public bool LicAllowThermalRadar => false;
+        public bool LicAllowMappedDrive => false;
+        public bool LicAllowAutoArchive => false;
+        public bool LicAllowAlarmMonitorVmdc => false;
+        public bool LicAllowVmdcControl => false;
+        public bool LicAllowAutoArchiveOnCloud => false;
+        public bool LicAllowVASIntegration => false;
+        public bool LicAllowIntegrationPartnerValnebexLPR => false;
+        public bool LicAllowIntegrationPartnerFR => false;
+        public IObservable<LicenseInfo> AuthUpdateStream => _updateSubject.Select(_ => LicenseInfo);
+        public Task<UserAccount> UserAccountTask => Task.FromResult(CurrentUserAccount);
+}
 }

@@ -75,5 +75,22 @@ namespace Dravavik.Mini.Services
         {
             return Task.FromResult(1);
         }
-    }
+    
+        public IReadOnlyList<UserAccount> UserAccountList => new List<UserAccount>();
+
+        public string GetFRUrl(string userProfileImagePath, DateTime dateTime)
+        {
+            return string.Empty;
+        }
+
+        public Task<bool> AcquireAudioLock(TWAPayload payload)
+        {
+            return Task.FromResult(false);
+        }
+
+        public Task<bool> ReleaseAudioLock(TWAPayload payload)
+        {
+            return Task.FromResult(false);
+        }
+}
 }

@@ -1,3 +1,5 @@
+using Dravavik.Common.Models;
+using System.Collections.Generic;
 using System;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
@@ -17,17 +19,51 @@ namespace Dravavik.Mini.Services
         /// licence info.
         /// </summary>
         private readonly Subject<bool?> _licenseStream = new Subject<bool?>();
-        private readonly Subject<LicenseInfo> _licenseInfoStream = new Subject<LicenseInfo>();
+        private readonly Subject<ExtendedLicenseInfo> _licenseInfoStream = new Subject<ExtendedLicenseInfo>();
         public bool IsLicenseExpired => false;
         public IObservable<bool?> LicenseStream => _licenseStream;
-        public IObservable<LicenseInfo> LicenseInfoStream => _licenseInfoStream;
+        public IObservable<ExtendedLicenseInfo> LicenseInfoStream => _licenseInfoStream;
         public LicenseInfo LicenseInfo => null;
         public void ClearResources()
         {
         }
-        public Task LoadResources()
+        public void LoadResources()
         {
-            return Task.FromResult(1);
         }
-    }
+    
+        public ExtendedLicenseInfo ExtendedLicenseInfo => null;
+        public List<Country> LicenseCountries => new List<Country>();
+
+        /// <summary>
+        /// The player has no licence server, so every activation is refused.
+        /// </summary>
+        public Task<ResponseModel<byte[], ErrorModel>> OfflineLicenceActivation(string file)
+        {
+            return Task.FromResult<ResponseModel<byte[], ErrorModel>>(null);
+        }
+
+        public Task<ErrorModel> OnlineFreeLicenceActivation(LicenseActivationPayload model)
+        {
+            return Task.FromResult(new ErrorModel { Message = "No licence server" });
+        }
+
+        public Task<ErrorModel> OnlineLicenceActivation(LicenseActivationPayload model)
+        {
+            return Task.FromResult(new ErrorModel { Message = "No licence server" });
+        }
+
+        public Task<byte[]> GenerateFreeLimitedVersion(LicenseActivationPayload model)
+        {
+            return Task.FromResult<byte[]>(null);
+        }
+
+        public Task<byte[]> GenerateRequestFile(LicenseActivationPayload model)
+        {
+            return Task.FromResult<byte[]>(null);
+        }
+
+        public void LoadExtendedLicenseInfo()
+        {
+        }
+}
 }

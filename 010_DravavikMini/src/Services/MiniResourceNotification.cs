@@ -1,3 +1,7 @@
+using Dravavik.Common.Models.Common;
+using Dravavik.Common.Models.App;
+using Dravavik.Common.Models;
+using System.Collections.Generic;
 using System;
 using System.Reactive.Subjects;
 using Dravavik.Common.Contracts;
@@ -52,5 +56,64 @@ namespace Dravavik.Mini.Services
             // start with.
             return _recordingeventsubject ?? new Subject<bool>();
         }
-    }
+    
+        public IObservable<SystemEvent> SubscribeNvrStorageEvents(Guid resourceId)
+        {
+            return new Subject<SystemEvent>();
+        }
+
+        public IObservable<SystemEvent> SubscribeNvrVersionEvents(Guid resourceId)
+        {
+            return new Subject<SystemEvent>();
+        }
+
+        public IObservable<SystemEvent> SubscribeInternetGatewayEvents(Guid resourceId)
+        {
+            return new Subject<SystemEvent>();
+        }
+
+        public IObservable<SystemEvent> SubscribeExternalEvents(Guid resourceId)
+        {
+            return new Subject<SystemEvent>();
+        }
+
+        public IObservable<SystemEvent> SubscribeSystemEvents(Guid resourceId)
+        {
+            return new Subject<SystemEvent>();
+        }
+
+        public IObservable<SystemEvent> SubscribeNvrBackupRestoreEvents(Guid resourceId)
+        {
+            return new Subject<SystemEvent>();
+        }
+
+        public bool UnSubscribeResourceEvents(Guid resourceId)
+        {
+            return true;
+        }
+
+        public bool UnSubscribeNvrStorageEvents(Guid resourceId)
+        {
+            return true;
+        }
+
+        public bool UnSubscribeSystemEvents(Guid resourceId)
+        {
+            return true;
+        }
+
+        public bool UnSubscribeNvrBackupRestoreEvents(Guid resourceId)
+        {
+            return true;
+        }
+
+        public bool UnSubscribeInternetGatewayEvents(Guid resourceId)
+        {
+            return true;
+        }
+
+        public IObservable<ArchiveJob> ArchiveJobStatusStream => new Subject<ArchiveJob>();
+        public IReadOnlyDictionary<Guid, TWAPayload> MicStatusDictionary => new Dictionary<Guid, TWAPayload>();
+        public IObservable<IReadOnlyDictionary<Guid, TWAPayload>> MicStatusStream => new Subject<IReadOnlyDictionary<Guid, TWAPayload>>();
+}
 }

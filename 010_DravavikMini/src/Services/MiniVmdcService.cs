@@ -119,5 +119,15 @@ namespace Dravavik.Mini.Services
         {
             return null;
         }
-    }
+    
+        public int GetNextMonitor()
+        {
+            return 0;
+        }
+
+        public bool IsOfflineTargetMonitor(string monitorId)
+        {
+            return false;
+        }
+}
 }

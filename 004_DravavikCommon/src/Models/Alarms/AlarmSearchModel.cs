@@ -30,7 +30,7 @@ namespace Dravavik.Common.Models.Alarms
         public string? TargetValue { get; set; } = null!;
         public List<RuleCondition>? Conditions { get; set; } = null!;
         [JsonConverter(typeof(StringEnumConverter))]
-        public Enums.Scope Scope { get; set; }
+        public Scope Scope { get; set; }
         [JsonIgnore]
         public string NameDisplayText { get; set; }
         [JsonIgnore]

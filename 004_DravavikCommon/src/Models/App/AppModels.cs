@@ -203,6 +203,11 @@ namespace Dravavik.Common.Models.App
         public string IsDisabled { get; set; }
         public bool IsPrimaryMonitor { get; set; }
 
+        /// <summary>
+        /// The window state when it is a VMDC window state; otherwise null.
+        /// </summary>
+        public VMDC.VmdcWindowState GetWindowState() => WindowState as VMDC.VmdcWindowState;
+
         [System.Runtime.Serialization.OnSerializing]
         internal void OnSerializingMethod(System.Runtime.Serialization.StreamingContext context)
         {

@@ -1,9 +1,17 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
+using Dravavik.Common.Models.App.UserSettings.Enums;
 
 namespace Dravavik.Common.Models.App
 {
+    public class LocalSettings
+    {
+        public StreamingProtocol LiveStreaming { get; set; }
+        public StreamingProtocol PlaybackStreaming { get; set; }
+        public string SaveSnapshotTo { get; set; }
+    }
+
     public class Versioning
     {
         public ServerFeatures ServerFeatures { get; set; } = new ServerFeatures();

@@ -3,6 +3,7 @@ using Newtonsoft.Json.Converters;
 using System;
 using System.Collections.Generic;
 using Dravavik.Common.Helpers;
+using Dravavik.Common.Models.Partners;
 using Dravavik.Common.Models.Resources;
 
 namespace Dravavik.Common.Models.Configuration
@@ -294,7 +295,7 @@ namespace Dravavik.Common.Models.Configuration
         /// <summary>
         /// Gets or Sets the overlay setting of the device.
         /// </summary>
-        public Overlaysetting OverlaySetting { get; set; }
+        public OverlaySetting OverlaySetting { get; set; }
     }
 
     /// <summary>

@@ -9,5 +9,7 @@ namespace Dravavik.Common.Models.Enums
         Deleted,
         New,
         Initialized,
+        Edit,
+        Normal,
     }
 }

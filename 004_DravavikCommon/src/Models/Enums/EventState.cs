@@ -31,5 +31,6 @@ namespace Dravavik.Common.Models.Enums
         /// Ready is 1 &lt;&lt; 6, which is 64.
         /// </summary>
         Ready = 1 << 6,
+        KnownDevice = 1 << 7,
     }
 }

@@ -125,7 +125,14 @@ namespace Dravavik.Common.Models.Enums
         /// 0x258 is 600, so this is 10600 and AnalyticsRule is 10601.
         /// </summary>
         FacialRecognition = NeuralLPR + 0x258,
-        AnalyticsRule = NeuralLPR + 0x259
+        AnalyticsRule = NeuralLPR + 0x259,
+        LPRSensorYellow = AnalyticsRule + 1,
+        LPRSensorRed = LPRSensorYellow + 1,
+        LPRSensorNone = LPRSensorRed + 1,
+        FacialRecognitionCritical = LPRSensorNone + 1,
+        EventSource = FacialRecognitionCritical + 1,
+        General = EventSource + 1,
+        SystemError = General + 1
 
     }
 }

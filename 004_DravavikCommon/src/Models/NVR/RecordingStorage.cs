@@ -4,6 +4,12 @@ using Newtonsoft.Json.Converters;
 
 namespace Dravavik.Common.Models.NVR
 {
+    public class RecordingStorage
+    {
+        public Guid? SourceId { get; set; }
+        public List<Volume> Volumes { get; set; }
+    }
+
     public class RecordingStorageExpectedRetention
     {
         public string ExpectedRetention { get; set; }

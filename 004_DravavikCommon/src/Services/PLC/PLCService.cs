@@ -38,6 +38,18 @@ public class PLCService : IPLCService
 
     public IObservable<PLCCommand> CommandStream => _commandStream;
 
+    public PLCService(IWebApiClient webApiClient, IWebSocketClient webSocketClient, IAuthZService authZService)
+    {
+        _webApiClient = webApiClient;
+        _webSocketClient = webSocketClient;
+        _authZService = authZService;
+        _commandStream = new Subject<PLCCommand>();
+        _messageStream = new Subject<string>();
+        // Messages are processed in arrival order, one after another.
+        _messageStream.Subscribe(Process);
+        _webSocketClient.MessageReceived += _webSocketClient_MessageReceived;
+    }
+
     /// <summary>
     /// Any parse or upload exception is caught here, so a bad message is dropped without stopping
     /// later ones.

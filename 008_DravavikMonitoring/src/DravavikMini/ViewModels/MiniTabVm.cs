@@ -1,10 +1,8 @@
 using Prism.Commands;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Services;
-using Dravavik.Common.UI.Common.BaseModuleDependencies;
 using Dravavik.Common.UI.Contracts;
 using Dravavik.Common.UI.ViewModels;
-using Dravavik.Monitoring.Common.DataModels;
 using Dravavik.Monitoring.Contracts;
 using Dravavik.Monitoring.ViewModels;
 using System.Collections.ObjectModel;

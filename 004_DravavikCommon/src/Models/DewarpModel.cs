@@ -1,7 +1,6 @@
-using Dravavik.Common.Models;
-using Dravavik.Common.UI.Helpers;
+using Dravavik.Common.Models.Resources;
 
-namespace Dravavik.Common.UI.ViewModels;
+namespace Dravavik.Common.Models;
 /// <summary>
 /// Plain settings holder with no checks; Position may be null or empty, and nothing here ties its
 /// length to DisplayType.

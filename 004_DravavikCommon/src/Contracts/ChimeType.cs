@@ -1,0 +1,5 @@
+namespace Dravavik.Common.Contracts;
+
+public enum ChimeType
+{
+}

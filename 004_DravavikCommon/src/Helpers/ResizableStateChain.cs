@@ -1,0 +1,5 @@
+namespace Dravavik.Common.Helpers;
+
+public class ResizableStateChain
+{
+}

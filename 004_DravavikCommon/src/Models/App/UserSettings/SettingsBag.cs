@@ -1,0 +1,5 @@
+namespace Dravavik.Common.Models.App.UserSettings;
+
+public class SettingsBag
+{
+}

@@ -1,0 +1,5 @@
+namespace Dravavik.Common.Models;
+
+public class MaskInfo
+{
+}

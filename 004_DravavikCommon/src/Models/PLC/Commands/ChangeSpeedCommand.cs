@@ -1,0 +1,6 @@
+namespace Dravavik.Common.Models.PLC.Commands;
+
+public class ChangeSpeedCommand : LayoutItemCommand
+{
+    public double Speed { get; set; }
+}

@@ -1,0 +1,5 @@
+namespace Dravavik.Common.Models.PLC.Commands;
+
+public class ClearMonitorCommand : BaseCommand
+{
+}

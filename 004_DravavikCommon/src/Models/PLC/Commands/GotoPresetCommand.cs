@@ -1,0 +1,6 @@
+namespace Dravavik.Common.Models.PLC.Commands;
+
+public class GotoPresetCommand : LayoutItemCommand
+{
+    public int PresetNumber { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace Dravavik.Common.Models.PLC.Commands;
+
+public class PlaySingleFrameCommand : LayoutItemCommand
+{
+    public int Direction { get; set; }
+}

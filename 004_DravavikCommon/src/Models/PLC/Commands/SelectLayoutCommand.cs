@@ -1,0 +1,6 @@
+namespace Dravavik.Common.Models.PLC.Commands;
+
+public class SelectLayoutCommand : BaseCommand
+{
+    public string LayoutKey { get; set; }
+}

@@ -1,0 +1,5 @@
+namespace Dravavik.Common.Models.Search;
+
+public class ThumbnailSearchQuery
+{
+}

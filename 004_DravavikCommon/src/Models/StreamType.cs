@@ -1,0 +1,6 @@
+namespace Dravavik.Common.Models;
+
+public enum StreamType
+{
+    OpenUrl
+}

@@ -1,0 +1,7 @@
+namespace Dravavik.Common.Models;
+
+public enum SystemLogoutType
+{
+    Default,
+    ForceLogout
+}

@@ -1,0 +1,6 @@
+namespace Dravavik.Common.Services.PLC.Devices;
+
+public enum PLCType
+{
+    TCP
+}

@@ -1,0 +1,42 @@
+using Prism.Ioc;
+using Prism.Modularity;
+using Prism.Mvvm;
+using Prism.Navigation.Regions;
+using Dravavik.Common;
+using Dravavik.Common.Contracts;
+using Dravavik.Monitoring.Contracts;
+using Dravavik.Monitoring.Services;
+using Dravavik.Monitoring.ViewModels;
+using Dravavik.Monitoring.Views;
+
+namespace Dravavik.Monitoring;
+
+/// <summary>
+/// The module name is the one Common's Modules.MonitoringModule gives; the shell navigates the
+/// main region to the view registered under it.
+/// </summary>
+[Module(ModuleName = nameof(MonitoringModule))]
+public class MonitoringModule : IModule
+{
+    public void RegisterTypes(IContainerRegistry containerRegistry)
+    {
+        containerRegistry
+            .RegisterSingleton<IVmdcMonitoringService, VmdcMonitoringService>()
+            .RegisterSingleton<IViewManager, MonitoringViewManager>(nameof(MonitoringViewManager))
+            .RegisterSingleton<IAuditLogger, MonitorAuditLogger>(LoggerCategory.MonitoringLogger)
+            .Register<MonitoringVm>()
+            .Register<TabVm>()
+            .Register<MonitoringResourceVm>()
+            .Register<TabContentView>()
+            .Register<MonitoringView>(Modules.MonitoringModule);
+    }
+
+    /// <summary>
+    /// The view-model mapping is registered before the view is placed in the region.
+    /// </summary>
+    public void OnInitialized(IContainerProvider containerProvider)
+    {
+        ViewModelLocationProvider.Register<MonitoringView, MonitoringVm>();
+        containerProvider.Resolve<IRegionManager>().RegisterViewWithRegion(RegionNames.MainView, Modules.MonitoringModule);
+    }
+}

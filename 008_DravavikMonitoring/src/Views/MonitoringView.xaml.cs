@@ -1,0 +1,125 @@
+using System.Collections.Specialized;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Data;
+using Prism.Ioc;
+using Dravavik.Common;
+using Dravavik.Common.Contracts;
+using Dravavik.Common.Helpers;
+using Dravavik.Common.UI.Contracts;
+using Dravavik.Common.UI.Controls.PlayerControl;
+using Dravavik.Common.UI.Helpers;
+using Dravavik.Common.UI.ViewModels;
+using Dravavik.Monitoring.ViewModels;
+
+namespace Dravavik.Monitoring.Views;
+
+/// <summary>
+/// A monitoring window's content: one tab per TabContentVm of its MonitoringVm's TabVm, each shown
+/// in a TabContentView, over the floating views. The same view is placed in the main region and in
+/// detached windows.
+/// </summary>
+public partial class MonitoringView : IInjectableView, IDetachableView, IResizableScreen, IPlayerVisibilityController, IFloatingViewContainer, IModuleView
+{
+    private INotifyCollectionChanged _items;
+
+    public bool IsStartup { get; set; }
+    public string Title => Tag?.ToString();
+    public Guid UniqueId { get; } = Guid.NewGuid();
+    public int ViewOrder { get; set; } = 1;
+    public bool CanDetach => true;
+    public ResizableStateChain ResizableStateChain { get; set; }
+
+    public event Action OnDispose;
+
+    public MonitoringView()
+    {
+        InitializeComponent();
+        Name = Modules.MonitoringModule;
+        ResizableStateChain = ResizableStateChain.Create(WinState.Detached).Next(WinState.Normal).Finish();
+        DataContextChanged += (_, _) => SyncTabs();
+    }
+
+    private void MonitoringView_Loaded(object sender, RoutedEventArgs e)
+    {
+        (DataContext as MonitoringVm)?.LoadStateCommand.Execute(null);
+    }
+
+    /// <summary>
+    /// Puts a tab view detached from another window into this window's strip.
+    /// </summary>
+    public void Attach(IDetachableView view)
+    {
+        var item = FindTab(view.DataContext);
+        if (item == null)
+        {
+            item = new TabItem { DataContext = view.DataContext };
+            item.SetBinding(HeaderedContentControl.HeaderProperty, new Binding(nameof(TabContentVm.Header)));
+            tabCtrl.Items.Add(item);
+        }
+        item.Content = view;
+    }
+
+    /// <summary>
+    /// Keeps one TabItem per tab view model, following the TabVm's Items as they change.
+    /// </summary>
+    private void SyncTabs()
+    {
+        if (_items != null)
+            _items.CollectionChanged -= Items_CollectionChanged;
+        var tabVm = (DataContext as MonitoringVm)?.TabVm;
+        _items = tabVm?.Items;
+        if (_items != null)
+            _items.CollectionChanged += Items_CollectionChanged;
+        Items_CollectionChanged(null, null);
+    }
+
+    private void Items_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+    {
+        var items = (DataContext as MonitoringVm)?.TabVm?.Items?.ToList() ?? [];
+        tabCtrl.Items.Cast<TabItem>().Where(t => !items.Contains(t.DataContext)).ToList().ForEach(t =>
+        {
+            (t.Content as IDisposable)?.Dispose();
+            tabCtrl.Items.Remove(t);
+        });
+        foreach (var vm in items.Where(v => FindTab(v) == null))
+        {
+            var view = ContainerLocator.Container.Resolve<TabContentView>();
+            view.DataContext = vm;
+            Attach(view);
+        }
+    }
+
+    private TabItem FindTab(object dataContext) =>
+        tabCtrl.Items.Cast<TabItem>().FirstOrDefault(t => t.DataContext == dataContext);
+
+    public void ShowPlayers()
+    {
+        tabCtrl.FindVisualChildren<VideoControl>().ToList().ForEach(v => v.ShowPlayers());
+    }
+
+    public void HidePlayers()
+    {
+        tabCtrl.FindVisualChildren<VideoControl>().ToList().ForEach(v => v.HidePlayers());
+    }
+
+    public void ExecuteCommand(FloatingVmWrapper floatingVmWrapper)
+    {
+        if (floatingVmWrapper is null)
+            return;
+        if (Dispatcher.CheckAccess())
+            FloatingViewContainer.ExecuteCommand(floatingVmWrapper);
+        else
+            Dispatcher.BeginInvoke(() => FloatingViewContainer.ExecuteCommand(floatingVmWrapper));
+    }
+
+    public void CloseView(FloatingVmWrapper floatingVmWrapper)
+    {
+        FloatingViewContainer.CloseView(floatingVmWrapper);
+    }
+
+    public void SetContext(string context)
+    {
+        FloatingViewContainer.SetContext(context);
+    }
+}
