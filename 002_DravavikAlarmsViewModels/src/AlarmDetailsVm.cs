@@ -21,7 +21,6 @@ using Dravavik.Common.Models.Notifications;
 using Dravavik.Common.Models.Resources;
 using Dravavik.Common.UI.Contracts;
 using Dravavik.Common.UI.Helpers;
-using Dravavik.Common.UI.Properties;
 using Dravavik.Common.UI.ViewModels;
 using Action = Dravavik.Common.Models.Action;
 
@@ -92,7 +91,7 @@ public class AlarmDetailsVm : LocaleVm
         // Only created general-data events with extra data are considered; the "Object" entry
         // carries the JSON parsed in NotificationReceived.
         _notificationService.Subscribe(EventType.GeneralDataChanged, true)
-            .Where(v => v.Operation == EventOperation.Created && v.ExtraData != null)
+            .Where(v => v.Operation == EventOperation.New && v.ExtraData != null)
             .Select(v => v.GetKeyValue("Object"))
             .Subscribe(NotificationReceived);
     }
@@ -732,7 +731,7 @@ public class AlarmDetailsVm : LocaleVm
             vidResVm.ShowVideoInfoCommand = null;
             // AlarmExtraData[0] is indexed directly, so an empty list throws here rather than
             // falling back to live.
-            if (AlarmHistory?.AlarmExtraData[0]?.VideoMode == VideoModeType.Playback)
+            if (AlarmHistory?.AlarmExtraData[0]?.VideoMode == VideoModeType.PLAYBACK)
             {
                 var startDateTime = AlarmHistory.AlarmStartDate;
                 var preAlarmPlayback = AlarmHistory?.AlarmExtraData[0]?.PreAlarmPlayback ?? 0;
@@ -796,7 +795,7 @@ public class AlarmDetailsVm : LocaleVm
 
             audResVm.ConfigurationCommand = null;
             audResVm.MuteVolumeCommand = null;
-            if (AlarmHistory?.AlarmExtraData[0]?.VideoMode == VideoModeType.Playback)
+            if (AlarmHistory?.AlarmExtraData[0]?.VideoMode == VideoModeType.PLAYBACK)
             {
                 var startDateTime = AlarmHistory.AlarmStartDate;
                 var preAlarmPlayback = AlarmHistory?.AlarmExtraData[0]?.PreAlarmPlayback ?? 0;
@@ -1002,7 +1001,7 @@ public class AlarmDetailsVm : LocaleVm
 
         var resourceModels = _resourceService.ResourceStreamModels;
         return resourceModels?.FirstOrDefault(r =>
-                r.ResourceType == ResourceType.VAXDoor && insideReaderId.Equals(r.VAXDoor?.InsideReaderId))
+                r.ResourceType == ResourceType.VAXDoorResource && insideReaderId.Equals(r.VAXDoor?.InsideReaderId))
             ?.VAXDoor?.Name;
     }
 

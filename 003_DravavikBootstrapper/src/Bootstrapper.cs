@@ -191,6 +191,8 @@ namespace Dravavik.Bootstrapper
             // Runs after module initialization, so any registrations made by modules exist when
             // LoadServices resolves its dependencies.
             Container.Resolve<MasterService>().LoadServices();
+            // The app settings are loaded now; the cleaner runs only where they ask for it.
+            Container.Resolve<ICtfmonCleaner>().Start();
 
             ResourceHelper.Init();
         }

@@ -13,9 +13,14 @@ using Dravavik.Configuration.Services.Maintenance;
 using Dravavik.Configuration.Services.NetworkDevices;
 using Dravavik.Configuration.Services.PartnerResources;
 using Dravavik.Configuration.Services.Resources;
-using Dravavik.Configuration.Services.System;
+using Dravavik.Configuration.Services.SystemSettings;
 using Dravavik.Configuration.Services.UserManagement;
 using Dravavik.Configuration.ViewModels;
+using Dravavik.Configuration.ViewModels.Resources.DigitalInput;
+using Dravavik.Configuration.ViewModels.Resources.EventsFramework;
+using Dravavik.Configuration.ViewModels.Resources.RelayOutput;
+using Dravavik.Configuration.ViewModels.Resources.Schedules;
+using Dravavik.Configuration.ViewModels.Resources.WebPages;
 // CONFIG_LEFT_OUT is never defined: its lines name view models that are not in the build yet
 // (README: "Left out of the build"). Each line leaves the #if as its class comes in.
 #if CONFIG_LEFT_OUT
@@ -40,25 +45,21 @@ using Dravavik.Configuration.ViewModels.PartnerResources.LPRSensor;
 using Dravavik.Configuration.ViewModels.PartnerResources.VaxResources;
 using Dravavik.Configuration.ViewModels.Resources;
 using Dravavik.Configuration.ViewModels.Resources.AudioChannels;
-using Dravavik.Configuration.ViewModels.Resources.DigitalInput;
 using Dravavik.Configuration.ViewModels.Resources.Maps;
 using Dravavik.Configuration.ViewModels.Resources.Monitors;
 using Dravavik.Configuration.ViewModels.Resources.NumericId;
 using Dravavik.Configuration.ViewModels.Resources.Procedures;
-using Dravavik.Configuration.ViewModels.Resources.RelayOutput;
-using Dravavik.Configuration.ViewModels.Resources.Schedules;
 using Dravavik.Configuration.ViewModels.Resources.Tours;
 using Dravavik.Configuration.ViewModels.Resources.VideoChannels;
 using Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannelSetting.PictureSetting;
-using Dravavik.Configuration.ViewModels.Resources.WebPages;
 using Dravavik.Configuration.ViewModels.Resources.Views;
-using Dravavik.Configuration.ViewModels.System.AccessList;
-using Dravavik.Configuration.ViewModels.System.AppServerRedundency;
-using Dravavik.Configuration.ViewModels.System.AutoArchive;
-using Dravavik.Configuration.ViewModels.System.EventsDatabaseSettings;
-using Dravavik.Configuration.ViewModels.System.InternetGateway;
-using Dravavik.Configuration.ViewModels.System.Licensing;
-using Dravavik.Configuration.ViewModels.System.Networking;
+using Dravavik.Configuration.ViewModels.SystemSettings.AccessList;
+using Dravavik.Configuration.ViewModels.SystemSettings.AppServerRedundency;
+using Dravavik.Configuration.ViewModels.SystemSettings.AutoArchive;
+using Dravavik.Configuration.ViewModels.SystemSettings.EventsDatabaseSettings;
+using Dravavik.Configuration.ViewModels.SystemSettings.InternetGateway;
+using Dravavik.Configuration.ViewModels.SystemSettings.Licensing;
+using Dravavik.Configuration.ViewModels.SystemSettings.Networking;
 using Dravavik.Configuration.ViewModels.UserManagement.Authentication;
 using Dravavik.Configuration.ViewModels.UserManagement.AuthorizationRules;
 using Dravavik.Configuration.ViewModels.UserManagement.UserManager;
@@ -148,6 +149,11 @@ namespace Dravavik.Configuration
                 .Register<ConfigHomeVm>()
                 .Register<ConfigDetailsVm>()
                 .Register<ConfigOptionTreeVm>()
+                .Register<ConfigSectionBaseVm, SchedulesConfigVm>(nameof(SchedulesConfigVm))
+                .Register<ConfigSectionBaseVm, EFConfigVm>(nameof(EFConfigVm))
+                .Register<ConfigSectionBaseVm, RelayOutputConfigVm>(nameof(RelayOutputConfigVm))
+                .Register<ConfigSectionBaseVm, DigitalInputConfigVm>(nameof(DigitalInputConfigVm))
+                .Register<ConfigSectionBaseVm, WebPagesConfigVm>(nameof(WebPagesConfigVm))
 #if CONFIG_LEFT_OUT
                 .Register<ScheduleManager>()
                 .Register<SettingBaseVm, CredentialsVm>(nameof(CredentialsVm))
@@ -186,13 +192,9 @@ namespace Dravavik.Configuration
                 .Register<ConfigSectionBaseVm, PartnersConfigVm>(nameof(PartnersConfigVm))
                 .Register<ConfigSectionBaseVm, GatewayConfigVm>(nameof(GatewayConfigVm))
                 .Register<ConfigSectionBaseVm, AudioChannelConfigVm>(nameof(AudioChannelConfigVm))
-                .Register<ConfigSectionBaseVm, DigitalInputConfigVm>(nameof(DigitalInputConfigVm))
-                .Register<ConfigSectionBaseVm, RelayOutputConfigVm>(nameof(RelayOutputConfigVm))
-                .Register<ConfigSectionBaseVm, WebPagesConfigVm>(nameof(WebPagesConfigVm))
                 .Register<ConfigSectionBaseVm, ProceduresConfigVm>(nameof(ProceduresConfigVm))
                 .Register<ConfigSectionBaseVm, ViewsConfigVm>(nameof(ViewsConfigVm))
                 .Register<ConfigSectionBaseVm, ToursConfigVm>(nameof(ToursConfigVm))
-                .Register<ConfigSectionBaseVm, SchedulesConfigVm>(nameof(SchedulesConfigVm))
                 .Register<ConfigSectionBaseVm, MapsConfigVm>(nameof(MapsConfigVm))
                 .Register<ConfigSectionBaseVm, NumericIdConfigVm>(nameof(NumericIdConfigVm))
                 .Register<ConfigSectionBaseVm, MonitorsConfigVm>(nameof(MonitorsConfigVm))

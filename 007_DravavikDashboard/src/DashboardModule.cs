@@ -5,7 +5,6 @@ using Prism.Mvvm;
 using Prism.Navigation.Regions;
 using Dravavik.Common;
 using Dravavik.Common.Contracts;
-using Dravavik.Common.Modules;
 using Dravavik.Dashboard.Contracts;
 using Dravavik.Dashboard.Services;
 using Dravavik.Dashboard.ViewModels;
@@ -46,7 +45,7 @@ public class DashboardModule : IModule
             .RegisterSingleton<IDashboardNotificationService, DashboardNotificationService>()
             .RegisterSingleton<IDashboardModuleService, DashboardModuleService>()
            
-            .RegisterSingleton<IViewManager, DashboardViewManager>(RegionNames.DashboardViewManager)
+            .RegisterSingleton<IViewManager, DashboardViewManager>(Constants.DashboardConstants.DashboardViewManager)
             
             .Register<ContentVm, HomeVm>(nameof(HomeVm))
             .Register<ContentVm, NvrVm>(nameof(NvrVm))

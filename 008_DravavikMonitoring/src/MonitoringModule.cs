@@ -1,3 +1,4 @@
+using System.Reflection;
 using Prism.Ioc;
 using Prism.Modularity;
 using Prism.Mvvm;
@@ -18,6 +19,13 @@ namespace Dravavik.Monitoring;
 [Module(ModuleName = nameof(MonitoringModule))]
 public class MonitoringModule : IModule
 {
+    private readonly IMergeDictionaryRegistry _merger;
+
+    public MonitoringModule(IMergeDictionaryRegistry merger)
+    {
+        _merger = merger;
+    }
+
     public void RegisterTypes(IContainerRegistry containerRegistry)
     {
         containerRegistry
@@ -28,6 +36,8 @@ public class MonitoringModule : IModule
             .Register<TabVm>()
             .Register<MonitoringResourceVm>()
             .Register<TabContentView>()
+            .Register<GridContainerControl>()
+            .Register<GridCatalogue>()
             .Register<MonitoringView>(Modules.MonitoringModule);
     }
 
@@ -38,5 +48,8 @@ public class MonitoringModule : IModule
     {
         ViewModelLocationProvider.Register<MonitoringView, MonitoringVm>();
         containerProvider.Resolve<IRegionManager>().RegisterViewWithRegion(RegionNames.MainView, Modules.MonitoringModule);
+        // The layout templates of the grids and the layout picker of the change-layout dialog.
+        _merger.AddDictionaryResource(new Uri(
+            $"pack://application:,,,/{Assembly.GetExecutingAssembly().GetName().Name};component/Resources/MonitoringResources.xaml"));
     }
 }

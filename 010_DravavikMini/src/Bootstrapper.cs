@@ -59,8 +59,8 @@ namespace Dravavik.Mini
                 .RegisterSingleton<IFileService, FileService>()
                 .RegisterSingleton<IConfigService, MiniConfigService>()
                 .RegisterSingleton<IResourceNotificationService, MiniResourceNotification>()
-                .RegisterSingleton<IVideoStrategyVisitor, MiniVideoStrategyVisitor>(typeof(VideoStrategyVisitor).Name)
-                .RegisterSingleton<IVideoStrategyVisitor, MiniVideoStrategyVisitor>(typeof(RemovedCameraStrategyVisitor).Name)
+                .RegisterSingleton<IAVStrategyVisitor, MiniVideoStrategyVisitor>(typeof(AVStrategyVisitor).Name)
+                .RegisterSingleton<IAVStrategyVisitor, MiniVideoStrategyVisitor>(typeof(RemovedCameraStrategyVisitor).Name)
                 .RegisterSingleton<IResourceService, MiniResourceService>()
                 .RegisterSingleton<INavigationService, NavigationService>()
                 .RegisterSingleton<IPlayerService, PlayerService>()
@@ -96,7 +96,7 @@ namespace Dravavik.Mini
             ContainerLocator.Container.Resolve<Common.Contracts.IAppSettingsProvider>().LoadSettings();
             var playerService = ContainerLocator.Container.Resolve<IPlayerService>();
             playerService.Init();
-            Container.Resolve<IRegionManager>().RegisterViewWithRegion<MiniView>(RegionNames.MainView);
+            Container.Resolve<IRegionManager>().RegisterViewWithRegion<MiniView>(Helpers.RegionNames.MainView);
 
         }
     }

@@ -42,7 +42,7 @@ public class VaxContentVm : LocaleVm
                         IsEnabled = true;
                     }
                 }
-                else if (v.Operation == EventOperation.Delete)
+                else if (v.Operation == EventOperation.Deleted)
                 {
                     IsEnabled = false;
                 }

@@ -33,8 +33,8 @@ public partial class VaxModuleView : IInjectableView, IDetachableView, IResizabl
         UniqueId = Guid.Parse("7c9e6679-7425-40de-944b-e07fc1f90ae7");
         InitializeComponent();
         _logger = loggerFactory.GetSystemLogger(Common.Modules.VaxModule);
-        // The view supports only these two window states, in the order WinFull then
-        // MaximiseWindow.
+        // The view supports only these two window states, in the order FullScreen then
+        // Maximized.
         LoadSupportedStates();
         Name = Common.Modules.VaxModule;
     }
@@ -47,8 +47,8 @@ public partial class VaxModuleView : IInjectableView, IDetachableView, IResizabl
 
     private void LoadSupportedStates()
     {
-        ResizableStateChain = ResizableStateChain.Create(WinState.WinFull)
-            .Next(WinState.MaximiseWindow)
+        ResizableStateChain = ResizableStateChain.Create(WinState.FullScreen)
+            .Next(WinState.Maximized)
             .Finish();
     }
 

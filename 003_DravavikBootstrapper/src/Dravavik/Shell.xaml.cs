@@ -24,7 +24,6 @@ using Dravavik.Common.UI.Behaviors;
 using Dravavik.Common.UI.Contracts;
 using Dravavik.Common.UI.Controls.PlayerControl;
 using Dravavik.Common.UI.Helpers;
-using Dravavik.Common.UI.Models;
 using Dravavik.Common.UI.ViewModels;
 using MahApps.Metro.Controls;
 using CefSharp;
@@ -89,7 +88,7 @@ public partial class ShellWindow : MetroWindow, IShellView, IFloatingViewContain
 
         // Resize_Click touches window properties, so PLC commands are marshalled to the
         // dispatcher.
-        plcCommandSource.GetCommandStream<FullScreenCommand>(debounceMs: 600)
+        plcCommandSource.GetCommandStream<FullScreenCommand>(600)
             .ObserveOnDispatcher(DispatcherPriority.Render)
             .Subscribe(HandlePlcCommand);
 

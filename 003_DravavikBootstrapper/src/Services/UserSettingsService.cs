@@ -102,7 +102,7 @@ namespace Dravavik.Bootstrapper.Services
         /// No error is success; an error names its status ("Wrong Password" -> WrongPassword), and
         /// one that names none counts as a wrong password.
         /// </summary>
-        public static Status ToStatus(ErrorModel error)
+        private static Status ToStatus(ErrorModel error)
         {
             if (error == null)
             {

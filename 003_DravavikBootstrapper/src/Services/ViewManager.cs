@@ -44,7 +44,7 @@ namespace Dravavik.Bootstrapper.Services
             {
                 // Offset from the source so the new window does not cover it, in its own size.
                 layoutInfo.Screen = new Point(layoutInfo.Screen.X + 50, layoutInfo.Screen.Y + 50);
-                layoutInfo.WinState = WinState.None;
+                layoutInfo.WinState = WinState.Normal;
                 layoutInfo.IsMaximized = false;
             }
 

@@ -10,7 +10,7 @@ using Prism.Commands;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Helpers;
 using Dravavik.Common.Models.App;
-using Dravavik.Common.Modules;
+using static Dravavik.Common.Modules;
 using Dravavik.Common.UI.Contracts;
 using Dravavik.Common.UI.ViewModels;
 
@@ -101,7 +101,7 @@ namespace Dravavik.Bootstrapper.ViewModels
                          IErrorReporter errorReporter,
                          IFileService fileService)
         {
-            _logger = loggerFactory.GetSystemLogger(ShellModule.USER);
+            _logger = loggerFactory.GetSystemLogger(ShellModule);
             _dialogService = dialogService;
             _authService = authService;
             _appConfigService = appConfigService;

@@ -840,7 +840,7 @@ public class LoginVm : ModuleVmBase, INotifyDataErrorInfo
             var msg = _authService.ErrorMessage;
             // Any of these three statuses switches to the change form and empties its three
             // fields.
-            if (_authService.LoginResponse?.Status == Status.PasswordChangeRequired ||
+            if (_authService.LoginResponse?.Status == Status.MustChangePassword ||
                 _authService.LoginResponse?.Status == Status.PasswordExpired ||
                 _authService.LoginResponse?.Status == Status.PasswordExpired_AccountAccessMoreThanSixMonth)
             {
@@ -852,7 +852,7 @@ public class LoginVm : ModuleVmBase, INotifyDataErrorInfo
                     // list decides. An empty or missing list keeps the previous value.
                     foreach (var item in _authService.LoginResponse?.LstPswdStatus)
                     {
-                        if (item == LastPasswordStatus.L1)
+                        if (item == LastPasswordStatus.EnforceComplexPassword)
                         {
                             EnforceComplexPassword = true;
                         }

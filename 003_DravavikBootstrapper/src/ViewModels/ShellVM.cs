@@ -12,6 +12,7 @@ using Dravavik.Bootstrapper.ViewModels.UserSettings;
 using Dravavik.Common;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Helpers;
+using Dravavik.Common.Models;
 using Dravavik.Common.Models.App;
 using Dravavik.Common.Models.App.UserSettings;
 using Dravavik.Common.Models.Enums;
@@ -431,7 +432,7 @@ namespace Dravavik.Bootstrapper.ViewModels
             // logout.
             _vaxNotifSubscription?.Dispose();
             _vaxNotifSubscription = null;
-            _notificationService.ResetEvent(EventType.VAXActionStatus);
+            _notificationService.ResetEvent(EventType.VAXActionPlanState);
             // Hides the spinner shown by the PreLogoutEvent handler.
             _spinnerVm.HideProgressSpinner();
             base.OnLogout();
@@ -564,7 +565,7 @@ namespace Dravavik.Bootstrapper.ViewModels
                 IsToast = true,
                 Content = !("0".Equals(errorCode.Value)) ? new ToastNotificationVm()
                 {
-                    InfoType = InfoType.Error,
+                    InfoType = InfoType.Failed,
                     Text = "VAX action plan execution failed.."
                 } : new ToastNotificationVm()
                 {
@@ -627,7 +628,7 @@ namespace Dravavik.Bootstrapper.ViewModels
         {
             // Each event waits 500 ms, then passes through the validation filter. Only requests
             // that _vaxService accepts produce a toast.
-            _vaxNotifSubscription = _notificationService.Subscribe(EventType.VAXActionStatus, true)
+            _vaxNotifSubscription = _notificationService.Subscribe(EventType.VAXActionPlanState, true)
                 .Delay(TimeSpan.FromMilliseconds(500))
                 .Where(v => _vaxService.ValidateRequest(v.SourceId))
                 .Subscribe(ShowVaxToastNotification);

@@ -129,7 +129,7 @@ namespace Dravavik.Bootstrapper.ViewModels
 					vm.Save(this._userSettingsService);
 					this.SaveAllUserSettings();
 					break;
-				case UnsavedChangesVm.ActionType.Reset:
+				case UnsavedChangesVm.ActionType.DontSave:
 					vm.Reset();
 					break;
 				// Cancel on the prompt returns to the tab being left. After Save or Reset the

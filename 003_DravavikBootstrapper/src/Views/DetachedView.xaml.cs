@@ -175,6 +175,7 @@ namespace Dravavik.Bootstrapper.Views
         private void DetachedView_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             _isClosing = true;
+            (DataContext as DetachedVm)?.CloseViewCommand.Execute(null);
         }
 
         /// <summary>
@@ -239,6 +240,15 @@ namespace Dravavik.Bootstrapper.Views
         }
 
 
+        // Puts the view back into the tab control it was detached from.
+        private void Attach_Click(object sender, RoutedEventArgs e)
+        {
+            if (this.content.Content is IDetachableView view)
+            {
+                (DataContext as DetachedVm)?.AttachViewCommand.Execute(new ViewCommandParameter<IDetachableView, IViewContainer> { Item1 = view, Item2 = this });
+            }
+        }
+
         public void Detach(IDetachableView view)
         {
             // The view is removed from this window before the window closes.
@@ -282,7 +292,7 @@ namespace Dravavik.Bootstrapper.Views
                 diagCtrl.HideDialog();
                 return;
             }
-            diagCtrl.ShowDialog(content);
+            diagCtrl.ShowDialog(content as DialogVm);
         }
 
         /// <summary>
@@ -322,7 +332,7 @@ namespace Dravavik.Bootstrapper.Views
 
             switch (state)
             {
-                case WinState.Fullscreen:
+                case WinState.FullScreen:
                     // This flag is set before maximizing so the resulting move and resize events
                     // do not overwrite the saved normal layout.
                     _isFullScreenRendered = true;
@@ -339,13 +349,13 @@ namespace Dravavik.Bootstrapper.Views
                     _prevState = this.WindowState;
                     this.WindowState = WindowState.Maximized;
                     break;
-                case WinState.Screen:
+                case WinState.FullScreenResizing:
                     // Screen mode is layered on full screen. Coming from Normal, it first runs the
                     // Fullscreen case, which sets WinState and raises WinStateChanged, and then
                     // applies the Screen changes.
-                    if (this.WinState != WinState.Fullscreen)
+                    if (this.WinState != WinState.FullScreen)
                     {
-                        SetWinState(WinState.Fullscreen);
+                        SetWinState(WinState.FullScreen);
                     }
                     _isFullScreenRendered = true;
                     WindowStyle = WindowStyle.None;
@@ -425,10 +435,10 @@ namespace Dravavik.Bootstrapper.Views
             // popup navigation.
             if (e.Key == Key.Escape)
             {
-                if (WinState == WinState.Screen)
+                if (WinState == WinState.FullScreenResizing)
                 {
                     SetWinState(WinState.Normal);
-                }else if (WinState == WinState.Fullscreen)
+                }else if (WinState == WinState.FullScreen)
                 {
                     SetWinState(WinState.Normal);
                 }

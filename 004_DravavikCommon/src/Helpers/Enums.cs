@@ -13,6 +13,13 @@ namespace Dravavik.Common.Helpers
         Maximized = 0,
         FullScreen = 1,
         Normal = 2,
-        Unknown = 3
+        Unknown = 3,
+        Minimized = 4,
+        Detached = 5,
+        InTransition,
+        Min,
+        None,
+        FullScreenResizing,
+        AppPage
     }
 }

@@ -31,7 +31,7 @@ public class RxBackPressureHandler<T> : IDisposable
 		_subject.Dispose();
 	}
 
-	public void Start(int milliSecsInterval)
+	public void Start(int milliSecsInterval = 0)
 	{
 		// A second call while running is ignored, including a different interval.
 		if (_cts == null)

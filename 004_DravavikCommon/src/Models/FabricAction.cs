@@ -7,5 +7,8 @@ namespace Dravavik.Common.Models
     {
         UpdateMonitoringState,
         ExportOperation,
+        ExportAction,
+        Save,
+        Send
     }
 }

@@ -9,5 +9,13 @@ public enum GroupOperationType
     Delete,
     GroupRename,
     OrderChange,    
-    ParentChange
+    ParentChange,
+    // Appended for the Configuration module (006), which names these.
+    Move,
+    AddAndMove,
+    Update,
+    UNGROUP,
+    Merge,
+    Remove,
+    None
 }

@@ -9,5 +9,6 @@ public enum MaskType
     /// SolidColor is zero and is the default for an unset field.
     /// </summary>
     SolidColor,
-    Pixels
+    Pixels,
+    Recognition
 }

@@ -7,5 +7,9 @@ public enum PlayerAction
 {
     None,
     GroupCreated,
-    GroupDeleted
+    GroupDeleted,
+    SyncInitiated,
+    SyncTerminated,
+    Play,
+    Pause
 }

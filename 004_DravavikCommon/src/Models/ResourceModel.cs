@@ -1,3 +1,4 @@
+using Dravavik.Common.Helpers;
 using Dravavik.Common.Models.App;
 using Dravavik.Common.Models.Enums;
 using Dravavik.Common.Models.Map;
@@ -36,14 +37,61 @@ public class ResourceModel
     [JsonConverter(typeof(StringEnumConverter))]
     public ResourceType ResourceType { get; set; }
 
+    /// <summary>
+    /// Empty for resources without a device or recorder; a null from the server leaves them empty.
+    /// </summary>
+    [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
     public Guid DeviceId { get; set; }
+
+    [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
     public Guid NvrId { get; set; }
     public long? ShortcutNumber { get; set; }
+
+    /// <summary>
+    /// The numeric id as text, empty when there is none.
+    /// </summary>
+    [JsonIgnore]
+    public string ShortcutNumberString => ShortcutNumber?.ToString() ?? string.Empty;
+
     public bool Enabled { get; set; }
     public bool Visible { get; set; }
     public bool Fixed { get; set; }
-    public int? EncoderOrder { get; set; }
-    public ChangeIcon ChangeIcon { get; set; }
+    public string EncoderOrder { get; set; }
+    public string Remark { get; set; }
+    public ChangeIcon[] ChangeIcon { get; set; }
+
+    // Camera channel fields
+    public bool AllowLiveMode { get; set; }
+    public bool AllowPlayBackMode { get; set; }
+    public bool SupportsMuseumSearch { get; set; }
+    public bool AlSupportedCamera { get; set; }
+    public bool AllowPTZMode { get; set; }
+    public MaskData[] Masks { get; set; }
+    public VideoSensor VideoSensor { get; set; }
+
+    // View, tour, procedure and web page fields
+    public Guid LayoutId { get; set; }
+    public ViewItem[] ViewItems { get; set; }
+    public TourItem[] TourItems { get; set; }
+    public Action[] Actions { get; set; }
+    public string UrlLink { get; set; }
+    public VAXDoor VAXDoor { get; set; }
+    public VaxActionPlan VaxActionPlan { get; set; }
+    public VaxOutputModel VaxOutput { get; set; }
+
+    [JsonProperty(ItemConverterType = typeof(StringEnumConverter))]
+    public AllowedContent[] AllowedContent { get; set; }
+
+    [JsonConverter(typeof(TimeSpanConverter))]
+    public TimeSpan RefreshInterval { get; set; }
+
+    // Map fields
+    [JsonConverter(typeof(StringEnumConverter))]
+    public MapTypeEnum MapType { get; set; }
+    public MapImage MapImage { get; set; }
+    public double? Latitude { get; set; }
+    public double? Longitude { get; set; }
+    public int MapIconSize { get; set; }
     public List<MapItemsDetail> MapItems { get; set; }
 
     [JsonProperty(ItemConverterType = typeof(StringEnumConverter))]

@@ -11,5 +11,7 @@ public enum ResourcePermission
     Playback,
     PTZ,
     ViewResource,
-    Masking
+    Masking,
+    // Appended for the Configuration module (006), which names these.
+    OPERATE
 }

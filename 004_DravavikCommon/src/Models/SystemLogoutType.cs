@@ -3,5 +3,8 @@ namespace Dravavik.Common.Models;
 public enum SystemLogoutType
 {
     Default,
-    ForceLogout
+    ForceLogout,
+    UserInitiated,
+    SwitchServer,
+    NotApplicable
 }

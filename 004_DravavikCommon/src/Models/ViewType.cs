@@ -10,5 +10,7 @@ public enum ViewType
     Quad,
     Perimeter,
     CustomPerimeter = 4,
-    SelfieVertical
+    SelfieVertical,
+    // Appended for the Configuration module (006); it takes the unnamed value 3.
+    PanoramaView = 3
 }

@@ -5,7 +5,7 @@ namespace Dravavik.Common.Services;
 /// </summary>
 public class AuditNode
 {
-    public AuditNode(string? key, string? id)
+    public AuditNode(string? key, string? id = null)
     {
         Id = id;
         ParentKey = key;

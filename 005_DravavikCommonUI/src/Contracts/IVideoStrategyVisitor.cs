@@ -19,6 +19,6 @@ namespace Dravavik.Common.UI.Contracts
         /// <summary>
         /// Получить стратегию 
         /// </summary>
-        ResourceVmVisitor.StrategyModel GetStrategy();
+        Helpers.ResourceVmVisitor.StrategyModel GetStrategy();
     }
 }

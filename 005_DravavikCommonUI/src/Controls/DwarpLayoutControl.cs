@@ -250,12 +250,12 @@ namespace Dravavik.Common.UI.Controls
             {
                 if (AllowPan)
                 {
-                    _viewConfig.Pan = ProcessPan(_viewConfig.Pan, xChange * 30);
+                    _viewConfig.Pan = (float)ProcessPan(_viewConfig.Pan, xChange * 30); // ViewConfig holds float angles
                 }
 
                 if (AllowTilt)
                 {
-                    _viewConfig.Tilt = ProcessTilt(_viewConfig.Tilt, yChange * 30);
+                    _viewConfig.Tilt = (float)ProcessTilt(_viewConfig.Tilt, yChange * 30);
                 }
 
                 DwarpCommand?.Execute(_viewConfig);

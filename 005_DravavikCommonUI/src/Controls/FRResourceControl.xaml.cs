@@ -18,9 +18,9 @@ public partial class FRResourceControl : UserControl, IDisposable
 
     static FRResourceControl()
     {
-        // Shares MapControl1's ShowHeader property, so both controls use the same property and
+        // Shares MapControl's ShowHeader property, so both controls use the same property and
         // default value.
-        MapControl1.ShowHeaderProperty.AddOwner(typeof(FRResourceControl));
+        MapControl.ShowHeaderProperty.AddOwner(typeof(FRResourceControl));
     }
 
     /// <summary>
@@ -28,8 +28,8 @@ public partial class FRResourceControl : UserControl, IDisposable
     /// </summary>
     public bool ShowHeader
     {
-        get { return (bool)GetValue(MapControl1.ShowHeaderProperty); }
-        set { SetValue(MapControl1.ShowHeaderProperty, value); }
+        get { return (bool)GetValue(MapControl.ShowHeaderProperty); }
+        set { SetValue(MapControl.ShowHeaderProperty, value); }
     }
 
     public void Dispose()

@@ -333,7 +333,7 @@ public partial class MapControl : IDisposable, IFloatingViewContainer, IPlayerVi
     private void SubscribeChannels()
     {
         _compositeDisposable = new CompositeDisposable();
-        var disposable = ScriptChannel?.ObserveOn(DispatcherScheduler.Current)
+        var disposable = ScriptChannel?.ObserveOn(SynchronizationContext.Current) // the UI thread's context (Rx's DispatcherScheduler is not in its net10.0-windows build)
             .Subscribe(v =>
             {
                 try

@@ -8,16 +8,16 @@ public partial class VAXDoorControl : UserControl, IDisposable
 {
     static VAXDoorControl()
     {
-        // Reuses MapControl1's header property and its default, so one setting drives both panels.
-        MapControl1.ShowHeaderProperty
+        // Reuses MapControl's header property and its default, so one setting drives both panels.
+        MapControl.ShowHeaderProperty
             .AddOwner(typeof(VAXDoorControl));
     }
         
     public bool ShowHeader
     {
         // XAML and bindings bypass this wrapper, so add no logic here.
-        get => (bool)GetValue(MapControl1.ShowHeaderProperty);
-        set => SetValue(MapControl1.ShowHeaderProperty, value);
+        get => (bool)GetValue(MapControl.ShowHeaderProperty);
+        set => SetValue(MapControl.ShowHeaderProperty, value);
     }
 
     public VAXDoorControl()

@@ -5,6 +5,6 @@ namespace Dravavik.Common.UI.Helpers
     /// </summary>
     public enum VmdcViewActions
     {
-        Unknown,Loaded,Closed
+        Unknown,Loaded,Closed,InitState,WindowMaximized,Close
     }
 }

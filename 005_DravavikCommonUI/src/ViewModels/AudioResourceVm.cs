@@ -1,3 +1,4 @@
+using System;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -43,7 +44,7 @@ public class AudioResourceVm : AVBaseResourceVm
     public override void Build()
     {
         base.Build();
-        _resourceService = ContainerLocator.Container?.Resolve<IResourceService>();
+        _resourceService = Resolve<IResourceService>();
         _canShowRecordingLine = true;
         ConfigurationCommand = NavigateToConfigurationCommand;
         PlaybackModeCommand = new DelegateCommand(() => IsOnPlaybackMode = !(IsOnPlaybackMode ?? false));
@@ -73,7 +74,7 @@ public class AudioResourceVm : AVBaseResourceVm
     public override Task<UIModel> ConfigureModelForRecordingLive(CancellationToken token = default)
     {
         IsLive = true;
-        return Task.FromResult(new UIModel { PlayerState = PlayerStates.PlayLive, SessionId = SessionId, ResourceId = Id, Speed = 1 });
+        return Task.FromResult(new UIModel { PlayerState = PlayerStates.PlayLive, SessionId = SessionId, ResourceId = ResourceModel?.Id ?? Guid.Empty, Speed = 1 });
     }
 
     public override ExportResourceVm GetExportableVm() => ExportableResource(ResourceModel);
@@ -110,7 +111,7 @@ public class AudioResourceVm : AVBaseResourceVm
     private void Play()
     {
         UIModel.SessionId = SessionId;
-        UIModel.ResourceId = Id;
+        UIModel.ResourceId = ResourceModel?.Id ?? Guid.Empty;
         if (IsLive) _playerService?.PlayAudio(UIModel);
         else _playerService?.PlayAudioRecording(UIModel, true);
     }

@@ -49,7 +49,10 @@ public class DialogVm : LocaleVm
         set => SetProperty(ref _showHeader, value);
     }
 
-    private bool _showActionButtons = true;
+    /// <summary>
+    /// The dialog's own OK and Cancel buttons; content that brings its buttons (AlertVm) leaves them off.
+    /// </summary>
+    private bool _showActionButtons;
     public bool ShowActionButtons
     {
         get => _showActionButtons;

@@ -12,10 +12,10 @@ namespace Dravavik.Common.UI.ViewModels;
 /// A group event whose selected member stands in for the group's description and item. Members are
 /// nested one level deeper per group.
 /// </summary>
-public class EventGroupVM : EventVM
+public class EventGroupVM : EventVm
 {
-    public event Action<EventVM> SelectionChanged;
-    public EventGroupVM(List<EventVM> events, EventModel model) : base(model)
+    public event Action<EventVm> SelectionChanged;
+    public EventGroupVM(List<EventVm> events, EventModel model) : base(model)
     {
         EventList = events;
         events.ForEach(v => v.PropertyChanged += EventGroupVM_PropertyChanged);
@@ -27,24 +27,24 @@ public class EventGroupVM : EventVM
     private void EventGroupVM_PropertyChanged(object sender, PropertyChangedEventArgs e)
     {
         // Reacts only when a member becomes selected; deselection is not forwarded.
-        if (sender is EventVM vm && e.PropertyName == nameof(IsSelected) && vm.IsSelected)
+        if (sender is EventVm vm && e.PropertyName == nameof(IsSelected) && vm.IsSelected)
         {
             SelectionChanged?.Invoke(vm);
             RaisePropertyChanged(nameof(EventDescription));
         }
     }
 
-    public override void LoadState(EventVM eventVM)
+    public override void LoadState(EventVm eventVm)
     {
-        EventList.ForEach(m => { m.LoadState(eventVM); });
+        EventList.ForEach(m => { m.LoadState(eventVm); });
         // The group counts as selected when any member matched the loaded event.
         IsSelected = EventList.Any(v => v.IsSelected);
     }
 
     public ICollectionView Collection { get; set; }
     public override string EventDescription => EventList.FirstOrDefault(v => v.IsSelected)?.EventDescription;
-    public List<EventVM> EventList { get; set; }
-    public override bool Contains(EventVM item)
+    public List<EventVm> EventList { get; set; }
+    public override bool Contains(EventVm item)
     {
         return item != null && EventList.Any(v => v.Contains(item));
     }

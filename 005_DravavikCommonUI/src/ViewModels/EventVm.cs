@@ -3,17 +3,17 @@ using Dravavik.Common.Models.Search;
 
 namespace Dravavik.Common.UI.ViewModels;
 
-public class EventVM : SelectableVm<EventModel>
+public class EventVm : SelectableVm<EventModel>, IEventItem
 {
-    public EventVM(EventModel model) : base(model)
+    public EventVm(EventModel model) : base(model)
     {
     }
 
-    public virtual void LoadState(EventVM eventVM)
+    public virtual void LoadState(EventVm eventVm)
     {
         // Selected only when both event codes are present and equal; a null on either side gives
         // false.
-        IsSelected = (Item?.EventCode.Equals(eventVM?.Item?.EventCode)).GetValueOrDefault();
+        IsSelected = (Item?.EventCode.Equals(eventVm?.Item?.EventCode)).GetValueOrDefault();
     }
 
     private int _depth;
@@ -41,7 +41,7 @@ public class EventVM : SelectableVm<EventModel>
     /// <summary>
     /// Identity is by model ID, so distinct view models of the same event match.
     /// </summary>
-    public virtual bool Contains(EventVM item) => item != null && item.Item.ID == Item.ID;
+    public virtual bool Contains(EventVm item) => item != null && item.Item.ID == Item.ID;
     /// <summary>
     /// Casts the raw event code directly; any code without a named EventType value still produces a
     /// value.
@@ -57,4 +57,14 @@ public class EventVM : SelectableVm<EventModel>
     {
         return Item;
     }
+
+    public virtual EventType ConditionEventType => EventType;
+
+    public virtual void LoadState(IEventItem eventVm) => LoadState(eventVm as EventVm);
+
+    public virtual bool Contains(IEventItem item) => item != null && item.Item?.ID == Item?.ID;
+
+    public virtual void ResetState() => IsSelected = false;
+
+    public void NotifyPropertyChanged() => RaisePropertyChanged(string.Empty);
 }

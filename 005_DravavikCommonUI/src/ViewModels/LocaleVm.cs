@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
@@ -25,7 +26,21 @@ public class LocaleVm : BindableBase, IDisposable
     private readonly CompositeDisposable _baseSubscriptions = new CompositeDisposable();
     private IDialogService _dialogService;
 
-    protected static T Resolve<T>() where T : class => ContainerLocator.Container?.Resolve<T>();
+    /// <summary>
+    /// The registered service, or null where the program registers none (the Mini registers no
+    /// server status notifier) or before the container exists.
+    /// </summary>
+    protected internal static T Resolve<T>(string name = null) where T : class
+    {
+        try
+        {
+            return name == null ? ContainerLocator.Container?.Resolve<T>() : ContainerLocator.Container?.Resolve<T>(name);
+        }
+        catch (Unity.ResolutionFailedException)
+        {
+            return null;
+        }
+    }
 
     #region Properties
 
@@ -65,6 +80,18 @@ public class LocaleVm : BindableBase, IDisposable
     }
 
     public bool IsDisposed { get; set; }
+
+    /// <summary>
+    /// The date and time patterns of the current culture (the user's date and time settings).
+    /// </summary>
+    public string SystemDateFormat => CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern;
+    public string SystemTimeFormat => CultureInfo.CurrentCulture.DateTimeFormat.LongTimePattern;
+    public virtual string DateTimeFormat => $"{SystemDateFormat} {SystemTimeFormat}";
+
+    /// <summary>
+    /// The floating-view context this view model shows its windows in.
+    /// </summary>
+    public string Context { get; set; }
 
     /// <summary>
     /// Set by the view managers for view models they create per view: those are disposed at
@@ -146,7 +173,7 @@ public class LocaleVm : BindableBase, IDisposable
 
     protected void ShowDialog(DialogVm dialogVm) => (_dialogService ??= Resolve<IDialogService>())?.ShowDialog(dialogVm);
 
-    protected void HideDialog(DialogVm dialogVm) => (_dialogService ??= Resolve<IDialogService>())?.HideDialog(dialogVm);
+    protected void HideDialog(DialogVm dialogVm = null) => (_dialogService ??= Resolve<IDialogService>())?.HideDialog(dialogVm);
 
     /// <summary>
     /// Shows <paramref name="floatingVm"/> in the hosting view's floating view container, or in the

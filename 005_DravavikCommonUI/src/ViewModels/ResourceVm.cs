@@ -6,7 +6,9 @@ using Prism.Navigation;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Models;
 using Dravavik.Common.Models.VMDC;
+using Dravavik.Common.Models.Configuration;
 using Dravavik.Common.UI.Contracts;
+using Dravavik.Common.UI.Helpers;
 using Dravavik.Common.UI.Model;
 
 namespace Dravavik.Common.UI.ViewModels;
@@ -37,7 +39,8 @@ public class ResourceVm : LocaleVm, IMonitoringResource, ISelectableResource, IS
 
     public ResourceVm()
     {
-        _auditLogger = _loggerFactory?.GetAuditLogger(LoggerCategory.MonitoringLogger);
+        // The monitoring module registers this logger; elsewhere (the Mini) there is none.
+        _auditLogger = Resolve<IAuditLogger>(LoggerCategory.MonitoringLogger);
     }
 
     public ResourceVm(ResourceModel resourceModel) : this()
@@ -71,7 +74,7 @@ public class ResourceVm : LocaleVm, IMonitoringResource, ISelectableResource, IS
         }
     }
 
-    public Guid Id => ResourceModel?.Id ?? Guid.Empty;
+    public string Id => ResourceModel?.Id.ToString();
 
     public string Name => ResourceModel?.Name;
 
@@ -80,7 +83,7 @@ public class ResourceVm : LocaleVm, IMonitoringResource, ISelectableResource, IS
     /// <summary>
     /// The localized name of the resource's type, which the resource lists filter on.
     /// </summary>
-    public string DisplayCategory => ResourceModel == null ? string.Empty : ResourceHelper.GetDisplayCategory(ResourceModel.ResourceType);
+    public string DisplayCategory => ResourceModel == null ? string.Empty : ResourceHelper.GetDisplayCategory(ResourceModel);
 
     public string IconKey { get; set; }
 
@@ -153,6 +156,21 @@ public class ResourceVm : LocaleVm, IMonitoringResource, ISelectableResource, IS
 
     public int LayoutCellNum { get; set; }
 
+    /// <summary>
+    /// Set by the layouts for a tile placed in one of their cells.
+    /// </summary>
+    public bool RunningInContainer { get; set; }
+
+    private bool _isActivated;
+    /// <summary>
+    /// True once Activate has started the tile's content.
+    /// </summary>
+    public bool IsActivated
+    {
+        get => _isActivated;
+        set => SetProperty(ref _isActivated, value);
+    }
+
     private bool _isVmdcResource;
     public bool IsVmdcResource
     {
@@ -193,6 +211,7 @@ public class ResourceVm : LocaleVm, IMonitoringResource, ISelectableResource, IS
     public virtual void Activate()
     {
         IsReady = true;
+        IsActivated = true;
     }
 
     public virtual Task AwaitContentLoad() => Task.CompletedTask;
@@ -207,7 +226,6 @@ public class ResourceVm : LocaleVm, IMonitoringResource, ISelectableResource, IS
     /// </summary>
     public virtual ExportResourceVm GetExportableVm() => null;
 
-    public bool IsSpecialGroupCategory() => ResourceModel != null && ResourceHelper.IsSpecialGroupCategory(ResourceModel.ResourceType);
 
     /// <summary>
     /// Lets the strategy visitor see this tile; camera-like tiles answer with Visit(this).
@@ -220,7 +238,7 @@ public class ResourceVm : LocaleVm, IMonitoringResource, ISelectableResource, IS
 
     public virtual void HandleVmdcNotifications(VmdcMessage vmdcMessage) { }
 
-    public virtual VmdcResourcePayload GetVmdcResourcePayload() => new VmdcResourcePayload { ResourceId = Id.ToString() };
+    public virtual VmdcResourcePayload GetVmdcResourcePayload() => new VmdcResourcePayload { ResourceId = ResourceModel?.Id ?? Guid.Empty, ResourceType = ResourceModel?.ResourceType ?? default };
 
     /// <summary>
     /// Tells the video wall of this tile's state; <paramref name="cascade"/> passes it on to the

@@ -12,7 +12,7 @@ public class SelectableVm<T> : LocaleVm, ISupportLazyLoading
         Item = item;
     }
 
-    public T Item { get; }
+    public T Item { get; set; }
 
     private bool _isSelected;
     public bool IsSelected

@@ -9,6 +9,8 @@ using Dravavik.Common.Contracts;
 using Dravavik.Common.Models;
 using Dravavik.Common.Models.Enums;
 using Dravavik.Common.Models.VMDC;
+using Dravavik.Common.UI.Contracts;
+using Dravavik.Common.UI.Helpers;
 using Dravavik.Common.UI.Helpers.ResourceVmVisitor;
 
 namespace Dravavik.Common.UI.ViewModels;
@@ -89,12 +91,20 @@ public class VideoResourceVm : AVBaseResourceVm
     public override void Build()
     {
         base.Build();
-        _resourceService = ContainerLocator.Container?.Resolve<IResourceService>();
+        _resourceService = Resolve<IResourceService>();
         _canShowRecordingLine = true;
         ConfigurationCommand = NavigateToConfigurationCommand;
         PlaybackModeCommand = new DelegateCommand(() => IsOnPlaybackMode = !(IsOnPlaybackMode ?? false));
         ShowMasksCommand = new DelegateCommand(() => ApplyMaskSetting(!ShowMask));
         ShowVideoInfoCommand = new DelegateCommand(() => _playerService?.RequestVideoInfo(SessionId));
+
+        // The strategy visitor watches the recorder, remote recorder and camera and tells the tile
+        // (Visit) which one to play the live stream from; removed channels have their own.
+        if (_aVStrategyVisitor == null)
+        {
+            AcceptVisitor(Resolve<IAVStrategyVisitor>(ResourceModel.IsRemovedChannel() ? "RemovedCameraStrategyVisitor" : "AvStrategyVisitor"));
+        }
+        _aVStrategyVisitor?.AcceptHost(this, _logger);
     }
 
     public override void Activate()
@@ -232,7 +242,7 @@ public class VideoResourceVm : AVBaseResourceVm
     /// </summary>
     public VmdcPlayerPayload GetPlayerStatePayload() => new VmdcPlayerPayload
     {
-        ResourceId = Id,
+        ResourceId = ResourceModel?.Id ?? Guid.Empty,
         ResourceType = ResourceModel?.ResourceType ?? default,
         CellId = LayoutCellNum,
         Speed = PlayerSpeed,
@@ -317,12 +327,24 @@ public class VideoResourceVm : AVBaseResourceVm
 
     #region Overrides
 
-    public override void Accept(ResourceVmVisitor visitor)
+    /// <summary>
+    /// The strategy visitor found another source for the live stream; a tile whose host set
+    /// SuppressVisitor keeps what it plays.
+    /// </summary>
+    public override void Visit(StrategyModel strategyModel)
     {
-        if (!SuppressVisitor)
+        if (SuppressVisitor || strategyModel == null || !IsLive)
         {
-            base.Accept(visitor);
+            return;
         }
+        SwitchToLiveStream(strategyModel.StrategyType);
+    }
+
+    public override void SwitchToLiveStream(StrategyType strategyType)
+    {
+        if (UIModel == null) return;
+        UIModel.PlayerState = PlayerStates.SwitchToLive;
+        Play();
     }
 
     /// <summary>
@@ -330,7 +352,7 @@ public class VideoResourceVm : AVBaseResourceVm
     /// </summary>
     public override Task<UIModel> ConfigureModelForRecordingLive(CancellationToken token = default)
     {
-        var model = new UIModel { PlayerState = PlayerStates.PlayLive, SessionId = SessionId, ResourceId = Id, Speed = 1 };
+        var model = new UIModel { PlayerState = PlayerStates.PlayLive, SessionId = SessionId, ResourceId = ResourceModel?.Id ?? Guid.Empty, Speed = 1 };
         IsLive = true;
         return Task.FromResult(model);
     }
@@ -360,6 +382,7 @@ public class VideoResourceVm : AVBaseResourceVm
     {
         if (IsDisposed) return;
         _playerService?.Stop(SessionId);
+        _aVStrategyVisitor?.Dispose();
         base.Dispose();
     }
 
@@ -368,7 +391,7 @@ public class VideoResourceVm : AVBaseResourceVm
     private void Play()
     {
         UIModel.SessionId = SessionId;
-        UIModel.ResourceId = Id;
+        UIModel.ResourceId = ResourceModel?.Id ?? Guid.Empty;
         _playerService?.Play(SessionId, UIModel);
     }
 }

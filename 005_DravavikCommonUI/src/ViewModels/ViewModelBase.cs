@@ -4,7 +4,6 @@ using System.Windows.Threading;
 using Prism.Commands;
 using Prism.Mvvm;
 using Dravavik.Common.Models;
-using Dravavik.Common.UI.Views.Layout.Forms;
 
 namespace Dravavik.Common.UI.ViewModels;
 

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Reactive;
 using Dravavik.Common.Models;
 using Dravavik.Common.Models.Notifications;
+using SystemEvent = Dravavik.Common.Models.Notifications.SystemEvent;
 using Dravavik.Configuration.Models;
 using Dravavik.Common.Models.Enums;
 

@@ -7,7 +7,6 @@ using Dravavik.Common.Models.Notifications;
 using Dravavik.Common.Models.VMDC;
 using Dravavik.Common.Models.Configuration;
 using Dravavik.Configuration.Models;
-using Dravavik.Common.Extentions;
 using System.Collections.Concurrent;
 using Dravavik.Common.UI.ViewModels;
 

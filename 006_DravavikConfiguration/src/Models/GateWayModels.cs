@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using Dravavik.Common.Models;
 using Dravavik.Common.Models.Resources;
+using Dravavik.Common.Models.Configuration;
+using Dravavik.Common.Models.Partners;
 
 namespace Dravavik.Configuration.Models;
 
@@ -52,5 +54,5 @@ public class GatewayNotificationData : DeviceInfo
     public List<object> ChildrenIds { get; set; }
     public string PartnerId { get; set; }
     public Guid? ProviderId { get; set; }
-    public Overlaysetting OverlaySetting { get; set; }
+    public OverlaySetting OverlaySetting { get; set; }
 }

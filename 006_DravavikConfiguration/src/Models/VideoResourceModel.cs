@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using Dravavik.Common.Models;
-using Dravavik.Common.Models.Ptz;
 
 namespace Dravavik.Configuration.Models
 {

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using Dravavik.Configuration.ViewModels.Resources.WebPages;
 
 namespace Dravavik.Configuration.Models;
 

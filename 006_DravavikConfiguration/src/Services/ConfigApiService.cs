@@ -1,12 +1,9 @@
 using System.Reactive.Subjects;
 using System.Text.Json;
 using Dravavik.Common.Contracts;
-using Dravavik.Common.Models.Responses;
 using Dravavik.Common.Models;
 using Dravavik.Configuration.Contracts;
 using ClosedXML.Excel;
-using Dravavik.Configuration.Models.WebApi.Extensions;
-using Dravavik.Configuration.Models.WebApi;
 using System.Net.Http;
 
 

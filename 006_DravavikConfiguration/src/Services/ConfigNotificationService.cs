@@ -9,7 +9,7 @@ using System.Reactive.Subjects;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Models.Enums;
 using Dravavik.Common.Models.Notifications;
-using Dravavik.Common.Extensions;
+using SystemEvent = Dravavik.Common.Models.Notifications.SystemEvent;
 using Dravavik.Common.Models;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
@@ -43,7 +43,7 @@ internal class ConfigNotificationService : IConfigNotificationService
     /// </summary>
     private readonly ConcurrentDictionary<Guid, ReplaySubject<SystemEvent>> _deviceStatusCache = new();
 
-    public IObservable<(SystemEvent notificationEvent, ResourceModel alarmContent)> MonitorStream => _monitorSubject;
+    public IObservable<(SystemEvent Event, ResourceModel MonitorModel)> MonitorStream => _monitorSubject;
     public IObservable<GatewayNotificationModel> InternateGatewayUpdateStream => _internateGatewayUpdateSubject;
     public IObservable<SystemEvent> QuickStartProgress => _quickStartProgress;
     public IObservable<SystemEvent> UpgradeAvailableInfo => _upgradeAvailableInfo;

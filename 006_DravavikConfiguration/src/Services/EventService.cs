@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Threading.Tasks;
-using Dravavik.Common.Auth.Models;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Models;
 using Dravavik.Common.Models.Configuration;
@@ -17,8 +16,7 @@ using Dravavik.Common.UI.Helpers;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.ViewModels.Common;
-using Dravavik.Configuration.ViewModels.Resources.Common;
-using Dravavik.Common.Models.Response;
+using Dravavik.Configuration.ViewModels.Settings.Devices.Camera.Generic.RecordingSettings.Helpers;
 
 namespace Dravavik.Configuration.Services
 {
@@ -133,7 +131,7 @@ namespace Dravavik.Configuration.Services
         /// <summary>
         /// Finds only the first exact display-text match. A missing name is silently ignored.
         /// </summary>
-        private void UpdateEventStatus(IList<IEventItem> eventList, string eventName, bool status)
+        private void UpdateEventStatus(IEnumerable<IEventItem> eventList, string eventName, bool status)
         {
             var eventObj = eventList.FirstOrDefault(v => v.EventDisplayText == eventName);
             if (eventObj != null)
@@ -193,7 +191,7 @@ namespace Dravavik.Configuration.Services
             var eventType = RecordingSettingsHelper.GetEventTypeName(evnt.EventType, evnt.EventState, evnt.SourceType);
             return evnt.SourceType switch
             {
-                SourceType.Nvr => (name ?? "Any NVR") + "- " + eventType,
+                SourceType.NVR => (name ?? "Any NVR") + "- " + eventType,
                 SourceType.Video => (name ?? "Any Video Resource") + "- " + eventType,
                 SourceType.Audio => (name ?? "Any Audio Resource") + "- " + eventType,
                 SourceType.Analog => (name ?? "Any Video Resource") + "- " + eventType,

@@ -1,9 +1,7 @@
 using Prism.Ioc;
 using System;
 using Dravavik.Common.Contracts;
-using Dravavik.Common.Models.Response;
 using Dravavik.Configuration.Contracts;
-using Dravavik.Configuration.ViewModels.Resources.Cms;
 using Module = Dravavik.Common.Modules;
 
 namespace Dravavik.Configuration.Services

@@ -11,18 +11,13 @@ using Dravavik.Common.Contracts;
 using Dravavik.Common.Helpers;
 using Dravavik.Common.UI.Helpers;
 using Dravavik.Common.UI.ViewModels;
-using Dravavik.Common.Model;
 using Prism.Commands;
 using Prism.Events;
 using Dravavik.Common.Services;
-using Dravavik.Configuration.Core.Application.Helpers;
 using Dravavik.Configuration.Helper;
 using Dravavik.Configuration.Services;
 using Dravavik.Common.UI.Extensions;
-using Dravavik.Common.Util;
-using Dravavik.Common.ApplicationInterface;
 using Dravavik.Common.Models.Configuration;
-using Dravavik.Common.Models.General;
 using System.Windows.Input;
 
 namespace Dravavik.Configuration.ViewModels
@@ -159,7 +154,7 @@ namespace Dravavik.Configuration.ViewModels
         /// section that is already selected skips the prompt and only re-runs Handle with the new
         /// meta info.
         /// </summary>
-        public async void ExecuteSelection(ConfigSectionBaseVm o, object metaInfo)
+        public async void ExecuteSelection(ConfigSectionBaseVm o, object metaInfo = null)
         {
             try
             {

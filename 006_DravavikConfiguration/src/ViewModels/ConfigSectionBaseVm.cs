@@ -8,7 +8,6 @@ using Dravavik.Common.Helpers;
 using Dravavik.Common.Models.Configuration;
 using Dravavik.Common.UI.Helpers;
 using Dravavik.Common.UI.ViewModels;
-using Dravavik.Common.Util;
 
 namespace Dravavik.Configuration.ViewModels
 {

@@ -14,7 +14,6 @@ using Prism.Navigation.Regions;
 using System.Reactive;
 using Dravavik.Common;
 using Dravavik.Common.Models.App;
-using Dravavik.Common.Models.ConfigSection;
 using Dravavik.Common.Models.Enums;
 using static Dravavik.Common.Modules;
 using Dravavik.Common.Helpers;
@@ -22,7 +21,6 @@ using Dravavik.Common.Contracts;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Services;
 using Dravavik.Common.Models.Configuration;
-using Dravavik.Common.UI.CustomControls;
 using Dravavik.Common.UI.Model;
 using Dravavik.Common.Models.Notifications;
 
@@ -230,11 +228,11 @@ namespace Dravavik.Configuration.ViewModels
                     {
                         if ((bool)result)
                         {
-                            ConfigDetailsVm.SelectedConfigVm.Save(doReset: true);
+                            ConfigDetailsVm.SelectedConfigVm.Save(true);
                         }
                         else
                         {
-                            ConfigDetailsVm.SelectedConfigVm.Reset(navigateCall: true);
+                            ConfigDetailsVm.SelectedConfigVm.Reset(true);
                         }
                     }
                     // The dialog is hidden in every case. On cancel (null) the method returns
@@ -282,7 +280,7 @@ namespace Dravavik.Configuration.ViewModels
                 }));
 
             _disposables.Add(
-                _serverStatusNotifier.ServerUpgradeStatus.Where(v => v.SourceType == EventSource.AppServers)
+                _serverStatusNotifier.ServerUpgradeStatus.Where(v => v.SourceType == SourceType.AppServer)
                     .Subscribe(v =>
                     {
                         // An active upgrade event without an ErrorCode counts as a running
@@ -371,7 +369,7 @@ namespace Dravavik.Configuration.ViewModels
             {
                 if (_isMasterVm)
                 {
-                    GlobalState.SelectedMasterModule = ConfigModule;
+                    GlobalState.SelectedMasterModule = Modules.ConfigModule;
                 }
 
                 await _auditLogger.Log("Configuration", "Configuration", "Click",
@@ -430,7 +428,7 @@ namespace Dravavik.Configuration.ViewModels
         /// </summary>
         public void OnNavigatedTo(NavigationContext navigationContext)
         {
-            if (GlobalState.SelectedMasterModule == ConfigModule)
+            if (GlobalState.SelectedMasterModule == Modules.ConfigModule)
             {
                 NavigateToSection(navigationContext);
             }
@@ -438,7 +436,7 @@ namespace Dravavik.Configuration.ViewModels
             {
                 if (_isMasterVm)
                 {
-                    GlobalState.SelectedMasterModule = ConfigModule;
+                    GlobalState.SelectedMasterModule = Modules.ConfigModule;
                 }
                 
                 NavigateToSection(navigationContext);

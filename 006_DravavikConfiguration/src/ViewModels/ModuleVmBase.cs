@@ -14,9 +14,19 @@ namespace Dravavik.Configuration.ViewModels
     /// </summary>
     public class ModuleVmBase: ViewModelBase
     {
-        public override string ModuleName { get; set; } = ConfigModule;
+        public override string ModuleName { get; set; } = Modules.ConfigModule;
         public override string ModuleHeaderKey { get; set; } = "Configuration";
         protected IAuditLogger _auditLogger;
+        private string _licenseInfo;
+
+        /// <summary>
+        /// The text shown while the module is disabled: a running upgrade or an offline server.
+        /// </summary>
+        public string LicenseInfo
+        {
+            get => _licenseInfo;
+            set => SetProperty(ref _licenseInfo, value);
+        }
 
         public ModuleVmBase()
         {

@@ -9,7 +9,6 @@ using Dravavik.Common.UI.Behaviors;
 using Dravavik.Common.UI.Constants;
 using Dravavik.Common.UI.Controls;
 using Dravavik.Common.UI.Helpers;
-using Dravavik.Common.UI.Prism;
 
 namespace Dravavik.Configuration.Views;
 

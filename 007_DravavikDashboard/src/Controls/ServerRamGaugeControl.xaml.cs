@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Telerik.Windows.Controls.Chart;
+using Dravavik.Common.Services;
 using Dravavik.Common.UI.Services;
 using Dravavik.Dashboard.Helper;
 

@@ -14,7 +14,7 @@ namespace Dravavik.Dashboard.Models
         /// </summary>
         public EndPoint EndPoint { get; set; }
         public string ExternalEventListenerId { get; set; }
-        public string Id { get; set; }
+        public Guid Id { get; set; }
         public string Name { get; set; }
         /// <summary>
         /// May be null when the server reports no overlay settings; callers should check before

@@ -2,7 +2,6 @@ using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Models;
-using Dravavik.Common.UI.Utility;
 
 namespace Dravavik.Dashboard.Models
 {

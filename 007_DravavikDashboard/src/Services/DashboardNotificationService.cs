@@ -155,7 +155,7 @@ namespace Dravavik.Dashboard.Services
                     {
                         EventType = EventType.NvrVersionNewer,
                         SourceId = v.Id,
-                        SourceType = SourceType.Nvr
+                        SourceType = SourceType.NVR
                     };
                     NvrVersionStream.OnNext(systemEvent);
                 });
@@ -188,7 +188,7 @@ namespace Dravavik.Dashboard.Services
 
         private void MapResourceCategory()
         {
-            _sourceTypeMap[SourceType.Nvr] = ResourceCategory.NVR;
+            _sourceTypeMap[SourceType.NVR] = ResourceCategory.NVR;
             _sourceTypeMap[SourceType.ITRCamera] = ResourceCategory.Camera;
             _sourceTypeMap[SourceType.V700Camera] = ResourceCategory.Camera;
             _sourceTypeMap[SourceType.LegacyCamera] = ResourceCategory.Camera;
@@ -318,7 +318,7 @@ namespace Dravavik.Dashboard.Services
 
         private Guid GetNvrId(SystemEvent v)
         {
-            if (v.SourceType == SourceType.Nvr)
+            if (v.SourceType == SourceType.NVR)
             {
                 return v.SourceId;
             }
@@ -435,7 +435,7 @@ namespace Dravavik.Dashboard.Services
         private bool IsErrorOrWarning(SystemEvent systemEvent)
         {
             // Deleting a gateway always clears its entry.
-            if (systemEvent.SourceType == SourceType.CliqGateway && systemEvent.Operation == EventOperation.Delete)
+            if (systemEvent.SourceType == SourceType.CliqGateway && systemEvent.Operation == EventOperation.Deleted)
             {
                 return false;
             }
@@ -463,7 +463,7 @@ namespace Dravavik.Dashboard.Services
 
             // Version events built by ProcessIsNvrVersionNewer carry no state, so they are marked
             // active here.
-            if (systemEvent.EventType == EventType.NvrVersionNewer && systemEvent.SourceType == SourceType.Nvr)
+            if (systemEvent.EventType == EventType.NvrVersionNewer && systemEvent.SourceType == SourceType.NVR)
             {
                 return true;
             }

@@ -7,7 +7,7 @@ using Unity;
 using Dravavik.Common;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Helpers;
-using Dravavik.Common.Modules;
+using Dravavik.Common.Models.Enums;
 using Dravavik.Dashboard.Contracts;
 using Dravavik.Dashboard.Services;
 
@@ -27,7 +27,7 @@ public class BrowserVm : ModuleVmBase , INavigationAware , IRegionAware
     private static bool _isMasterVmGlobalFlag = false;
     private bool _allowDetachWindow;
     public DelegateCommand<ViewCommandParameter<IDetachableView, IViewContainer>> DetachViewCommand { get; private set; }
-    [Dependency(RegionNames.DashboardViewManager)]
+    [Dependency(Constants.DashboardConstants.DashboardViewManager)]
     public IViewManager ViewManager { get; set; }
     
     public BrowserVm(IDashboardNotificationService dashboardNotificationService)

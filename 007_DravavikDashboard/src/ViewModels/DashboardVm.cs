@@ -8,7 +8,6 @@ using Prism.Navigation;
 using Prism.Navigation.Regions;
 using Dravavik.Common;
 using Dravavik.Common.Contracts;
-using Dravavik.Common.Modules;
 using Dravavik.Common.UI.Helpers;
 using Dravavik.Common.UI.Model;
 using Dravavik.Dashboard.Contracts;

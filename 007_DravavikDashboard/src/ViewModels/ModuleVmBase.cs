@@ -1,6 +1,5 @@
 using Dravavik.Common;
 using Dravavik.Common.Contracts;
-using Dravavik.Common.Modules;
 using Dravavik.Common.UI.ViewModels;
 
 namespace Dravavik.Dashboard.ViewModels;

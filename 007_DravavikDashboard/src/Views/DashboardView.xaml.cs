@@ -2,7 +2,6 @@ using System.Windows.Controls;
 using Dravavik.Common;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Helpers;
-using Dravavik.Common.Modules;
 
 namespace Dravavik.Dashboard.Views;
 

@@ -5,4 +5,6 @@ public static class ResourceKeys
     /// Resource key string; must match the key used where the resource is registered.
     /// </summary>
     public const string Monitoring = "Monitoring";
+    public const string View = "View";
+    public const string AlarmsTab = "Alarms";
 }

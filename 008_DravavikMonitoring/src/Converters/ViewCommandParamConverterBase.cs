@@ -1,5 +1,6 @@
 using System.Globalization;
 using System.Windows.Data;
+using Dravavik.Common.Helpers;
 using Dravavik.Common.UI.Helpers;
 using Dravavik.Common.UI.ViewModels;
 

@@ -24,7 +24,7 @@ public class LayoutPreviewSelector : DataTemplateSelector
                     ? LayoutTemplateKeys.Basic_Layout_1
                     : grid.TemplateKey;
                 // Returns null when the key has no DataTemplate.
-                return element.FindParent<UserControl>().TryFindResource(key) as DataTemplate;
+                return TreeHelper.FindParent<UserControl>(element).TryFindResource(key) as DataTemplate;
             }
         }
 

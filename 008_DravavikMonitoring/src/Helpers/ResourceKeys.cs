@@ -6,4 +6,5 @@ namespace Dravavik.Monitoring.Helpers;
 public class ResourceKeys
 {
     public const string View = "View";
+    public const string VMDC = "VMDC";
 }

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Dravavik.Common.UI.Helpers;
-using ExtensionMethods = Dravavik.Common.Helpers.ExtensionMethods;
 using UserControl = System.Windows.Controls.UserControl;
 
 namespace Dravavik.Monitoring.Helpers;
@@ -24,7 +23,7 @@ public class TreeItemTemplateSelector : TemplateSelector
             {
                 if (item is ResourceTreeGroupItem)
                 {
-                    var uc = element.FindParent<UserControl>();
+                    var uc = TreeHelper.FindParent<UserControl>(element);
                     return GetTemplate(ReferencedTemplateKey, uc);
                 }
 

@@ -86,7 +86,7 @@ internal class VmdcMonitoringService : IVmdcMonitoringService, IVmdcService
         if (monitorInfoRequest is null) return;
         var message = new VmdcMessage
         {
-            CommandType = CommandType.BroadCast,
+            CommandType = CommandType.Broadcast,
             VmdcCommand = VmdcCommands.Broadcast_State_Change,
             VmdcPayload = new VmdcStateChangePayload
             {
@@ -98,7 +98,7 @@ internal class VmdcMonitoringService : IVmdcMonitoringService, IVmdcService
         };
 
         monitorInfoRequest.VmdcExtraData ??= new VmdcMonitorExtraData();
-        monitorInfoRequest.VmdcExtraData.IsVmdc = vmdcState is VmdcState.VMDC;
+        monitorInfoRequest.VmdcExtraData.IsVmdc = vmdcState == VmdcState.VMDC;
         // During logout every monitor is reported as deleted, whatever state was passed.
         monitorInfoRequest.VmdcExtraData.Isdeleted = _isLoggingOut || vmdcState is VmdcState.Deleted_Monitor;
         monitorInfoRequest.VmdcExtraData.IsDisabled = "false";

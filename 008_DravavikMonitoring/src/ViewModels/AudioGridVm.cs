@@ -8,8 +8,6 @@ using Dravavik.Common.Helpers;
 using Dravavik.Common.Models;
 using Dravavik.Common.Models.PLC.Commands;
 using Dravavik.Common.Models.Resources;
-using Dravavik.Common.Models.UI;
-using Dravavik.Common.UI.Events.MetaInfo;
 using Dravavik.Common.UI.Helpers;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Monitoring.Persistence;

@@ -18,11 +18,11 @@ using Common.Models.App;
 using Common.Models.PLC.Commands;
 using Common.Models.Resources;
 using Common.Models.VMDC;
+using CommandType = Common.Models.VMDC.CommandType;
 using Common.UI.Contracts;
 using Common.UI.Helpers;
 using Common.UI.Model;
 using Common.UI.ViewModels;
-using Common.UI.ViewModels.VideoPlayer;
 using Persistence;
 using Prism.Ioc;
 using Vmdc;
@@ -538,7 +538,7 @@ public class GridVm : ModuleVmBase, IPersistenceAware<GridVmState>, IControlUser
             RunContext.PauseStateSave = true;
         }
 
-        _ = _subscriptions.Add(_resourceService.ResourceStream.Where(v => v.Any()).Take(1).Subscribe(v =>
+        _subscriptions.Add(_resourceService.ResourceStream.Where(v => v.Any()).Take(1).Subscribe(v =>
         {
             var resourceContainers = state.ResourceStates.Select(rs => (rs, v.FirstOrDefault(vv => vv.Id == rs.Id))).ToList();
 

@@ -10,4 +10,15 @@ public class ModuleVmBase : ViewModelBase
     public override string ModuleName { get; set; } = Modules.MonitoringModule;
 
     public override string ModuleHeaderKey { get; set; } = "Monitoring";
+
+    private int _monitorId;
+
+    /// <summary>
+    /// The number of the monitor the view model's window shows; 0 until one is assigned.
+    /// </summary>
+    public int MonitorId
+    {
+        get => _monitorId;
+        set => SetProperty(ref _monitorId, value);
+    }
 }

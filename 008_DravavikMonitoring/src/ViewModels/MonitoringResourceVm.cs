@@ -10,7 +10,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using Prism.Commands;
 using Dravavik.Common.Contracts;
-using Dravavik.Common.Contracts.EventArguments;
 using Dravavik.Common.Helpers;
 using Dravavik.Common.Models.Resources;
 using Dravavik.Common.UI.Helpers;
@@ -456,7 +455,7 @@ public class MonitoringResourceVm : ModuleVmBase {
 	private void DoLogout() {
 		// Posted at Render priority, so it runs only after the synchronous reset below has
 		// finished. It detaches both roots and shows an empty one.
-		Application.Current?.Dispatcher.BeginInvoke(new Action(async () => {
+		Application.Current?.Dispatcher.BeginInvoke(new System.Action(async () => {
 			try {
 				(_resourceTreeRoot1.ItemsView as CollectionView)?.DetachFromSourceCollection();
 				(_resourceTreeRoot2.ItemsView as CollectionView)?.DetachFromSourceCollection();
@@ -649,8 +648,8 @@ public class MonitoringResourceVm : ModuleVmBase {
 				    IsArtificialGroup: true
 			    })) {
 				_specialGroups.ForEach(v => v.Dispose(false));
-				_ = DynamicData.ListEx.Remove(_collection1, _specialGroups);
-				_ = DynamicData.ListEx.Remove(_collection2, _specialGroups);
+				DynamicData.ListEx.Remove(_collection1, _specialGroups);
+				DynamicData.ListEx.Remove(_collection2, _specialGroups);
 
 				await MaterializeViews();
 

@@ -27,10 +27,8 @@ using Dravavik.Common.Helpers;
 using Dravavik.Common.Models;
 using Dravavik.Common.Models.App;
 using Dravavik.Common.Models.PLC.Commands;
-using Dravavik.Common.Models.Requests;
-using Dravavik.Common.Models.Responses;
-using Dravavik.Common.Models.Settings.UserSettings;
 using Dravavik.Common.Models.VMDC;
+using CommandType = Dravavik.Common.Models.VMDC.CommandType;
 using Dravavik.Common.Persistence;
 using Dravavik.Common.Services;
 using Dravavik.Common.UI;
@@ -511,7 +509,7 @@ namespace Dravavik.Monitoring.ViewModels
                 {
                     if (Application.Current?.Dispatcher != null)
                     {
-                        await Application.Current.Dispatcher.BeginInvoke(new Action(ExecuteLoadState));
+                        await Application.Current.Dispatcher.BeginInvoke(new System.Action(ExecuteLoadState));
                     }
                 }
 
@@ -1100,7 +1098,7 @@ namespace Dravavik.Monitoring.ViewModels
                     
                     if (state != null)
                     {
-                        _cacheService.SaveState("MonitoringMainState", state, isUserState: true);
+                        _cacheService.SaveState("MonitoringMainState", state, true);
                     }
                 }
                 else

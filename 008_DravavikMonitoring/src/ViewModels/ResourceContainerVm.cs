@@ -13,14 +13,13 @@ using Dravavik.Common.Helpers;
 using Dravavik.Common.Models;
 using Dravavik.Common.Models.App;
 using Dravavik.Common.Models.VMDC;
+using CommandType = Dravavik.Common.Models.VMDC.CommandType;
 using Dravavik.Common.UI.Contracts;
 using Dravavik.Common.UI.Helpers;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Monitoring.ViewModels.Vmdc;
 using Dravavik.Monitoring.Contracts;
-using Dravavik.Monitoring.Models;
 using Dravavik.Monitoring.Persistence;
-using Dravavik.Monitoring.ViewModels.Model;
 
 namespace Dravavik.Monitoring.ViewModels;
 
@@ -250,7 +249,7 @@ public class ResourceContainerVm : ModuleVmBase, IPersistenceAware<ResourceState
         ToggleLayout = StateHelper.ToggleState(ToggleLayout);
     }
 
-    public void VmdcResourceCommand(ResourceVm? resourceVm, VmdcCommands vmdcCommand, CommandType commandType)
+    public void VmdcResourceCommand(ResourceVm? resourceVm, VmdcCommands vmdcCommand, CommandType commandType = CommandType.Command)
     {
         var dataFabric = DataFabric;
         if (dataFabric is { SuppressVmdcNotifications: false, IsVmdcParticipant: true })

@@ -17,6 +17,7 @@ using Dravavik.Common.UI.Constants;
 using Dravavik.Common.UI.Contracts;
 using Dravavik.Common.UI.Helpers;
 using Dravavik.Common.UI.ViewModels;
+using ResourceKeys = Dravavik.Monitoring.Constants.ResourceKeys;
 using Dravavik.Monitoring.Contracts;
 using Dravavik.Monitoring.Persistence;
 using Prism.Events;

@@ -17,6 +17,7 @@ using Dravavik.Common.UI.Helpers;
 using Dravavik.Monitoring.Contracts;
 using Dravavik.Monitoring.Helpers;
 using Dravavik.Monitoring.Persistence;
+using ResourceKeys = Dravavik.Monitoring.Helpers.ResourceKeys;
 using Dravavik.Monitoring.ViewModels.Vmdc;
 
 namespace Dravavik.Monitoring.ViewModels

@@ -10,13 +10,12 @@ using Prism.Ioc;
 using Dravavik.Common;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Helpers;
-using Dravavik.Common.LogOptions;
 using Dravavik.Common.Models;
 using Dravavik.Common.Models.App;
 using Dravavik.Common.Models.PLC.Commands;
 using Dravavik.Common.Models.Resources;
-using Dravavik.Common.Models.Settings;
 using Dravavik.Common.Models.VMDC;
+using CommandType = Dravavik.Common.Models.VMDC.CommandType;
 using Dravavik.Common.UI.Constants;
 using Dravavik.Common.UI.Contracts;
 using Dravavik.Common.UI.Helpers;
@@ -24,6 +23,7 @@ using Dravavik.Common.UI.ViewModels;
 using Dravavik.Monitoring.Constants;
 using Dravavik.Monitoring.Contracts;
 using Dravavik.Monitoring.Persistence;
+using ResourceKeys = Dravavik.Monitoring.Constants.ResourceKeys;
 
 namespace Dravavik.Monitoring.ViewModels
 {
@@ -164,8 +164,8 @@ namespace Dravavik.Monitoring.ViewModels
             IsActiveChanged += TabContentLayoutVm_IsActiveChanged;
             Header = ResourceKeys.View;
             // Only non-empty resource batches are checked for removed containers.
-            _ = _subscriptions.Add(_resourceService.ResourceStream.Where(v => v.Any()).Subscribe(ProcessRemovedResources));
-            _ = _subscriptions.Add(_dataFabric.CommandChannel.Subscribe(HandleFabricCommands));
+            _subscriptions.Add(_resourceService.ResourceStream.Where(v => v.Any()).Subscribe(ProcessRemovedResources));
+            _subscriptions.Add(_dataFabric.CommandChannel.Subscribe(HandleFabricCommands));
         }
 
         public override bool AccomodateResource(ResourceActionModel resourceActionModel)
@@ -314,7 +314,7 @@ namespace Dravavik.Monitoring.ViewModels
                 // runs in that case.
                 if (gridvmState.HasContainer)
                 {
-                    _ = _subscriptions.Add(_resourceService.ResourceStream.Where(v => v.Any()).Take(1).Subscribe(v =>
+                    _subscriptions.Add(_resourceService.ResourceStream.Where(v => v.Any()).Take(1).Subscribe(v =>
                     {
                         // A saved tour id takes precedence over the first resource state's id, so
                         // the container is looked up by the tour when one was saved.
@@ -687,7 +687,7 @@ namespace Dravavik.Monitoring.ViewModels
             }
             if (IsSyncMode)
             {
-                _dataFabric.NotifyState();
+                _dataFabric.NotifyState(null);
             }
             // Display walls are told to stop only when the monitor has a grid id; -1 and a null
             // response both skip this.
@@ -726,7 +726,7 @@ namespace Dravavik.Monitoring.ViewModels
             }
             _playerService.DeleteSyncGroup(_dataFabric.GroupId);
             _dataFabric.Notify(new FabricContent { PlayerAction = PlayerAction.Pause });
-            _dataFabric.NotifyState();
+            _dataFabric.NotifyState(null);
         }
 
         private bool Filler(ViewCommandParameter<GridVm, DraggableResource> viewCommandParameter)

@@ -4,6 +4,7 @@ using System.Windows.Input;
 using Prism.Commands;
 using Prism.Mvvm;
 using Dravavik.Common.Contracts;
+using Dravavik.Common.Helpers;
 using Dravavik.Common.Models;
 using Dravavik.Common.UI.Helpers;
 using Dravavik.Common.UI.ViewModels;

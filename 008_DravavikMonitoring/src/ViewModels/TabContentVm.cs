@@ -1,3 +1,4 @@
+using System.Reactive.Disposables;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Models.App;
 using Dravavik.Common.Models.PLC.Commands;
@@ -23,7 +24,7 @@ namespace Dravavik.Monitoring.ViewModels
         /// <summary>
         /// Subscriptions this tab holds until it is disposed.
         /// </summary>
-        protected readonly SubscriptionSet _subscriptions = new();
+        protected readonly CompositeDisposable _subscriptions = new();
 
         public event EventHandler IsActiveChanged;
 
@@ -136,19 +137,6 @@ namespace Dravavik.Monitoring.ViewModels
 
         internal virtual void ResetLayout()
         {
-        }
-
-        /// <summary>
-        /// A set of subscriptions that are disposed together.
-        /// </summary>
-        protected class SubscriptionSet : HashSet<IDisposable>, IDisposable
-        {
-            public void Dispose()
-            {
-                foreach (var subscription in this)
-                    subscription.Dispose();
-                Clear();
-            }
         }
     }
 }

@@ -24,7 +24,6 @@ using Dravavik.Common.Models.Notifications;
 using Dravavik.Common.Models.PLC.Commands;
 using Dravavik.Common.Models.VMDC;
 using Dravavik.Common.UI.Contracts;
-using Dravavik.Common.UI.Exceptions;
 using Dravavik.Common.UI.Helpers;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Monitoring.Constants;
@@ -228,7 +227,7 @@ public class TabVm : ModuleVmBase, IPersistenceAware<TabState>, IPLCCommandHandl
             SetProperty(ref _selectedTabIndex, value);
             // The alarm tab is never recorded as the previous tab, so auto-dismiss always returns
             // to the last non-alarm view.
-            if (GetCurrentTab() is not TabAlarmContentVm)
+            if (GetCurrentTab() is not ViewModels.TabAlarmContentVm)
                 _prevVisibleTabIndex = _selectedTabIndex;
             ValidateTourContext(value);
             ChangeLayoutCommand?.RaiseCanExecuteChanged();
@@ -239,7 +238,7 @@ public class TabVm : ModuleVmBase, IPersistenceAware<TabState>, IPLCCommandHandl
     private bool IsIndexedTabAlarmContent(int index)
     {
         if (index <= -1 || index >= Items.Count) return false;
-        return Items[index] is not TabAlarmContentVm;
+        return Items[index] is not ViewModels.TabAlarmContentVm;
     }
 
     private bool _canAdd = true;
@@ -1004,7 +1003,7 @@ public class TabVm : ModuleVmBase, IPersistenceAware<TabState>, IPLCCommandHandl
             {
                 // An alarm monitor shows only the alarm tab. Every other tab is disposed when an
                 // alarm arrives.
-                Items.Where(v => v is not TabAlarmContentVm)
+                Items.Where(v => v is not ViewModels.TabAlarmContentVm)
                     .ToList()
                     .ForEach(v =>
                     {
@@ -1024,7 +1023,7 @@ public class TabVm : ModuleVmBase, IPersistenceAware<TabState>, IPLCCommandHandl
     public void HandleVmdcCommands(VmdcMessage vmdcMessage)
     {
         var tabVm = GetCurrentTab();
-        if (tabVm != null && tabVm is not TabContentAdminVm)
+        if (tabVm != null && tabVm is not ViewModels.TabContentAdminVm)
         {
             tabVm.HandleVmdcMessages(vmdcMessage);
             if (tabVm.CanBeDisposed)
@@ -1039,7 +1038,7 @@ public class TabVm : ModuleVmBase, IPersistenceAware<TabState>, IPLCCommandHandl
     public void HandlePlcCommand(BaseCommand command)
     {
         var tabVm = GetCurrentTab();
-        if (tabVm != null && tabVm is not TabContentAdminVm)
+        if (tabVm != null && tabVm is not ViewModels.TabContentAdminVm)
         {
             tabVm.HandlePlcCommand(command);
             if (tabVm.IsDisposed)

@@ -251,7 +251,7 @@ public partial class GridContainerControl : UserControl
         }
         // Deferred to Background priority so the floating container is notified only after the new
         // layout has been processed.
-        Dispatcher.BeginInvoke(new Action(() =>
+        Dispatcher.BeginInvoke(new System.Action(() =>
         {
             var parentContainer = TreeHelper.VisualUpwardSearch<IFloatingViewContainer>(this, true);
             GlobalRoutedCommands.FloatingViewCommand.Execute(null, parentContainer as IInputElement);
@@ -290,7 +290,7 @@ public partial class GridContainerControl : UserControl
 
             // Runs at Render priority after this handler returns, then moves, disposes and rebinds
             // in one pass.
-            Dispatcher.BeginInvoke(DispatcherPriority.Render, (Action) delegate
+            Dispatcher.BeginInvoke(DispatcherPriority.Render, (System.Action) delegate
             {
                 _previousPlayers.ForEach(v =>
                 {
@@ -332,7 +332,7 @@ public partial class GridContainerControl : UserControl
                     {
                         // Focus is queued at Background so it lands after the rebinding and
                         // rendering.
-                        Application.Current?.Dispatcher?.BeginInvoke(new Action(() => Keyboard.Focus(currentPlayer.GetBorder())), DispatcherPriority.Background);
+                        Application.Current?.Dispatcher?.BeginInvoke(new System.Action(() => Keyboard.Focus(currentPlayer.GetBorder())), DispatcherPriority.Background);
                     }
                 }
             });

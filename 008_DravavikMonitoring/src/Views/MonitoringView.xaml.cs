@@ -1,4 +1,5 @@
 using System.Collections.Specialized;
+using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -21,6 +22,7 @@ namespace Dravavik.Monitoring.Views;
 /// </summary>
 public partial class MonitoringView : IInjectableView, IDetachableView, IResizableScreen, IPlayerVisibilityController, IFloatingViewContainer, IModuleView
 {
+    private TabVm _tabVm;
     private INotifyCollectionChanged _items;
 
     public bool IsStartup { get; set; }
@@ -61,17 +63,32 @@ public partial class MonitoringView : IInjectableView, IDetachableView, IResizab
     }
 
     /// <summary>
-    /// Keeps one TabItem per tab view model, following the TabVm's Items as they change.
+    /// Keeps one TabItem per tab view model, following the TabVm's Items as they change or are
+    /// replaced (at login and logout).
     /// </summary>
     private void SyncTabs()
     {
+        var tabVm = (DataContext as MonitoringVm)?.TabVm;
+        if (_tabVm != tabVm)
+        {
+            if (_tabVm != null)
+                _tabVm.PropertyChanged -= TabVm_PropertyChanged;
+            _tabVm = tabVm;
+            if (_tabVm != null)
+                _tabVm.PropertyChanged += TabVm_PropertyChanged;
+        }
         if (_items != null)
             _items.CollectionChanged -= Items_CollectionChanged;
-        var tabVm = (DataContext as MonitoringVm)?.TabVm;
         _items = tabVm?.Items;
         if (_items != null)
             _items.CollectionChanged += Items_CollectionChanged;
         Items_CollectionChanged(null, null);
+    }
+
+    private void TabVm_PropertyChanged(object sender, PropertyChangedEventArgs e)
+    {
+        if (e.PropertyName == nameof(TabVm.Items))
+            Dispatcher.Invoke(SyncTabs);
     }
 
     private void Items_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)

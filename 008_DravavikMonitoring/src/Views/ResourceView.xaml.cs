@@ -729,9 +729,9 @@ namespace Dravavik.Monitoring.Views
 
         private void userCtrl_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            // Double-clicks from elements tagged with MapControl1's type never toggle size, and
+            // Double-clicks from elements tagged with MapControl's type never toggle size, and
             // neither does anything inside VMDC scope.
-            if ((e.OriginalSource as FrameworkElement)?.Tag == typeof(MapControl1))
+            if ((e.OriginalSource as FrameworkElement)?.Tag == typeof(MapControl))
             {
                 return;
             }

@@ -11,6 +11,7 @@ using Dravavik.Common.Models.Enums;
 using Dravavik.Common.Models.Resources;
 using Dravavik.Common.Models.Search;
 using Dravavik.Common.UI.Helpers;
+using Dravavik.Search.Helpers;
 using Dravavik.Search.ViewModels;
 
 namespace Dravavik.Search.Services
@@ -1024,7 +1025,7 @@ namespace Dravavik.Search.Services
         /// </summary>
         private static async Task<List<EventAlarmActionVm>> GetProcedureDetailsAsync(string procedureId, IReadOnlyList<ResourceModel> resources)
         {
-            return await Task.Run(() => resources?.Where(r => r.ResourceType == ResourceType.ResponseProcedure && r.Id.ToString() == procedureId).FirstOrDefault()?.Actions?
+            return await Task.Run(() => resources?.Where(r => r.ResourceType == ResourceType.Procedure && r.Id.ToString() == procedureId).FirstOrDefault()?.Actions?
                 .Where(d=>!d.IsDeleted).Select(p =>
                 {
                     var doc = p.Documents?.FirstOrDefault();

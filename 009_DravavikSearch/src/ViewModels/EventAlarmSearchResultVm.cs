@@ -653,7 +653,7 @@ public class EventAlarmSearchResultVm : ModuleVmBase
     {
         return param is EventSearchResult
         {
-            EventType: EventType.Lpr or EventType.FaceRecognized or EventType.FaceDetected
+            EventType: EventType.LPR or EventType.FaceRecognized or EventType.FaceDetected
             or EventType.RtspEventStart
             or EventType.RtspEventEnd
             or EventType.LprWatchListMatched or EventType.VaxAlarmInput
@@ -668,7 +668,7 @@ public class EventAlarmSearchResultVm : ModuleVmBase
     {
         return eventType switch
         {
-            EventType.Lpr or EventType.MotionDetected or EventType.EventAnalytics or EventType.FaceRecognized
+            EventType.LPR or EventType.MotionDetected or EventType.EventAnalytics or EventType.FaceRecognized
                 or EventType.FaceDetected or EventType.DeviceEvent
                 or EventType.RtspEventStart or EventType.RtspEventEnd
                 or EventType.LprWatchListMatched or EventType.VaxAlarmInput => false,
@@ -955,7 +955,7 @@ public class EventAlarmSearchResultVm : ModuleVmBase
                     floatingResourceVm.CanShowCloseIcon = true;
                     break;
                 }
-                case ResourceType.Lpr:
+                case ResourceType.LPRSensorResource:
                 {
                     vm = await GetLprSourceVm(item, resourceModel);
                     if (vm != null) vm.Activate();
@@ -975,7 +975,7 @@ public class EventAlarmSearchResultVm : ModuleVmBase
                     floatingResourceVm.CanShowCloseIcon = true;
                     break;
                 }
-                case ResourceType.VaxDoor:
+                case ResourceType.VAXDoorResource:
                     vm = GetVaxSourceVm(item, resourceModel);
                     if (vm != null) vm.Activate();
 
@@ -1276,7 +1276,7 @@ public class EventAlarmSearchResultVm : ModuleVmBase
         StreamingInfoModel? targetStreamInfo = recSIM.FirstOrDefault();
         if (applyRecordingSetting)
         {
-            Dravavik.Common.Models.SettingModel recordingSettingValue =
+            Dravavik.Common.Models.Configuration.RecordingSetting recordingSettingValue =
                 await _configService.GetRecordingSetting(modelId);
             targetStreamInfo = recordingSettingValue.GetRecordingStreamSetting(recSIM);
         }
@@ -1455,7 +1455,8 @@ public class EventAlarmSearchResultVm : ModuleVmBase
                         EventSearchResult? targettedItem = item;
                         if (item != null)
                         {
-                            FloatingResourceVm floatingResourceEventSearch = new(null)
+                            FloatingResourceVm floatingResourceEventSearch = null;
+                            floatingResourceEventSearch = new(null)
                             {
                                 RemoveResourceCommand = new DelegateCommand(() =>
                                 {

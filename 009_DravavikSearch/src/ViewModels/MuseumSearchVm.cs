@@ -446,7 +446,7 @@ public class MuseumSearchVm : SearchVm
             }
             catch (Exception ex)
             {
-                _logger.Error(ex.Message);
+                _systemLogger.Error(ex.Message);
             }
 
             // Every new image resets the AI filter, so a filter chosen for a previous search does

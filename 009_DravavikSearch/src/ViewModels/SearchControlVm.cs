@@ -1,6 +1,5 @@
 using Prism.Commands;
 using Dravavik.Common.Contracts;
-using Dravavik.Common.Extensions;
 using Dravavik.Common.Models;
 using Dravavik.Common.Models.App;
 using Dravavik.Common.Models.Resources;
@@ -133,7 +132,7 @@ namespace Dravavik.Search.ViewModels
             };
 
             _userSettingsService?.UserSettingsStream
-                .ObserveOn(Application.Current.Dispatcher)
+                .ObserveOn(new System.Windows.Threading.DispatcherSynchronizationContext(Application.Current.Dispatcher))
                 .Subscribe(settings =>
                 {
                     // Changes the settings rebuild the resource view on the UI thread, hiding
@@ -379,7 +378,7 @@ namespace Dravavik.Search.ViewModels
             {
                 // View models come from the factory cache, so the same resource maps to the same
                 // instance across reloads.
-                _resourceVm = v.Select(d => _resourceVmFactory.GetCachedVm<ResourceVm>(d, m => new ResourceVm(m))).ToList();
+                _resourceVm = v.Select(d => _resourceVmFactory.GetCachedVm<ResourceVm>(d, _systemLogger)).ToList();
                 // An empty resource list leaves the spinner shown and the previous view in place.
                 if (_resourceVm?.Any() != true) return;
                 var isShowPlaybackChannels = _userSettingsService.UserSettings?.RemoteSettings?.Bag?.ShowPlaybackChannels ?? false;

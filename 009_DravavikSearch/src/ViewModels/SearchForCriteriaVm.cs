@@ -13,7 +13,6 @@ using Prism.Events;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Helpers;
 using Dravavik.Common.Models;
-using Dravavik.Common.Models.Events;
 using Dravavik.Common.Models.Resources;
 using Dravavik.Common.Models.Search;
 using Dravavik.Common.UI;
@@ -112,7 +111,7 @@ public class SearchForCriteriaVm : LocaleVm
         _vaxPartnerUsersDisposables = resourceService.VaxPartnerUsersStream.Subscribe(p => { _vaxPartnerUsers = p; });
     }
 
-    public event Action ValidationChanged;
+    public event System.Action ValidationChanged;
 
     public AccessControlVm AccessControlVm => GetAccessControlVm();
 
@@ -722,7 +721,7 @@ public class SearchForCriteriaVm : LocaleVm
         switch (resourceType)
         {
             case "NVRs":
-                resourceCollection = _resources.Where(r => r.Item.ResourceModel.ResourceType == ResourceType.NetworkRecorder).ToList();
+                resourceCollection = _resources.Where(r => r.Item.ResourceModel.ResourceType == ResourceType.NVR).ToList();
 
                 break;
             case "Audio Channels":
@@ -753,7 +752,7 @@ public class SearchForCriteriaVm : LocaleVm
                 _isLpr = true;
                 LPRAccessControlVm ??= new LPRAccessControlVm(_localeService);
                 RaisePropertyChanged(nameof(AccessControlVm));
-                resourceCollection = _resources.Where(r => r.Item.ResourceModel.ResourceType == ResourceType.LprSensor).ToList();
+                resourceCollection = _resources.Where(r => r.Item.ResourceModel.ResourceType == ResourceType.LPRSensorResource).ToList();
                 break;
             case "Open Alarms":
                 resourceCollection = _eventAlarmModelService.GetEventReferenceDataModel("Open Alarms").Select(v => new SelectableVm<ResourceVm>(new ResourceVm

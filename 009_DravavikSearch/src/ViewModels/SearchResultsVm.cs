@@ -312,7 +312,7 @@ namespace Dravavik.Search.ViewModels
 
                     // Runs last so that seeking to the tile's time applies to the fully configured
                     // and activated player.
-                    await videoResourceVM.ApplyBookmark(uiArg, CancellationToken.None);
+                    await videoResourceVM.ApplyBookmark(uiArg);
                 }
             }
             catch (TaskCanceledException)

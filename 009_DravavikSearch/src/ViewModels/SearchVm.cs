@@ -117,7 +117,7 @@ namespace Dravavik.Search.ViewModels
         public virtual void OnNavigatedFrom(NavigationContext navigationContext)
         {
             // Closes the floating player when leaving, so it does not stay above another view.
-            IFloatingViewService?.CloseView();
+            IFloatingViewService?.CloseView(null);
         }
 
         public virtual void OnNavigatedTo(NavigationContext navigationContext)

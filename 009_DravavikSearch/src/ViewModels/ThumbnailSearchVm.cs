@@ -19,6 +19,7 @@ using System.Xml;
 using System.Threading.Tasks;
 using System.Linq.Expressions;
 using System.Reactive.Linq;
+using Action = System.Action;
 
 namespace Dravavik.Search.ViewModels;
 
@@ -644,7 +645,7 @@ public class ThumbnailSearchVm : SearchVm
             // is obtained, not when results finish arriving. The spinner therefore covers only the
             // request setup.
             IObservable<ThumbnailSearchResult> resultStream = await this._searchProvider.GetThumbnailSearchResultStream(query, localCts.Token, 300, 300);
-            resultStream.ObserveOn(Application.Current.Dispatcher).Subscribe(
+            resultStream.ObserveOn(new System.Windows.Threading.DispatcherSynchronizationContext(Application.Current.Dispatcher)).Subscribe(
                 result =>
                 {
                     var value = resultFound;

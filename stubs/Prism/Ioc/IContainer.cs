@@ -37,6 +37,6 @@ namespace Prism.Ioc
 
         public static IContainerProvider Container => _current;
 
-        internal static void SetContainerExtension(IContainerExtension container) => _current = container;
+        public static void SetContainerExtension(IContainerExtension container) => _current = container;
     }
 }

@@ -6,7 +6,7 @@ using Unity.Lifetime;
 namespace Prism.Unity
 {
     /// <summary>The container the bootstrapper creates: Prism's registry and provider over a Unity container.</summary>
-    internal sealed class UnityContainerExtension : IContainerExtension
+    public class UnityContainerExtension : IContainerExtension
     {
         public UnityContainerExtension()
         {

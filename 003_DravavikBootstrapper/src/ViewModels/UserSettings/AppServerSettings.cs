@@ -213,7 +213,7 @@ namespace Dravavik.Bootstrapper.ViewModels.UserSettings
 		
 		private void RegisterProp()
 		{
-			RegisterCollection(CachedServers, ignoreChanges: false);
+			RegisterCollection(CachedServers, false);
 		}
 
 		#endregion Property change

@@ -78,7 +78,7 @@ namespace Dravavik.Bootstrapper.ViewModels.UserSettings
         private void ValidateAuthZ(bool state)
         {
             IsEnabled = _authZService.AllowUserSettings;
-            var allowSendToAll = _authZService.AllowSendToAll && _authZService.LicenseInfo.Tier == LicenseTier.Ultimate;
+            var allowSendToAll = _authZService.AllowSendToAll && _authZService.LicenseInfo.Tier == LicenseTier.Enterprise;
             // Send-to-all is kept only if already on and still allowed (AllowSendToAll plus the
             // Ultimate tier). It is cleared here, never switched on.
             IsSendToAllClient = allowSendToAll && IsSendToAllClient;

@@ -10,7 +10,6 @@ using Dravavik.Common.Models.App.UserSettings;
 using Dravavik.Common.Models.App.UserSettings.Enums;
 using Dravavik.Common.Models.Configuration;
 using Dravavik.Common.UI.Helpers;
-using Dravavik.Common.UI.Models.Managers;
 using Dravavik.Common.UI.ViewModels;
 
 namespace Dravavik.Bootstrapper.ViewModels.UserSettings

@@ -7,7 +7,7 @@ namespace Dravavik.Bootstrapper.ViewModels.UserSettings
     /// Base for settings pages: Init loads values and takes a snapshot, Save writes them back, and
     /// Reset restores the snapshot.
     /// </summary>
-    public abstract class SettingsVmBase : Common.UI.ViewModels.LocaleVm
+    public abstract class SettingsVmBase : Common.UI.Helpers.ChangeNotifier
     {
         /// <summary>
         /// Each subclass fills this in UpdateClonedObject; Reset and IsDirty compare against it.
@@ -23,9 +23,10 @@ namespace Dravavik.Bootstrapper.ViewModels.UserSettings
         public string Help { get; set; }
         public string IconKey { get; set; }
         /// <summary>
-        /// The base returns false, so a page that does not override it is never reverted by Cancel.
+        /// What the settings dialog asks before it saves, resets or leaves a page; the pages that
+        /// only override IsDirty answer through it.
         /// </summary>
-        public virtual bool IsDirty { get; }
+        public virtual bool IsDirtyVm() => IsDirty;
         private bool _isLicensed = true;
         public bool IsLicensed
         {
@@ -34,11 +35,11 @@ namespace Dravavik.Bootstrapper.ViewModels.UserSettings
         }
     
         /// <summary>
-        /// Reset runs only when IsDirty reports changes.
+        /// Reset runs only when IsDirtyVm reports changes.
         /// </summary>
         public virtual void Cancel()
         {
-            if (IsDirty)
+            if (IsDirtyVm())
             {
                 Reset();
             }

@@ -10,7 +10,6 @@ using Dravavik.Common.Contracts;
 using Dravavik.Common.Models.App.UserSettings;
 using Dravavik.Common.Models.App.UserSettings.Enums;
 using Dravavik.Common.UI.Helpers;
-using Dravavik.Common.UI.Models.Managers;
 using Dravavik.Common.UI.ViewModels;
 
 namespace Dravavik.Bootstrapper.ViewModels.UserSettings
@@ -49,8 +48,8 @@ namespace Dravavik.Bootstrapper.ViewModels.UserSettings
             SnapshotFileFormatList.Add(SnapshotFileFormat.PNG, SnapshotFileFormat.PNG.ToString());
             SnapshotFileFormatList.Add(SnapshotFileFormat.TIFF, SnapshotFileFormat.TIFF.ToString());
             SnapshotNumberingFormatList = new Dictionary<SnapshotNumbering, string>();
-            SnapshotNumberingFormatList.Add(SnapshotNumbering.DATETIME, "Date and Time");
-            SnapshotNumberingFormatList.Add(SnapshotNumbering.SEQUENCE, SnapshotNumbering.SEQUENCE.ToString());
+            SnapshotNumberingFormatList.Add(SnapshotNumbering.DateTime, "Date and Time");
+            SnapshotNumberingFormatList.Add(SnapshotNumbering.Sequence, SnapshotNumbering.Sequence.ToString());
         }
 
         private void ValidateAuthZ(bool state)

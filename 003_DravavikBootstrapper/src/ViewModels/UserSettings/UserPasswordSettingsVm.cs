@@ -4,7 +4,6 @@ using Newtonsoft.Json;
 using Prism.Ioc;
 using Dravavik.Common.Models.App.UserSettings;
 using Dravavik.Common.UI.Helpers;
-using Dravavik.Common.UI.Models.Managers;
 using Dravavik.Common.UI.ViewModels;
 
 namespace Dravavik.Bootstrapper.ViewModels.UserSettings

@@ -18,5 +18,9 @@ public enum Operator
     Or = 9,
     OrElse = 10,
     Regex = 11,
-    XPath = 12
+    XPath = 12,
+    // Appended for the Configuration module (006), which names these.
+    CompoundLogic = 13,
+    Contains = 14,
+    DoesNotContain = 15
 }

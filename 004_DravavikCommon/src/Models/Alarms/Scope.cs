@@ -7,5 +7,9 @@ public enum Scope
 {
     None,
     SingleEvent,
-    MultipleEvents
+    MultipleEvents,
+    // Appended for the Configuration module (006), which names these.
+    Event,
+    EventCondition,
+    CompoundLogic
 }

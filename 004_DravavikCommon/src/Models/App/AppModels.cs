@@ -180,6 +180,11 @@ namespace Dravavik.Common.Models.App
         public object RestrictedPermissions { get; set; }
         public object ShortcutNumber { get; set; }
         public bool Visible { get; set; }
+
+        /// <summary>
+        /// The window state kept in the VMDC extra data, if any.
+        /// </summary>
+        public VMDC.VmdcWindowState GetWindowState() => VmdcExtraData?.GetWindowState();
     }
 
     public class VmdcMonitorInfo : MonitorInfoResponse

@@ -13,4 +13,5 @@ public class ServerFeatures
     public bool VaxActionPlanSupported { get; set; }
     public bool BulkAlarmSupported { get; set; }
     public bool MuseumSearchAIFiltersSupported { get; set; }
+    public bool ConfigModuleSupported { get; set; }
 }

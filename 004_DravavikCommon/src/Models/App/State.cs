@@ -10,5 +10,8 @@ public enum State
     Error,
     Expired,
     Free,
-    Trial
+    Trial,
+    Valid,
+    // Appended for the Configuration module (006), which names these.
+    Licensed
 }

@@ -25,6 +25,7 @@ public class UserAccount
 
     public string[] AuthorizationRoleIds { get; set; }
     public Credentials Credentials { get; set; }
+    public string Description { get; set; }
     public string Email { get; set; }
     public string FirstName { get; set; }
     public string Id { get; set; }

@@ -31,5 +31,12 @@ public enum ConfigTypeEnum
     ExternalEvent,
     FacialRecognition,
     Users,
-    AccessList
+    AccessList,
+    ResourceDetails,
+    Network,
+    NvrRecordingHealth,
+    // Appended for the Configuration module (006), which names these.
+    Channels,
+    Resource,
+    Cameras
 }

@@ -11,5 +11,13 @@ namespace Dravavik.Common.Models.Enums
         Initialized,
         Edit,
         Normal,
+        Create,
+        Exist,
+        Ignore,
+        Start,
+        Stop,
+        // Appended for the Configuration module (006), which names these.
+        Added,
+        Update
     }
 }

@@ -32,5 +32,36 @@ namespace Dravavik.Common.Models.Enums
         /// </summary>
         Ready = 1 << 6,
         KnownDevice = 1 << 7,
+        Open = 1 << 8,
+        StandbyOpen = 1 << 9,
+        Closed = 1 << 10,
+        Lost = 1 << 11,
+        I2C = 1 << 12,
+        Set = 1 << 13,
+        Failure = 1 << 14,
+        Warning = 1 << 15,
+        ActionRequired = 1 << 16,
+        Down = 1 << 17,
+        Error = 1 << 18,
+        // Appended for the Configuration module (006), which names these.
+        Active = 1 << 19,
+        Available = 1 << 20,
+        NotAvailable = 1 << 21,
+        Start = 1 << 22,
+        Connected = 1 << 23,
+        // Appended for 006 as well; past 1 << 23 they take plain consecutive values (no bit flags).
+        Stop,
+        Running,
+        Enabled,
+        Exception,
+        Disconnected,
+        Activated,
+        DeviceAuthorized,
+        STATE_ERROR,
+        STATE_BUSY,
+        STATE_OFFLINE,
+        STATE_NONE,
+        ConnectedMaster,
+        UnknownVersion
     }
 }

@@ -7,7 +7,9 @@ namespace Dravavik.Common.Models.NVR
         /// </summary>
         Archiving,
         Recording,
-        Unknown
+        Unknown,
+        // Appended for the Configuration module (006), which names these.
+        VMS
     }
 
 }

@@ -11,6 +11,10 @@ namespace Dravavik.Common.Models.NVR
         NoRootDirectory,
         Ram,
         Removable,
-        Unknown
+        Unknown,
+        // Appended for the Configuration module (006), which names these.
+        Cloud,
+        Getlocal,
+        NAS
     }
 }

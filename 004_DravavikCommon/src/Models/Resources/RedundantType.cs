@@ -6,5 +6,8 @@ public enum RedundantType
     /// None is zero and is the default.
     /// </summary>
     None,
-    Redundant
+    Redundant,
+    WarmStandby,
+    // Appended for the Configuration module (006), which names these.
+    Slave
 }

@@ -10,5 +10,12 @@ public enum ServerSubType
     Mobile,
     None,
     ValnebexNetDevice,
-    ValnebexNetGateway
+    ValnebexNetGateway,
+    AICamera,
+    DravavikNVRPlus,
+    NVR,
+    Recording,
+    RedundancyNvr,
+    Remote,
+    Svr
 }

@@ -9,5 +9,6 @@ namespace Dravavik.Common.Models.Search
         Idle,
         Queued,
         Searching,
+        Done,
     }
 }

@@ -8,5 +8,14 @@ public enum CommandType
     Notification,
     Command,
     NotificationRequest,
-    NotificationResponse
+    NotificationResponse,
+    BroadCast,
+    Reply,
+    Data,
+    Request,
+    Response,
+    Broadcast,
+    Direct,
+    State,
+    Update
 }

@@ -6,5 +6,6 @@ public enum PlayerMode
     /// Live is zero and is the default mode.
     /// </summary>
     Live,
-    Recording
+    Recording,
+    Snapshot
 }

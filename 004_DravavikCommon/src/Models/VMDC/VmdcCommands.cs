@@ -50,6 +50,27 @@ namespace Dravavik.Common.Models.VMDC
         SuspendSync,
         SyncMonitors,
         Warning,
-        Undo
+        Undo,
+        Add,
+        BasicLayoutStatus,
+        Broadcast_State_Change,
+        CloseAllPlayer,
+        CloseFloatingPlayer,
+        DropResource,
+        LayoutStatus,
+        LayoutStop,
+        LoopInfoUpdated,
+        MaskingChanged,
+        PlayerStateRequest,
+        Remove,
+        RequestBasicLayoutStatus,
+        Resize,
+        ResourceStateRequest,
+        Swap,
+        SwapResource,
+        ToggleDigitalZoom,
+        ToggleMaskRequest,
+        VmdcPlayerState,
+        VmdcPlayerStatus
     }
 }

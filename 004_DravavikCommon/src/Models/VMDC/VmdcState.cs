@@ -1,18 +1,17 @@
-namespace Dravavik.Common.Models.VMDC
+namespace Dravavik.Common.Models.VMDC;
+
+/// <summary>
+/// The state of a monitor taking part in the shared (VMDC) grid.
+/// </summary>
+public enum VmdcState
 {
-    /// <summary>
-    /// State a monitor reports to the video-matrix controller (VMDC) and the other players.
-    /// </summary>
-    public enum VmdcState
-    {
-        None,
-        Idle,
-        Active,
-        Passive,
-        Live,
-        Disabled,
-        Disconnected,
-        Deleted_Monitor,
-        VMDC
-    }
+    None,
+    Active,
+    Passive,
+    Idle,
+    Live,
+    Disabled,
+    Disconnected,
+    Deleted_Monitor,
+    VMDC
 }

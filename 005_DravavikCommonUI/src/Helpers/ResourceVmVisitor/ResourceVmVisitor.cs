@@ -150,10 +150,15 @@ namespace Dravavik.Common.UI.Helpers.ResourceVmVisitor
     /// Immutable pair. default(StrategyModel) is NVR and None, not NoAction, which is why
     /// GetStrategy sets NoAction first.
     /// </summary>
-    public readonly struct StrategyModel(StrategyType model, Status status)
+    public class StrategyModel(StrategyType model, Status status)
     {
-        public StrategyType Model { get; } = model;
+        public StrategyModel() : this(StrategyType.NoAction, Status.None) { }
+
+        public StrategyType Model { get; set; } = model;
         public Status Status { get; } = status;
+
+        /// <summary>The name AVStrategyVisitor gives Model.</summary>
+        public StrategyType StrategyType { get => Model; set => Model = value; }
     }
 
     /// <summary>

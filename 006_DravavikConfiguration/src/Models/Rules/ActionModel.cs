@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Dravavik.Common.Actions;
 using Dravavik.Common.Models;
-using Dravavik.Common.Models.Actions;
 using Dravavik.Common.Models.Alarms;
 
 namespace Dravavik.Configuration.Models.Rules

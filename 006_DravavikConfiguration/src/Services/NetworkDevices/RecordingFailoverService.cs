@@ -12,7 +12,7 @@ namespace Dravavik.Configuration.Services.NetworkDevices;
 /// Manages recording-failover clusters through the application server API; no call can be
 /// cancelled.
 /// </summary>
-internal class RecordingFailoverService : IRecordingFailoverService
+internal class RecordingFailoverService : Contracts.IRecordingFailoverService
 {
     private const string RNVR_CLUSTER_URL = "/AppServer/api/v1/rnvr-cluster";
 

@@ -5,7 +5,7 @@ using Dravavik.Common.Contracts;
 using Dravavik.Common.Models.App;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
-namespace Dravavik.Configuration.Services.System;
+namespace Dravavik.Configuration.Services.SystemSettings;
 
 /// <summary>
 /// REST client for access-violation list entries; add, read, update, delete and bulk enable or

@@ -7,7 +7,7 @@ using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
 using Dravavik.Configuration.Models.Archive;
 
-namespace Dravavik.Configuration.Services.System;
+namespace Dravavik.Configuration.Services.SystemSettings;
 
 /// <summary>
 /// Archive task client that also relays live job-status updates from the notification service to

@@ -3,7 +3,7 @@ using Dravavik.Common.Models.App;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
 
-namespace Dravavik.Configuration.Services.System;
+namespace Dravavik.Configuration.Services.SystemSettings;
 
 /// <summary>
 /// REST client for the event database: test connections, change credentials or database, and read

@@ -4,7 +4,7 @@ using Dravavik.Common.Models.Configuration;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
 
-namespace Dravavik.Configuration.Services.System
+namespace Dravavik.Configuration.Services.SystemSettings
 {
     /// <summary>
     /// REST client for internet gateways: listing, add, delete, basic data and a separate

@@ -67,6 +67,17 @@ namespace Dravavik.Configuration.ViewModels.Common
             set => SetProperty(ref _isActiveAllVisible, value);
         }
 
+        private bool _isActiveAll;
+
+        /// <summary>
+        /// The state of the "active for all" toggle that IsActiveAllVisible shows.
+        /// </summary>
+        public bool IsActiveAll
+        {
+            get => _isActiveAll;
+            set => SetProperty(ref _isActiveAll, value);
+        }
+
         #endregion Public Properties
 
         #region Public Methods
@@ -140,6 +151,12 @@ namespace Dravavik.Configuration.ViewModels.Common
                 }
             }
         }
+
+        /// <summary>
+        /// Text of the entry that applies this event to every resource, in the form of the event
+        /// service's condition names ("Any ...- event").
+        /// </summary>
+        private string GetResourceLevel() => Item == null ? null : $"Any {Item.RelatedResources?.Trim()}- {EventDisplayText}";
 
         public override bool Contains(IEventItem item) => item is not null && item.Item.ID == Item.ID;
 

@@ -33,7 +33,7 @@ namespace Dravavik.Configuration.ViewModels.Resources
         private List<ResourceItem> _resourceCollection = new();
         private ICollectionViewVisitor<ResourceItem> _collectionViewVisitor;
         private readonly IEventService _eventService;
-        public Action OnCollectionChangeAction;
+        public System.Action OnCollectionChangeAction;
         public ICommand _clearFilterTextCommand;
         private DelegateCommand<ResourceItem> _selectResourceItemCommand;
         private string _filterText = string.Empty;

@@ -5,7 +5,6 @@ using Dravavik.Common.Contracts;
 using Dravavik.Common.Models;
 using Dravavik.Common.Models.Notifications;
 using Dravavik.Common.UI.Helpers;
-using Dravavik.Common.UI.UserControls;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Dashboard.Contracts;
 using Dravavik.Dashboard.Models;

@@ -87,7 +87,7 @@ namespace Dravavik.Dashboard.ViewModels.InternetGateway
                         GateWayResouceDictionary.Add(createEvent.Data.Id, createEvent.Data.EndPoint.Host + "-" + createEvent.Data.Name);
                     }
                 }
-                else if (v.Operation == Common.Models.Enums.EventOperation.Delete)
+                else if (v.Operation == Common.Models.Enums.EventOperation.Deleted)
                 {
                     if (GateWayResouceDictionary.ContainsKey(v.SourceId))
                     {
@@ -113,9 +113,9 @@ namespace Dravavik.Dashboard.ViewModels.InternetGateway
 
             _subscriptions.Add(_dashboardNotificationService.SubscribeHealthStatus(GetResourceCategory(ContentType.Gateway)).Subscribe(v =>
             {
-                // Ok entries are dropped. A source Id missing from the map gives a null
+                // Cleared (None) entries are dropped. A source Id missing from the map gives a null
                 // ResourceName.
-                var list = v.NotificationModelList.Invoke().Where(d => d.WarningType != Common.UI.ViewModels.WarningType.Ok).Select(ii => new HealthMonitoringVm()
+                var list = v.NotificationModelList.Invoke().Where(d => d.WarningType != Common.UI.ViewModels.WarningType.None).Select(ii => new HealthMonitoringVm()
                 {
                     EventStartTime = ii.SystemEvent.Time.ToShortTimeString(),
                     Remark = _localeService.GetLocaleString("12000"),

@@ -1,3 +1,4 @@
+using System.IO;
 using Prism.Commands;
 using Prism.Mvvm;
 using System.Windows.Input;

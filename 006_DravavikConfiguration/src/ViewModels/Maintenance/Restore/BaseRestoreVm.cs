@@ -6,7 +6,6 @@ using Dravavik.Common.UI.Services;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
-using Dravavik.Configuration.ViewModels.Camera_Configuration.MasterData.Collections;
 using Prism.Commands;
 using System;
 using System.Collections.Generic;

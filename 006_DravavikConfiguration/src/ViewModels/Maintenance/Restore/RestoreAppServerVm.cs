@@ -10,7 +10,6 @@ using Dravavik.Common.UI.Services;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
-using Dravavik.Configuration.ViewModels.Camera_Configuration.MasterData.Collections;
 using Application = System.Windows.Application;
 
 namespace Dravavik.Configuration.ViewModels.Maintenance.Restore

@@ -6,7 +6,6 @@ using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Helper;
 using Dravavik.Configuration.Models;
-using Dravavik.Common.Helper.Enums;
 using Dravavik.Common.Models.Notifications;
 
 namespace Dravavik.Configuration.ViewModels.Maintenance.Restore;

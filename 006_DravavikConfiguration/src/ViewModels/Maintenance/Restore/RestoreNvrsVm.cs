@@ -13,6 +13,7 @@ using Dravavik.Common.Models.Resources;
 using Dravavik.Common.UI.Helpers;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
+using SystemEvent = Dravavik.Common.Models.Notifications.SystemEvent;
 #endregion
 
 // ReSharper disable once CheckNamespace

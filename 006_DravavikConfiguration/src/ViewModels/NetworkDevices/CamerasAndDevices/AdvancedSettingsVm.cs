@@ -10,7 +10,6 @@ using Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices.Advance
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
-using Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices.AdvancedSettings.EventReceivers;
 
 namespace Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices
 {

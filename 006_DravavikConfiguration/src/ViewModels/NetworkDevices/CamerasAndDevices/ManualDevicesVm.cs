@@ -10,7 +10,6 @@ using System.Windows.Input;
 using Dravavik.Common;
 using Dravavik.Common.Models;
 using Dravavik.Common.Models.Configuration;
-using Dravavik.Common.Services.Logger.Enums;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Constants;
 using Dravavik.Configuration.Contracts;

@@ -12,7 +12,6 @@ using System.Windows.Input;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Models;
 using Dravavik.Common.Models.Enums;
-using Dravavik.Common.Models.Messaging;
 using static Dravavik.Common.Modules;
 using Dravavik.Common.UI.Contracts;
 using Dravavik.Common.UI.Helpers;

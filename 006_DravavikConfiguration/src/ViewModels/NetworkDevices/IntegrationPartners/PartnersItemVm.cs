@@ -13,8 +13,6 @@ using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
 using Dravavik.Configuration.ViewModels.Common;
 using Dravavik.Configuration.ViewModels.Resources;
-using Dravavik.Configuration.ViewModels.Users;
-using Dravavik.Configuration.Views.NetworkDevices.Cameras;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -23,12 +21,8 @@ using System.Text;
 using System.Windows;
 using System.Windows.Data;
 using System.Windows.Input;
-using Dravavik.Configuration.ViewModels.Configurations;
-using Dravavik.Configuration.ViewModels.NetworkDevices.Cameras;
 using Dravavik.Common.Models.Configuration;
 using Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices;
-using Dravavik.Configuration.ViewModels.NetworkDevices.Devices;
-using Dravavik.Common.Models.Resources.InputResources;
 
 namespace Dravavik.Configuration.ViewModels.NetworkDevices.IntegrationPartners;
 

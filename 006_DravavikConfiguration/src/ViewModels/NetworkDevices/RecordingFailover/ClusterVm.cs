@@ -8,6 +8,7 @@ using System.Linq;
 using System.Windows.Data;
 using System.Windows.Input;
 using Dravavik.Common.Models.Resources;
+using Dravavik.Common.UI.Helpers;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Helper;
 using Dravavik.Configuration.Models;

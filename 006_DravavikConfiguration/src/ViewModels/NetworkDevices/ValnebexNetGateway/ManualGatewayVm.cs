@@ -8,7 +8,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using Prism.Commands;
 using Dravavik.Common;
-using Dravavik.Common.Common;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Models.Configuration;
 using Dravavik.Common.Models.Enums;
@@ -17,6 +16,7 @@ using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Constants;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
+using SystemEvent = Dravavik.Common.Models.Notifications.SystemEvent;
 
 namespace Dravavik.Configuration.ViewModels.NetworkDevices.ValnebexNetGateway;
 

@@ -1,7 +1,6 @@
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Models;
 using Dravavik.Common.UI.Contracts;
-using Dravavik.Common.UI.Interfaces;
 using Dravavik.Common.UI.ViewModels;
 
 namespace Dravavik.Configuration.ViewModels.Resources.Common

@@ -441,7 +441,7 @@ internal class DigitalInputConfigVm : ConfigSectionBaseVm
         var navigationParameters = new NavigationParameters
         {
             { "id", DetailsVm?.DeviceId ?? Guid.Empty },
-            { "configType", ConfigTypeEnum.Device }
+            { "configType", ConfigTypeEnum.CameraAndDevices }
         };
         RunContext?.RequestNavigation(navigationParameters);
     }

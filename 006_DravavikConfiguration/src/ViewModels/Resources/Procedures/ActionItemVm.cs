@@ -59,7 +59,7 @@ internal class ActionItemVm : ChangeNotifier
         };
     }
 
-    internal void Load(Common.Models.Action action)
+    internal void Load(Dravavik.Common.Models.Action action)
     {
         ClearRegistry();
         Id = new Guid(action.Id);
@@ -195,7 +195,7 @@ internal class ActionItemVm : ChangeNotifier
         }
     }
 
-    public Common.Models.Action GetAction()
+    public Dravavik.Common.Models.Action GetAction()
     {
         var steps = new List<Step>();
         if (UserMustAck)
@@ -228,7 +228,7 @@ internal class ActionItemVm : ChangeNotifier
             });
         }
 
-        var action = new Common.Models.Action()
+        var action = new Dravavik.Common.Models.Action()
         {
             Id = Id.ToString(),
             ActionName = Name,

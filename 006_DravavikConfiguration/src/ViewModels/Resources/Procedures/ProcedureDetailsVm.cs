@@ -9,8 +9,6 @@ using Dravavik.Common.UI.Helpers;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
 using Dravavik.Configuration.ViewModels.Common;
-using Dravavik.Configuration.ViewModels.Resources.Uut;
-using Dravavik.Configuration.ViewModels.Resources.Uut.Action;
 using GongSolutions.Wpf.DragDrop;
 
 namespace Dravavik.Configuration.ViewModels.Resources.Procedures

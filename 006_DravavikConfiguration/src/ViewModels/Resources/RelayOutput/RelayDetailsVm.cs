@@ -15,6 +15,7 @@ using Dravavik.Common.Models.Resources;
 using Dravavik.Common.UI.Helpers;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
+using SystemEvent = Dravavik.Common.Models.Notifications.SystemEvent;
 
 namespace Dravavik.Configuration.ViewModels.Resources.RelayOutput;
 
@@ -121,7 +122,7 @@ internal class RelayDetailsVm : ChangeNotifier {
             Remarks = resourceModel.Description;
             IsVisible = resourceModel.Visible;
             NumericId = resourceModel.ShortcutNumberString;
-            Status = IsOffline ? "Offline" : ResourceHelper.GetRelayOutputEventState(resourceModel.EventState?.ToString(), resourceModel.IsOffline);
+            Status = IsOffline ? "Offline" : ResourceHelper.GetRelayOutputEventState(resourceModel.EventState.ToString(), resourceModel.IsOffline);
             _encoderOrder = resourceModel.EncoderOrder;
             DeviceIp = DeviceList?.FirstOrDefault(v => v.Id == resourceModel?.DeviceId)?.EndPoint?.Host;
             DeviceId = resourceModel?.DeviceId;

@@ -15,14 +15,12 @@ using Dravavik.Common.Contracts;
 using Dravavik.Common.Models;
 using Dravavik.Common.Models.Configuration;
 using Dravavik.Common.Models.Enums;
-using Dravavik.Common.UserControls.Dialogs.Models;
 using Dravavik.Common.UI;
 using Dravavik.Common.UI.Contracts;
 using Dravavik.Common.UI.Helpers;
 using Dravavik.Common.UI.Services;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
-using Dravavik.Configuration.ViewModels.Resources.Cameras;
 
 namespace Dravavik.Configuration.ViewModels.Resources.RelayOutput
 {
@@ -86,7 +84,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.RelayOutput
                     // The stream may emit off the UI thread, so the reload is queued on the
                     // dispatcher. It runs only while this section is shown; otherwise the stored
                     // models are picked up by the next Load from Handle.
-                    Application.Current?.Dispatcher?.BeginInvoke(new Action(ReloadKeepingSelection));
+                    Application.Current?.Dispatcher?.BeginInvoke(new System.Action(ReloadKeepingSelection));
                 }
             }));
             Init();
@@ -468,7 +466,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.RelayOutput
             RunContext?.RequestNavigation(new NavigationParameters
             {
                 { "id", DetailsVm?.DeviceId ?? Guid.Empty },
-                { "configType", ConfigTypeEnum.Device }
+                { "configType", ConfigTypeEnum.CameraAndDevices }
             });
         }
 

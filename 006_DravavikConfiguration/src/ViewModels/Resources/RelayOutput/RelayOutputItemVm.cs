@@ -49,7 +49,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.RelayOutput
             _resourceModel = resourceModel;
             // Offline takes precedence over the event state. A null EventState is passed on as a
             // null string.
-            Status = _resourceModel.IsOffline ? "Offline" : ResourceHelper.GetRelayOutputEventState(resourceModel.EventState?.ToString(), resourceModel.IsOffline); 
+            Status = _resourceModel.IsOffline ? "Offline" : ResourceHelper.GetRelayOutputEventState(resourceModel.EventState.ToString(), resourceModel.IsOffline); 
             // Paired with the removal in Dispose. Without it, the model would keep raising status
             // updates into items that Load has discarded.
             _resourceModel.OnStatusChange += ResourceModel_OnStatusChange;

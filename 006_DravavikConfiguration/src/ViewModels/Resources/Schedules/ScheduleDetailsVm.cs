@@ -1,11 +1,11 @@
 using System.ComponentModel.DataAnnotations;
 using System.Runtime.CompilerServices;
 using System.Windows;
-using Dravavik.Common.Services.Serialization;
 using Dravavik.Common.UI.Contracts;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Helper;
 using Dravavik.Configuration.Models;
+using ScheduleType = Dravavik.Configuration.Models.ScheduleType;
 
 
 namespace Dravavik.Configuration.ViewModels.Resources.Schedules;

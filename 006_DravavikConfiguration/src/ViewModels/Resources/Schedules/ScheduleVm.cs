@@ -11,8 +11,8 @@ using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Helper;
 using Dravavik.Configuration.Models;
+using ScheduleType = Dravavik.Configuration.Models.ScheduleType;
 using Dravavik.Configuration.ViewModels.Resources.Schedules.Period;
-using Dravavik.Configuration.ViewModels.Resources.Schedules.Period.Specialization;
 
 namespace Dravavik.Configuration.ViewModels.Resources.Schedules;
 

@@ -62,9 +62,9 @@ public class SchedulesConfigVm : NavigationBaseVm<ScheduleItemVm>
 	/// Adding is blocked while any item is still unsaved (empty Id) or dirty, so at most one new
 	/// schedule exists at a time.
 	/// </summary>
-	public DelegateCommand AddNewResourceCommand => _addScheduleCommand ?? (_addScheduleCommand = new DelegateCommand(ExecuteAddScheduleCommand, () => !ItemsCollection.Any((ScheduleItemVm v) => v.Id == Guid.Empty || v.IsDirty)).ObservesProperty(() => base.IsDirty).ObservesProperty(() => base.SelectedItem.Id));
+	public DelegateCommand AddNewResourceCommand => _addScheduleCommand ?? (_addScheduleCommand = new DelegateCommand(ExecuteAddScheduleCommand, () => !ItemsCollection.Any((ScheduleItemVm v) => v.Id == Guid.Empty || v.IsDirty)).ObservesProperty(() => IsDirty).ObservesProperty(() => SelectedItem.Id));
 
-	public DelegateCommand<INavigationalItem> RemoveResourceCommand => _removeScheduleCommand ?? (_removeScheduleCommand = new DelegateCommand<INavigationalItem>(ExecuteRemoveScheduleCommand, CanExecuteRemoveScheduleCommand).ObservesProperty(() => base.SelectedItem));
+	public DelegateCommand<INavigationalItem> RemoveResourceCommand => _removeScheduleCommand ?? (_removeScheduleCommand = new DelegateCommand<INavigationalItem>(ExecuteRemoveScheduleCommand, CanExecuteRemoveScheduleCommand).ObservesProperty(() => SelectedItem));
 
 	public SchedulesConfigVm(IScheduleService scheduleService, IDialogService dialogService)
 	{

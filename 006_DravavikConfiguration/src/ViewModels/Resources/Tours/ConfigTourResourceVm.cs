@@ -1,6 +1,4 @@
 using Prism.Commands;
-using Dravavik.Common.Models.Libraries;
-using Dravavik.Common.Services.ObjectModel;
 using Dravavik.Common.UI.ViewModels;
 using System;
 
@@ -10,7 +8,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.Tours
     /// Tour entry in the configuration tree; the resource model is reached through the
     /// IConfigResource interface and backed by the base class property.
     /// </summary>
-    public class ConfigTourResourceVm : TourResourceVm, Common.UI.Contracts.IConfigResource, Common.Contracts.IMonitoringResource, IDisposable, Common.Contracts.IVmdcResource
+    public class ConfigTourResourceVm : TourResourceVm, Dravavik.Common.UI.Contracts.IConfigResource, Dravavik.Common.Contracts.IMonitoringResource, IDisposable, Dravavik.Common.Contracts.IVmdcResource
     {
         public bool ShowCustomHeader { get; set; }
 
@@ -20,9 +18,9 @@ namespace Dravavik.Configuration.ViewModels.Resources.Tours
         /// Explicit implementation that forwards to the inherited ResourceModel, so both views
         /// share one value.
         /// </summary>
-        Common.Models.ResourceModel Common.UI.Contracts.IConfigResource.ResourceModel { get => base.ResourceModel; set => base.ResourceModel = value; }
+        Dravavik.Common.Models.ResourceModel Dravavik.Common.UI.Contracts.IConfigResource.ResourceModel { get => base.ResourceModel; set => base.ResourceModel = value; }
 
-        public Common.Contracts.IChangeNotifier ChangeNotifier { get; }
+        public Dravavik.Common.Contracts.IChangeNotifier ChangeNotifier { get; }
 
         public DelegateCommand<ConfigTourResourceVm> RemoveItemCommand { get; set; }
 

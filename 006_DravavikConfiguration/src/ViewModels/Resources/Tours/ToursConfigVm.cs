@@ -7,7 +7,7 @@ using System.Windows.Input;
 using Prism.Commands;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Helpers;
-using Dravavik.Common.Modules;
+using Dravavik.Common;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Common.Models;
 using Dravavik.Common.Models.Configuration;
@@ -88,7 +88,7 @@ internal class ToursConfigVm : ConfigSectionBaseVm
         TrackErrors = true;
 
         _tourConfigService = tourConfigService;
-        _logger = loggerFactory.GetSystemLogger(ConfigModule);
+        _logger = loggerFactory.GetSystemLogger(Modules.ConfigModule);
         _resourceService = resourceService;
 
         // The container's Save and Cancel buttons run this section's commands, so both paths share

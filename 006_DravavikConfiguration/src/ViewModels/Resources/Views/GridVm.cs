@@ -1,5 +1,6 @@
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Models;
+using Dravavik.Common.UI.Contracts;
 using Dravavik.Common.UI.Helpers;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Helper;

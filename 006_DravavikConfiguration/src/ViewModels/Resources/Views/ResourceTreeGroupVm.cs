@@ -132,7 +132,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.Views
                 IsExpanded = false;
                 if (Application.Current?.Dispatcher != null)
                 {
-                    await Application.Current.Dispatcher.InvokeAsync((Action) delegate
+                    await Application.Current.Dispatcher.InvokeAsync((System.Action) delegate
                     {
                         IsExpanded = _userSettingsService.UserSettings?.RemoteSettings?.Bag?.ResourceListInitialState ??
                                      false;

@@ -8,6 +8,7 @@ using System.Windows;
 using System.Windows.Input;
 using Prism.Commands;
 using Prism.Mvvm;
+using Dravavik.Common;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Helpers;
 using Dravavik.Common.Models;
@@ -16,12 +17,8 @@ using Dravavik.Common.UI.Helpers;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Constants;
 using Dravavik.Configuration.Contracts;
-using Dravavik.Configuration.Extensions;
-using Dravavik.Configuration.Helpers;
 using Dravavik.Configuration.Models;
-using Dravavik.Configuration.Prism;
 using Dravavik.Configuration.ViewModels.Resources.AudioChannels;
-using Dravavik.Configuration.ViewModels.Resources.ResourceGroups;
 
 namespace Dravavik.Configuration.ViewModels.Resources.Views;
 
@@ -76,7 +73,7 @@ public class ViewContainerVm : ChangeNotifier
         TrackErrors = true;
     }
 
-    public CatalogueVm CatalogueVm { get; set; } = new() { Header = ResourceKey.ConfigSelectLayout };
+    public CatalogueVm CatalogueVm { get; set; } = new() { Header = Constants.ResourceKey.ConfigSelectLayout };
     public ICommand AddLayoutCommand => addLayoutCommand ??=
         new DelegateCommand<ViewCommandParameter<GridVm, DraggableResource>>(ExecuteAddLayoutCommand);
 
@@ -198,7 +195,7 @@ public class ViewContainerVm : ChangeNotifier
         _subscriptions.Dispose();
     }
 
-    public event Action? OnCorruptStateDetected;
+    public event System.Action? OnCorruptStateDetected;
 
     public ViewItemPayload GetModel()
     {

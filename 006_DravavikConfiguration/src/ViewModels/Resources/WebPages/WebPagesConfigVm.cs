@@ -46,11 +46,11 @@ internal class WebPagesConfigVm: NavigationBaseVm<WebPageItemVm>
         _webPagesService = webPagesService;
         TrackErrors = true;
         Init();
-        DetailsVm = new WebDetailsVm(_webPagesService, resourceService) { CancelCommand = CancelCommand, SaveCommand = SaveCommand }; 
+        DetailsVm = new WebdetailsVm(_webPagesService, resourceService) { CancelCommand = CancelCommand, SaveCommand = SaveCommand }; 
         RegisterProp(); 
     }
 
-    public WebDetailsVm DetailsVm { get; }
+    public WebdetailsVm DetailsVm { get; }
   
     public void RegisterProp()
     {
@@ -77,7 +77,7 @@ internal class WebPagesConfigVm: NavigationBaseVm<WebPageItemVm>
         // rebuild is queued on the UI dispatcher because the subscription runs off the UI thread.
         _disposable = _resourceService.ResourceStream.Sample(TimeSpan.FromMilliseconds(500)).Subscribe(s =>
         {
-            _resourceModels = s.Where(k => k.ResourceType == ResourceType.Web).ToList();
+            _resourceModels = s.Where(k => k.ResourceType == ResourceType.Url).ToList();
             if (IsSelected)
             {
                 // After navigation to a specific item, one emission is skipped so that the reload
@@ -87,7 +87,7 @@ internal class WebPagesConfigVm: NavigationBaseVm<WebPageItemVm>
                     _navigationalUpdate = false;
                     return;
                 }
-                Application.Current?.Dispatcher?.BeginInvoke((Action)Load);
+                Application.Current?.Dispatcher?.BeginInvoke((System.Action)Load);
             }
         });
     }
@@ -99,7 +99,7 @@ internal class WebPagesConfigVm: NavigationBaseVm<WebPageItemVm>
 
     public override bool CanHandle(object context)
     {
-        return (context is ConfigTypeEnum configType) && (configType == ConfigTypeEnum.WebPages);
+        return (context is ConfigTypeEnum configType) && (configType == ConfigTypeEnum.Url);
     }
 
     public override async Task Handle(object metaInfo)
@@ -319,7 +319,7 @@ internal class WebPagesConfigVm: NavigationBaseVm<WebPageItemVm>
         }
 
         var vm = new WebPageItemVm();
-        vm.Load(new ResourceModel() { Visible = true, ResourceType = ResourceType.Web });
+        vm.Load(new ResourceModel() { Visible = true, ResourceType = ResourceType.Url });
         // Picks the first free "weblinkN" name. For example, with weblink1 and weblink2 present,
         // the new item gets weblink3.
         vm.intiateData(GetUniqueScheduleName("weblink"));

@@ -7,7 +7,6 @@ using System.Windows.Input;
 using Prism.Commands;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Helpers;
-using Dravavik.Common.Log;
 using Dravavik.Common.Models;
 using Dravavik.Common.Models.Resources;
 using Dravavik.Common.UI.Helpers;
@@ -167,7 +166,7 @@ public class WebdetailsVm : ChangeNotifier
         RefreshIntervalMinutes = (int)(resourceModel?.RefreshInterval.TotalMinutes);
         UrlLink = resourceModel.UrlLink;
         EnableRefreshInterval = RefreshIntervalMinutes > 0;
-        EnableScript = resourceModel.AllowedContent?.Contains(Common.Models.AllowedContent.Scripts) == true;
+        EnableScript = resourceModel.AllowedContent?.Contains(Dravavik.Common.Models.AllowedContent.Scripts) == true;
         LoadWebResource(_resourceModel);
         RegisterProps();
     }
@@ -272,7 +271,7 @@ public class WebdetailsVm : ChangeNotifier
             Description = Remarks,
             ShortcutNumber = int.TryParse(NumericId, out var num) ? num.ToString() : null,
             RefreshInterval = EnableRefreshInterval
-                  ? TimeSpan.FromMinutes(RefreshIntervalMinutes).ToXMLString()
+                  ? TimeSpan.FromMinutes(RefreshIntervalMinutes).ToXmlString()
                   : "PT0M",
             Visible = IsVisible,
             UrlLink = Uri.IsWellFormedUriString(UrlLink, UriKind.Absolute) ? UrlLink : "http://" + UrlLink,

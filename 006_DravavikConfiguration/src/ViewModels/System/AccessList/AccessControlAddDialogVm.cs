@@ -8,7 +8,7 @@ using System.Text.RegularExpressions;
 using Dravavik.Common.UI.Constants;
 
 
-namespace Dravavik.Configuration.ViewModels.System.AccessList;
+namespace Dravavik.Configuration.ViewModels.SystemSettings.AccessList;
 
 /// <summary>
 /// Add dialog for one access-list entry. Details are validated according to the chosen identifier

@@ -4,7 +4,7 @@ using Dravavik.Common.UI.Helpers;
 using Dravavik.Configuration.Models;
 using Dravavik.Configuration.ViewModels.Common;
 
-namespace Dravavik.Configuration.ViewModels.System.AccessList;
+namespace Dravavik.Configuration.ViewModels.SystemSettings.AccessList;
 
 /// <summary>
 /// View model for one allow-list row. Load fills it from an AccessModel, and the detail view model

@@ -7,8 +7,9 @@ using Dravavik.Common.Models.Notifications;
 using Dravavik.Common.UI.Helpers;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
+using SystemEvent = Dravavik.Common.Models.Notifications.SystemEvent;
 
-namespace Dravavik.Configuration.ViewModels.System.AccessList;
+namespace Dravavik.Configuration.ViewModels.SystemSettings.AccessList;
 
 /// <summary>
 /// Edits the selected allow-list entries. A single selection can change every field, while several

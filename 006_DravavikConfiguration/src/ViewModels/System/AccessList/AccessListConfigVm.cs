@@ -6,21 +6,18 @@ using System.Windows.Data;
 using System.Windows.Input;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Models.App;
-using Dravavik.Common.Models.Charms;
 using Dravavik.Common.Models.Configuration;
-using Dravavik.Common.Models.Constants;
 using Dravavik.Common.Models.Enums;
 using Dravavik.Common.Models.Notifications;
-using Dravavik.Common.Models.Packages.Messaging.Responses;
-using Dravavik.Common.Models.Reports;
 using Dravavik.Common.UI.Helpers;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Helper;
 using Dravavik.Configuration.Models;
 using Dravavik.Configuration.ViewModels.Common;
+using SystemEvent = Dravavik.Common.Models.Notifications.SystemEvent;
 
-namespace Dravavik.Configuration.ViewModels.System.AccessList;
+namespace Dravavik.Configuration.ViewModels.SystemSettings.AccessList;
 
 public class AccessListConfigVm : NavigationBaseVm<AccessControlItemVm>
 {

@@ -15,7 +15,7 @@ using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Helper;
 
-namespace Dravavik.Configuration.ViewModels.System.AppServerRedundency;
+namespace Dravavik.Configuration.ViewModels.SystemSettings.AppServerRedundency;
 
 internal class RedundancyConfigVm : ConfigSectionBaseVm
 {

@@ -17,9 +17,9 @@ using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Helper;
 using Dravavik.Configuration.Models;
 using Dravavik.Configuration.ViewModels;
-using Dravavik.Configuration.ViewModels.System.AppServerRedundency;
+using Dravavik.Configuration.ViewModels.SystemSettings.AppServerRedundency;
 
-namespace Dravavik.Configuration.ViewModels.System.AppServerRedundency;
+namespace Dravavik.Configuration.ViewModels.SystemSettings.AppServerRedundency;
 
 internal class RedundencyConfigVm : ConfigSectionBaseVm
 {

@@ -8,7 +8,7 @@ using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
 
-namespace Dravavik.Configuration.ViewModels.System.AppServerRedundency;
+namespace Dravavik.Configuration.ViewModels.SystemSettings.AppServerRedundency;
 
 /// <summary>
 /// Two-page wizard. Page 1 collects the backup server address and both node names. Page 2 collects

@@ -1,4 +1,4 @@
-namespace Dravavik.Configuration.ViewModels.System.AppServerRedundency
+namespace Dravavik.Configuration.ViewModels.SystemSettings.AppServerRedundency
 {
     /// <summary>
     /// Plain data about one server redundancy node, with no change notification.

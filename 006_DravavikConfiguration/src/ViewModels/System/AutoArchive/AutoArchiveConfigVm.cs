@@ -15,14 +15,11 @@ using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Helper;
 using Dravavik.Configuration.Models;
-using Dravavik.Configuration.Models.Alarm_Archive;
 using Dravavik.Configuration.Models.Archive;
-using Dravavik.Configuration.Models.Device;
-using Dravavik.Configuration.Models.Nvr;
 using Dravavik.Configuration.ViewModels.Common;
 using Dravavik.Configuration.ViewModels.Maintenance.Restore;
 
-namespace Dravavik.Configuration.ViewModels.System.AutoArchive;
+namespace Dravavik.Configuration.ViewModels.SystemSettings.AutoArchive;
 
 internal class AutoArchiveConfigVm : NavigationBaseVm<AutoArchiveItemVm>
 {

@@ -17,7 +17,7 @@ using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
 
-namespace Dravavik.Configuration.ViewModels.System.AutoArchive
+namespace Dravavik.Configuration.ViewModels.SystemSettings.AutoArchive
 {
     /// <summary>
     /// View model for the report dialog of one archive task. It lists the task's runs newest first

@@ -5,12 +5,11 @@ using System.Windows.Input;
 using Dravavik.Common.Constants;
 using Dravavik.Common.Helpers;
 using Dravavik.Common.Models;
-using Dravavik.Common.UI.Attributes;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Models;
 using ExtensionMethods = Dravavik.Common.Helpers.ExtensionMethods;
 
-namespace Dravavik.Configuration.ViewModels.System.AutoArchive
+namespace Dravavik.Configuration.ViewModels.SystemSettings.AutoArchive
 {
     /// <summary>
     /// One run of an archive task as a report row: display strings, live status, and the action its

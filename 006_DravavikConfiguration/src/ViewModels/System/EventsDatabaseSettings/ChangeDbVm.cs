@@ -6,13 +6,11 @@ using Dravavik.Common.Contracts;
 using Dravavik.Common.Models.App;
 using Dravavik.Common.UI.Extensions;
 using Dravavik.Common.UI.Helpers;
-using Dravavik.Common.UI.Models;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
-using Dravavik.Configuration.ViewModels.System.General;
 
-namespace Dravavik.Configuration.ViewModels.System.EventsDatabaseSettings;
+namespace Dravavik.Configuration.ViewModels.SystemSettings.EventsDatabaseSettings;
 
 /// <summary>
 /// View model for choosing the events database (supplied or external), its sign-in mode and

@@ -5,12 +5,11 @@ using Dravavik.Common.Contracts;
 using Dravavik.Common.Models.App;
 using Dravavik.Common.UI.Extensions;
 using Dravavik.Common.UI.Helpers;
-using Dravavik.Common.UI.Models;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
 
-namespace Dravavik.Configuration.ViewModels.System.EventsDatabaseSettings;
+namespace Dravavik.Configuration.ViewModels.SystemSettings.EventsDatabaseSettings;
 
 /// <summary>
 /// View model for changing the events database sign-in: checks the new password, tests the

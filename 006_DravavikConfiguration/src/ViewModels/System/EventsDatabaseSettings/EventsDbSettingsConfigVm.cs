@@ -3,11 +3,10 @@ using Dravavik.Common.Models.Enums;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Helper;
 using Dravavik.Configuration.Models;
-using Dravavik.Configuration.ViewModels.DatabaseSettings;
 using System.Threading.Tasks;
 using System.Windows.Input;
 
-namespace Dravavik.Configuration.ViewModels.System.EventsDatabaseSettings
+namespace Dravavik.Configuration.ViewModels.SystemSettings.EventsDatabaseSettings
 {
     internal class EventsDbSettingsConfigVm : ConfigSectionBaseVm
     {

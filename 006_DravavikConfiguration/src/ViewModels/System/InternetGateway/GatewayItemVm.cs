@@ -6,7 +6,7 @@ using Dravavik.Common.Models.Configuration;
 using Dravavik.Common.UI.Helpers;
 using Dravavik.Configuration.ViewModels.Common;
 
-namespace Dravavik.Configuration.ViewModels.System.InternetGateway
+namespace Dravavik.Configuration.ViewModels.SystemSettings.InternetGateway
 {
 	/// <summary>
 	/// List row for one existing internet gateway. Keeps the source model alongside the bindable

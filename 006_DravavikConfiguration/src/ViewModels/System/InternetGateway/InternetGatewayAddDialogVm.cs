@@ -11,7 +11,7 @@ using System.Linq.Expressions;
 using System.Windows;
 using System.Windows.Input;
 
-namespace Dravavik.Configuration.ViewModels.System.InternetGateway
+namespace Dravavik.Configuration.ViewModels.SystemSettings.InternetGateway
 {
 	/// <summary>
 	/// Dialog for adding one gateway. Only the IP address is validated as you type. Duplicates are

@@ -12,7 +12,7 @@ using System.Windows;
 using System.Windows.Input;
 using Dravavik.Common.Models.Configuration;
 
-namespace Dravavik.Configuration.ViewModels.System.InternetGateway
+namespace Dravavik.Configuration.ViewModels.SystemSettings.InternetGateway
 {
     /// <summary>
     /// Edit panel for the gateway selected in the list. It tracks name, address, port and secured

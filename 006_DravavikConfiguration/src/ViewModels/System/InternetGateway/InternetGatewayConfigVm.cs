@@ -16,7 +16,7 @@ using Dravavik.Configuration.Helper;
 using Dravavik.Configuration.Models;
 using Dravavik.Configuration.ViewModels.Common;
 
-namespace Dravavik.Configuration.ViewModels.System.InternetGateway
+namespace Dravavik.Configuration.ViewModels.SystemSettings.InternetGateway
 {
     /// <summary>
     /// Settings page that lists gateways and drives the detail panel, add dialog, delete

@@ -6,7 +6,7 @@ using Dravavik.Common.Models.Configuration;
 using Dravavik.Common.UI.Helpers;
 using Dravavik.Configuration.Contracts;
 
-namespace Dravavik.Configuration.ViewModels.System.InternetGateway
+namespace Dravavik.Configuration.ViewModels.SystemSettings.InternetGateway
 {
     /// <summary>
     /// Dialog for changing a gateway's remote HTTP, HTTPS and streaming ports. Changes are tracked

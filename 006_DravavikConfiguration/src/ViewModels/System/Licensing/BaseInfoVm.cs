@@ -2,7 +2,7 @@ using Dravavik.Common.Helpers;
 using Dravavik.Common.Models.App;
 using Dravavik.Common.UI.Helpers;
 
-namespace Dravavik.Configuration.ViewModels.System.Licensing
+namespace Dravavik.Configuration.ViewModels.SystemSettings.Licensing
 {
 	/// <summary>
 	/// Reseller contact fields. The company, email and phone setters re-run validation on every

@@ -3,7 +3,7 @@ using System.Linq;
 using Dravavik.Common.Models.App;
 using Dravavik.Common.UI.Helpers;
 
-namespace Dravavik.Configuration.ViewModels.System.Licensing
+namespace Dravavik.Configuration.ViewModels.SystemSettings.Licensing
 {
 	/// <summary>
 	/// End-user contact and site details for licensing. Adds address, country and fax to the base

@@ -3,7 +3,7 @@ using Dravavik.Common.UI.ViewModels;
 using System.Windows;
 using System.Windows.Input;
 
-namespace Dravavik.Configuration.ViewModels.System.Licensing
+namespace Dravavik.Configuration.ViewModels.SystemSettings.Licensing
 {
 	/// <summary>
 	/// Shows the licence agreement and lets the user copy it. The agreement is a fixed English

@@ -8,14 +8,11 @@ using System.Reactive.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Dravavik.Common.Contracts;
-using Dravavik.Common.Extensions;
 using Dravavik.Common.Helpers;
 using Dravavik.Common.Models;
 using Dravavik.Common.Models.App;
 using Dravavik.Common.UI.Services;
 using Dravavik.Common.UI.ViewModels;
-using Dravavik.Configuration.ViewModels.Login;
-using Dravavik.Configuration.ViewModels.Mode;
 using Prism.Commands;
 using System.Windows.Forms;
 using System.IO;
@@ -23,7 +20,7 @@ using Dravavik.Configuration.Helper;
 using DialogResult = System.Windows.Forms.DialogResult;
 using FileDialog = System.Windows.Forms.FileDialog;
 
-namespace Dravavik.Configuration.ViewModels.System.Licensing
+namespace Dravavik.Configuration.ViewModels.SystemSettings.Licensing
 {
     internal class LicensingConfigVm : ConfigSectionBaseVm
     {

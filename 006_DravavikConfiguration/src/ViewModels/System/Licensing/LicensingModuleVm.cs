@@ -1,6 +1,6 @@
 using Dravavik.Common.Models.App;
 
-namespace Dravavik.Configuration.ViewModels.System.Licensing
+namespace Dravavik.Configuration.ViewModels.SystemSettings.Licensing
 {
 	/// <summary>
 	/// Read-only row for one licensed feature: its display name, whether it is used, and its

@@ -5,7 +5,7 @@ using Prism.Commands;
 using Dravavik.Common.Helpers;
 using Dravavik.Common.UI.Helpers;
 
-namespace Dravavik.Configuration.ViewModels.System.Networking;
+namespace Dravavik.Configuration.ViewModels.SystemSettings.Networking;
 
 public class TestEmailVm : ChangeNotifier
 {

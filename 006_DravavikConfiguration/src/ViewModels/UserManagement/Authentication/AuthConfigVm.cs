@@ -10,7 +10,6 @@ using Dravavik.Configuration.Helper;
 using Dravavik.Configuration.Models;
 using Dravavik.Configuration.ViewModels.UserManagement;
 using Dravavik.Configuration.ViewModels;
-using Dravavik.Common.UiRelay;
 using Dravavik.Common.Models.App;
 using Dravavik.Common.Helpers;
 

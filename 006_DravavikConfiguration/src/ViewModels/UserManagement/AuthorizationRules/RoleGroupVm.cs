@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Dravavik.Common.UI.Helpers;
 using Dravavik.Configuration.Models;
-using Dravavik.Configuration.Service.Services.UserManagement;
 
 namespace Dravavik.Configuration.ViewModels.UserManagement.AuthorizationRules;
 

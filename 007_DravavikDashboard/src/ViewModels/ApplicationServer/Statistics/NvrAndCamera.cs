@@ -10,19 +10,16 @@ using System.Resources;
 using System.Text;
 using System.Windows;
 using System.Windows.Threading;
-using Dravavik.Common.Attributes;
 using Dravavik.Common.Constants;
 using Dravavik.Common.Contracts;
-using Dravavik.Common.Extensions;
 using Dravavik.Common.Models;
 using Dravavik.Common.Models.Configuration;
-using Dravavik.Common.Models.Events;
 using Dravavik.Common.Models.Resources;
 using Dravavik.Common.Services;
 using Dravavik.Common.Utilities;
 using Dravavik.Dashboard.Constants;
 using Dravavik.Dashboard.Models;
-using Dravavik.Dashboard.Resources;
+using Dravavik.Dashboard.ViewModels.RecordingServer.Statistics;
 
 namespace Dravavik.Dashboard.ViewModels.ApplicationServer.Statistics
 {

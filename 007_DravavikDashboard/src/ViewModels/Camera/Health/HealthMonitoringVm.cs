@@ -4,8 +4,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Data;
+using Dravavik.Common.Models;
 using Dravavik.Common.Models.Notifications;
-using Dravavik.Dashboard.ViewModels.Statistics;
 using System.Reactive.Linq;
 using System.ComponentModel;
 using Prism.Navigation;
@@ -232,7 +232,7 @@ namespace Dravavik.Dashboard.ViewModels.Camera.Health
 
         private void ProcessNotification(Dashboard.Models.NotificationModel v, List<HealthItemVm> toRemove, List<HealthItemVm> toAdd)
         {
-            // Once a source has a row, only an OK event changes it: the row and its key are
+            // Once a source has a row, only a cleared (None) event changes it: the row and its key are
             // removed together. Other warnings from that source are ignored, so the row keeps its
             // first Type and time.
             if (HealthMonitors.ContainsKey(v.EventSourceKey))
@@ -245,7 +245,7 @@ namespace Dravavik.Dashboard.ViewModels.Camera.Health
                 }
 
                 var monitorVm = DeviceNotificationCollection.FirstOrDefault(a => a.ErrorCode == v.EventSourceKey);
-                if (monitorVm != null && v.WarningType == WarningType.OK)
+                if (monitorVm != null && v.WarningType == WarningType.None)
                 {
                     toRemove.Add(monitorVm);
                     HealthMonitors.TryRemove(v.EventSourceKey, out _);
@@ -257,7 +257,7 @@ namespace Dravavik.Dashboard.ViewModels.Camera.Health
                 var notificationModel = v;
                 // TryAdd fails for a source that is already tracked, so concurrent events for one
                 // source cannot both add a row.
-                if (HealthMonitors.TryAdd(notificationModel.EventSourceKey,string.Empty) && notificationModel.WarningType != WarningType.OK)
+                if (HealthMonitors.TryAdd(notificationModel.EventSourceKey,string.Empty) && notificationModel.WarningType != WarningType.None)
                 {
                     var remark = GetRemark(notificationModel.SystemEvent);
                     (Device device, ResourceModel parent) = _dashboardService.GetDeviceResourcePair(notificationModel.SystemEvent, false);

@@ -3,8 +3,6 @@ using Prism.Mvvm;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 using Dravavik.Dashboard.Models;
-using Dravavik.Dashboard.ViewModels.Camera.Overview;
-using Dravavik.Dashboard.ViewModels.Statistics;
 
 namespace Dravavik.Dashboard.ViewModels.Camera.Statistics
 {

@@ -12,6 +12,7 @@ using System.Windows.Input;
 using Dravavik.Common;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Models.Configuration;
+using Dravavik.Common.Models.Enums;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Dashboard.Contracts;
 using Dravavik.Dashboard.Helper;

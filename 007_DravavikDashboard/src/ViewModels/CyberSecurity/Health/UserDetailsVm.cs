@@ -14,7 +14,6 @@ using Prism.Navigation;
 using Dravavik.Common;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Models.Configuration;
-using Dravavik.Common.UI.Helper;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Dashboard.Contracts;
 using Dravavik.Dashboard.Helper;
@@ -543,7 +542,7 @@ internal class UserDetailsVm : BaseVm
             NavigationParameters param = new()
             {
                 { "id", vm.Id },
-                { "configType", ConfigTypeEnum.User }
+                { "configType", ConfigTypeEnum.Users }
             };
             _navigationService.Navigate(Modules.ConfigModule, param, RegionNames.MainView);
         }

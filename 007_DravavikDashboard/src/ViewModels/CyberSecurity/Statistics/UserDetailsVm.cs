@@ -12,7 +12,6 @@ using Dravavik.Common.Contracts;
 using Dravavik.Common.Models;
 using Dravavik.Common.UI.Contracts;
 using Dravavik.Common.UI.Services;
-using Dravavik.Common.UI.UserControls;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Dashboard.Contracts;
 using Dravavik.Dashboard.Models;

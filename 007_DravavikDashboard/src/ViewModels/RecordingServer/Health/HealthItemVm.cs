@@ -1,8 +1,6 @@
 using System;
 using System.Windows.Input;
 using Dravavik.Common.Models;
-using Dravavik.Common.Services.Helpers;
-using Dravavik.Common.UI.Models;
 
 
 namespace Dravavik.Dashboard.ViewModels.RecordingServer.Health;

@@ -59,10 +59,10 @@ public class AssignedDevices : WidgetVm
 		// Devices are filtered to those whose ParentId equals this NVR and grouped by Model. A
 		// null or empty model becomes "Unknown". The handler runs on the WPF dispatcher because it
 		// replaces a bound collection.
-		_subscription = resourceService.DevicesStream.ObserveOn(((DispatcherObject)Application.Current).Dispatcher).Subscribe(delegate(List<Device> v)
+		_subscription = resourceService.DevicesStream.ObserveOn(new DispatcherSynchronizationContext(((DispatcherObject)Application.Current).Dispatcher)).Subscribe(delegate(List<Device> v)
 		{
-			List<CameraModelInfo> source = (from r in v.Where((Device r) => ((DeviceInfo)r).ParentId == (Guid?)contentVm.NvrId).ToList()
-				group r by ((DeviceInfo)r).Model).Select((IGrouping<string, Device> k) => new CameraModelInfo
+			List<CameraModelInfo> source = (from r in v.Where((Device r) => r.ParentId == (Guid?)contentVm.NvrId).ToList()
+				group r by r.Model).Select((IGrouping<string, Device> k) => new CameraModelInfo
 			{
 				ModelName = (string.IsNullOrEmpty(k.Key) ? "Unknown" : k.Key),
 				ModelCount = k.Count()

@@ -13,12 +13,10 @@ using System.Windows;
 using System.Xml;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Models;
-using Dravavik.Common.Models.Extensions;
 using Dravavik.Common.Models.Resources;
 using Dravavik.Common.Services;
 using Dravavik.Dashboard.Constants;
 using Dravavik.Dashboard.Contracts;
-using Dravavik.Dashboard.Extensions;
 using Dravavik.Dashboard.Models;
 using Colors = Dravavik.Dashboard.Constants.ColorConstants;
 
@@ -57,7 +55,7 @@ namespace Dravavik.Dashboard.ViewModels.RecordingServer.Statistics
             _nvrId = contentVm.NvrId.ToString();
             // Resource updates are handled on the UI thread because they replace
             // CameraDistributions, which the view binds to.
-            _compositeDisposable.Add(resourceService.ResourceStream.ObserveOn(Application.Current.Dispatcher)
+            _compositeDisposable.Add(resourceService.ResourceStream.ObserveOn(new System.Windows.Threading.DispatcherSynchronizationContext(Application.Current.Dispatcher))
                 .Subscribe(r =>
                 {
                     _resourceModels = r.Where(v => v.NvrId == contentVm.NvrId && IsSupportedResource(v.ResourceType))

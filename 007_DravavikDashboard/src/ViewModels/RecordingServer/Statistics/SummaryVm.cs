@@ -231,7 +231,7 @@ public class SummaryVm : LocaleVm
                 // Sums only recording storage volumes; a missing free size counts as 0.
                 foreach (var volume in data!.RecordingStorage.Volumes)
                 {
-                    if (volume.StorageType == StorageType.RecordingStorage)
+                    if (volume.StorageType == StorageType.Recording)
                     {
                         statisticsItem.AllocatedSize =
                             (long)((volume.AllocatedSize) + statisticsItem.AllocatedSize);

@@ -9,5 +9,7 @@ public enum StreamingProtocol
     UDP,
     TCP,
     HTTP,
-    HTTPS
+    HTTPS,
+    // Appended for the Configuration module (006), which names these.
+    WebSocket
 }

@@ -212,8 +212,8 @@ public abstract class PeriodConfigVm : ChangeNotifier
 
     private void ExecuteShowDateTimeDialogCommand(string p)
     {
-        this.DateRangeQueryVm.BlackoutRangeList = new List<Common.Models.App.DateRange>();
-        this.DateRangeQueryVm.BlackoutToRangeList = new List<Common.Models.App.DateRange>();
+        this.DateRangeQueryVm.BlackoutRangeList = new List<Dravavik.Common.Models.App.DateRange>();
+        this.DateRangeQueryVm.BlackoutToRangeList = new List<Dravavik.Common.Models.App.DateRange>();
         // Only one popup is open at a time: "1" to "4" open from-time, to-time, from-calendar and
         // to-calendar, and any other value closes all of them.
         Task.Run(()=>

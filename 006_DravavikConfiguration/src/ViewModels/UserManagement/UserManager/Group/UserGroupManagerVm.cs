@@ -14,7 +14,6 @@ using System.Windows.Input;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Models.App;
 using Dravavik.Common.Models.Enums;
-using Dravavik.Common.Models.Extensions;
 using Dravavik.Common.Models.Notifications;
 using Dravavik.Common.UI;
 using Dravavik.Common.UI.Helpers;
@@ -22,6 +21,7 @@ using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
 using Dravavik.Configuration.ViewModels;
+using SystemEvent = Dravavik.Common.Models.Notifications.SystemEvent;
 
 namespace Dravavik.Configuration.ViewModels.UserManagement.UserManager.Group;
 

@@ -125,7 +125,7 @@ public class RecordingSettingsHelper
             case EventType.ArchivingCommunicationFailure:
                 eventName = $"Archiving Communication failure";
                 break;
-            case EventType.NasCommunicationFailure:
+            case EventType.NASCommunicationFailure:
                 eventName = $"NAS Communication failure";
                 break;
             case EventType.OpenAlarmCount:

@@ -1,5 +1,0 @@
-namespace Dravavik.Common.Models;
-
-public class ViewConfig
-{
-}

@@ -1,0 +1,13 @@
+namespace Dravavik.Common.UI.Enums;
+
+/// <summary>
+/// What the ids of an AlarmAdditionalInfoQuery name (its InputType).
+/// </summary>
+public static class AlarmAdditionalInfoInputType
+{
+    /// <summary>Alarm and event ids (the alarm details and search results send 1).</summary>
+    public const int Event = 1;
+
+    /// <summary>Access-control (VAX door) event ids.</summary>
+    public const int AccessControl = 2;
+}

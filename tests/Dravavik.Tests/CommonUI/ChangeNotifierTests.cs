@@ -1,0 +1,89 @@
+using Dravavik.Common.UI.Helpers;
+using Xunit;
+
+namespace Dravavik.Tests.CommonUI;
+
+/// <summary>
+/// The dirty and error tracking that the settings and configuration pages rest on.
+/// </summary>
+public class ChangeNotifierTests
+{
+    private class Page : ChangeNotifier
+    {
+        public Page(bool collectiveErrors = true)
+        {
+            TrackErrors = true;
+            _errorsAreCollective = collectiveErrors;
+        }
+
+        public void Fail(bool value) => SetError(value);
+    }
+
+    private class Field : ChangeNotifier
+    {
+        private readonly string _saved;
+        private string _text;
+
+        public Field(string text)
+        {
+            _saved = _text = text;
+            TrackErrors = true;
+            RegisterProp(nameof(Text), () => _text != _saved);
+        }
+
+        public string Text
+        {
+            get => _text;
+            set => SetProperty(ref _text, value);
+        }
+
+        public void Fail(bool value) => SetError(value);
+    }
+
+    [Fact]
+    public void An_edit_marks_the_page_dirty_and_undoing_it_clears_it_again()
+    {
+        var page = new Page();
+        var field = new Field("a");
+        page.RegisterObject(field);
+
+        field.Text = "b";
+        Assert.True(field.IsDirty);
+        Assert.True(page.IsDirty);
+
+        field.Text = "a";
+        Assert.False(field.IsDirty);
+        Assert.False(page.IsDirty);
+    }
+
+    [Fact]
+    public void Without_collective_errors_the_page_fails_only_when_every_child_fails()
+    {
+        var page = new Page(collectiveErrors: false);
+        var first = new Field("a");
+        var second = new Field("b");
+        page.RegisterObject(first);
+        page.RegisterObject(second);
+
+        first.Fail(true);
+        Assert.False(page.HasError);
+
+        second.Fail(true);
+        Assert.True(page.HasError);
+    }
+
+    [Fact]
+    public void With_collective_errors_one_failing_child_fails_the_page()
+    {
+        var page = new Page();
+        var first = new Field("a");
+        page.RegisterObject(first);
+        page.RegisterObject(new Field("b"));
+
+        first.Fail(true);
+        Assert.True(page.HasError);
+
+        first.Fail(false);
+        Assert.False(page.HasError);
+    }
+}
