@@ -21,11 +21,15 @@ using Dravavik.Configuration.ViewModels.Resources.EventsFramework;
 using Dravavik.Configuration.ViewModels.Resources.RelayOutput;
 using Dravavik.Configuration.ViewModels.Resources.Schedules;
 using Dravavik.Configuration.ViewModels.Resources.WebPages;
+using Dravavik.Configuration.ViewModels.SystemSettings.EventsDatabaseSettings;
+using Dravavik.Configuration.ViewModels.SystemSettings.InternetGateway;
+using Dravavik.Configuration.ViewModels.SystemSettings.Licensing;
+using Dravavik.Configuration.ViewModels.UserManagement.Authentication;
+using Dravavik.Configuration.ViewModels.Advanced.ExternalEvents;
 // CONFIG_LEFT_OUT is never defined: its lines name view models that are not in the build yet
 // (README: "Left out of the build"). Each line leaves the #if as its class comes in.
 #if CONFIG_LEFT_OUT
 using Dravavik.Configuration.ViewModels.Advanced.Alarms;
-using Dravavik.Configuration.ViewModels.Advanced.ExternalEvents;
 using Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy;
 using Dravavik.Configuration.ViewModels.Advanced.Rules;
 using Dravavik.Configuration.ViewModels.Maintenance.Backup;
@@ -56,11 +60,7 @@ using Dravavik.Configuration.ViewModels.Resources.Views;
 using Dravavik.Configuration.ViewModels.SystemSettings.AccessList;
 using Dravavik.Configuration.ViewModels.SystemSettings.AppServerRedundency;
 using Dravavik.Configuration.ViewModels.SystemSettings.AutoArchive;
-using Dravavik.Configuration.ViewModels.SystemSettings.EventsDatabaseSettings;
-using Dravavik.Configuration.ViewModels.SystemSettings.InternetGateway;
-using Dravavik.Configuration.ViewModels.SystemSettings.Licensing;
 using Dravavik.Configuration.ViewModels.SystemSettings.Networking;
-using Dravavik.Configuration.ViewModels.UserManagement.Authentication;
 using Dravavik.Configuration.ViewModels.UserManagement.AuthorizationRules;
 using Dravavik.Configuration.ViewModels.UserManagement.UserManager;
 #endif
@@ -151,9 +151,14 @@ namespace Dravavik.Configuration
                 .Register<ConfigOptionTreeVm>()
                 .Register<ConfigSectionBaseVm, SchedulesConfigVm>(nameof(SchedulesConfigVm))
                 .Register<ConfigSectionBaseVm, EFConfigVm>(nameof(EFConfigVm))
+                .Register<ConfigSectionBaseVm, AuthConfigVm>(nameof(AuthConfigVm))
+                .Register<ConfigSectionBaseVm, InternetGatewayConfigVm>(nameof(InternetGatewayConfigVm))
+                .Register<ConfigSectionBaseVm, LicensingConfigVm>(nameof(LicensingConfigVm))
+                .Register<ConfigSectionBaseVm, EventsDbSettingsConfigVm>(nameof(EventsDbSettingsConfigVm))
                 .Register<ConfigSectionBaseVm, RelayOutputConfigVm>(nameof(RelayOutputConfigVm))
                 .Register<ConfigSectionBaseVm, DigitalInputConfigVm>(nameof(DigitalInputConfigVm))
                 .Register<ConfigSectionBaseVm, WebPagesConfigVm>(nameof(WebPagesConfigVm))
+                .Register<ConfigSectionBaseVm, ExternalEventsConfigVm>(nameof(ExternalEventsConfigVm))
 #if CONFIG_LEFT_OUT
                 .Register<ScheduleManager>()
                 .Register<SettingBaseVm, CredentialsVm>(nameof(CredentialsVm))
@@ -202,17 +207,12 @@ namespace Dravavik.Configuration
                 .Register<ConfigSectionBaseVm, LPRSensorConfigVm>(nameof(LPRSensorConfigVm))
                 .Register<ConfigSectionBaseVm, VaxResourcesConfigVm>(nameof(VaxResourcesConfigVm))
                 .Register<ConfigSectionBaseVm, RulesConfigVm>(nameof(RulesConfigVm))
-                .Register<ConfigSectionBaseVm, ExternalEventsConfigVm>(nameof(ExternalEventsConfigVm))
                 .Register<ConfigSectionBaseVm, GroupsHierarchyConfigVm>(nameof(GroupsHierarchyConfigVm))
                 .Register<ConfigSectionBaseVm, AlarmsConfigVm>(nameof(AlarmsConfigVm))
-                .Register<ConfigSectionBaseVm, AuthConfigVm>(nameof(AuthConfigVm))
                 .Register<ConfigSectionBaseVm, AuthRulesConfigVm>(nameof(AuthRulesConfigVm))
                 .Register<ConfigSectionBaseVm, UserManagementConfigVm>(nameof(UserManagementConfigVm))
-                .Register<ConfigSectionBaseVm, InternetGatewayConfigVm>(nameof(InternetGatewayConfigVm))
                 .Register<ConfigSectionBaseVm, NetworkingConfigVm>(nameof(NetworkingConfigVm))
-                .Register<ConfigSectionBaseVm, LicensingConfigVm>(nameof(LicensingConfigVm))
                 .Register<ConfigSectionBaseVm, RedundancyConfigVm>(nameof(RedundancyConfigVm))
-                .Register<ConfigSectionBaseVm, EventsDbSettingsConfigVm>(nameof(EventsDbSettingsConfigVm))
                 .Register<ConfigSectionBaseVm, AccessListConfigVm>(nameof(AccessListConfigVm))
                 .Register<ConfigSectionBaseVm, AutoArchiveConfigVm>(nameof(AutoArchiveConfigVm))
                 .Register<ConfigSectionBaseVm, SoftwareUpdateConfigVm>(nameof(SoftwareUpdateConfigVm))

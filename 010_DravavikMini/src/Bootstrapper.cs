@@ -59,7 +59,7 @@ namespace Dravavik.Mini
                 .RegisterSingleton<IFileService, FileService>()
                 .RegisterSingleton<IConfigService, MiniConfigService>()
                 .RegisterSingleton<IResourceNotificationService, MiniResourceNotification>()
-                .RegisterSingleton<IAVStrategyVisitor, MiniVideoStrategyVisitor>(typeof(AVStrategyVisitor).Name)
+                .RegisterSingleton<IAVStrategyVisitor, MiniVideoStrategyVisitor>("AvStrategyVisitor")
                 .RegisterSingleton<IAVStrategyVisitor, MiniVideoStrategyVisitor>(typeof(RemovedCameraStrategyVisitor).Name)
                 .RegisterSingleton<IResourceService, MiniResourceService>()
                 .RegisterSingleton<INavigationService, NavigationService>()

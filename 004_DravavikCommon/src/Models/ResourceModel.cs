@@ -71,6 +71,7 @@ public class ResourceModel
 
     // View, tour, procedure and web page fields
     public Guid LayoutId { get; set; }
+    public LayoutItem[] LayoutItems { get; set; }
     public ViewItem[] ViewItems { get; set; }
     public TourItem[] TourItems { get; set; }
     public Action[] Actions { get; set; }

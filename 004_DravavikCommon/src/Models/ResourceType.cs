@@ -83,5 +83,28 @@ public enum ResourceType
     EventListener,
     ResourceConnection,
     RemovedAudioChannel,
-    RemovedVideoChannel
+    RemovedVideoChannel,
+    // Appended for 006's groups hierarchy (ResourceTreeVm lists speaker channels beside the audio ones).
+    SpeakerChannel,
+    RemovedSpeakerChannel,
+    MapContainer,
+    MapFolder,
+    ViewFolder,
+    WorkspaceObject,
+    BrotherMap,
+    Link,
+    RestBrowser,
+    TextOverlayMap,
+    CustomObject,
+    Monitor,
+    Undefined,
+    VideoOut,
+    AudioIn,
+    Channel,
+    Window,
+    IntegrationPartner,
+    SerialChannel,
+    DynamicGroup,
+    // the I/O resources whose auxiliary commands 006's Aux action offers
+    Io
 }

@@ -810,7 +810,7 @@ public class TabVm : ModuleVmBase, IPersistenceAware<TabState>, IPLCCommandHandl
         // start the back-pressure handler a second time.
         if (_eventStream == null)
         {
-            _eventStream = _notificationService.Subscribe(EventType.AlarmReport).Where(CanRenderAlarm)
+            _eventStream = _notificationService.Subscribe(EventType.AlarmIsTriggered).Where(CanRenderAlarm)
                 .Subscribe(v => _rxBackPressureHandler.Add(v));
             // Throttle only passes an alarm after 1500 ms with no newer one. For a burst at 0 ms
             // and 1000 ms, AddAlarmTab runs once, at about 2500 ms, with the second event, so

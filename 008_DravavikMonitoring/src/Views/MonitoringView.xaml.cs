@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using System.Windows.Input;
 using Prism.Ioc;
 using Dravavik.Common;
 using Dravavik.Common.Contracts;
@@ -42,9 +43,26 @@ public partial class MonitoringView : IInjectableView, IDetachableView, IResizab
         DataContextChanged += (_, _) => SyncTabs();
     }
 
+    /// <summary>
+    /// The window's monitoring state is loaded once, when the view first appears.
+    /// </summary>
     private void MonitoringView_Loaded(object sender, RoutedEventArgs e)
     {
+        Loaded -= MonitoringView_Loaded;
         (DataContext as MonitoringVm)?.LoadStateCommand.Execute(null);
+    }
+
+    /// <summary>
+    /// A resource of the tree dragged with the left button goes to a layout as a DraggableResource.
+    /// </summary>
+    private void ResourceTree_PreviewMouseMove(object sender, MouseEventArgs e)
+    {
+        if (e.LeftButton == MouseButtonState.Pressed
+            && (e.OriginalSource as FrameworkElement)?.DataContext is ResourceTreeItem { ResourceVm: { } resourceVm })
+        {
+            var data = new DataObject(typeof(DraggableResource), new DraggableResource { MonitoringResource = resourceVm });
+            DragDrop.DoDragDrop(resourceTree, data, DragDropEffects.Copy | DragDropEffects.Move);
+        }
     }
 
     /// <summary>

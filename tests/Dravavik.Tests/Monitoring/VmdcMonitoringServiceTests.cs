@@ -5,6 +5,7 @@ using Dravavik.Common.Models.App;
 using Dravavik.Common.Models.VMDC;
 using Dravavik.Common.Services;
 using Dravavik.Monitoring.Services;
+using Dravavik.Tests.Bootstrapper;
 using Xunit;
 
 namespace Dravavik.Tests.Monitoring;
@@ -18,11 +19,10 @@ public class VmdcMonitoringServiceTests
 
     public VmdcMonitoringServiceTests()
     {
-        var vmdcService = Fake<IVmdcService>.Of(new()
-        {
-            ["Notify"] = args => { _sent.Add(((VmdcMessage)args[0], (MonitorInfoRequest)args[1])); return Task.CompletedTask; }
-        });
-        var authService = Fake<IAuthService>.Of(new() { ["get_LoginStatusStream"] = _ => _loginStatus });
+        var (vmdcService, vmdc) = Fake<IVmdcService>.Create();
+        vmdc.On("Notify", args => { _sent.Add(((VmdcMessage)args[0], (MonitorInfoRequest)args[1])); return Task.CompletedTask; });
+        var (authService, auth) = Fake<IAuthService>.Create();
+        auth.On("get_LoginStatusStream", _ => _loginStatus);
         _service = new VmdcMonitoringService(vmdcService, new LoggerFactory(), authService, _events);
     }
 

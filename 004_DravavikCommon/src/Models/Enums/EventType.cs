@@ -661,6 +661,32 @@ namespace Dravavik.Common.Models.Enums
         AI_EVENT_HUMAN_DETECTION,
         AI_EVENT_VEHICLE_DETECTION,
         VIDEO_LOSS,
-        GeneralDataChanged
+        GeneralDataChanged,
+        // Appended for 006's advanced view models (DravavikEventHelper, PartnerEventHelper), which name these.
+        CMSAlarm,
+        ExternalAlarmIsActivated,
+        CameraGoesOnline,
+        NvrGoesOnline,
+        DatabaseStatusChanged,
+        OpenAlarmsLimitExceeded,
+        ExternalPartnerEvent,
+        PathConditionAction,
+        NvrIsOnline,
+        NvrStatusChange,
+        DeviceIsOnline,
+        CameraStatusChange,
+        PartnerOnline,
+        PartnerStatusChange,
+        StreamIsOnline,
+        CameraStreamConnectionStatusChanged,
+        CameraClientConnected,
+        CameraStreamConnectionChanged,
+        ServerIsOnline,
+        ServerStatusChange,
+        PartnerLprMatchEvent,
+        PartnerAccessControlEvent,
+        PartnerFacialRecognitionEvent,
+        AccessListModified,
+        EventChanged
     }
 }

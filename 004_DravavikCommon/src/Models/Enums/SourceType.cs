@@ -172,6 +172,8 @@ namespace Dravavik.Common.Models.Enums
         ScheduleType,
         SoundInput,
         SerialInput,
-        SerialOutput
+        SerialOutput,
+        NetworkDevice,
+        ValnebexNetNucleus
     }
 }

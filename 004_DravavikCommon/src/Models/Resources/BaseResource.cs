@@ -8,4 +8,5 @@ public class BaseResource
     public Guid Id { get; set; }
     public string Name { get; set; }
     public int? ShortcutNumber { get; set; }
+    public LayoutItem[] LayoutItems { get; set; }
 }

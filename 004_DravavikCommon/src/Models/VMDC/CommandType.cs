@@ -9,7 +9,6 @@ public enum CommandType
     Command,
     NotificationRequest,
     NotificationResponse,
-    BroadCast,
     Reply,
     Data,
     Request,

@@ -177,18 +177,18 @@ namespace Dravavik.Configuration.ViewModels.Advanced
                             break;
                         case "Digital Inputs":
                             list = resources.Where(r => r.ResourceModel?.ResourceType == ResourceType.DigitalInput)
-                                .Select(v => GetResourceActiveItem(v, eventVm, v.IsActivated)).ToList();
+                                .Select(v => GetResourceActiveItem(v, eventVm, v.IsActivated)).ToList<ResourceItem>();
                             break;
                         case "Relays":
                             list = resources.Where(r => r.ResourceModel?.ResourceType == ResourceType.Relay)
-                                .Select(v => GetResourceActiveItem(v, eventVm, v.IsActivated)).ToList();
+                                .Select(v => GetResourceActiveItem(v, eventVm, v.IsActivated)).ToList<ResourceItem>();
                             break;
                         case "Vax Doors":
-                            list = resources.Where(r => r.ResourceModel?.ResourceType == ResourceType.VaxDoor)
+                            list = resources.Where(r => r.ResourceModel?.ResourceType == ResourceType.VAXDoorResource)
                                 .Select(v => GetResourceItem(v, eventVm)).ToList();
                             break;
                         case "LPR Video Sensors":
-                            list = resources.Where(r => r.ResourceModel?.ResourceType == ResourceType.LPRDevice)
+                            list = resources.Where(r => r.ResourceModel?.ResourceType == ResourceType.LPRSensorResource)
                                 .Select(v => GetResourceItem(v, eventVm)).ToList();
                             break;
                         case "Open Alarms":
@@ -237,7 +237,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced
                                     },
                                 })
                                 .Select(v => GetExternalResourceItem(v, eventVm))
-                                .ToList();
+                                .ToList<ResourceItem>();
                             break;
                         case "Partner Details":
                             list = eventService.ExternalPartnerEventList.Select(v => new ResourceVm
@@ -281,17 +281,17 @@ namespace Dravavik.Configuration.ViewModels.Advanced
                 case "Cameras":
                     return SourceType.Camera;
                 case "Video Channels":
-                    return SourceType.VideoChannel;
+                    return SourceType.VideoSource;
                 case "Audio Channels":
-                    return SourceType.AudioChannel;
+                    return SourceType.AudioSource;
                 case "Digital Inputs":
                     return SourceType.DigitalInput;
                 case "Relays":
-                    return SourceType.Relay;
+                    return SourceType.RelayOutput;
                 case "Vax Doors":
-                    return SourceType.VaxDoor;
+                    return SourceType.Door;
                 case "LPR Video Sensors":
-                    return SourceType.LPRDevice;
+                    return SourceType.LPRSensor;
                 // Both system-raised categories share the System kind.
                 case "Open Alarms":
                 case "Operational Databases":

@@ -10,7 +10,6 @@ using Dravavik.Common.UI.Helpers;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
-using Dravavik.Configuration.Models.Alarms;
 using Dravavik.Configuration.Models.Rules;
 using Dravavik.Configuration.ViewModels.Advanced.Actions.ActionItems;
 using Action = Dravavik.Configuration.Models.Action;

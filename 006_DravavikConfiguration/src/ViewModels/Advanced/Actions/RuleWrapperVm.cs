@@ -168,10 +168,10 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Actions
             SelectedRule?.Restore(ruleWrapperVm.SelectedRule);
         }
 
-        internal List<Common.Models.Search.AdvancedFilterConditions> GetState()
+        internal List<Dravavik.Common.Models.Search.AdvancedFilterConditions> GetState()
         {
-            var list = new List<Common.Models.Search.AdvancedFilterConditions>();
-            var filter = new Common.Models.Search.AdvancedFilterConditions();
+            var list = new List<Dravavik.Common.Models.Search.AdvancedFilterConditions>();
+            var filter = new Dravavik.Common.Models.Search.AdvancedFilterConditions();
 
             // With no selected rule the list stays empty.
             if (SelectedRule != null)
@@ -197,7 +197,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Actions
                     {
                         foreach (var c in condition[2].Split(","))
                         {
-                            var sFilter = new Common.Models.Search.AdvancedFilterConditions()
+                            var sFilter = new Dravavik.Common.Models.Search.AdvancedFilterConditions()
                             {
                                 ConditionOn = filter.ConditionOn,
                                 Operator = filter.Operator,

@@ -78,10 +78,10 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Actions
                         // Operators other than Equals and DoesNotEqual leave no sub-rule selected.
                         switch (advancedFilterConditions.Operator)
                         {
-                            case Operator.Equals:
+                            case Operator.Equal:
                                 eventRule.SelectedRule = eventRule.SubRules[0];
                                 break;
-                            case Operator.DoesNotEqual:
+                            case Operator.NotEqual:
                                 eventRule.SelectedRule = eventRule.SubRules[1];
                                 break;
                         }
@@ -101,10 +101,10 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Actions
                     case "UserId":
                         switch (advancedFilterConditions.Operator)
                         {
-                            case Operator.Equals:
+                            case Operator.Equal:
                                 cardHolderRule.SelectedRule = cardHolderRule.SubRules[0];
                                 break;
-                            case Operator.DoesNotEqual:
+                            case Operator.NotEqual:
                                 cardHolderRule.SelectedRule = cardHolderRule.SubRules[1];
                                 break;
                         }        

@@ -14,7 +14,6 @@ using Dravavik.Common.Models.App;
 using Dravavik.Common.Models.Configuration;
 using Dravavik.Common.Models.Enums;
 using Dravavik.Common.Models.Partners;
-using Dravavik.Common.Models.ResourceConfigModels;
 using Dravavik.Common.Models.Search;
 using Dravavik.Common.UI.Contracts;
 using Dravavik.Common.UI.Helpers;
@@ -1380,7 +1379,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Alarms
             {
                 case ResourceType.DIFood:
                 case ResourceType.VStream:
-                case ResourceType.Webpage:
+                case ResourceType.Url:
                 case ResourceType.VirtualCamera:
                     return true;
                 default:
@@ -1585,25 +1584,25 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Alarms
                         new()
                         {
                             MemberName = SourceTypeMember,
-                            Operator = Operator.Equals,
+                            Operator = Operator.Equal,
                             TargetValue = eventCondition.SourceType.ToString()
                         },
                         new()
                         {
                             MemberName = EventTypeMember,
-                            Operator = Operator.Equals,
+                            Operator = Operator.Equal,
                             TargetValue = eventCondition.EventType.ToString()
                         },
                         new()
                         {
                             MemberName = EventStateMember,
-                            Operator = Operator.Equals,
+                            Operator = Operator.Equal,
                             TargetValue = eventCondition.EventState.ToString()
                         },
                         new()
                         {
                             MemberName = SourceId,
-                            Operator = Operator.Equals,
+                            Operator = Operator.Equal,
                             TargetValue = guid.ToString()
                         },
                     };
@@ -1659,19 +1658,19 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Alarms
                         new()
                         {
                             MemberName = SourceTypeMember,
-                            Operator = Operator.Equals,
+                            Operator = Operator.Equal,
                             TargetValue = s.SourceType.ToString()
                         },
                         new()
                         {
                             MemberName = EventTypeMember,
-                            Operator = Operator.Equals,
+                            Operator = Operator.Equal,
                             TargetValue = s.EventType.ToString()
                         },
                         new()
                         {
                             MemberName = EventStateMember,
-                            Operator = s.EventType == EventType.ApplicationStatusChangedEvent ? Operator.Contains : Operator.Equals,
+                            Operator = s.EventType == EventType.ApplicationStatusChangedEvent ? Operator.Contains : Operator.Equal,
                             TargetValue = s.EventType == EventType.ApplicationStatusChangedEvent ? "Ready" : s.EventState.ToString()
                         }
                     };
@@ -1683,7 +1682,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Alarms
                         condition.Conditions.Add(new RuleCondition
                         {
                             MemberName = SourceId,
-                            Operator = Operator.Equals,
+                            Operator = Operator.Equal,
                             TargetValue = s.SourceId
                         });
                     }
@@ -1882,28 +1881,28 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Alarms
                     new()
                     {
                         MemberName = SourceTypeMember,
-                        Operator = Operator.Equals,
+                        Operator = Operator.Equal,
                         Scope = Scope.Event,
                         TargetValue = "Schedule"
                     },
                     new()
                     {
                         MemberName = EventTypeMember,
-                        Operator = Operator.Equals,
+                        Operator = Operator.Equal,
                         Scope = Scope.Event,
                         TargetValue = "Schedule"
                     },
                     new()
                     {
                         MemberName = EventStateMember,
-                        Operator = Operator.Equals,
+                        Operator = Operator.Equal,
                         Scope = Scope.Event,
                         TargetValue = "On"
                     },
                     new()
                     {
                         MemberName = SourceId,
-                        Operator = Operator.Equals,
+                        Operator = Operator.Equal,
                         Scope = Scope.Event,
                         TargetValue = SelectedSchedule.Id
                     }
@@ -2287,25 +2286,25 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Alarms
                     new()
                     {
                         MemberName = SourceTypeMember,
-                        Operator = Operator.Equals,
+                        Operator = Operator.Equal,
                         TargetValue = isExternalEvent ? "ExternalEventListener" : string.Empty
                     },
                     new()
                     {
                         MemberName = EventTypeMember,
-                        Operator = Operator.Equals,
+                        Operator = Operator.Equal,
                         TargetValue = isExternalEvent ? "ExternalEvent" : string.Empty
                     },
                     new()
                     {
                         MemberName = EventStateMember,
-                        Operator = Operator.Equals,
+                        Operator = Operator.Equal,
                         TargetValue = "On"
                     },
                     new()
                     {
                         MemberName = SourceId,
-                        Operator = Operator.Equals,
+                        Operator = Operator.Equal,
                         TargetValue = triggerResource
                     },
                     new()

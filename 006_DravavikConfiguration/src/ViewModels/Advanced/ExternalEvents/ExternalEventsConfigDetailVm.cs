@@ -37,7 +37,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.ExternalEvents
         {
             _resourceNotificationService = resourceNotificationService;
             TrackErrors = true;
-            TransportTypeList = new List<StreamingProtocol> { StreamingProtocol.Http, StreamingProtocol.Tcp, StreamingProtocol.Udp, StreamingProtocol.WebSocket };
+            TransportTypeList = new List<StreamingProtocol> { StreamingProtocol.HTTP, StreamingProtocol.TCP, StreamingProtocol.UDP, StreamingProtocol.WebSocket };
             MessageTypeList = new List<string> { "Json", "Text", "Xml" };
         }
 
@@ -90,7 +90,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.ExternalEvents
             {
                 SetProperty(ref _selectedTransportType, value);
                 // Only Http sets this flag, even though WebSocket also requires a path.
-                IsHttpSelected = _selectedTransportType == StreamingProtocol.Http;
+                IsHttpSelected = _selectedTransportType == StreamingProtocol.HTTP;
                 ValidateErrors();
             }
         }
@@ -175,7 +175,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.ExternalEvents
                 Description = v.Description;
                 // Parsing falls back to Http when the stored transport type is null or doesn't
                 // parse. The setter also recomputes IsHttpSelected and the path error.
-                SelectedTransportType = Enum.TryParse(v.TransportType?.ToUpperInvariant(), out StreamingProtocol protocol) ? protocol : (SelectedTransportType = StreamingProtocol.Http);
+                SelectedTransportType = Enum.TryParse(v.TransportType?.ToUpperInvariant(), out StreamingProtocol protocol) ? protocol : (SelectedTransportType = StreamingProtocol.HTTP);
                 SelectedMessageType = v.MessageType;
                 MessageFormat = v.MessageFormat;
                 Port = v.Port;
@@ -212,7 +212,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.ExternalEvents
             // batch yields null, which DisplaReceivedEvent ignores. ObserveOn marshals to the UI
             // dispatcher because ReceivedEvents is bound to the view.
             _disposable = _resourceNotificationService.SubscribeExternalEvents(Id)
-                         .Where(t => t.EventType == SystemEventType.EventReceived && t.SourceType == SystemEventSourceType.ExternalEvent)
+                         .Where(t => t.EventType == Dravavik.Common.Models.Enums.EventType.ExternalEvent && t.SourceType == Dravavik.Common.Models.Enums.SourceType.ExternalEventListener)
                          .Buffer(TimeSpan.FromMilliseconds(1000))
                          .ObserveOn(Application.Current.Dispatcher)
                          .Subscribe(vs =>
@@ -277,7 +277,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.ExternalEvents
         private void ValidateErrors()
         {
             // A URL path is required for Http and WebSocket. Tcp and Udp never raise this error.
-            SetError((SelectedTransportType == StreamingProtocol.Http || SelectedTransportType == StreamingProtocol.WebSocket) && string.IsNullOrWhiteSpace(HttpUrlExtention), false);
+            SetError((SelectedTransportType == StreamingProtocol.HTTP || SelectedTransportType == StreamingProtocol.WebSocket) && string.IsNullOrWhiteSpace(HttpUrlExtention), false);
         }
 
         internal UpdateExternalEventListener GetModel()

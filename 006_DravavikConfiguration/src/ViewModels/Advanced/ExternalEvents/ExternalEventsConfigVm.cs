@@ -5,15 +5,12 @@ using System.Windows;
 using System.Windows.Data;
 using Prism.Commands;
 using Dravavik.Common.Contracts;
-using Dravavik.Common.Models.Access;
 using Dravavik.Common.Models.App;
 using Dravavik.Common.Models.Partners;
-using Dravavik.Common.Models.Resource;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Common.Utilities;
 using Dravavik.Configuration.Helper;
 using Dravavik.Configuration.ViewModels.Common;
-using Dravavik.Configuration.ViewModels.Cameras;
 
 namespace Dravavik.Configuration.ViewModels.Advanced.ExternalEvents;
 
@@ -349,7 +346,7 @@ public class ExternalEventsConfigVm : NavigationBaseVm<EventItemVm>
 
     private void RegisterProp()
     {
-        RegisterObject(ExternalEventsConfigDetailVm, suppressError: false);
+        RegisterObject(ExternalEventsConfigDetailVm);
     }
 
     #region Add Item Command
@@ -519,14 +516,14 @@ public class ExternalEventsConfigVm : NavigationBaseVm<EventItemVm>
 
             deleted.ForEach(v =>
             {
-                RegisterObject(v, suppressError: true);
+                RegisterObject(v, true);
                 ItemsCollection.Remove(v);
             });
 
             _itemsToDelete.Where(v => v.Id == Guid.Empty)
                 .ToList().ForEach(v =>
                 {
-                    RegisterObject(v, suppressError: true);
+                    RegisterObject(v, true);
                     ItemsCollection.Remove(v);
                 });
 

@@ -16,8 +16,6 @@ using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Helper;
 using Dravavik.Configuration.Models;
-using Dravavik.Configuration.Models.Advanced;
-using Dravavik.Configuration.Shared.Constants;
 using Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy;
 using Unity;
 

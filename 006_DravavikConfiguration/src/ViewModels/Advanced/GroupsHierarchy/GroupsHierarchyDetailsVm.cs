@@ -170,7 +170,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
                 // out of the tree.
                 _resourceGroupsFlat.ForEach(v =>
                 {
-                    if (v.Type == ResourceType.Group)
+                    if (v.Type == ResourceType.ResourceGroup)
                     {
                         if (v.Name == "UNGROUPED")
                             ungroupId = v.Id;
@@ -200,7 +200,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
                         // Groups already built in the first pass are reused from the dictionary. A
                         // group missing from it here is one GetObject returned null for, so it is
                         // built again; the "UNGROUPED" group is never built.
-                        if (model.Type != ResourceType.Group || model.Id != ungroupId)
+                        if (model.Type != ResourceType.ResourceGroup || model.Id != ungroupId)
                             item = GetObject(model);
                     }
 
@@ -218,7 +218,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
                                 item.Parent = parent;
                                 // Only device items are collected, so ActivateChain runs after the
                                 // whole tree is linked and every Parent chain is complete.
-                                if (model.Type != ResourceType.Group && item is HierarchyTreeItem treeItem)
+                                if (model.Type != ResourceType.ResourceGroup && item is HierarchyTreeItem treeItem)
                                     models.Add(treeItem);
                             }
                         }
@@ -233,7 +233,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
                     // top-level group, so Root is non-null for the bindings and commands below.
                     var rootGroup = new GroupHierarchyModel
                     {
-                        Type = ResourceType.Group,
+                        Type = ResourceType.ResourceGroup,
                     };
                     _root = GetObject(rootGroup) as HierarchyTreeGroupItem;
                 }
@@ -273,12 +273,12 @@ namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
 
         private IHierarchyTreeItem GetObject(GroupHierarchyModel flat)
         {
-            if (flat.Type == ResourceType.Group)
+            if (flat.Type == ResourceType.ResourceGroup)
             {
                 // Group nodes are always built, even without a matching device; device nodes need
                 // a model in ResourceStreamModels and yield null otherwise, so unmatched devices
                 // are dropped.
-                return new HierarchyTreeGroupItem(flat as GroupHierarchyModelBase, _resourceService, _groupHierarchyConfigService, _systemLogger, _resourceVmFactory)
+                return new HierarchyTreeGroupItem(flat, _resourceService, _groupHierarchyConfigService, _systemLogger, _resourceVmFactory)
                 {
                     Tag = Tag,
                     Name = flat.Name,
@@ -292,7 +292,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
             if (device == null)
                 return null;
 
-            return new HierarchyTreeItem(flat as GroupHierarchyModelBase, device, _systemLogger, _resourceVmFactory)
+            return new HierarchyTreeItem(flat, device, _systemLogger, _resourceVmFactory)
             {
                 Tag = Tag,
                 Order = flat.Order,

@@ -15,7 +15,6 @@ using Dravavik.Common.UI.Helpers;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Helper;
-using Dravavik.Configuration.Mediator;
 using Dravavik.Configuration.Models;
 
 namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy;
@@ -138,7 +137,7 @@ public class GroupsHierarchyVm : ChangeNotifier
         // kept.
         _resourceGroupsFlat.ForEach(v =>
         {
-            if (v.Type == ResourceType.GROUP)
+            if (v.Type == ResourceType.ResourceGroup)
             {
                 if (v.Name == "UNGROUPED")
                 {
@@ -165,7 +164,7 @@ public class GroupsHierarchyVm : ChangeNotifier
         {
             // Non-group items are created here; a missing resource model yields null and the item
             // is skipped. The ungrouped group is never created.
-            if (!dict.TryGetValue(rgm.Id, out var item) && (rgm.Type != ResourceType.GROUP || (rgm.Type == ResourceType.GROUP && rgm.Id != ungroupId)))
+            if (!dict.TryGetValue(rgm.Id, out var item) && (rgm.Type != ResourceType.ResourceGroup || (rgm.Type == ResourceType.ResourceGroup && rgm.Id != ungroupId)))
             {
                 item = GetObject(rgm);
             }
@@ -189,7 +188,7 @@ public class GroupsHierarchyVm : ChangeNotifier
         if (_root == null)
         {
             // In some cases GroupsHierarchy might me corrupted, so we use default one
-            var grp = new GroupHierarchyModel { Type = ResourceType.GROUP };
+            var grp = new GroupHierarchyModel { Type = ResourceType.ResourceGroup };
             _root = GetObject(grp) as HierarchyTreeGroupItem;
         }
 
@@ -285,7 +284,7 @@ public class GroupsHierarchyVm : ChangeNotifier
     
     private IHierarchyTreeItem GetObject(GroupHierarchyModel flat)
     {
-        if (flat.Type == ResourceType.GROUP)
+        if (flat.Type == ResourceType.ResourceGroup)
         {
             return new HierarchyTreeGroupItem(flat, _resourceService, _groupHierarchyConfigService, _systemLogger, _resourceVmFactory)
             {

@@ -374,7 +374,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
                         containerVm.DisplayName,
                         null,
                         GroupHierarchyModel.Id,
-                        ResourceType.Group);
+                        ResourceType.ResourceGroup);
 
                     HierarchyTreeGroupItem? treeItem =
                         GetObject(groupHierarchyModel) as HierarchyTreeGroupItem;
@@ -441,7 +441,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
                 "Group",
                 null,
                 GroupHierarchyModel.Id,
-                ResourceType.Group);
+                ResourceType.ResourceGroup);
 
             HierarchyTreeGroupItem? treeItem =
                 GetObject(model) as HierarchyTreeGroupItem;
@@ -492,7 +492,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
         /// </summary>
         private IHierarchyTreeItem GetObject(GroupHierarchyModel flat)
         {
-            if (flat.Type == ResourceType.Group)
+            if (flat.Type == ResourceType.ResourceGroup)
             {
                 return new HierarchyTreeGroupItem(flat, _resourceService, _groupHierarchyConfigService, _systemLogger, _resourceVmFactory)
                 {

@@ -224,17 +224,17 @@ namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
         {
             ResourceType.RemovedAudioChannel or ResourceType.RemovedVideoChannel => IsShowRemovedChannels,
 
-            ResourceType.AudioChannel or
+            ResourceType.AudioSource or
             ResourceType.DigitalInput or
             ResourceType.LPRSensorResource or
             ResourceType.RelayOutput or
             ResourceType.Tour or
-            ResourceType.Webpage or
-            ResourceType.VideoChannel or
+            ResourceType.Url or
+            ResourceType.VideoSource or
             ResourceType.View or
             ResourceType.Map or
-            ResourceType.VaxDoorResource or
-            ResourceType.VaxActionPlan => true,
+            ResourceType.VAXDoorResource or
+            ResourceType.VAXActionPlanResource => true,
 
             _ => false
         };
@@ -248,7 +248,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
             ResourceType.RemovedAudioChannel or ResourceType.RemovedSpeakerChannel or
             ResourceType.RemovedVideoChannel => ResourceKeys.Removed_Channels,
 
-            ResourceType.AudioChannel => ResourceKeys.Audio_Channels,
+            ResourceType.AudioSource => ResourceKeys.Audio_Channels,
 
             ResourceType.SpeakerChannel => ResourceKeys.Speaker_Channels,
 
@@ -258,9 +258,9 @@ namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
 
             ResourceType.Tour => ResourceKeys.Tour,
 
-            ResourceType.Webpage => ResourceKeys.Web_Pages,
+            ResourceType.Url => ResourceKeys.Web_Pages,
 
-            ResourceType.VideoChannel => ResourceKeys.Video_Channels,
+            ResourceType.VideoSource => ResourceKeys.Video_Channels,
 
             ResourceType.View => ResourceKeys.View,
 
@@ -268,9 +268,9 @@ namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
 
             ResourceType.LPRSensorResource => ResourceKeys.LPRSensorResource,
 
-            ResourceType.VaxDoorResource => ResourceKeys.VaxDoorResource,
+            ResourceType.VAXDoorResource => ResourceKeys.VaxDoorResource,
 
-            ResourceType.VaxActionPlan => ResourceKeys.VaxActionPlan,
+            ResourceType.VAXActionPlanResource => ResourceKeys.VaxActionPlan,
 
             _ => resourceModel.ResourceType.ToString()
         };

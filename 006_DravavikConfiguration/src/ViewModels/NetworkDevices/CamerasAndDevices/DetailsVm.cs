@@ -10,6 +10,7 @@ using Dravavik.Common.Contracts;
 using Dravavik.Common.Models;
 using Dravavik.Common.Models.App;
 using Dravavik.Common.Models.Configuration;
+using Dravavik.Common.Models.Partners;
 using Dravavik.Common.Models.Resources;
 using Dravavik.Common.UI.Behaviors;
 using Dravavik.Common.UI.Helpers;
@@ -337,17 +338,17 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices
                         deviceInfoVm.Password)),
                 },
                 SyncSetting = deviceInfoVm.IsSyncOn,
-                OverlaySetting = new Overlaysetting
+                OverlaySetting = new OverlaySetting
                 {
-                    DeviceId = v.Id,
+                    DeviceId = v.Id.ToString(),
                     OSDSupport = deviceInfoVm.OverlaysSupported,
                     OSDEnable = deviceInfoVm.EnabledOverlays,
                     DateSetting = !deviceInfoVm.EnabledOverlays ?
-                    new Datesetting { Enable = false } :
-                    new Datesetting { Enable = deviceInfoVm.EnabledDateOverlay },
+                    new DateSetting { Enable = false } :
+                    new DateSetting { Enable = deviceInfoVm.EnabledDateOverlay },
                     DeviceNameSetting = !deviceInfoVm.EnabledOverlays ?
-                    new Devicenamesetting { Enable = false } :
-                    new Devicenamesetting { Enable = deviceInfoVm.EnabledDevNameOverlay },
+                    new DeviceNameSetting { Enable = false } :
+                    new DeviceNameSetting { Enable = deviceInfoVm.EnabledDevNameOverlay },
                 },
             }).ToList();
         }

@@ -40,6 +40,19 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices
                 }
             }
         }
+
+        /// <summary>
+        /// A copy with copies of the streams, so the details page edits its own profiles.
+        /// </summary>
+        public GenericStreamVm Clone()
+        {
+            return new GenericStreamVm
+            {
+                SourceName = SourceName,
+                Streams = Streams == null ? null : new ObservableCollection<StreamUri>(Streams.Select(s =>
+                    new StreamUri { StreamId = s.StreamId, DefaultString = s.DefaultString, Profile = s.Profile }))
+            };
+        }
     }
     public class StreamUri : ChangeNotifier
     {

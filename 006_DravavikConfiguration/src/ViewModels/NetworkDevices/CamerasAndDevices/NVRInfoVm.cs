@@ -191,11 +191,11 @@ public class NVRInfoVm : DeviceInfoVm
     /// </summary>
     internal async Task HandleDevice(NotificationPayload<Device> v)
     {
-        if (v.NotificationType == NotificationType.New)
+        if (v.NotificationType == NotificationType.Added)
         {
             await AddDevice(v.Item);
         }
-        else if (v.NotificationType == NotificationType.Remove)
+        else if (v.NotificationType == NotificationType.Deleted)
         {
             await RemoveDevice(v.Item);
         }

@@ -31,7 +31,7 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
         _resourceService = resourceService;
         _userSettingsService = userSettingsService;
         _resourceVmFactory = resourceVmFactory;
-        _logger = loggerFactory.GetSystemLogger(ConfigModule);
+        _logger = loggerFactory.GetSystemLogger(Dravavik.Common.Modules.ConfigModule);
 
         // Defaults to false when any part of the settings chain is missing.
         ShowNumericId = _userSettingsService?.UserSettings?.LocalSettings?.IsShowNumericIDsOnMonitors ?? default;

@@ -124,7 +124,7 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.IntegrationPartners
                     },
                     new VaxTreeItem {
                         Name = "Relay Output",
-                        Items = resourceList.Where ( ( ResourceItem item ) => item.SourceType == SourceType.RelayOut ).ToList ()
+                        Items = resourceList.Where ( ( ResourceItem item ) => item.SourceType == SourceType.RelayOutput ).ToList ()
                     },
                     new VaxTreeItem {
                         Name = "Vax Action Plans",

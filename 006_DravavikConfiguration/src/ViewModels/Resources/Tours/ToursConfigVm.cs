@@ -763,7 +763,7 @@ internal class ToursConfigVm : ConfigSectionBaseVm
 
         // Only visible application resources are offered to the filter collection.
         ViewFilterCollection.Load(_resourceService.ResourceStreamModels
-                                                  .Where(v => v.ResourceType == ResourceType.Application && v.Visible)
+                                                  .Where(v => v.ResourceType == ResourceType.View && v.Visible)
                                                   .Select(v => (ConfigViewResourceVm)ResourceFactory.GetResourceVm(v, _logger, true))
                                                   .ToList());
 

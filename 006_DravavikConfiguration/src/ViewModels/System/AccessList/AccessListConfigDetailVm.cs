@@ -231,20 +231,20 @@ public class AccessListConfigDetailVm : ChangeNotifier
         if (!MultipleSelected)
         {
             var ident = Identifier;
-            RegisterProp<string>(nameof(Identifier), () => Identifier != ident);
+            RegisterProp(nameof(Identifier), () => Identifier != ident);
 
             var det = Details;
-            RegisterProp<string>(nameof(Details), () => Details != det);
+            RegisterProp(nameof(Details), () => Details != det);
 
             var desc = Description;
-            RegisterProp<string>(nameof(Description), () => Description != desc);
+            RegisterProp(nameof(Description), () => Description != desc);
 
             var rem = Remarks;
-            RegisterProp<string>(nameof(Remarks), () => Remarks != rem);
+            RegisterProp(nameof(Remarks), () => Remarks != rem);
         }
 
         var stat = Status;
-        RegisterProp<bool>(nameof(Status), () => Status != stat);
+        RegisterProp(nameof(Status), () => Status != stat);
     }
 
     /// <summary>

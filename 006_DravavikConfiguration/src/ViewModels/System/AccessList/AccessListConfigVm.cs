@@ -99,15 +99,15 @@ public class AccessListConfigVm : NavigationBaseVm<AccessControlItemVm>
 
     private void NotificationReceived(SystemEvent v)
     {
-        if(v.Operation == EventOperation.Add)
+        if(v.Operation == EventOperation.New)
         {
             HandleAdded(v);
         }
-        else if(v.Operation == EventOperation.Change)
+        else if(v.Operation == EventOperation.Changed)
         {
             HandleChanged(v);
         }
-        else if (v.Operation == EventOperation.Delete)
+        else if (v.Operation == EventOperation.Deleted)
         {
             HandleDeleted(v);
         }

@@ -19,6 +19,7 @@ using System.IO;
 using Dravavik.Configuration.Helper;
 using DialogResult = System.Windows.Forms.DialogResult;
 using FileDialog = System.Windows.Forms.FileDialog;
+using Dravavik.Common.Services;
 
 namespace Dravavik.Configuration.ViewModels.SystemSettings.Licensing
 {
@@ -273,7 +274,7 @@ namespace Dravavik.Configuration.ViewModels.SystemSettings.Licensing
                 case State.Expired:
                     statusString = _localeService.GetLocaleString("expired");
                     break;
-                case State.Evaluation:
+                case State.Trial:
                     statusString = _localeService.GetLocaleString("evaluation");
                     break;
             }

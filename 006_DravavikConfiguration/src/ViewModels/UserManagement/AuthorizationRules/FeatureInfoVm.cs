@@ -183,7 +183,7 @@ namespace Dravavik.Configuration.ViewModels.UserManagement.AuthorizationRules
             var feature = permission.FeaturePermission?.Find(f => f.FeatureId == Id);
             if (feature != null)
             {
-                IsEnable = feature.Permission == FeaturePermissionKind.Allow;
+                IsEnable = feature.Permission == FeaturePermissionKind.ReadWrite;
                 // Missing extra data defaults to "All".
                 ExtraData = feature.ExtraData ?? "All";
                 var select = permission.FeaturePermission.FirstOrDefault(k => k.FeatureId == ControllerId);
@@ -195,7 +195,7 @@ namespace Dravavik.Configuration.ViewModels.UserManagement.AuthorizationRules
                 }
                 else
                 {
-                    IsAllow =  select != null ? select.Permission == FeaturePermissionKind.Allow : false;
+                    IsAllow =  select != null ? select.Permission == FeaturePermissionKind.ReadWrite : false;
                 }                
             }
 

@@ -208,7 +208,7 @@ namespace Dravavik.Configuration.ViewModels.UserManagement.AuthorizationRules
                     {
                         FeatureId = v.Id,
                         FeatureName = v.Name,
-                        Permission = v.Name == "Monitoring" ? Common.Models.App.FeaturePermissionKind.Full : FeaturePermissionType(v.IsEnable),
+                        Permission = v.Name == "Monitoring" ? Dravavik.Common.Models.App.FeaturePermissionKind.ReadWrite : FeaturePermissionType(v.IsEnable),
                         ExtraData = v.ExtraData
                     };
                 })];
@@ -253,9 +253,9 @@ namespace Dravavik.Configuration.ViewModels.UserManagement.AuthorizationRules
             });
         }
 
-        private Common.Models.App.FeaturePermissionKind FeaturePermissionType(bool isEnabled)
+        private Dravavik.Common.Models.App.FeaturePermissionKind FeaturePermissionType(bool isEnabled)
         {
-            return !isEnabled ? Common.Models.App.FeaturePermissionKind.NotSet : Common.Models.App.FeaturePermissionKind.Full;
+            return !isEnabled ? Dravavik.Common.Models.App.FeaturePermissionKind.None : Dravavik.Common.Models.App.FeaturePermissionKind.ReadWrite;
         }
 
         private bool IsFeatureLicensed(string name)

@@ -49,7 +49,7 @@ public class Aux : ActionItemBase
     private void Init(IResourceService resourceService)
     {
         ResourceModelList = resourceService.ResourceStreamModels
-            ?.Where(v => v.ResourceType == Common.Models.ResourceType.Io)
+            ?.Where(v => v.ResourceType == Dravavik.Common.Models.ResourceType.Io)
             .Select(v => new KeyValuePair<string, Guid>(v.Name, v.Id))
             .OrderBy(v => v.Key).ToList() ?? new List<KeyValuePair<string, Guid>>();
 
@@ -227,7 +227,7 @@ public class Aux : ActionItemBase
     public override void OnItemSelected()
     {
         _isActive = true;
-        SetError(SelectedCommand.Key == null, showError:false);
+        SetError(SelectedCommand.Key == null, false);
         // Selecting the resource here starts the command fetch when the item is chosen.
         SelectedResourceModel = _action == null ? ResourceModelList.FirstOrDefault() : ResourceModelList.FirstOrDefault(v => v.Value == _action.Data.AuxCommand?.SourceId);
         base.OnItemSelected();

@@ -45,7 +45,7 @@ public class Delay : ActionItemBase
         ClearRegistries();
         _action = action;
 
-        if (!action.Data.Seconds.IsNullOrWhiteSpace())
+        if (!string.IsNullOrWhiteSpace(action.Data.Seconds))
         {
             // Parses an xs:duration; only its minutes and seconds parts are kept, e.g. "PT1H2M3S"
             // gives 2 and 3.

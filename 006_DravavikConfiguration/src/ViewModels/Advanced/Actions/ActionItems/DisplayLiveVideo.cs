@@ -6,7 +6,6 @@ using Dravavik.Configuration.ViewModels.Advanced.Alarms;
 using System;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Common.Contracts;
-using Dravavik.Common.Utils;
 using Dravavik.Common.Models;
 using Dravavik.Common.Models.Resources;
 using System.Windows;

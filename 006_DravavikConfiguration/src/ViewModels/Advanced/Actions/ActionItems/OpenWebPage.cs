@@ -28,7 +28,7 @@ public class OpenWebPage : ActionItemBase
         // Only Web resources are listed, sorted by name. If the service has no list, this becomes
         // an empty list.
         ResourceModelList = resourceService.ResourceStreamModels?
-            .Where(v => v.ResourceType == Common.Models.ResourceType.Web)
+            .Where(v => v.ResourceType == Dravavik.Common.Models.ResourceType.Url)
             .Select(v => new KeyValuePair<string, Guid>(v.Name, v.Id))
             .OrderBy(v => v.Key).ToList() ?? [];
         // With no web resources the editor is disabled, and validation runs only while it is

@@ -20,7 +20,7 @@ public class OperateRelay : ActionItemBase
         Text = "Operate Relay";
         // Only Relay resources are listed, sorted by name.
         ResourceModelList = [..resourceService.ResourceStreamModels
-            .Where(v => v.ResourceType == Common.Models.ResourceType.Relay)
+            .Where(v => v.ResourceType == Dravavik.Common.Models.ResourceType.Relay)
             .Select(v => new KeyValuePair<string, Guid>(v.Name, v.Id))
             .OrderBy(v => v.Key)];
         IsEnabled = ResourceModelList.Any();

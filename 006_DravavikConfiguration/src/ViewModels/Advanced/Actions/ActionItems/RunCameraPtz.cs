@@ -1,5 +1,4 @@
 using System.Threading;
-using Dravavik.Common.Components;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Models;
 using Dravavik.Common.Models.Resources;
@@ -50,7 +49,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Actions.ActionItems
             _rulesService = rulesService;
             // Only cameras with PTZ are offered, sorted by name. When there are none, the item is
             // disabled.
-            ResourceModelList = resourceService.ResourceStreamModels.Where(v => v.ResourceType == ResourceType.Camera && v.HasPTZ)
+            ResourceModelList = resourceService.ResourceStreamModels.Where(v => v.ResourceType == ResourceType.Camera && v.AllowPTZMode)
                 .Select(v => new KeyValuePair<string, Guid>(v.Name, v.Id))
                 .OrderBy(v => v.Key).ToList();
 

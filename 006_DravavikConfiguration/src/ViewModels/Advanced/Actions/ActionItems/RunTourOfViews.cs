@@ -1,4 +1,3 @@
-using Dravavik.Common.Components;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Models;
 using Dravavik.Common.Models.Resources;

@@ -1,6 +1,5 @@
 using System.Windows;
 using Prism.Commands;
-using Dravavik.Common.Components;
 using Dravavik.Common.Helpers;
 using Dravavik.Common.UI.Contracts;
 using Dravavik.Common.UI.ViewModels;

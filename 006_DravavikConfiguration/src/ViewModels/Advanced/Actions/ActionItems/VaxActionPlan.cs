@@ -27,7 +27,7 @@ public class VaxActionPlan : ActionItemBase
         // Each entry pairs the resource name with its resource Id and its action plan Id; GetModel
         // sends both.
         ResourceModelList = resourceService.ResourceStreamModels
-            .Where(v => v.ResourceType == ResourceType.VAXGenericActionPlan)
+            .Where(v => v.ResourceType == ResourceType.VAXActionPlanResource)
             .Select(v => new KeyValuePair<string, Tuple<Guid, int>>(v.Name, new Tuple<Guid, int>(v.Id, v.VaxActionPlan.Id))).ToList();
         // The action is only enabled when at least one VAX generic action plan resource exists.
         IsEnabled = ResourceModelList.Any();

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Dravavik.Common.UI.ViewModels;
-using Dravavik.Configuration.Helpers;
-using Dravavik.Configuration.Models.Alarms;
 
-namespace Dravavik.Configuration.ViewModels.Advanced.Actions.Rules;
+namespace Dravavik.Configuration.ViewModels.Advanced.Actions;
 
 /// <summary>
 /// Base for one rule condition: a chosen comparison from SubRules, with checkbox items kept in step

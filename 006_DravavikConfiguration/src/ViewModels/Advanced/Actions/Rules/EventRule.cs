@@ -7,10 +7,8 @@ using System.Linq;
 using System.Windows.Data;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.UI.ViewModels;
-using Dravavik.Configuration.Helpers;
-using Dravavik.Configuration.Models.Alarms;
 
-namespace Dravavik.Configuration.ViewModels.Advanced.Actions.Rules;
+namespace Dravavik.Configuration.ViewModels.Advanced.Actions;
 
 /// <summary>
 /// Door and card reader event condition; the user sees localized names and GetState turns them back

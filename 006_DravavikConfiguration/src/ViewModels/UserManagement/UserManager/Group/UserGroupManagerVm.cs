@@ -545,11 +545,11 @@ public class UserGroupManagerVm : ConfigSectionBaseVm, IUserManager, IChangeNoti
         {
             HandleAdd(v);
         }
-        else if (v.Operation == EventOperation.Delete)
+        else if (v.Operation == EventOperation.Deleted)
         {
             HandleDelete(v);
         }
-        else if (v.Operation == EventOperation.Change)
+        else if (v.Operation == EventOperation.Changed)
         {
             HandleChange(v);
         }
@@ -559,7 +559,7 @@ public class UserGroupManagerVm : ConfigSectionBaseVm, IUserManager, IChangeNoti
     {
         // Only events of one source type reach HandleUserGroup.
         _compositeDisposable.Add(_notificationService.Subscribe(EventType.EventChanged, true)
-            .Where(v => v.SourceType == 1301).Subscribe(HandleUserGroup));
+            .Where(v => (int)v.SourceType == 1301).Subscribe(HandleUserGroup));
     }
 
     #endregion

@@ -1,0 +1,9 @@
+namespace Dravavik.Configuration.Helper;
+
+/// <summary>
+/// Audit component names (written through nameof).
+/// </summary>
+public enum UiComponent
+{
+    ConfigAuthentication
+}

@@ -1,0 +1,157 @@
+using System.Windows.Input;
+using Newtonsoft.Json;
+using Prism.Commands;
+using Dravavik.Common.Models;
+using Dravavik.Common.UI.Helpers;
+using Dravavik.Common.UI.ViewModels;
+using Dravavik.Configuration.Models;
+
+namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
+{
+    /// <summary>
+    /// Shared part of the group hierarchy's nodes (HierarchyTreeGroupItem, HierarchyTreeItem): the node's
+    /// state, its pending operation and the delete confirmation. Delete asks first; Yes removes the node from
+    /// its parent group.
+    /// </summary>
+    [JsonObject(MemberSerialization.OptIn)]
+    public abstract class BaseTreeItem : ChangeNotifier, IHierarchyTreeItem
+    {
+        protected readonly DialogVm _deleteConfirmationDialog;
+        private ICommand _deleteCommand;
+        private string _displayName;
+        private bool _isExpanded;
+        private bool _isSelected;
+        private bool _isValid;
+        private string _name;
+        private GroupOperationType? _operationType;
+        private int _order;
+        private HierarchyTreeGroupItem _parent;
+
+        protected BaseTreeItem()
+        {
+            _deleteConfirmationDialog = new DialogVm
+            {
+                Content = new AlertVm { Content = "Delete the selected item?" },
+                ShowHeader = false,
+                ShowActionButtons = true,
+                OkCommand = new DelegateCommand(() =>
+                {
+                    HideDialog(_deleteConfirmationDialog);
+                    Delete();
+                }),
+                CancelCommand = new DelegateCommand(() => HideDialog(_deleteConfirmationDialog))
+            };
+        }
+
+        public ICommand DeleteCommand => _deleteCommand ??= new DelegateCommand(ExecuteDeleteCommand);
+
+        public string DisplayName
+        {
+            get => _displayName;
+            set => SetProperty(ref _displayName, value);
+        }
+
+        public GroupHierarchyModel GroupHierarchyModel { get; protected set; }
+
+        public string HashString => GetHashString();
+
+        public bool IsExpanded
+        {
+            get => _isExpanded;
+            set => SetProperty(ref _isExpanded, value);
+        }
+
+        public bool IsSelected
+        {
+            get => _isSelected;
+            set => SetProperty(ref _isSelected, value);
+        }
+
+        /// <summary>
+        /// A node marked valid makes its ancestors valid too (ValidateParent).
+        /// </summary>
+        public bool IsValid
+        {
+            get => _isValid;
+            set
+            {
+                SetProperty(ref _isValid, value);
+                if (value)
+                {
+                    ValidateParent();
+                }
+            }
+        }
+
+        public string MonitorId { get; set; }
+
+        [JsonProperty]
+        public string Name
+        {
+            get => _name;
+            set
+            {
+                SetProperty(ref _name, value);
+                DisplayName = value;
+            }
+        }
+
+        public GroupOperationType? OperationType
+        {
+            get => _operationType;
+            set => SetProperty(ref _operationType, value);
+        }
+
+        [JsonProperty]
+        public int Order
+        {
+            get => _order;
+            set => SetProperty(ref _order, value);
+        }
+
+        public HierarchyTreeGroupItem Parent
+        {
+            get => _parent;
+            set => SetProperty(ref _parent, value);
+        }
+
+        public void Delete() => Parent?.Delete(this);
+
+        public void Detach() => Parent?.Detach(this);
+
+        public abstract List<GroupHierarchyModelBase> GetModel();
+
+        /// <summary>
+        /// Takes the loaded state as the unchanged one.
+        /// </summary>
+        public virtual void Load()
+        {
+            ResetChangeStatus();
+        }
+
+        protected abstract void ExecuteDeleteCommand();
+
+        protected abstract string GetHashString();
+
+        /// <summary>
+        /// The model sent to the server for this node: its place in the tree now and its pending operation.
+        /// </summary>
+        protected GroupHierarchyModelBase GetObjectModel()
+        {
+            return new GroupHierarchyModelBase
+            {
+                Id = GroupHierarchyModel.Id,
+                Name = Name ?? GroupHierarchyModel.Name,
+                Order = Order,
+                ParentId = Parent?.GroupHierarchyModel.Id,
+                ResourceGroupItemId = GroupHierarchyModel.ResourceGroupItemId,
+                OperationType = OperationType,
+                Type = GroupHierarchyModel.Type
+            };
+        }
+
+        protected virtual void ValidateParent()
+        {
+        }
+    }
+}
