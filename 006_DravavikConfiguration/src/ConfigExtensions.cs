@@ -5,6 +5,7 @@ using System.Net.Sockets;
 using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Threading;
+using System.Xml;
 
 namespace Dravavik.Configuration;
 
@@ -82,5 +83,14 @@ public static class ConfigExtensions
     public static IObservable<T> ObserveOn<T>(this IObservable<T> source, Dispatcher dispatcher)
     {
         return dispatcher == null ? source : source.ObserveOn(new DispatcherSynchronizationContext(dispatcher));
+    }
+
+    /// <summary>
+    /// Whole days of an ISO 8601 duration as the server stores intervals ("P7D" gives 7); the
+    /// reverse of TimeSpan.FromDays(days).ToXmlString(). Empty gives 0.
+    /// </summary>
+    public static int GetDuration(this string isoDuration)
+    {
+        return string.IsNullOrWhiteSpace(isoDuration) ? 0 : (int)XmlConvert.ToTimeSpan(isoDuration).TotalDays;
     }
 }

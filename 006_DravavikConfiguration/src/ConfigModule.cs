@@ -18,6 +18,7 @@ using Dravavik.Configuration.Services.UserManagement;
 using Dravavik.Configuration.ViewModels;
 using Dravavik.Configuration.ViewModels.Resources.DigitalInput;
 using Dravavik.Configuration.ViewModels.Resources.EventsFramework;
+using Dravavik.Configuration.ViewModels.Resources.Procedures;
 using Dravavik.Configuration.ViewModels.Resources.RelayOutput;
 using Dravavik.Configuration.ViewModels.Resources.Schedules;
 using Dravavik.Configuration.ViewModels.Resources.WebPages;
@@ -26,12 +27,12 @@ using Dravavik.Configuration.ViewModels.SystemSettings.InternetGateway;
 using Dravavik.Configuration.ViewModels.SystemSettings.Licensing;
 using Dravavik.Configuration.ViewModels.UserManagement.Authentication;
 using Dravavik.Configuration.ViewModels.Advanced.ExternalEvents;
+using Dravavik.Configuration.ViewModels.Advanced.Rules;
 // CONFIG_LEFT_OUT is never defined: its lines name view models that are not in the build yet
 // (README: "Left out of the build"). Each line leaves the #if as its class comes in.
 #if CONFIG_LEFT_OUT
 using Dravavik.Configuration.ViewModels.Advanced.Alarms;
 using Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy;
-using Dravavik.Configuration.ViewModels.Advanced.Rules;
 using Dravavik.Configuration.ViewModels.Maintenance.Backup;
 using Dravavik.Configuration.ViewModels.Maintenance.LogCollection;
 using Dravavik.Configuration.ViewModels.Maintenance.Restore;
@@ -52,7 +53,6 @@ using Dravavik.Configuration.ViewModels.Resources.AudioChannels;
 using Dravavik.Configuration.ViewModels.Resources.Maps;
 using Dravavik.Configuration.ViewModels.Resources.Monitors;
 using Dravavik.Configuration.ViewModels.Resources.NumericId;
-using Dravavik.Configuration.ViewModels.Resources.Procedures;
 using Dravavik.Configuration.ViewModels.Resources.Tours;
 using Dravavik.Configuration.ViewModels.Resources.VideoChannels;
 using Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannelSetting.PictureSetting;
@@ -151,6 +151,7 @@ namespace Dravavik.Configuration
                 .Register<ConfigOptionTreeVm>()
                 .Register<ConfigSectionBaseVm, SchedulesConfigVm>(nameof(SchedulesConfigVm))
                 .Register<ConfigSectionBaseVm, EFConfigVm>(nameof(EFConfigVm))
+                .Register<ConfigSectionBaseVm, ProceduresConfigVm>(nameof(ProceduresConfigVm))
                 .Register<ConfigSectionBaseVm, AuthConfigVm>(nameof(AuthConfigVm))
                 .Register<ConfigSectionBaseVm, InternetGatewayConfigVm>(nameof(InternetGatewayConfigVm))
                 .Register<ConfigSectionBaseVm, LicensingConfigVm>(nameof(LicensingConfigVm))
@@ -159,6 +160,7 @@ namespace Dravavik.Configuration
                 .Register<ConfigSectionBaseVm, DigitalInputConfigVm>(nameof(DigitalInputConfigVm))
                 .Register<ConfigSectionBaseVm, WebPagesConfigVm>(nameof(WebPagesConfigVm))
                 .Register<ConfigSectionBaseVm, ExternalEventsConfigVm>(nameof(ExternalEventsConfigVm))
+                .Register<ConfigSectionBaseVm, RulesConfigVm>(nameof(RulesConfigVm))
 #if CONFIG_LEFT_OUT
                 .Register<ScheduleManager>()
                 .Register<SettingBaseVm, CredentialsVm>(nameof(CredentialsVm))
@@ -197,7 +199,6 @@ namespace Dravavik.Configuration
                 .Register<ConfigSectionBaseVm, PartnersConfigVm>(nameof(PartnersConfigVm))
                 .Register<ConfigSectionBaseVm, GatewayConfigVm>(nameof(GatewayConfigVm))
                 .Register<ConfigSectionBaseVm, AudioChannelConfigVm>(nameof(AudioChannelConfigVm))
-                .Register<ConfigSectionBaseVm, ProceduresConfigVm>(nameof(ProceduresConfigVm))
                 .Register<ConfigSectionBaseVm, ViewsConfigVm>(nameof(ViewsConfigVm))
                 .Register<ConfigSectionBaseVm, ToursConfigVm>(nameof(ToursConfigVm))
                 .Register<ConfigSectionBaseVm, MapsConfigVm>(nameof(MapsConfigVm))
@@ -206,7 +207,6 @@ namespace Dravavik.Configuration
                 .Register<ConfigSectionBaseVm, FacialRecognitionConfigVm>(nameof(FacialRecognitionConfigVm))
                 .Register<ConfigSectionBaseVm, LPRSensorConfigVm>(nameof(LPRSensorConfigVm))
                 .Register<ConfigSectionBaseVm, VaxResourcesConfigVm>(nameof(VaxResourcesConfigVm))
-                .Register<ConfigSectionBaseVm, RulesConfigVm>(nameof(RulesConfigVm))
                 .Register<ConfigSectionBaseVm, GroupsHierarchyConfigVm>(nameof(GroupsHierarchyConfigVm))
                 .Register<ConfigSectionBaseVm, AlarmsConfigVm>(nameof(AlarmsConfigVm))
                 .Register<ConfigSectionBaseVm, AuthRulesConfigVm>(nameof(AuthRulesConfigVm))

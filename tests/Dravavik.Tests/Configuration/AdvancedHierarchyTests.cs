@@ -20,24 +20,34 @@ public class AdvancedHierarchyTests
     }
 
     [Fact]
-    public void MovedAndDeletedNodesAreReportedOnce()
+    public void MovedNodeReportsItsNewPlace()
+    {
+        var root = Group("root");
+        var other = Group("other");
+        var leaf = Leaf(root, 0);
+        leaf.Load();
+        Assert.Null(leaf.GetModel());
+
+        leaf.Order = 2;
+        Assert.Equal(GroupOperationType.Move, Assert.Single(leaf.GetModel()).OperationType);
+
+        leaf.Parent = other;
+        var moved = Assert.Single(leaf.GetModel());
+        Assert.Equal(GroupOperationType.AddAndMove, moved.OperationType);
+        Assert.Equal(other.GroupHierarchyModel.Id, moved.ParentId);
+        Assert.Equal(2, moved.Order);
+    }
+
+    [Fact]
+    public void DetachedNodeIsReportedDeletedOnceAndSiblingsCloseUp()
     {
         var root = Group("root");
         var first = Leaf(root, 0);
         var second = Leaf(root, 1);
-        root.Load();
-        Assert.Null(root.GetModel());
 
-        second.Order = 0;
-        first.Order = 1;
-        var moved = root.GetModel();
-        Assert.All(moved, m => Assert.Equal(GroupOperationType.Move, m.OperationType));
-        Assert.Equal(2, moved.Count);
-
-        root.Load();
         root.Detach(first);
-        var afterDelete = root.GetModel();
-        var deleted = Assert.Single(afterDelete, m => m.OperationType == GroupOperationType.Delete);
+
+        var deleted = Assert.Single(root.GetModel(), m => m.OperationType == GroupOperationType.Delete);
         Assert.Equal(first.GroupHierarchyModel.Id, deleted.Id);
         Assert.Equal(0, second.Order);
         Assert.DoesNotContain(root.GetModel() ?? [], m => m.OperationType == GroupOperationType.Delete);

@@ -3,6 +3,7 @@ using Dravavik.Configuration.Models.Rules;
 using Dravavik.Configuration.ViewModels.Advanced.Actions;
 using Dravavik.Configuration.ViewModels.Advanced.Actions.ActionItems;
 using Xunit;
+using Action = Dravavik.Configuration.Models.Action;
 
 namespace Dravavik.Tests.Configuration;
 

@@ -16,7 +16,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
     [JsonObject(MemberSerialization.OptIn)]
     public abstract class BaseTreeItem : ChangeNotifier, IHierarchyTreeItem
     {
-        protected readonly DialogVm _deleteConfirmationDialog;
+        protected DialogVm _deleteConfirmationDialog;
         private ICommand _deleteCommand;
         private string _displayName;
         private bool _isExpanded;
@@ -27,23 +27,14 @@ namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
         private int _order;
         private HierarchyTreeGroupItem _parent;
 
-        protected BaseTreeItem()
+        /// <summary>
+        /// The confirmation is built on first use; its Yes removes the node from its parent group.
+        /// </summary>
+        public ICommand DeleteCommand => _deleteCommand ??= new DelegateCommand(() =>
         {
-            _deleteConfirmationDialog = new DialogVm
-            {
-                Content = new AlertVm { Content = "Delete the selected item?" },
-                ShowHeader = false,
-                ShowActionButtons = true,
-                OkCommand = new DelegateCommand(() =>
-                {
-                    HideDialog(_deleteConfirmationDialog);
-                    Delete();
-                }),
-                CancelCommand = new DelegateCommand(() => HideDialog(_deleteConfirmationDialog))
-            };
-        }
-
-        public ICommand DeleteCommand => _deleteCommand ??= new DelegateCommand(ExecuteDeleteCommand);
+            _deleteConfirmationDialog ??= BuildDeleteConfirmationDialog();
+            ExecuteDeleteCommand();
+        });
 
         public string DisplayName
         {
@@ -148,6 +139,24 @@ namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
                 OperationType = OperationType,
                 Type = GroupHierarchyModel.Type
             };
+        }
+
+        private DialogVm BuildDeleteConfirmationDialog()
+        {
+            DialogVm dialog = null;
+            dialog = new DialogVm
+            {
+                Content = new AlertVm { Content = "Delete the selected item?" },
+                ShowHeader = false,
+                ShowActionButtons = true,
+                OkCommand = new DelegateCommand(() =>
+                {
+                    HideDialog(dialog);
+                    Delete();
+                }),
+                CancelCommand = new DelegateCommand(() => HideDialog(dialog))
+            };
+            return dialog;
         }
 
         protected virtual void ValidateParent()

@@ -12,6 +12,7 @@ using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Helper;
 using Dravavik.Configuration.Models;
 using Dravavik.Configuration.ViewModels.Common;
+using SystemEvent = Dravavik.Common.Models.Notifications.SystemEvent;
 
 
 namespace Dravavik.Configuration.ViewModels.Advanced.Rules
@@ -381,7 +382,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Rules
                 {
                     // An unregistered rule is removed locally without a full reload. A new rule is
                     // selected only if the removal left nothing selected.
-                    if (s.Operation == Dravavik.Common.Models.Enums.EventOperation.Unregistered)
+                    if (s.Operation == Dravavik.Common.Models.Enums.EventOperation.Deleted)
                     {
                         var t = ItemsCollection.FirstOrDefault(t => t.Id == s.SourceId);
 

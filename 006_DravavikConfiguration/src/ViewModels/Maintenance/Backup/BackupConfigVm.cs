@@ -206,7 +206,7 @@ internal class BackupConfigVm : ConfigSectionBaseVm
 
     private async Task AuditOnSave()
     {
-        await _auditLogger.Log("ConfigBackup", "Modification", "Update", $"{nameof(ConfigSectionInfo.BackupConfig)} modified");
+        await _auditLogger.Log("ConfigBackup", "Modification", "Update", $"BackupConfig modified");
     }
 
     public override void Reset(bool suppressSpinner)

@@ -16,6 +16,7 @@ using Dravavik.Configuration.Models;
 using Dravavik.Common.UI.Services;
 using Dravavik.Common.UI.Helpers;
 using OpenFileDialog = System.Windows.Forms.OpenFileDialog;
+using Dravavik.Common.Services;
 #endregion
 
 // ReSharper disable once CheckNamespace
@@ -201,7 +202,7 @@ public class NvrSettingReplaceVm : BaseRestoreVm
                     Host = NewNvr.IpAddress,
                     Port = NewNvr.Port,
                     Secured = false,
-                    Version = Common.Models.Resources.IpVersion.V4
+                    Version = Dravavik.Common.Models.Resources.IpVersion.IPv4
                 }
             }
         };

@@ -12,6 +12,7 @@ using Dravavik.Common.UI.Services;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
+using Dravavik.Common.Services;
 
 namespace Dravavik.Configuration.ViewModels.Maintenance.Restore
 {

@@ -11,6 +11,7 @@ using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
 using Application = System.Windows.Application;
+using Dravavik.Common.Services;
 
 namespace Dravavik.Configuration.ViewModels.Maintenance.Restore
 {

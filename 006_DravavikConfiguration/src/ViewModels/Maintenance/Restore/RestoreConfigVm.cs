@@ -251,7 +251,7 @@ internal class RestoreConfigVm : ConfigSectionBaseVm
                     _restoreSubscription = _resourceNotificationService.SubscribeSystemEvents(new Guid(id))
                                                                        .Subscribe(t =>
                                                                        {
-                                                                           if (t.EventType == Dravavik.Common.Models.Helper.Enums.ResourceEventType.RestorePasswordReset &&
+                                                                           if (t.EventType == Dravavik.Common.Models.Enums.EventType.RestorePasswordReset &&
                                                                                t.SourceType == Dravavik.Common.Models.Enums.SourceType.ApplicationServer)
                                                                            {
                                                                                // The event subscription is released before the
@@ -380,7 +380,7 @@ internal class RestoreConfigVm : ConfigSectionBaseVm
                                            .SubscribeNvrBackupRestoreEvents(new Guid(id))
                                            .Subscribe(async t =>
                                            {
-                                               if (t.EventType == Dravavik.Common.Models.Helper.Enums.ResourceEventType.RestoreNvrSuccess &&
+                                               if (t.EventType == Dravavik.Common.Models.Enums.EventType.RestoreNvrSuccess &&
                                 t.SourceType == Dravavik.Common.Models.Enums.SourceType.VMS_Nvr)
                                                {
                                                    _resourceNotificationService.UnSubscribeNvrBackupRestoreEvents(new Guid(id));

@@ -75,7 +75,7 @@ public class RestoreNvrsVm : ChangeNotifier
                     }
 
                     _compositeDisposables.Add(resourceNotificationService1.SubscribeResourceEvents(nvr.Id)
-                        .Where(t => t.SourceType == SourceType.Nvr)
+                        .Where(t => t.SourceType == SourceType.NVR)
                         .Subscribe((SystemEvent ev) =>
                         {
                             DeviceEventReceived(ev, nvr.Id);
@@ -188,7 +188,7 @@ public class RestoreNvrsVm : ChangeNotifier
     /// The recorders are reloaded first, then the backup list is stored. Setting the option
     /// afterwards loads the chosen view with both.
     /// </summary>
-    public async Task LoadModel(List<BackupInfo> backupInfos, bool selectReplaceOption)
+    public async Task LoadModel(List<BackupInfo> backupInfos, bool selectReplaceOption = false)
     {
         await _resourceService.LoadNvrs();
         _backupsInfoList = backupInfos;

@@ -1,10 +1,13 @@
 namespace Dravavik.Configuration.ViewModels.SystemSettings.AppServerRedundency
 {
     /// <summary>
-    /// Plain data about one server redundancy node, with no change notification.
+    /// Plain data about one server redundancy node, with no change notification. Status: the
+    /// node's application server reports as connected.
     /// </summary>
-    public class ServerNodeItem
+    public class ServerNodeItemVm
     {
+        public string Id { get; set; }
+        public bool Status { get; set; }
         public string Name { get; set; }
         public string IP { get; set; }
         public bool IsActive { get; set; }
