@@ -21,6 +21,8 @@ using Dravavik.Configuration.ViewModels.Resources.EventsFramework;
 using Dravavik.Configuration.ViewModels.Resources.Procedures;
 using Dravavik.Configuration.ViewModels.Resources.RelayOutput;
 using Dravavik.Configuration.ViewModels.Resources.Schedules;
+using Dravavik.Configuration.ViewModels.Resources.Tours;
+using Dravavik.Configuration.ViewModels.Resources.Views;
 using Dravavik.Configuration.ViewModels.Resources.WebPages;
 using Dravavik.Configuration.ViewModels.SystemSettings.EventsDatabaseSettings;
 using Dravavik.Configuration.ViewModels.SystemSettings.InternetGateway;
@@ -28,14 +30,15 @@ using Dravavik.Configuration.ViewModels.SystemSettings.Licensing;
 using Dravavik.Configuration.ViewModels.UserManagement.Authentication;
 using Dravavik.Configuration.ViewModels.Advanced.ExternalEvents;
 using Dravavik.Configuration.ViewModels.Advanced.Rules;
+using Dravavik.Configuration.ViewModels.Maintenance.Backup;
+using Dravavik.Configuration.ViewModels.Maintenance.Restore;
+using Dravavik.Configuration.ViewModels.SystemSettings.AppServerRedundency;
 // CONFIG_LEFT_OUT is never defined: its lines name view models that are not in the build yet
 // (README: "Left out of the build"). Each line leaves the #if as its class comes in.
 #if CONFIG_LEFT_OUT
 using Dravavik.Configuration.ViewModels.Advanced.Alarms;
 using Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy;
-using Dravavik.Configuration.ViewModels.Maintenance.Backup;
 using Dravavik.Configuration.ViewModels.Maintenance.LogCollection;
-using Dravavik.Configuration.ViewModels.Maintenance.Restore;
 using Dravavik.Configuration.ViewModels.Maintenance.SoftwareUpdate;
 using Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices;
 using Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices.AdvancedSettings;
@@ -53,12 +56,9 @@ using Dravavik.Configuration.ViewModels.Resources.AudioChannels;
 using Dravavik.Configuration.ViewModels.Resources.Maps;
 using Dravavik.Configuration.ViewModels.Resources.Monitors;
 using Dravavik.Configuration.ViewModels.Resources.NumericId;
-using Dravavik.Configuration.ViewModels.Resources.Tours;
 using Dravavik.Configuration.ViewModels.Resources.VideoChannels;
 using Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannelSetting.PictureSetting;
-using Dravavik.Configuration.ViewModels.Resources.Views;
 using Dravavik.Configuration.ViewModels.SystemSettings.AccessList;
-using Dravavik.Configuration.ViewModels.SystemSettings.AppServerRedundency;
 using Dravavik.Configuration.ViewModels.SystemSettings.AutoArchive;
 using Dravavik.Configuration.ViewModels.SystemSettings.Networking;
 using Dravavik.Configuration.ViewModels.UserManagement.AuthorizationRules;
@@ -151,11 +151,19 @@ namespace Dravavik.Configuration
                 .Register<ConfigOptionTreeVm>()
                 .Register<ConfigSectionBaseVm, SchedulesConfigVm>(nameof(SchedulesConfigVm))
                 .Register<ConfigSectionBaseVm, EFConfigVm>(nameof(EFConfigVm))
+                .Register<ConfigSectionBaseVm, ToursConfigVm>(nameof(ToursConfigVm))
+                .Register<ConfigSectionBaseVm, ViewsConfigVm>(nameof(ViewsConfigVm))
+                .Register<ResourceTreeGroupVm>()
+                .Register<ViewContainerVm>()
+                .Register<TourContainerVm>()
                 .Register<ConfigSectionBaseVm, ProceduresConfigVm>(nameof(ProceduresConfigVm))
                 .Register<ConfigSectionBaseVm, AuthConfigVm>(nameof(AuthConfigVm))
                 .Register<ConfigSectionBaseVm, InternetGatewayConfigVm>(nameof(InternetGatewayConfigVm))
                 .Register<ConfigSectionBaseVm, LicensingConfigVm>(nameof(LicensingConfigVm))
                 .Register<ConfigSectionBaseVm, EventsDbSettingsConfigVm>(nameof(EventsDbSettingsConfigVm))
+                .Register<ConfigSectionBaseVm, RedundancyConfigVm>(nameof(RedundancyConfigVm))
+                .Register<ConfigSectionBaseVm, BackupConfigVm>(nameof(BackupConfigVm))
+                .Register<ConfigSectionBaseVm, RestoreConfigVm>(nameof(RestoreConfigVm))
                 .Register<ConfigSectionBaseVm, RelayOutputConfigVm>(nameof(RelayOutputConfigVm))
                 .Register<ConfigSectionBaseVm, DigitalInputConfigVm>(nameof(DigitalInputConfigVm))
                 .Register<ConfigSectionBaseVm, WebPagesConfigVm>(nameof(WebPagesConfigVm))
@@ -183,9 +191,6 @@ namespace Dravavik.Configuration
 #endif
                 .RegisterSingleton<IGroupsHierarchyConfigService, GroupsHierarchyConfigService>()
 #if CONFIG_LEFT_OUT
-                .Register<ResourceTreeGroupVm>()
-                .Register<ViewContainerVm>()
-                .Register<TourContainerVm>()
                 .Register<PartnerResourceTreeVm>()
                 .Register<ViewModels.PartnerResources.ResourceTreeVm>()
                 .Register<IntPartnerResourceTreeVm>()
@@ -199,8 +204,6 @@ namespace Dravavik.Configuration
                 .Register<ConfigSectionBaseVm, PartnersConfigVm>(nameof(PartnersConfigVm))
                 .Register<ConfigSectionBaseVm, GatewayConfigVm>(nameof(GatewayConfigVm))
                 .Register<ConfigSectionBaseVm, AudioChannelConfigVm>(nameof(AudioChannelConfigVm))
-                .Register<ConfigSectionBaseVm, ViewsConfigVm>(nameof(ViewsConfigVm))
-                .Register<ConfigSectionBaseVm, ToursConfigVm>(nameof(ToursConfigVm))
                 .Register<ConfigSectionBaseVm, MapsConfigVm>(nameof(MapsConfigVm))
                 .Register<ConfigSectionBaseVm, NumericIdConfigVm>(nameof(NumericIdConfigVm))
                 .Register<ConfigSectionBaseVm, MonitorsConfigVm>(nameof(MonitorsConfigVm))
@@ -212,12 +215,9 @@ namespace Dravavik.Configuration
                 .Register<ConfigSectionBaseVm, AuthRulesConfigVm>(nameof(AuthRulesConfigVm))
                 .Register<ConfigSectionBaseVm, UserManagementConfigVm>(nameof(UserManagementConfigVm))
                 .Register<ConfigSectionBaseVm, NetworkingConfigVm>(nameof(NetworkingConfigVm))
-                .Register<ConfigSectionBaseVm, RedundancyConfigVm>(nameof(RedundancyConfigVm))
                 .Register<ConfigSectionBaseVm, AccessListConfigVm>(nameof(AccessListConfigVm))
                 .Register<ConfigSectionBaseVm, AutoArchiveConfigVm>(nameof(AutoArchiveConfigVm))
                 .Register<ConfigSectionBaseVm, SoftwareUpdateConfigVm>(nameof(SoftwareUpdateConfigVm))
-                .Register<ConfigSectionBaseVm, BackupConfigVm>(nameof(BackupConfigVm))
-                .Register<ConfigSectionBaseVm, RestoreConfigVm>(nameof(RestoreConfigVm))
                 .Register<ConfigSectionBaseVm, LogCollectionConfigVm>(nameof(LogCollectionConfigVm));
 #else
                 ;

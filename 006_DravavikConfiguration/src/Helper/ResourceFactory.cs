@@ -4,7 +4,12 @@ using Dravavik.Common.Models;
 using Dravavik.Common.UI.Helpers;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.ViewModels.Common;
+using Dravavik.Configuration.ViewModels.Resources.AudioChannels;
 using Dravavik.Configuration.ViewModels.Resources.Common;
+using Dravavik.Configuration.ViewModels.Resources.Maps;
+using Dravavik.Configuration.ViewModels.Resources.Tours;
+using Dravavik.Configuration.ViewModels.Resources.VideoChannels;
+using Dravavik.Configuration.ViewModels.Resources.Views;
 using Dravavik.Configuration.ViewModels.Resources.WebPages;
 
 namespace Dravavik.Configuration.Helper;
@@ -41,10 +46,15 @@ public static class ResourceFactory
 
     private static Type GetResourceVmType(ResourceType resourceType) => resourceType switch
     {
+        ResourceType.VideoSource or ResourceType.PlaybackVideoSource => typeof(ConfigVideoResourceVm),
+        ResourceType.AudioSource or ResourceType.PlaybackAudioSource or ResourceType.AudioOutput or ResourceType.PlaybackAudioOutput => typeof(ConfigAudioResourceVm),
+        ResourceType.Map => typeof(ConfigMapResourceVm),
         ResourceType.Url => typeof(ConfigBrowserResourceVm),
         ResourceType.LPRSensorResource => typeof(ConfigLPRResourceVm),
         ResourceType.VAXDoorResource => typeof(ConfigVAXDoorResourceVm),
         ResourceType.VAXActionPlanResource => typeof(ConfigVAXActionPlanResourceVm),
+        ResourceType.Tour => typeof(ConfigTourResourceVm),
+        ResourceType.View or ResourceType.Layout => typeof(ConfigViewResourceVm),
         ResourceType.DigitalInput => typeof(ConfigDigitalResourceVm),
         ResourceType.RelayOutput => typeof(ConfigRelayResourceVm),
         _ => null

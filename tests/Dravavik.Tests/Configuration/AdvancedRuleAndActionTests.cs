@@ -1,7 +1,10 @@
+using System.Reflection;
+using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
 using Dravavik.Configuration.Models.Rules;
 using Dravavik.Configuration.ViewModels.Advanced.Actions;
 using Dravavik.Configuration.ViewModels.Advanced.Actions.ActionItems;
+using Dravavik.Configuration.ViewModels.Advanced.Rules;
 using Xunit;
 using Action = Dravavik.Configuration.Models.Action;
 
@@ -35,5 +38,51 @@ public class AdvancedRuleAndActionTests
 
         Assert.True(delay.IsDirty);
         Assert.Equal("PT3M5S", ((PauseActionModel)delay.GetModel().Data).Seconds);
+    }
+
+    /// <summary>Records the rule payloads; an added rule gets a new id.</summary>
+    public class RecordingRulesService : DispatchProxy
+    {
+        public List<(string Method, BaseRulePayloadModel Payload)> Calls { get; } = new();
+
+        protected override object Invoke(MethodInfo method, object[] args)
+        {
+            Calls.Add((method.Name, (BaseRulePayloadModel)args[0]));
+            return method.Name == nameof(IRulesService.AddRules)
+                ? Task.FromResult(new RuleResponse { Id = Guid.NewGuid().ToString() })
+                : Task.FromResult(true);
+        }
+    }
+
+    [Fact]
+    public void RuleDetailsAddNewRulesAndUpdateSavedOnes()
+    {
+        var service = DispatchProxy.Create<IRulesService, RecordingRulesService>();
+        var calls = ((RecordingRulesService)(object)service).Calls;
+        var details = new RuleDetailsVm(service, null, null, null, null, null, null);
+        var saved = new RuleItemVm();
+        saved.Load(new RuleModel { Id = Guid.NewGuid(), Name = "Door", Enabled = true,
+            OnActions = [new Action { Type = "PauseAction", Data = new ActionData { Seconds = "PT5S" } }] });
+        var draft = new RuleItemVm();
+        draft.Load(new RuleModel { Id = Guid.Empty, Name = "Rule2" });
+
+        details.LoadModel(saved);
+        details.Name = "Front door";
+        Assert.True(details.IsDirty);
+        Assert.True(details.Save().Result);
+
+        details.LoadModel(draft);
+        details.Name = " ";
+        Assert.False(details.Save().Result);
+        details.Name = "Gate";
+        Assert.True(details.Save().Result);
+
+        Assert.Equal(nameof(IRulesService.UpdateRules), calls[0].Method);
+        Assert.Equal("Front door", calls[0].Payload.Name);
+        Assert.Equal("PauseAction", Assert.Single(calls[0].Payload.OnActions).Type);
+        Assert.Equal(nameof(IRulesService.AddRules), calls[1].Method);
+        Assert.Equal(2, calls.Count);
+        Assert.NotEqual(Guid.Empty, draft.Id);
+        Assert.Equal("Front door", saved.Name);
     }
 }

@@ -687,6 +687,9 @@ namespace Dravavik.Common.Models.Enums
         PartnerAccessControlEvent,
         PartnerFacialRecognitionEvent,
         AccessListModified,
-        EventChanged
+        EventChanged,
+        RestorePasswordReset,
+        RestoreNvrSuccess,
+        Connection
     }
 }

@@ -1,10 +1,16 @@
+using System.Windows;
 using System.Windows.Input;
+using GongSolutions.Wpf.DragDrop;
 using Newtonsoft.Json;
 using Prism.Commands;
+using Dravavik.Common.Contracts;
 using Dravavik.Common.Models;
+using Dravavik.Common.UI.Contracts;
 using Dravavik.Common.UI.Helpers;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Models;
+using Dravavik.Configuration.ViewModels.Advanced.Rules;
+using Dravavik.Configuration.ViewModels.Common;
 
 namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
 {
@@ -18,6 +24,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
     {
         protected DialogVm _deleteConfirmationDialog;
         private ICommand _deleteCommand;
+        private IDropTarget _dropHandler;
         private string _displayName;
         private bool _isExpanded;
         private bool _isSelected;
@@ -35,6 +42,25 @@ namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
             _deleteConfirmationDialog ??= BuildDeleteConfirmationDialog();
             ExecuteDeleteCommand();
         });
+
+        /// <summary>
+        /// The node's drop target (GongSolutions DragDrop.DropHandler): a dragged resource-tree item, tree node or
+        /// DraggableResource goes to the node's ResourceDropCommand as a DraggableResource, whose MetaInfo names
+        /// the dragged node when it is moved within the tree.
+        /// </summary>
+        public IDropTarget DropHandler => _dropHandler ??= new DropHandler(
+            info => info.Effects = ResourceDropCommand(info.Data, out var resource) is { } command && resource is not null
+                                   && command.CanExecute(resource)
+                ? DragDropEffects.Move
+                : DragDropEffects.None,
+            info =>
+            {
+                ICommand command = ResourceDropCommand(info.Data, out var resource);
+                if (resource is not null && command.CanExecute(resource))
+                {
+                    command.Execute(resource);
+                }
+            });
 
         public string DisplayName
         {
@@ -139,6 +165,32 @@ namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
                 OperationType = OperationType,
                 Type = GroupHierarchyModel.Type
             };
+        }
+
+        private ICommand ResourceDropCommand(object data, out DraggableResource resource)
+        {
+            resource = data switch
+            {
+                DraggableResource draggable => draggable,
+                HierarchyTreeGroupItem group => new DraggableResource
+                {
+                    MonitoringResource = new GroupContainerVm(group) { MetaInfo = group }
+                },
+                HierarchyTreeItem leaf when leaf.ResourceVm is IConfigResource configResource => Dragged(configResource, leaf),
+                ResourceTreeItem treeItem => new DraggableResource { MonitoringResource = treeItem.ResourceVm },
+                IMonitoringResource monitoringResource => new DraggableResource { MonitoringResource = monitoringResource },
+                _ => null
+            };
+
+            return this is HierarchyTreeGroupItem groupItem
+                ? groupItem.ResourceDropCommand
+                : ((HierarchyTreeItem)this).ResourceDropCommand;
+        }
+
+        private static DraggableResource Dragged(IConfigResource configResource, IHierarchyTreeItem item)
+        {
+            configResource.MetaInfo = item;
+            return new DraggableResource { MonitoringResource = configResource };
         }
 
         private DialogVm BuildDeleteConfirmationDialog()

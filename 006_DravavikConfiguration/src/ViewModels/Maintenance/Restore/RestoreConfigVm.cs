@@ -252,7 +252,7 @@ internal class RestoreConfigVm : ConfigSectionBaseVm
                                                                        .Subscribe(t =>
                                                                        {
                                                                            if (t.EventType == Dravavik.Common.Models.Enums.EventType.RestorePasswordReset &&
-                                                                               t.SourceType == Dravavik.Common.Models.Enums.SourceType.ApplicationServer)
+                                                                               t.SourceType == Dravavik.Common.Models.Enums.SourceType.AppServer)
                                                                            {
                                                                                // The event subscription is released before the
                                                                                // field is reused. _restoreSubscription always holds
@@ -381,7 +381,7 @@ internal class RestoreConfigVm : ConfigSectionBaseVm
                                            .Subscribe(async t =>
                                            {
                                                if (t.EventType == Dravavik.Common.Models.Enums.EventType.RestoreNvrSuccess &&
-                                t.SourceType == Dravavik.Common.Models.Enums.SourceType.VMS_Nvr)
+                                t.SourceType == Dravavik.Common.Models.Enums.SourceType.NVR)
                                                {
                                                    _resourceNotificationService.UnSubscribeNvrBackupRestoreEvents(new Guid(id));
                                                    _restoreSubscription?.Dispose();

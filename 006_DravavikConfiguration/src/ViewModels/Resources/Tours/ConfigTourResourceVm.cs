@@ -27,5 +27,10 @@ namespace Dravavik.Configuration.ViewModels.Resources.Tours
         public DelegateCommand<ConfigTourResourceVm> SelectItemCommand { get; set; }
 
         public DelegateCommand<ConfigTourResourceVm> MultiSelectCommand { get; set; }
+
+        /// <summary>
+        /// The resource's Visible flag, which the multi-selection shows and sets.
+        /// </summary>
+        public bool IsVisible => ResourceModel?.Visible ?? false;
     }
 }

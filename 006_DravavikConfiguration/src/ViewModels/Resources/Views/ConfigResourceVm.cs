@@ -50,6 +50,11 @@ namespace Dravavik.Configuration.ViewModels.Resources.Views
         public DelegateCommand<ConfigViewResourceVm> SelectItemCommand { get; set; }
         public DelegateCommand<ConfigViewResourceVm> MultiSelectCommand { get; set; }
 
+        /// <summary>
+        /// The resource's Visible flag, which the multi-selection shows and sets.
+        /// </summary>
+        public bool IsVisible => ResourceModel?.Visible ?? false;
+
         ResourceModel IConfigResource.ResourceModel
         {
             get => base.ResourceModel;

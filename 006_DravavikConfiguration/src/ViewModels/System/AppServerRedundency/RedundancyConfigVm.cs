@@ -58,7 +58,7 @@ internal class RedundancyConfigVm : ConfigSectionBaseVm
         _quickConfigService = quickConfigService;
         _licenseService = licenseService;
         _configNotificationService = configNotificationService;
-        _logger = loggerFactory.GetSystemLogger(Common.Modules.ConfigModule);
+        _logger = loggerFactory.GetSystemLogger(Dravavik.Common.Modules.ConfigModule);
         DisplayName = "App Server Redundancy";
         IconKey = ConfigIconKeys.AppServerRedundancy;
         SectionCategory = SectionCategory.System;

@@ -141,7 +141,7 @@ namespace Dravavik.Configuration.ViewModels.UserManagement.AuthorizationRules
                     v.LoadModel(permission);
                     v.FeatureToggleCommand = FeatureToggleCommand;
                     v.RegisterChanges();
-                    RegisterObject(v, sub: false);
+                    RegisterObject(v, false);
                 });
             }
 
