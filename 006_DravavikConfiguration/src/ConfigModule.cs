@@ -18,6 +18,7 @@ using Dravavik.Configuration.Services.UserManagement;
 using Dravavik.Configuration.ViewModels;
 using Dravavik.Configuration.ViewModels.Resources.DigitalInput;
 using Dravavik.Configuration.ViewModels.Resources.EventsFramework;
+using Dravavik.Configuration.ViewModels.Resources.NumericId;
 using Dravavik.Configuration.ViewModels.Resources.Procedures;
 using Dravavik.Configuration.ViewModels.Resources.RelayOutput;
 using Dravavik.Configuration.ViewModels.Resources.Schedules;
@@ -30,6 +31,7 @@ using Dravavik.Configuration.ViewModels.SystemSettings.Licensing;
 using Dravavik.Configuration.ViewModels.UserManagement.Authentication;
 using Dravavik.Configuration.ViewModels.Advanced.ExternalEvents;
 using Dravavik.Configuration.ViewModels.Advanced.Rules;
+using Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy;
 using Dravavik.Configuration.ViewModels.Maintenance.Backup;
 using Dravavik.Configuration.ViewModels.Maintenance.Restore;
 using Dravavik.Configuration.ViewModels.SystemSettings.AppServerRedundency;
@@ -37,7 +39,6 @@ using Dravavik.Configuration.ViewModels.SystemSettings.AppServerRedundency;
 // (README: "Left out of the build"). Each line leaves the #if as its class comes in.
 #if CONFIG_LEFT_OUT
 using Dravavik.Configuration.ViewModels.Advanced.Alarms;
-using Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy;
 using Dravavik.Configuration.ViewModels.Maintenance.LogCollection;
 using Dravavik.Configuration.ViewModels.Maintenance.SoftwareUpdate;
 using Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices;
@@ -55,7 +56,6 @@ using Dravavik.Configuration.ViewModels.Resources;
 using Dravavik.Configuration.ViewModels.Resources.AudioChannels;
 using Dravavik.Configuration.ViewModels.Resources.Maps;
 using Dravavik.Configuration.ViewModels.Resources.Monitors;
-using Dravavik.Configuration.ViewModels.Resources.NumericId;
 using Dravavik.Configuration.ViewModels.Resources.VideoChannels;
 using Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannelSetting.PictureSetting;
 using Dravavik.Configuration.ViewModels.SystemSettings.AccessList;
@@ -153,6 +153,7 @@ namespace Dravavik.Configuration
                 .Register<ConfigSectionBaseVm, EFConfigVm>(nameof(EFConfigVm))
                 .Register<ConfigSectionBaseVm, ToursConfigVm>(nameof(ToursConfigVm))
                 .Register<ConfigSectionBaseVm, ViewsConfigVm>(nameof(ViewsConfigVm))
+                .Register<ConfigSectionBaseVm, NumericIdConfigVm>(nameof(NumericIdConfigVm))
                 .Register<ResourceTreeGroupVm>()
                 .Register<ViewContainerVm>()
                 .Register<TourContainerVm>()
@@ -169,6 +170,8 @@ namespace Dravavik.Configuration
                 .Register<ConfigSectionBaseVm, WebPagesConfigVm>(nameof(WebPagesConfigVm))
                 .Register<ConfigSectionBaseVm, ExternalEventsConfigVm>(nameof(ExternalEventsConfigVm))
                 .Register<ConfigSectionBaseVm, RulesConfigVm>(nameof(RulesConfigVm))
+                .Register<ConfigSectionBaseVm, GroupsHierarchyConfigVm>(nameof(GroupsHierarchyConfigVm))
+                .Register<ViewModels.Advanced.GroupsHierarchy.ResourceTreeVm>()
 #if CONFIG_LEFT_OUT
                 .Register<ScheduleManager>()
                 .Register<SettingBaseVm, CredentialsVm>(nameof(CredentialsVm))
@@ -187,7 +190,6 @@ namespace Dravavik.Configuration
                 .Register<AudioChannelSetting.SettingBaseVm, AudioChannelSetting.StreamSettingVm>(nameof(AudioChannelSetting.StreamSettingVm))
                 .Register<AudioChannelSetting.SettingBaseVm, AudioChannelSetting.RecordingSettingVm>(nameof(AudioChannelSetting.RecordingSettingVm))
                 .Register<ViewModels.Resources.Common.ResourceTreeVm>()
-                .Register<ViewModels.Advanced.GroupsHierarchy.ResourceTreeVm>()
 #endif
                 .RegisterSingleton<IGroupsHierarchyConfigService, GroupsHierarchyConfigService>()
 #if CONFIG_LEFT_OUT
@@ -205,12 +207,10 @@ namespace Dravavik.Configuration
                 .Register<ConfigSectionBaseVm, GatewayConfigVm>(nameof(GatewayConfigVm))
                 .Register<ConfigSectionBaseVm, AudioChannelConfigVm>(nameof(AudioChannelConfigVm))
                 .Register<ConfigSectionBaseVm, MapsConfigVm>(nameof(MapsConfigVm))
-                .Register<ConfigSectionBaseVm, NumericIdConfigVm>(nameof(NumericIdConfigVm))
                 .Register<ConfigSectionBaseVm, MonitorsConfigVm>(nameof(MonitorsConfigVm))
                 .Register<ConfigSectionBaseVm, FacialRecognitionConfigVm>(nameof(FacialRecognitionConfigVm))
                 .Register<ConfigSectionBaseVm, LPRSensorConfigVm>(nameof(LPRSensorConfigVm))
                 .Register<ConfigSectionBaseVm, VaxResourcesConfigVm>(nameof(VaxResourcesConfigVm))
-                .Register<ConfigSectionBaseVm, GroupsHierarchyConfigVm>(nameof(GroupsHierarchyConfigVm))
                 .Register<ConfigSectionBaseVm, AlarmsConfigVm>(nameof(AlarmsConfigVm))
                 .Register<ConfigSectionBaseVm, AuthRulesConfigVm>(nameof(AuthRulesConfigVm))
                 .Register<ConfigSectionBaseVm, UserManagementConfigVm>(nameof(UserManagementConfigVm))

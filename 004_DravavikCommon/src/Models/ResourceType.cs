@@ -106,5 +106,11 @@ public enum ResourceType
     SerialChannel,
     DynamicGroup,
     // the I/O resources whose auxiliary commands 006's Aux action offers
-    Io
+    Io,
+    EmailRule,
+    Location,
+    Metadata,
+    ReferenceImage,
+    XProtectIntegration,
+    Shortcut
 }
