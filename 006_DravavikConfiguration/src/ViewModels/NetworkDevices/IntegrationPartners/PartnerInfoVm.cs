@@ -3,6 +3,13 @@ using Dravavik.Common.UI.ViewModels;
 namespace Dravavik.Configuration.ViewModels.NetworkDevices.IntegrationPartners
 {
     /// <summary>
+    /// Base of the bindable connection details of an integration partner.
+    /// </summary>
+    internal abstract class PartnerInfoVm : LocaleVm
+    {
+    }
+
+    /// <summary>
     /// Bindable connection details for a thermal-camera partner. A new entry starts on port 11001
     /// and EventPort starts at zero until it is set.
     /// </summary>

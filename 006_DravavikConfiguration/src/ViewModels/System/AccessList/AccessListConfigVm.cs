@@ -451,6 +451,21 @@ public class AccessListConfigVm : NavigationBaseVm<AccessControlItemVm>
         }
     }
 
+    /// <summary>
+    /// Keeps AllSelected in step when a row's check box changes it directly (not through the select commands).
+    /// </summary>
+    private void HookSelectionChange(AccessControlItemVm itemVm)
+    {
+        itemVm.PropertyChanged += (s, e) =>
+        {
+            if (e.PropertyName == nameof(AccessControlItemVm.IsSelected) && _allSelected != ItemsCollection.All(v => v.IsSelected))
+            {
+                _allSelected = !_allSelected;
+                RaisePropertyChanged(nameof(AllSelected));
+            }
+        };
+    }
+
     private ICommand _selectCommand;
 
     public ICommand SelectCommmand => _selectCommand ?? (_selectCommand = new DelegateCommand<AccessControlItemVm>(ExecuteSelectCommand));

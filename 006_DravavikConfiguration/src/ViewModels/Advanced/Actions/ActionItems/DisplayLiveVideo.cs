@@ -14,6 +14,7 @@ using Dravavik.Common.UI.Contracts;
 using Dravavik.Common.UI.Services;
 using Dravavik.Configuration.Models.Rules;
 using Dravavik.Configuration.Models;
+using Action = Dravavik.Configuration.Models.Action;
 
 namespace Dravavik.Configuration.ViewModels.Advanced.Actions.ActionItems
 {
@@ -53,7 +54,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Actions.ActionItems
             Text = "Display Live Video";
 
             ResourceModelList = [.. _resourceService.ResourceStreamModels
-                                .Where(v => v.ResourceType == ResourceType.LocalCamera)
+                                .Where(v => v.ResourceType == ResourceType.Camera)
                                 .Select(v => new ItemVm()
                                 {
                                     Id = v.Id.ToString(),
