@@ -112,5 +112,16 @@ public enum ResourceType
     Metadata,
     ReferenceImage,
     XProtectIntegration,
-    Shortcut
+    Shortcut,
+    // the other resource types whose rights a role sets (006 AuthorizationRules/ResourceAuthVm.IsValidGroupResource)
+    VideoQuad,
+    VideoOutput,
+    AlarmOutput,
+    AcsReader,
+    AcsSouthBoundPort,
+    AcsSouthBoundSite,
+    AcsSouthBoundCard,
+    Sequence,
+    DataFeed,
+    PresetTour
 }

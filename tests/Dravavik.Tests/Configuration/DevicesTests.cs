@@ -6,6 +6,7 @@ using Dravavik.Configuration.Models;
 using Dravavik.Configuration.ViewModels.Maintenance.Restore;
 using Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices;
 using Dravavik.Configuration.ViewModels.UserManagement.AuthorizationRules;
+using Dravavik.Configuration.ViewModels.UserManagement.UserManager.User;
 using Xunit;
 
 namespace Dravavik.Tests.Configuration;
@@ -62,5 +63,15 @@ public class DevicesTests
         Assert.True(feature.IsEnable);
         Assert.False(feature.IsAllow);
         Assert.Equal("All", feature.ExtraData);
+    }
+
+    [Fact]
+    public void UserNameMayNotBeBlank()
+    {
+        var user = new BaseUserDetailVm { UserName = "   " };
+        Assert.True(user.HasErrors);
+
+        user.UserName = "operator";
+        Assert.False(user.HasErrors);
     }
 }

@@ -12,6 +12,7 @@ using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
 using Dravavik.Configuration.Models.Rules;
 using Dravavik.Configuration.ViewModels.Advanced.Actions.ActionItems;
+using VaxActionPlan = Dravavik.Configuration.ViewModels.Advanced.Actions.ActionItems.VaxActionPlan;
 using Action = Dravavik.Configuration.Models.Action;
 
 namespace Dravavik.Configuration.ViewModels.Advanced.Actions

@@ -6,6 +6,7 @@ using Dravavik.Common.Models.Partners;
 using Dravavik.Common.UI.Contracts;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.ViewModels.Advanced.Actions.ActionItems;
+using VaxActionPlan = Dravavik.Configuration.ViewModels.Advanced.Actions.ActionItems.VaxActionPlan;
 
 namespace Dravavik.Configuration.ViewModels.Advanced.Actions;
 

@@ -132,7 +132,7 @@ public class ResourceAuthVm : ChangeNotifier
         {
             ResourceType.Camera or ResourceType.VideoQuad or ResourceType.Map or ResourceType.VideoOutput or ResourceType.AlarmOutput
                 or ResourceType.AcsReader or ResourceType.AcsSouthBoundPort or ResourceType.AcsSouthBoundSite or ResourceType.AcsSouthBoundCard
-                or ResourceType.Sequence or ResourceType.DataFeed or ResourceType.PresetTour or ResourceType.Group => true,
+                or ResourceType.Sequence or ResourceType.DataFeed or ResourceType.PresetTour or ResourceType.ResourceGroup => true,
             _ => false
         };
     }
@@ -294,8 +294,8 @@ public class ResourceAuthVm : ChangeNotifier
             if (v.IsLiveEnable && v.IsLiveSupported) lst.Add(ResourcePermission.Live);
             if (v.IsPlaybackEnable && v.IsLiveSupported) lst.Add(ResourcePermission.Playback);
             if (v.IsPTZEnable && v.IsPTZSupported) lst.Add(ResourcePermission.PTZ);
-            if (v.IsAuxEnable && v.IsAuxSupported) lst.Add(ResourcePermission.AuxCtrl);
-            lst.Add(ResourcePermission.View);
+            if (v.IsAuxEnable && v.IsAuxSupported) lst.Add(ResourcePermission.AUX);
+            lst.Add(ResourcePermission.ViewResource);
             var resPermissions = new ResPermissions
             {
                 ResourceId = v.Id.ToString(),
@@ -605,7 +605,7 @@ public class ResourceAuthVm : ChangeNotifier
         if (!Enum.TryParse(permission, out ResourcePermission p)) return;
         switch (p)
         {
-            case ResourcePermission.AuxCtrl:
+            case ResourcePermission.AUX:
                 items.ForEach(s => s.IsAuxEnable = isEnable);
                 break;
             case ResourcePermission.Live:
@@ -617,7 +617,7 @@ public class ResourceAuthVm : ChangeNotifier
             case ResourcePermission.PTZ:
                 items.ForEach(s => s.IsPTZEnable = isEnable);
                 break;
-            case ResourcePermission.View:
+            case ResourcePermission.ViewResource:
                 items.ForEach(s => s.IsViewEnable = isEnable);
                 break;
         }

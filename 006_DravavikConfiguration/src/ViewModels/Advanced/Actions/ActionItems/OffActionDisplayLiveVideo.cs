@@ -3,6 +3,7 @@ using Dravavik.Common.Contracts;
 using Dravavik.Common.Models;
 using Dravavik.Common.UI.Contracts;
 using Dravavik.Configuration.Contracts;
+using Dravavik.Configuration.Models;
 
 namespace Dravavik.Configuration.ViewModels.Advanced.Actions.ActionItems
 {

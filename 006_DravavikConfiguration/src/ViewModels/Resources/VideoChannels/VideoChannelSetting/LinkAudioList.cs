@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 using System.Windows.Input;
-using Dravavik.Configuration.Helper;
+using Dravavik.Common.UI.Helpers;
 
 namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannelSetting
 {

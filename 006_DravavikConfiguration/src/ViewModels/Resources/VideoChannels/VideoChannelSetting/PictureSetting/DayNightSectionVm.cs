@@ -212,7 +212,7 @@ public class DayNightSectionVm : PictureSettingSectionVm
             // Reset sets this flag, so values restored by ResetValue do not trigger a save.
             if (!_suppressNotification)
             {
-                SaveCommand?.Execute(null);
+                SaveCommand?.Execute();
             }
         }
     }
