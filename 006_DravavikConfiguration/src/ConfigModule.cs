@@ -36,6 +36,7 @@ using Dravavik.Configuration.ViewModels.Maintenance.Backup;
 using Dravavik.Configuration.ViewModels.Maintenance.Restore;
 using Dravavik.Configuration.ViewModels.SystemSettings.AppServerRedundency;
 using Dravavik.Configuration.ViewModels.SystemSettings.AccessList;
+using Dravavik.Configuration.ViewModels.SystemSettings.AutoArchive;
 // CONFIG_LEFT_OUT is never defined: its lines name view models that are not in the build yet
 // (README: "Left out of the build"). Each line leaves the #if as its class comes in.
 #if CONFIG_LEFT_OUT
@@ -59,7 +60,6 @@ using Dravavik.Configuration.ViewModels.Resources.Maps;
 using Dravavik.Configuration.ViewModels.Resources.Monitors;
 using Dravavik.Configuration.ViewModels.Resources.VideoChannels;
 using Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannelSetting.PictureSetting;
-using Dravavik.Configuration.ViewModels.SystemSettings.AutoArchive;
 using Dravavik.Configuration.ViewModels.SystemSettings.Networking;
 using Dravavik.Configuration.ViewModels.UserManagement.AuthorizationRules;
 using Dravavik.Configuration.ViewModels.UserManagement.UserManager;
@@ -193,6 +193,7 @@ namespace Dravavik.Configuration
 #endif
                 .RegisterSingleton<IGroupsHierarchyConfigService, GroupsHierarchyConfigService>()
                 .Register<ConfigSectionBaseVm, AccessListConfigVm>(nameof(AccessListConfigVm))
+                .Register<ConfigSectionBaseVm, AutoArchiveConfigVm>(nameof(AutoArchiveConfigVm))
 #if CONFIG_LEFT_OUT
                 .Register<PartnerResourceTreeVm>()
                 .Register<ViewModels.PartnerResources.ResourceTreeVm>()
@@ -216,7 +217,6 @@ namespace Dravavik.Configuration
                 .Register<ConfigSectionBaseVm, AuthRulesConfigVm>(nameof(AuthRulesConfigVm))
                 .Register<ConfigSectionBaseVm, UserManagementConfigVm>(nameof(UserManagementConfigVm))
                 .Register<ConfigSectionBaseVm, NetworkingConfigVm>(nameof(NetworkingConfigVm))
-                .Register<ConfigSectionBaseVm, AutoArchiveConfigVm>(nameof(AutoArchiveConfigVm))
                 .Register<ConfigSectionBaseVm, SoftwareUpdateConfigVm>(nameof(SoftwareUpdateConfigVm))
                 .Register<ConfigSectionBaseVm, LogCollectionConfigVm>(nameof(LogCollectionConfigVm));
 #else

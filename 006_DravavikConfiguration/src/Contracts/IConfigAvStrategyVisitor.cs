@@ -1,8 +1,8 @@
 using System;
 using Dravavik.Common.Models;
 using Dravavik.Common.UI.Contracts;
-using Dravavik.Configuration.ViewModels.Resources.AudioChannels.AudioChannelSetting;
-using Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannelSetting;
+using AudioChannelSetting = Dravavik.Configuration.ViewModels.Resources.AudioChannels.AudioChannelSetting;
+using VideoChannelSetting = Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannelSetting;
 
 namespace Dravavik.Configuration.Contracts
 {

@@ -412,7 +412,7 @@ public class NvrArchiveDriveVm : ChangeNotifier
 		if (_recordingStorage?.Volumes != null)
 		{
 			var vms = _recordingStorage.Volumes
-				.Where(d => d.StorageType == StorageType.RecordingStorage)
+				.Where(d => d.StorageType == StorageType.Recording)
 				.Select((Volume v) =>
 				{
 					var nvrVolumeVm = new NvrVolumeVm(_nvrService);

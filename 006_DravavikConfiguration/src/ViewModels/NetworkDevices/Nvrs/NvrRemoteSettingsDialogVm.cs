@@ -183,7 +183,7 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.Nvrs
         /// Source order is kept, so the first interface the service returns becomes the default
         /// selection.
         /// </summary>
-        public ObservableCollection<ct.NetworkInterfaceVm> LoadNetworkInterfaces(List<Common.Models.Configuration.NetworkInterface> networkInterfaces)
+        public ObservableCollection<ct.NetworkInterfaceVm> LoadNetworkInterfaces(List<Dravavik.Common.Models.Configuration.NetworkInterface> networkInterfaces)
         {
             return new ObservableCollection<ct.NetworkInterfaceVm>(networkInterfaces.Select((v) =>
             {
@@ -222,9 +222,9 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.Nvrs
                 {
                     // The password field carries "Basic " plus Base64 of UTF-8 "user:password".
                     // For example, "user" and "pw" give "Basic dXNlcjpwdw==".
-                    var change = new Common.Models.Configuration.ChangeCredentialReqModel()
+                    var change = new Dravavik.Common.Models.Configuration.ChangeCredentialReqModel()
                     {
-                        Credentials = new Common.Models.Credentials()
+                        Credentials = new Dravavik.Common.Models.Credentials()
                         {
                             Username = UserName,
                             Password = $"Basic {Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes($"{UserName}:{Password}"))}"

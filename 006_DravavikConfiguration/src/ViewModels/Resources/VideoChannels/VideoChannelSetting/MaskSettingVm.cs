@@ -88,7 +88,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
                 Name = $"Mask{ConfigVideoResourceVm.MaskDataVmCollection?.Count + 1}",
                 Id = Guid.NewGuid(),
                 MaskRect = rect,
-                Type = MaskType.Pixelate,
+                Type = MaskType.Pixels,
                 DeleteMaskCommand = DeleteMaskCommand,
                 MaskSettingCommand = MaskSettingCommand
             };
@@ -215,12 +215,12 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
                 // Choosing a type resets the other type's value: pixelate puts the colour back to
                 // #FFFFFFFF, and colour fill puts the pixel size back to 5. Any other type changes
                 // only Type.
-                if (_maskTypeSettingVm.Type == MaskType.Pixelate)
+                if (_maskTypeSettingVm.Type == MaskType.Pixels)
                 {
                     targetMask.PixelSize = _maskTypeSettingVm.PixelSize;
                     targetMask.MaskColor = "#FFFFFFFF";
                 }
-                else if (_maskTypeSettingVm.Type == MaskType.ColorFilled)
+                else if (_maskTypeSettingVm.Type == MaskType.SolidColor)
                 {
                     targetMask.MaskColor = _maskTypeSettingVm.SelectedColor;
                     targetMask.PixelSize = 5;

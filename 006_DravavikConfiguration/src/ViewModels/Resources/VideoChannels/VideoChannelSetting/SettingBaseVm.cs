@@ -137,11 +137,11 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
         /// Marks the tab as initialised and hides the spinner; the recorder counts as offline only
         /// for the Disconnected strategy, any other strategy clears the flag.
         /// </summary>
-        public virtual void Visit(ResourceVmVisitor.StrategyModel strategyModel)
+        public virtual void Visit(StrategyModel strategyModel)
         {
             IsSettingInitialised = true;
             HideProgressSpinner();
-            IsNvrDisconnected = strategyModel.StrategyType == ResourceVmVisitor.StrategyType.Disconnected;
+            IsNvrDisconnected = strategyModel.StrategyType == StrategyType.Disconnected;
         }
 
         #endregion
@@ -168,7 +168,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
         /// the dialog objects created here. Calling it again disposes the previous dialog and its
         /// content first.
         /// </summary>
-        public void ConfigureApplyToDialog(IConfigService configService, IConfigNotificationService configNotificationService, ResourceModel resourceModel, List<ResourceModel> sameTypeResources, Action onUpdate)
+        public void ConfigureApplyToDialog(IConfigService configService, IConfigNotificationService configNotificationService, ResourceModel resourceModel, List<ResourceModel> sameTypeResources, System.Action onUpdate)
         {
             _configService = configService;
             _applyAllSettingDialogVm?.Dispose();

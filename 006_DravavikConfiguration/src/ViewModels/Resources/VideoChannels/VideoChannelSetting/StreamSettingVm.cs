@@ -6,16 +6,13 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Input;
 using Newtonsoft.Json;
-using Unity.Attributes;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Helpers;
 using Dravavik.Common.Models;
-using Dravavik.Common.Models.App.EventInfo.Enums;
 using Dravavik.Common.Models.App.UserSettings.Enums;
 using Dravavik.Common.Models.Configuration;
-using Dravavik.Common.Models.Events;
 using Dravavik.Common.Models.Resources;
-using Dravavik.Common.Services.Contracts;
+using Dravavik.Common.UI.Helpers;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
@@ -124,7 +121,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
 					var rmId = _resourceModel.Id;
 
 					// A null protocol response falls back to TCP.
-					CommunicationProtocol = (await _videoChannelService.GetStreamingProtocol(rmId).ConfigureAwait(true))?.CommunicationProtocol.MapToStreamingProtocol() ?? StreamingProtocol.Tcp;
+					CommunicationProtocol = (await _videoChannelService.GetStreamingProtocol(rmId).ConfigureAwait(true))?.CommunicationProtocol.MapToStreamingProtocol() ?? StreamingProtocol.TCP;
 					_appliedStreams = _videoChannelService.GetVideoStreams(rmId);
 
 					if (_appliedStreams?.Any() == true)
@@ -229,7 +226,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
 		{
 			// Confirming the H265 alert forces UDP delivery; cancelling rolls back the encoding
 			// instead.
-			CommunicationProtocol = StreamingProtocol.Udp;
+			CommunicationProtocol = StreamingProtocol.UDP;
 			HideDialog(_alertDialogVm);
 		}
 
@@ -339,7 +336,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
 			// The network-level live streaming setting is written only when switching to UDP; TCP
 			// leaves it as it is, and the success check below ignores networkProtUpdateResult in
 			// that case.
-			if (CommunicationProtocol == StreamingProtocol.Udp)
+			if (CommunicationProtocol == StreamingProtocol.UDP)
 			{
 				var networkSetting = await _videoChannelService.GetNetworkStreamingProtocol();
 				networkSetting.Streaming.Live = CommunicationProtocol.MapToApiStreamingProtocol();
@@ -349,7 +346,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
 			ShowGlobalSpinner = false;
 
 			if ((result.ToList().TrueForAll(v => v)) && protocolUpdateResult &&
-				(CommunicationProtocol != StreamingProtocol.Udp ||
+				(CommunicationProtocol != StreamingProtocol.UDP ||
 				networkProtUpdateResult))
 			{
 				ResetChangeStatus();
