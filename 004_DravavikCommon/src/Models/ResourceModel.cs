@@ -65,6 +65,14 @@ public class ResourceModel
     public bool AllowPlayBackMode { get; set; }
     public bool SupportsMuseumSearch { get; set; }
     public bool AlSupportedCamera { get; set; }
+    public string[] SourceProperties { get; set; }
+    public DewarpSettingsModel DewarpSettingsModel { get; set; }
+
+    /// <summary>
+    /// A 360 camera is marked by the "Camera360" entry in SourceProperties (006 Camera360SettingVm sets it).
+    /// </summary>
+    public bool Camera360Enabled => SourceProperties?.Contains("Camera360") == true;
+
     public bool AllowPTZMode { get; set; }
     public MaskData[] Masks { get; set; }
     public VideoSensor VideoSensor { get; set; }

@@ -143,7 +143,8 @@ namespace Dravavik.Common.UI.Helpers.ResourceVmVisitor
         NVR,
         RNVR,
         CAMERA,
-        NoAction
+        NoAction,
+        Disconnected
     }
 
     /// <summary>
