@@ -16,8 +16,14 @@ using Dravavik.Configuration.Services.Resources;
 using Dravavik.Configuration.Services.SystemSettings;
 using Dravavik.Configuration.Services.UserManagement;
 using Dravavik.Configuration.ViewModels;
+using Dravavik.Configuration.ViewModels.PartnerResources;
+using Dravavik.Configuration.ViewModels.PartnerResources.FacialRecognition;
+using Dravavik.Configuration.ViewModels.PartnerResources.LPRSensor;
+using Dravavik.Configuration.ViewModels.PartnerResources.VaxResources;
+using Dravavik.Configuration.ViewModels.Resources.AudioChannels;
 using Dravavik.Configuration.ViewModels.Resources.DigitalInput;
 using Dravavik.Configuration.ViewModels.Resources.EventsFramework;
+using Dravavik.Configuration.ViewModels.Resources.Monitors;
 using Dravavik.Configuration.ViewModels.Resources.NumericId;
 using Dravavik.Configuration.ViewModels.Resources.Procedures;
 using Dravavik.Configuration.ViewModels.Resources.RelayOutput;
@@ -37,38 +43,26 @@ using Dravavik.Configuration.ViewModels.Maintenance.Restore;
 using Dravavik.Configuration.ViewModels.SystemSettings.AppServerRedundency;
 using Dravavik.Configuration.ViewModels.SystemSettings.AccessList;
 using Dravavik.Configuration.ViewModels.SystemSettings.AutoArchive;
-// CONFIG_LEFT_OUT is never defined: its lines name view models that are not in the build yet
-// (README: "Left out of the build"). Each line leaves the #if as its class comes in.
-#if CONFIG_LEFT_OUT
-using Dravavik.Configuration.ViewModels.Advanced.Alarms;
 using Dravavik.Configuration.ViewModels.Maintenance.LogCollection;
 using Dravavik.Configuration.ViewModels.Maintenance.SoftwareUpdate;
-using Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices;
-using Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices.AdvancedSettings;
-using Dravavik.Configuration.ViewModels.NetworkDevices.IntegrationPartners;
-using Dravavik.Configuration.ViewModels.NetworkDevices.Nvrs;
-using Dravavik.Configuration.ViewModels.NetworkDevices.RecordingFailover;
-using Dravavik.Configuration.ViewModels.NetworkDevices.StartQuickConfiguration;
-using Dravavik.Configuration.ViewModels.NetworkDevices.ValnebexNetGateway;
-using Dravavik.Configuration.ViewModels.PartnerResources;
-using Dravavik.Configuration.ViewModels.PartnerResources.FacialRecognition;
-using Dravavik.Configuration.ViewModels.PartnerResources.LPRSensor;
-using Dravavik.Configuration.ViewModels.PartnerResources.VaxResources;
-using Dravavik.Configuration.ViewModels.Resources;
-using Dravavik.Configuration.ViewModels.Resources.AudioChannels;
-using Dravavik.Configuration.ViewModels.Resources.Maps;
-using Dravavik.Configuration.ViewModels.Resources.Monitors;
-using Dravavik.Configuration.ViewModels.Resources.VideoChannels;
-using Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannelSetting.PictureSetting;
 using Dravavik.Configuration.ViewModels.SystemSettings.Networking;
+using Dravavik.Configuration.ViewModels.NetworkDevices.Nvrs;
+using Dravavik.Configuration.ViewModels.NetworkDevices.ValnebexNetGateway;
+using Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices.AdvancedSettings;
+using Dravavik.Configuration.ViewModels.NetworkDevices.RecordingFailover;
+using Dravavik.Configuration.ViewModels.Resources.Maps;
+using Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices;
 using Dravavik.Configuration.ViewModels.UserManagement.AuthorizationRules;
 using Dravavik.Configuration.ViewModels.UserManagement.UserManager;
-#endif
+using Dravavik.Configuration.ViewModels.NetworkDevices.IntegrationPartners;
+using Dravavik.Configuration.ViewModels.NetworkDevices.StartQuickConfiguration;
+using Dravavik.Configuration.ViewModels.Advanced.Alarms;
+using Dravavik.Configuration.ViewModels.Resources;
+using Dravavik.Configuration.ViewModels.Resources.VideoChannels;
+using Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannelSetting.PictureSetting;
 using Dravavik.Configuration.Views;
-#if CONFIG_LEFT_OUT
 using AudioChannelSetting = Dravavik.Configuration.ViewModels.Resources.AudioChannels.AudioChannelSetting;
 using VideoChannelSetting = Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannelSetting;
-#endif
 
 namespace Dravavik.Configuration
 {
@@ -126,11 +120,9 @@ namespace Dravavik.Configuration
             // Both visitors implement the same interface. Distinct names keep the second from
             // replacing the first, and each must be resolved by its class name. They are
             // transient, so every resolve gets a new visitor.
-#if CONFIG_LEFT_OUT
             containerRegistry
                 .Register<IConfigAvStrategyVisitor, NvrVideoStrategyVisitor>(nameof(NvrVideoStrategyVisitor)) //register for video
                 .Register<IConfigAvStrategyVisitor, NvrAudioStrategyVisitor>(nameof(NvrAudioStrategyVisitor)); //register for audio
-#endif
 
             #endregion
 
@@ -172,13 +164,12 @@ namespace Dravavik.Configuration
                 .Register<ConfigSectionBaseVm, RulesConfigVm>(nameof(RulesConfigVm))
                 .Register<ConfigSectionBaseVm, GroupsHierarchyConfigVm>(nameof(GroupsHierarchyConfigVm))
                 .Register<ViewModels.Advanced.GroupsHierarchy.ResourceTreeVm>()
-#if CONFIG_LEFT_OUT
-                .Register<ScheduleManager>()
                 .Register<SettingBaseVm, CredentialsVm>(nameof(CredentialsVm))
                 .Register<SettingBaseVm, NetworkVm>(nameof(NetworkVm))
                 .Register<SettingBaseVm, OnvifProfileVm>(nameof(OnvifProfileVm))
                 .Register<SettingBaseVm, EventSubscriptionVm>(nameof(EventSubscriptionVm))
                 .Register<SettingBaseVm, SyncDeviceVm>(nameof(SyncDeviceVm))
+                .Register<ScheduleManager>()
                 .Register<VideoChannelSetting.SettingBaseVm, VideoChannelSetting.ChannelPropVm>(nameof(VideoChannelSetting.ChannelPropVm))
                 .Register<VideoChannelSetting.SettingBaseVm, VideoChannelSetting.StreamSettingVm>(nameof(VideoChannelSetting.StreamSettingVm))
                 .Register<VideoChannelSetting.SettingBaseVm, VideoChannelSetting.RecordingSettingVm>(nameof(VideoChannelSetting.RecordingSettingVm))
@@ -186,42 +177,37 @@ namespace Dravavik.Configuration
                 .Register<VideoChannelSetting.SettingBaseVm, VideoChannelSetting.MaskSettingVm>(nameof(VideoChannelSetting.MaskSettingVm))
                 .Register<VideoChannelSetting.SettingBaseVm, VideoChannelSetting.PtzSettingVm>(nameof(VideoChannelSetting.PtzSettingVm))
                 .Register<VideoChannelSetting.SettingBaseVm, VideoChannelSetting.Camera360SettingVm>(nameof(VideoChannelSetting.Camera360SettingVm))
-                .Register<AudioChannelSetting.SettingBaseVm, AudioChannelSetting.ChannelPropVm>(nameof(AudioChannelSetting.ChannelPropVm))
-                .Register<AudioChannelSetting.SettingBaseVm, AudioChannelSetting.StreamSettingVm>(nameof(AudioChannelSetting.StreamSettingVm))
-                .Register<AudioChannelSetting.SettingBaseVm, AudioChannelSetting.RecordingSettingVm>(nameof(AudioChannelSetting.RecordingSettingVm))
                 .Register<ViewModels.Resources.Common.ResourceTreeVm>()
-#endif
                 .RegisterSingleton<IGroupsHierarchyConfigService, GroupsHierarchyConfigService>()
                 .Register<ConfigSectionBaseVm, AccessListConfigVm>(nameof(AccessListConfigVm))
                 .Register<ConfigSectionBaseVm, AutoArchiveConfigVm>(nameof(AutoArchiveConfigVm))
-#if CONFIG_LEFT_OUT
+                .Register<ConfigSectionBaseVm, GatewayConfigVm>(nameof(GatewayConfigVm))
+                .Register<ClusterDetailsVm>()
+                .Register<ConfigSectionBaseVm, RecordingFailoverConfigVm>(nameof(RecordingFailoverConfigVm))
+                .Register<ConfigSectionBaseVm, NvrConfigVm>(nameof(NvrConfigVm))
+                .Register<IntPartnerResourceTreeVm>()
+                .Register<ConfigSectionBaseVm, PartnersConfigVm>(nameof(PartnersConfigVm))
+                .Register<ConfigSectionBaseVm, SoftwareUpdateConfigVm>(nameof(SoftwareUpdateConfigVm))
+                .Register<ConfigSectionBaseVm, NetworkingConfigVm>(nameof(NetworkingConfigVm))
+                .Register<ConfigSectionBaseVm, LogCollectionConfigVm>(nameof(LogCollectionConfigVm))
+                .Register<ConfigSectionBaseVm, AuthRulesConfigVm>(nameof(AuthRulesConfigVm))
+                .Register<ConfigSectionBaseVm, UserManagementConfigVm>(nameof(UserManagementConfigVm))
+                .Register<ConfigSectionBaseVm, MonitorsConfigVm>(nameof(MonitorsConfigVm))
                 .Register<PartnerResourceTreeVm>()
                 .Register<ViewModels.PartnerResources.ResourceTreeVm>()
-                .Register<IntPartnerResourceTreeVm>()
-                .Register<ClusterDetailsVm>()
-                .Register<BulkUploadVm>()
-                .Register<ConfigSectionBaseVm, VideoChannelConfigVm>(nameof(VideoChannelConfigVm))
-                .Register<ConfigSectionBaseVm, NvrConfigVm>(nameof(NvrConfigVm))
-                .Register<ConfigSectionBaseVm, QuickConfigVm>(nameof(QuickConfigVm))
-                .Register<ConfigSectionBaseVm, RecordingFailoverConfigVm>(nameof(RecordingFailoverConfigVm))
-                .Register<ConfigSectionBaseVm, CamerasAndDevicesConfigVm>(nameof(CamerasAndDevicesConfigVm))
-                .Register<ConfigSectionBaseVm, PartnersConfigVm>(nameof(PartnersConfigVm))
-                .Register<ConfigSectionBaseVm, GatewayConfigVm>(nameof(GatewayConfigVm))
-                .Register<ConfigSectionBaseVm, AudioChannelConfigVm>(nameof(AudioChannelConfigVm))
-                .Register<ConfigSectionBaseVm, MapsConfigVm>(nameof(MapsConfigVm))
-                .Register<ConfigSectionBaseVm, MonitorsConfigVm>(nameof(MonitorsConfigVm))
                 .Register<ConfigSectionBaseVm, FacialRecognitionConfigVm>(nameof(FacialRecognitionConfigVm))
                 .Register<ConfigSectionBaseVm, LPRSensorConfigVm>(nameof(LPRSensorConfigVm))
                 .Register<ConfigSectionBaseVm, VaxResourcesConfigVm>(nameof(VaxResourcesConfigVm))
+                .Register<AudioChannelSetting.SettingBaseVm, AudioChannelSetting.ChannelPropVm>(nameof(AudioChannelSetting.ChannelPropVm))
+                .Register<AudioChannelSetting.SettingBaseVm, AudioChannelSetting.StreamSettingVm>(nameof(AudioChannelSetting.StreamSettingVm))
+                .Register<AudioChannelSetting.SettingBaseVm, AudioChannelSetting.RecordingSettingVm>(nameof(AudioChannelSetting.RecordingSettingVm))
+                .Register<ConfigSectionBaseVm, AudioChannelConfigVm>(nameof(AudioChannelConfigVm))
+                .Register<ConfigSectionBaseVm, MapsConfigVm>(nameof(MapsConfigVm))
+                .Register<BulkUploadVm>()
+                .Register<ConfigSectionBaseVm, CamerasAndDevicesConfigVm>(nameof(CamerasAndDevicesConfigVm))
+                .Register<ConfigSectionBaseVm, QuickConfigVm>(nameof(QuickConfigVm))
                 .Register<ConfigSectionBaseVm, AlarmsConfigVm>(nameof(AlarmsConfigVm))
-                .Register<ConfigSectionBaseVm, AuthRulesConfigVm>(nameof(AuthRulesConfigVm))
-                .Register<ConfigSectionBaseVm, UserManagementConfigVm>(nameof(UserManagementConfigVm))
-                .Register<ConfigSectionBaseVm, NetworkingConfigVm>(nameof(NetworkingConfigVm))
-                .Register<ConfigSectionBaseVm, SoftwareUpdateConfigVm>(nameof(SoftwareUpdateConfigVm))
-                .Register<ConfigSectionBaseVm, LogCollectionConfigVm>(nameof(LogCollectionConfigVm));
-#else
-                ;
-#endif
+                .Register<ConfigSectionBaseVm, VideoChannelConfigVm>(nameof(VideoChannelConfigVm));
 
             #endregion
 

@@ -123,6 +123,11 @@ public class ResourceModel
     public VmdcMonitorExtraData VmdcExtraData { get; set; }
 
     /// <summary>
+    /// Set on a deleted record that the server still lists (006 AlarmDetailVm leaves such procedures out).
+    /// </summary>
+    public bool IsDeleted { get; set; }
+
+    /// <summary>
     /// The live state the server last reported; a change raises OnStatusChange.
     /// </summary>
     [JsonIgnore]

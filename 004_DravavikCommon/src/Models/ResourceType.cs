@@ -123,5 +123,11 @@ public enum ResourceType
     AcsSouthBoundCard,
     Sequence,
     DataFeed,
-    PresetTour
+    PresetTour,
+    // Appended for 006's alarms page (AlarmDetailVm.IsValidResource: the related resources an alarm offers).
+    DIFood,
+    VStream,
+    VirtualCamera,
+    // Appended for 006's integration partners page (PartnersItemVm: a VAX partner's users).
+    VaxUser
 }

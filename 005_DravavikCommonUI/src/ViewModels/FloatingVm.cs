@@ -23,4 +23,9 @@ public class FloatingVm : LocaleVm
     public bool IsToast { get; set; }
 
     public DockType Dock { get; set; } = DockType.Center;
+
+    /// <summary>
+    /// Closes the window (the 006 map editor's note editor sets it).
+    /// </summary>
+    public System.Windows.Input.ICommand CancelCommand { get; set; }
 }

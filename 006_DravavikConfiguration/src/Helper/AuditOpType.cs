@@ -6,5 +6,7 @@ namespace Dravavik.Configuration.Helper;
 public enum AuditOpType
 {
     Click,
-    Update
+    Update,
+    Add,
+    Delete
 }

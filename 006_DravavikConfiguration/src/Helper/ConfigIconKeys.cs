@@ -76,6 +76,7 @@ namespace Dravavik.Configuration.Helper
 		public static string WebPages = "WebPages";
 
 		public static string ConfigVideoChannels = "ConfigVideoChannels";
+		public static string ConfigAudioChannels = "ConfigAudioChannels";
 
         public static string LPRSensor = "LPRSensor";
         public static string FacialRecognition = "FacialRecognition";

@@ -5,5 +5,10 @@ namespace Dravavik.Configuration.Helper;
 /// </summary>
 public enum UiComponent
 {
-    ConfigAuthentication
+    ConfigAuthentication,
+    ConfigNetworking,
+    ConfigAuthRoles,
+    ConfigUsers,
+    ConfigSoftwareUpdate,
+    ConfigLogCollection
 }

@@ -16,6 +16,11 @@ public class AlarmExtraData : BaseAlarmExtraData
     public string[] RelatedResources { get; set; }
 
     /// <summary>
+    /// Related resources of an imported alarm, as the import sheet names them.
+    /// </summary>
+    public string[] ResourceIPs { get; set; }
+
+    /// <summary>
     /// Ids of the roles the alarm is assigned to.
     /// </summary>
     public string[] Roles { get; set; }

@@ -690,6 +690,47 @@ namespace Dravavik.Common.Models.Enums
         EventChanged,
         RestorePasswordReset,
         RestoreNvrSuccess,
-        Connection
+        Connection,
+        // Appended for 006's alarms page (Advanced/Alarms/AlarmDetailVm), which names these.
+        AnyEvent,
+        AllGroupEvents,
+        DatabaseStatusChangedEvent,
+        ApplicationStatusChangedEvent,
+        LprPlate,
+        AccessControlCardholder,
+        PartnerHeartbeat,
+        LprDuplicateCancelEvent,
+        LprDuplicateDetectEvent,
+        LprListDatabaseDeleteEvent,
+        LprListDatabaseInsertEvent,
+        LprOthersEvent,
+        LprTestEvent,
+        VehiclePlateNotDetectedEvent,
+        StorageUsageThresholdEvent,
+        // Appended for 006 DravavikEventVm (the event picker of rules and recording plans): the
+        // events it offers and the stored rule types they map to (TransformEventType).
+        DigitalInputPresence,
+        AlarmEvent,
+        AlarmSeverityChange,
+        ValWatchdogEvent,
+        EquipmentLost,
+        ValWatchdogOutOfService,
+        EquipmentOutOfService,
+        ValEquipmentStateActivated,
+        EquipmentActive,
+        ValEquipmentStateDeactivated,
+        EquipmentInActive,
+        ValEquipStateOffline,
+        EquipmentOptionalOffline,
+        ValWatchdogOnline,
+        EquipmentCommunicationError,
+        VideoLoss,
+        TimelapseRecordingStarted,
+        BasicCmsMappingReceived,
+        UpdateStatusDatabase,
+        // Appended for 006's alarms page (AlarmResourceVm: a serial-state condition's extra data).
+        SerialState,
+        // Appended for 006's recording plans (RecordingConfigVm: the condition that the plan's schedule starts).
+        ScheduleStart
     }
 }

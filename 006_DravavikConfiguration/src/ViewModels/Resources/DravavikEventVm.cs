@@ -22,6 +22,7 @@ using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.ViewModels.Common;
 using Dravavik.Configuration.ViewModels.Resources.Common;
+using Dravavik.Configuration.ViewModels.Settings.Devices.Camera.Generic.RecordingSettings.Helpers;
 
 namespace Dravavik.Configuration.ViewModels.Resources
 {
@@ -611,17 +612,17 @@ namespace Dravavik.Configuration.ViewModels.Resources
 
 
                 case "Relays":
-                    SelectedEvent.ResCol = (SelectedEvent.ResCol == null) | forceUpdate ? _resources.Where(r => r.Item.ResourceModel.ResourceType == ResourceType.DigitalOutput).Select((v) => GetResourceActiveItem(v.Item, v.Item.IsActivated)).ToList() : SelectedEvent.ResCol;
+                    SelectedEvent.ResCol = (SelectedEvent.ResCol == null) | forceUpdate ? _resources.Where(r => r.Item.ResourceModel.ResourceType == ResourceType.RelayOutput).Select((v) => GetResourceActiveItem(v.Item, v.Item.IsActivated)).ToList() : SelectedEvent.ResCol;
                     break;
 
                 case "Vax Doors":
                     ShowAdvancedFilter = true;
-                    SelectedEvent.ResCol = (SelectedEvent.ResCol == null) | forceUpdate ? _resources.Where(r => r.Item.ResourceModel.ResourceType == ResourceType.VaxDoor).Select((v) => GetResourceItem(v.Item)).ToList() : SelectedEvent.ResCol;
+                    SelectedEvent.ResCol = (SelectedEvent.ResCol == null) | forceUpdate ? _resources.Where(r => r.Item.ResourceModel.ResourceType == ResourceType.VAXDoorResource).Select((v) => GetResourceItem(v.Item)).ToList() : SelectedEvent.ResCol;
                     break;
 
                 case "LPR Video Sensors":
                     ShowAdvancedFilter = true;
-                    SelectedEvent.ResCol = (SelectedEvent.ResCol == null) | forceUpdate ? _resources.Where(r => r.Item.ResourceModel.ResourceType == ResourceType.VideoSensor).Select((v) => GetResourceItem(v.Item)).ToList() : SelectedEvent.ResCol;
+                    SelectedEvent.ResCol = (SelectedEvent.ResCol == null) | forceUpdate ? _resources.Where(r => r.Item.ResourceModel.ResourceType == ResourceType.LPRSensorResource).Select((v) => GetResourceItem(v.Item)).ToList() : SelectedEvent.ResCol;
                     break;
 
                 case "Open Alarms":
@@ -708,7 +709,7 @@ namespace Dravavik.Configuration.ViewModels.Resources
                 // codes override the parsed source type.
                 default:
                     break;
-                case EventType.DateExpiration:
+                case EventType.UppDateExpiration:
                 case EventType.UpdateStatusDatabase:
                     sourceType = SourceType.System;
                     break;

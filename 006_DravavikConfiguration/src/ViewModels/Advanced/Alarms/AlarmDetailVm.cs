@@ -580,7 +580,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Alarms
                         IsAnyResource = IsAnyResource,
                         IsPartnerAlarm = IsPartnerAlarm,
                         PartnerName = IsPartnerAlarm ? PartnerResourceItem?.Value : "All",
-                        VideoMode = VideoStartupMode ? VideoModeType.Live : VideoModeType.Recorded,
+                        VideoMode = VideoStartupMode ? VideoModeType.LIVE : VideoModeType.PLAYBACK,
                         PreAlarmPlayback = VideoStartupTime,
                         Priority = Priority,
                         ProcedureId = AlarmProcedureVm.SelectedProcedure?.Id,
@@ -633,7 +633,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Alarms
                 IsAnyResource = alarmExtraData.IsAnyResource;
                 Priority = alarmExtraData.Priority;
                 SelectedCardHolder = alarmExtraData.SelectedCardHolders;
-                VideoStartupMode = alarmExtraData.VideoMode == VideoModeType.Live;
+                VideoStartupMode = alarmExtraData.VideoMode == VideoModeType.LIVE;
                 AllowClosingwoHandling = alarmExtraData.AllowClosingwoHandling;
                 EscalateAlarm = alarmExtraData.EscalateAlarm;
                 // A missing or unparsable stored time leaves 0, which loads as 0:0:0.
@@ -1222,7 +1222,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Alarms
                         IsAnyResource = false,
                         IsPartnerAlarm = false,
                         PartnerName = IsPartnerAlarm ? PartnerResourceItem?.Value : "All",
-                        VideoMode = VideoModeType.Live,
+                        VideoMode = VideoModeType.LIVE,
                         PreAlarmPlayback = 30,
                         Priority = 1,
                         ResourceIPs = relatedResources,
@@ -1646,7 +1646,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Alarms
             // events are expanded separately by GetDatabaseStatusEvent, and including them would
             // duplicate them.
             List<RuleCondition> conditions = GetSelectedEvents(resources)
-                .Where(r => r.SourceType != SourceType.SourceTypeUnknown && r.EventType != EventType.DatabaseStatusChangedEvent)
+                .Where(r => r.SourceType != SourceType.Unknown && r.EventType != EventType.DatabaseStatusChangedEvent)
                 .Select(s =>
                 {
                    RuleCondition condition = GetRuleOnSourceType(s.SourceType);

@@ -5,6 +5,7 @@ using Prism.Commands;
 using Prism.Mvvm;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Models.Configuration;
+using Dravavik.Common.Models.Enums;
 using Dravavik.Common.UI.Contracts;
 using Dravavik.Common.UI.Helpers;
 using Dravavik.Common.UI.Services;
@@ -48,7 +49,7 @@ public class AlarmResourceVm : ChangeNotifier {
         set => SetProperty(ref _selectedResources, value);
     }
 
-    public void LoadResources(List<ResourceItem> resourceList, List<EventCondition> ruleEventList) {
+    public void LoadResources(List<ResourceItem> resourceList, List<EventCondition> ruleEventList = null) {
         // Reset clears the registries and the filter before the new list is registered, so change
         // tracking starts from the loaded state.
         Reset();

@@ -132,8 +132,8 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices
 
         public void HandleGenericStreams(DeviceInfoVm deviceInfoVm)
         {
-            GenericAudioStreamVms = deviceInfoVm.GenericAudioStreamVms.Clone();
-            GenericVideoStreamVms = deviceInfoVm.GenericVideoStreamVms.Clone();
+            GenericAudioStreamVms = deviceInfoVm.GenericAudioStreamVms?.Clone();
+            GenericVideoStreamVms = deviceInfoVm.GenericVideoStreamVms?.Clone();
         }
 
         public void Activate()

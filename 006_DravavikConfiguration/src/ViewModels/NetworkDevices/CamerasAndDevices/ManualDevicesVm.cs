@@ -13,6 +13,7 @@ using Dravavik.Common.Models.Configuration;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Constants;
 using Dravavik.Configuration.Contracts;
+using EndPoint = Dravavik.Common.Models.EndPoint;
 
 namespace Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices;
 

@@ -175,7 +175,7 @@ internal class PartnersItemVm : ChangeNotifier, INavigationalItem
 
     /// <summary>
     /// Exceptions are swallowed. Access Control partners match no branch, so their list is always
-    /// cleared. Only LPR narrows the list to LprEvent resources. Thermal radar and facial
+    /// cleared. Only LPR narrows the list to LPR sensor resources. Thermal radar and facial
     /// recognition take every resource of the partner device.
     /// </summary>
     public async void LoadLinkedResources()
@@ -184,7 +184,7 @@ internal class PartnersItemVm : ChangeNotifier, INavigationalItem
         {
             List<ResourceModel> resources = null;
             if (IsLprPartner)
-                resources = _resourceService.ResourceStreamModels.Where(item => item.ResourceType == ResourceType.LprEvent && _externalPartner.PartnerDevice.Id == item.DeviceId).ToList();
+                resources = _resourceService.ResourceStreamModels.Where(item => item.ResourceType == ResourceType.LPRSensorResource && _externalPartner.PartnerDevice.Id == item.DeviceId).ToList();
 
             else if (IsThermalRadar)
                 resources = _resourceService.ResourceStreamModels.Where(item => _externalPartner.PartnerDevice.Id == item.DeviceId).ToList();
@@ -199,7 +199,7 @@ internal class PartnersItemVm : ChangeNotifier, INavigationalItem
                     Name = v.Name,
                     ResourceType = v.ResourceType,
                     NevigateToResourceCommand = NevigateToResourceCommand,
-                    DisplayCategory = v.GetDisplayCategory() 
+                    DisplayCategory = ResourceHelper.GetDisplayCategory(v) 
                 }).ToList();
 
                 // The list is changed on the dispatcher because WPF requires changes to a bound
@@ -366,7 +366,7 @@ internal class PartnersItemVm : ChangeNotifier, INavigationalItem
         var paramiters = new NavigationParameters()
         {
             { "id", _externalPartner?.PartnerDevice?.Id  },
-            { "configType", ConfigTypeEnum.Device }
+            { "configType", ConfigTypeEnum.CameraAndDevices }
         };
         RunContext?.RequestNavigation(paramiters);
     }

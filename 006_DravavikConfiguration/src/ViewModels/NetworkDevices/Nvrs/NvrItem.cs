@@ -13,6 +13,7 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.Nvrs
 		private string _name;
 		private string _ipAddress;
 		private NvrStatus _nvrStatus;
+		private bool _isSelected;
 
 		public NvrItem(Nvr nvr)
 		{
@@ -41,6 +42,15 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.Nvrs
 		{
 			get => _nvrStatus;
 			set => SetProperty(ref _nvrStatus, value, nameof(NvrStatus));
+		}
+
+		/// <summary>
+		/// Checked in the NVR list; the panels show every checked NVR.
+		/// </summary>
+		public bool IsSelected
+		{
+			get => _isSelected;
+			set => SetProperty(ref _isSelected, value, nameof(IsSelected));
 		}
 
 		public bool IsNvrOnline() => NvrStatus == NvrStatus.Online;

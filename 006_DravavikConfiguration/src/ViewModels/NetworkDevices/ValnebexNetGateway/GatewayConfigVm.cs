@@ -498,7 +498,7 @@ internal class GatewayConfigVm : NavigationBaseVm<GatewayItemVm>
                     var devices = d?.Where(t => t is not null)
                         .Where(m => m.ServerSubType == ServerSubType.ValnebexNetGateway)
                         .ToList();
-                    var nvrs = v.Where(g => g.ServerSubType == ServerSubType.NetworkVideoRecorder)
+                    var nvrs = v.Where(g => g.ServerSubType == ServerSubType.NVR)
                         .ToList();
 
                     // Rows are bound to the UI, so the rebuild runs on the dispatcher. Load

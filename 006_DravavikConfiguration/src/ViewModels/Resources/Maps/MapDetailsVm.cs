@@ -8,7 +8,6 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Input;
 using Dravavik.Common.Contracts;
-using Dravavik.Common.Helper;
 using Dravavik.Common.Models;
 using Dravavik.Common.Models.Map;
 using Dravavik.Common.Models.Resources;
@@ -17,7 +16,6 @@ using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Helper;
 using Dravavik.Configuration.Models;
-using Dravavik.Configuration.ViewModels.Resources.MediaStips;
 using Dravavik.Configuration.ViewModels.Resources.Views;
 
 namespace Dravavik.Configuration.ViewModels.Resources.Maps
@@ -845,7 +843,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.Maps
 
             // The caller must pass at least one item. An empty array reaches mapItemVms[0] and
             // throws. Restricting features is offered only for a single image map.
-            AllowRestrictFeature = !AreMultipleSelected && mapItemVms[0].ResourceModel.MapType == MapTypeEnum.IMAGE;
+            AllowRestrictFeature = !AreMultipleSelected && mapItemVms[0].ResourceModel.MapType == MapTypeEnum.Image;
         }
 
         public ICommand CloseFloatingViewCommand { get; set; }
@@ -956,7 +954,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.Maps
             // stay last.
             LoadMapResource(_resourceModel);
             RegisterNotifications();
-            AllowRestrictFeature = !AreMultipleSelected && _resourceModel.MapType == MapTypeEnum.IMAGE;
+            AllowRestrictFeature = !AreMultipleSelected && _resourceModel.MapType == MapTypeEnum.Image;
         }
 
         #endregion
@@ -1056,7 +1054,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.Maps
                     Permissions = _resourceModel.Permissions ??
                                   new ResourcePermission[] { ResourcePermission.OPERATE },
                     Visible = IsVisible,
-                    Zoom = _resourceModel.MapType == MapTypeEnum.IMAGE ? 1 : 0
+                    Zoom = _resourceModel.MapType == MapTypeEnum.Image ? 1 : 0
                 };
             }
             else
@@ -1083,7 +1081,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.Maps
                     Permissions = _resourceModel.Permissions ??
                                   new ResourcePermission[] { ResourcePermission.OPERATE },
                     Visible = IsVisible,
-                    Zoom = _resourceModel.MapType == MapTypeEnum.IMAGE ? 1 : 0
+                    Zoom = _resourceModel.MapType == MapTypeEnum.Image ? 1 : 0
                 };
             }
         }

@@ -182,7 +182,7 @@ internal class MapsConfigVm : NavigationBaseVm<MapItemVm>
 
     public override bool CanHandle(object context)
     {
-        return (context is ConfigTypeEnum config && config == ConfigTypeEnum.Maps);
+        return (context is ConfigTypeEnum config && config == ConfigTypeEnum.Map);
     }
 
     public override async Task Handle(object metaInfo)
@@ -741,6 +741,15 @@ internal class MapsConfigVm : NavigationBaseVm<MapItemVm>
         }
     }
 
+    /// <summary>
+    /// Saving from the leave dialog saves as the Save button does.
+    /// </summary>
+    public override Task Save(bool suppressSpinner)
+    {
+        ExecuteSaveSettings();
+        return Task.CompletedTask;
+    }
+
     public override void Reset(bool suppressSpinner)
     {
         DetailsVm?.Reload();
@@ -832,7 +841,7 @@ internal class MapsConfigVm : NavigationBaseVm<MapItemVm>
             {
                 if (state.Value)
                 {
-                    await Save();
+                    await Save(true);
                 }
                 else
                 {
@@ -875,7 +884,7 @@ internal class MapsConfigVm : NavigationBaseVm<MapItemVm>
             {
                 if (state.Value)
                 {
-                    await Save();
+                    await Save(true);
                 }
                 else
                 {

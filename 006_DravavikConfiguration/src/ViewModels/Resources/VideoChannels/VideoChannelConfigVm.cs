@@ -11,7 +11,6 @@ using Dravavik.Common.Models.Resources;
 using Dravavik.Common.UI.Extensions;
 using Dravavik.Common.UI.Helpers;
 using Dravavik.Configuration.ViewModels.Resources.Common;
-using Dravavik.Configuration.ViewModels.Resources.CustomPatternConfig;
 using Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannelSetting;
 
 namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels
@@ -39,7 +38,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels
             ResourceTreeVm = resourceTreeVm;
             // The tree calls this command whenever its selection changes.
             ResourceTreeVm.SelectedItemCommand = SelectedItemCommand;
-            ResourceTreeVm.LoadResources([ResourceType.Channel]);
+            ResourceTreeVm.LoadResources([ResourceType.VideoSource]);
 
             TrackErrors = true;
             Init();

@@ -1,3 +1,5 @@
+using System.Windows.Input;
+using Prism.Commands;
 using Dravavik.Common.Models.Configuration;
 using Dravavik.Common.UI.Helpers;
 
@@ -10,6 +12,17 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices.Adv
     public abstract class SettingBaseVm : ChangeNotifier
     {
         private bool _isSelected;
+        private ICommand _saveCommand;
+
+        /// <summary>
+        /// The section's name in the dialog's list.
+        /// </summary>
+        public string Header { get; protected set; }
+
+        /// <summary>
+        /// The section's own Save button, enabled while it has unsaved changes.
+        /// </summary>
+        public ICommand SaveCommand => _saveCommand ??= new DelegateCommand(Save, () => IsDirty).ObservesProperty(() => IsDirty);
 
         public bool IsSelected
         {

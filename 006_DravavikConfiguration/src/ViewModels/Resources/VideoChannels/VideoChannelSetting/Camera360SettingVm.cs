@@ -10,13 +10,8 @@ using Prism.Commands;
 using Dravavik.Common.Models;
 using Dravavik.Common.Models.Resources;
 using Dravavik.Common.UI.ViewModels;
-using Dravavik.Common.Utility;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Helper;
-using Dravavik.Configuration.ViewModels.Notifications;
-using Dravavik.Configuration.ViewModels.Resources.Devices;
-using Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannels;
-using Dravavik.Configuration.ViewModels.Schedules.Deleted;
 
 namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannelSetting;
 
@@ -99,7 +94,7 @@ public class Camera360SettingVm : SettingBaseVm
         }
     }
 
-    private MountPosType _mounting = MountPosType.Desktop;
+    private MountPosType _mounting = MountPosType.Ground;
 
     public MountPosType Mounting
     {
@@ -515,8 +510,8 @@ public class Camera360SettingVm : SettingBaseVm
                     Provider = ProviderList?.FirstOrDefault();
                     // DOD-2818 The new lens Option "B9VVT" has been added and we will default it for o360
                     LensType = LensTypeList?.FirstOrDefault(item => item.Contains(DefaultLens)) ?? LensTypeList?.FirstOrDefault();
-                    // Always yields MountPosType.Desktop while MountingList is non-empty.
-                    Mounting = MountingList.Select(item => item = MountPosType.Desktop).FirstOrDefault();
+                    // Always yields MountPosType.Ground while MountingList is non-empty.
+                    Mounting = MountingList.Select(item => item = MountPosType.Ground).FirstOrDefault();
                 }
 
                 // Registered after the loaded values are assigned, so the comparisons see the

@@ -7,21 +7,18 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Dravavik.Common.Constants;
-using Dravavik.Common.Contracts.ModuleFramework;
 using Dravavik.Common.Helpers;
 using Dravavik.Common.Models;
 using Dravavik.Common.Models.Configuration;
 using Dravavik.Common.Models.Enums;
 using Dravavik.Common.Models.Resources;
-using Dravavik.Common.Models.VideoAudio;
 using Dravavik.Common.Services;
 using Dravavik.Common.UI.Helpers;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
-using Dravavik.Configuration.ResourceModels;
 using Dravavik.Configuration.ViewModels.Common;
 using Dravavik.Configuration.ViewModels.Resources.Common;
-using Dravavik.Configuration.ViewModels.Resources.PopOuts;
+using Dravavik.Configuration.ViewModels.Settings.Devices.Camera.Generic.RecordingSettings.Helpers;
 
 namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannelSetting
 {
@@ -260,21 +257,21 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
             return new Plan
             {
                 ScheduleId = v.ScheduleInfo.Id,
-                Settings = new Settings
+                Settings = new Dravavik.Common.Models.Configuration.Settings
                 {
                     Type = recordingType,
                     Data = new Data
                     {
                         ProfileId = v.StreamInfo.Id,
-                        BoostProfileId = recordingType == RecordingType.ContinuousAndEvent
+                        BoostProfileId = recordingType == RecordingType.BoostRecordingSettings
                         ? v.EventStream?.Id : null,
-                        PreAlarm = recordingType == RecordingType.Event
+                        PreAlarm = recordingType == RecordingType.EventRecordingSettings
                         ? TimeSpan.FromSeconds(v.PreAlarmDuration).ToXmlString() : null,
-                        PostAlarm = recordingType == RecordingType.Continuous
+                        PostAlarm = recordingType == RecordingType.ContinuesRecordingSettings
                         ? null : TimeSpan.FromSeconds(v.PostAlarmDuration).ToXmlString()
                     }
                 },
-                EventRecordingConditions = recordingType != RecordingType.Continuous ? GetEventRecordingSetting(
+                EventRecordingConditions = recordingType != RecordingType.ContinuesRecordingSettings ? GetEventRecordingSetting(
                                      v.RecordingConditions?.ToList() ?? new List<RecordingCondition>(),
                                      v.ScheduleInfo.Id) : [GetScheduleRecording(v.ScheduleInfo.Id)]
             };
@@ -462,7 +459,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
                 SourceType.Video => $"{sourceName ?? "Any Video Resource"}" + "- " + eventName,
                 SourceType.SoundInput => $"{sourceName ?? "Any Audio Resource"}" + "- " + eventName,
 
-                SourceType.Input => $"{sourceName ?? "Any Digital Input"}" + "- " + eventName,
+                SourceType.DigitalInput => $"{sourceName ?? "Any Digital Input"}" + "- " + eventName,
                 SourceType.RelayOutput => $"{sourceName ?? "Any Relay Output"}" + "- " + eventName,
 
                 _ => string.Empty
@@ -478,9 +475,9 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
         {
             var type = recordingType switch
             {
-                RecordingType.Continuous => "Continuous",
-                RecordingType.Event => "Event",
-                RecordingType.ContinuousAndEvent => "Continuous & event",
+                RecordingType.ContinuesRecordingSettings => "Continuous",
+                RecordingType.EventRecordingSettings => "Event",
+                RecordingType.BoostRecordingSettings => "Continuous & event",
                 _ => "Event"
             };
 
@@ -494,10 +491,10 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
         {
             var type = recordingMode switch
             {
-                "Continuous" => RecordingType.Continuous,
-                "Event" => RecordingType.Event,
-                "Continuous & event" => RecordingType.ContinuousAndEvent,
-                _ => RecordingType.Continuous
+                "Continuous" => RecordingType.ContinuesRecordingSettings,
+                "Event" => RecordingType.EventRecordingSettings,
+                "Continuous & event" => RecordingType.BoostRecordingSettings,
+                _ => RecordingType.ContinuesRecordingSettings
             };
 
             return type;
@@ -540,7 +537,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
             {
                 RecordingConditions ??= [];
 
-                var isrecordingCondMotion = RecordingConditions.Any((v) => v.EventRecordingCondition.EventType == EventType.Motion && _resourceModel.Id.ToString() == v.EventRecordingCondition.SourceId);
+                var isrecordingCondMotion = RecordingConditions.Any((v) => v.EventRecordingCondition.EventType == EventType.MotionDetection && _resourceModel.Id.ToString() == v.EventRecordingCondition.SourceId);
 
                 if (!isrecordingCondMotion)
 
@@ -550,16 +547,16 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
                         {
                             SourceId = _resourceModel.Id.ToString(),
                             SourceType = SourceType.Video,
-                            EventType = EventType.Motion,
+                            EventType = EventType.MotionDetection,
                             EventState = EventState.Enabled
                         },
-                        Name = _resourceModel.Name + " " + RecordingSettingsHelper.GetEventTypeName(EventType.Motion, EventState.Enabled, SourceType.Video),
+                        Name = _resourceModel.Name + " " + RecordingSettingsHelper.GetEventTypeName(EventType.MotionDetection, EventState.Enabled, SourceType.Video),
                         DeleteEventConditionCommand = DeleteEventConditionCommand
                     });
             }
             else
             {
-                var motionCond = RecordingConditions?.FirstOrDefault(v => v.EventRecordingCondition.EventType == EventType.Motion
+                var motionCond = RecordingConditions?.FirstOrDefault(v => v.EventRecordingCondition.EventType == EventType.MotionDetection
                                                                         && _resourceModel.Id.ToString() == v.EventRecordingCondition.SourceId);
 
                 if (motionCond != null)
@@ -573,7 +570,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
         /// </summary>
         private void RecordingConditions_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
-            IsMotion = RecordingConditions.Any(v => v.EventRecordingCondition.EventType == EventType.Motion && _resourceModel?.Id.ToString() == v.EventRecordingCondition.SourceId);
+            IsMotion = RecordingConditions.Any(v => v.EventRecordingCondition.EventType == EventType.MotionDetection && _resourceModel?.Id.ToString() == v.EventRecordingCondition.SourceId);
             SetError(RecordingConditions.Count == 0, false);
         }
 

@@ -38,6 +38,15 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
             get => _isSettingInitialised;
             set => SetProperty(ref _isSettingInitialised, value);
         }
+        private bool _isLicensed = true;
+        /// <summary>
+        /// Whether the licence allows what the tab configures (the 360° tab follows the dewarp licence).
+        /// </summary>
+        public bool IsLicensed
+        {
+            get => _isLicensed;
+            set => SetProperty(ref _isLicensed, value);
+        }
         private bool _isNvrDisconnected;
         public bool IsNvrDisconnected
         {
@@ -274,6 +283,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
         {
             IsSettingInitialised = false;
             IsNvrDisconnected = false;
+            AvStrategyVisitor?.Dispose();
             _applyAllSettingVm?.Dispose();
             _applyAllSettingDialogVm?.Dispose();
             if (_resourceModel != null)
