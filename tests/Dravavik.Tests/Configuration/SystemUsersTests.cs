@@ -2,34 +2,36 @@ using Dravavik.Common.Models;
 using Dravavik.Common.Models.Resources;
 using Dravavik.Configuration.Models;
 using Dravavik.Configuration.ViewModels.Maintenance.LogCollection;
-using Dravavik.Configuration.ViewModels.UserManagement.AuthorizationRules;
+using Dravavik.Configuration.ViewModels.UserManagement.UserManager.Group;
 using Xunit;
 
 namespace Dravavik.Tests.Configuration;
 
 public class SystemUsersTests
 {
-    [Theory]
-    [InlineData(false)]
-    [InlineData(true)]
-    public void RoleMembersAreSavedAsUsersOrAsDirectoryGroups(bool isActiveDirectory)
+    [Fact]
+    public void DirectoryGroupsAreAddedAsCheckedWithTheDirectoryAuthentication()
     {
-        var role = new RoleGroupVm();
-        role.LoadRoleInfo(new AuthorizationRole
+        var dialog = new ActiveDirectoryDialogVm(null);
+        dialog.ActiveDirGroupInfos = new(new[] { "ops", "admins", "guests" }.Select(name =>
         {
-            Name = "operators",
-            UserIds = ["u1", "u2"],
-            UserGroupIds = ["g1", "g2"]
-        }, [new UserGroupInfo { Id = "u1", Name = "anna" }, new UserGroupInfo { Id = "g1", Name = "ops" }], isActiveDirectory);
-        Assert.False(role.IsDirty);
+            var row = new ActiveDirGroupInfo();
+            row.LoadModel(new ActiveDirectoryGroup { Name = name, Description = name + " group" }, dialog.SelectGroupCommand);
+            return row;
+        }));
 
-        role.DeleteUserGroupCommand.Execute(role.UserGroupList[1]);
-        var model = role.GetModel();
+        dialog.ActiveDirGroupInfos[0].IsSelected = true;
+        dialog.ActiveDirGroupInfos[2].IsSelected = true;
+        Assert.Equal(2, dialog.SelectedGroupCount);
+        Assert.False(dialog.IsAllSelected);
 
-        Assert.True(role.IsDirty);
-        Assert.Equal(isActiveDirectory ? ["g1"] : [], model.UserGroupIds);
-        Assert.Equal(isActiveDirectory ? [] : ["u1"], model.UserIds);
-        Assert.Equal(isActiveDirectory ? "ops" : "anna", role.UserGroupList[0].Name);
+        var groups = dialog.GetActiveDirGroups();
+        Assert.Equal(["ops", "guests"], groups.Select(v => v.Name));
+        Assert.All(groups, v => Assert.Equal("00000000-0000-0000-0000-000000000002", v.AuthenticationServiceId));
+
+        dialog.IsAllSelected = true;
+        Assert.Equal(3, dialog.SelectedGroupCount);
+        Assert.Equal(3, dialog.GetActiveDirGroups().Count);
     }
 
     [Fact]

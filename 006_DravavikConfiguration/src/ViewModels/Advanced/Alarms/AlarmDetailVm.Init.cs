@@ -38,6 +38,9 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Alarms
             _partnerConfig = new RuleCondition();
             _eventFlatList = [];
             _groupItems = [];
+            // Validation and the saved condition read SelectedSchedule before a first alarm has chosen one: it
+            // starts as the "New Schedule" entry (empty id) that InitModel appends, which validation rejects.
+            _selectedSchedule = new ItemVm { Id = Guid.Empty.ToString(), Name = "New Schedule" };
             TrackErrors = true;
 
             AlarmResourceVm = new AlarmResourceVm { OnSelectedChanged = OnSelectedChanged };

@@ -138,7 +138,8 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.RecordingFailover
         }
 
         /// <summary>
-        /// A new cluster (no id yet) is created, a loaded one updated; the list is then reloaded.
+        /// A new cluster (no id yet) is created, a loaded one updated; the list is then reloaded with
+        /// the saved cluster selected.
         /// </summary>
         public override async Task Save(bool suppressSpinner)
         {
@@ -149,7 +150,7 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.RecordingFailover
             try
             {
                 if (SelectedCluster.Id == Guid.Empty)
-                    await _clusterService.CreateCluster(SelectedCluster.GetClutser());
+                    SelectedCluster.Id = (await _clusterService.CreateCluster(SelectedCluster.GetClutser()))?.Id ?? Guid.Empty;
                 else
                     await _clusterService.UpdateCluster(SelectedCluster.Id, SelectedCluster.GetClutser());
 

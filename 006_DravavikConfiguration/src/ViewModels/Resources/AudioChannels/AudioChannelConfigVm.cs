@@ -26,7 +26,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.AudioChannels
         private List<SettingBaseVm> _tabs = new();
         private SettingBaseVm _selectedTab;
         private string _name;
-        private Guid _selectedIdBeforeUnload;
+        private Guid _channelIdToLoad;
 
         public AudioChannelConfigVm(ResourceTreeVm resourceTreeVm, IAudioChannelService audioChannelService)
         {
@@ -70,7 +70,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.AudioChannels
         {
             if (IsSelected)
             {
-                var item = ResourceTreeVm.GetResourceTreeItem(metaInfo as Guid? ?? _prevSelectedItem?.Id ?? _selectedIdBeforeUnload);
+                var item = ResourceTreeVm.GetResourceTreeItem(metaInfo as Guid? ?? _prevSelectedItem?.Id ?? _channelIdToLoad);
                 if (item?.IsSelected == true)
                 {
                     ExecuteSelectedItemCommand(item);
@@ -87,13 +87,21 @@ namespace Dravavik.Configuration.ViewModels.Resources.AudioChannels
         }
 
         /// <summary>
-        /// Runs on every selection change; acts when another channel becomes selected.
+        /// Runs on every selection change; acts when another channel becomes selected while the
+        /// section is shown.
         /// </summary>
         private async void ExecuteSelectedItemCommand(ResourceTreeItem selectedItem)
         {
             try
             {
                 if (selectedItem?.IsSelected != true) return;
+                if (!IsSelected)
+                {
+                    // The tree selects a channel as it is built; its tabs load when the section is shown.
+                    _channelIdToLoad = selectedItem.Id;
+                    return;
+                }
+
                 if (selectedItem.Id == _prevSelectedItem?.Id)
                 {
                     // The same channel again (the tree was rebuilt): its tabs stay.
@@ -189,7 +197,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.AudioChannels
         {
             base.Unload();
             UnloadTabs();
-            _selectedIdBeforeUnload = _prevSelectedItem?.Id ?? Guid.Empty;
+            _channelIdToLoad = _prevSelectedItem?.Id ?? _channelIdToLoad;
             _prevSelectedItem = null;
         }
 

@@ -228,12 +228,6 @@ internal class AuthRulesConfigVm : ConfigSectionBaseVm
         base.Unload();
     }
 
-    protected override void OnLogout()
-    {
-        base.OnLogout();
-        Unload();
-    }
-
     /// <summary>
     /// Loads the roles, the system rights and the users or directory groups roles can hold, then
     /// shows the role with the given id (else the first).

@@ -188,13 +188,6 @@ internal class UserManagementConfigVm : ConfigSectionBaseVm
         if (IsSelected && !IsSwitchingTab) await Load(id);
     }
 
-    public override void Unload()
-    {
-        ClearRegistries();
-        ResetChangeStatus();
-        base.Unload();
-    }
-
     private async Task Load(string userId)
     {
         try
