@@ -111,7 +111,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Alarms
             set => SetProperty(ref _selectedAlarmItemVm, value);
         }
 
-        public DelegateCommand<AlarmItemVm> SelectItemCommand => _selectItemCommand ??= new DelegateCommand<AlarmItemVm>(ExecuteSelectItemCommand);
+        public DelegateCommand<AlarmItemVm> SelectItemCommand => _selectItemCommand ??= new DelegateCommand<AlarmItemVm>(ExecuteChooseItemCommand);
 
         public override void Dispose()
         {
@@ -260,6 +260,35 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Alarms
             ItemsCollection.AddRange(_alarms.Select(NewItem).OrderBy(v => v.Name));
             ExecuteSelectItemCommand(ItemsCollection.FirstOrDefault(v => v.Id == selectedId) ?? ItemsCollection.FirstOrDefault());
             RegisterObject(AlarmDetailVm);
+        }
+
+        /// <summary>
+        /// Leaving an alarm with unsaved edits asks first, as the rules page does: save, discard, or (cancel) stay.
+        /// </summary>
+        private async void ExecuteChooseItemCommand(AlarmItemVm vm)
+        {
+            if (IsDirty && SelectedAlarmItemVm != null && vm != SelectedAlarmItemVm)
+            {
+                _tcs = new TaskCompletionSource<bool?>();
+                ShowDialog(SaveDialogVm);
+                var result = await _tcs.Task;
+                _tcs = null;
+                HideDialog(SaveDialogVm);
+
+                if (result == null)
+                {
+                    vm.IsSelected = false;
+                    SelectedAlarmItemVm.IsSelected = true;
+                    return;
+                }
+
+                if (result == true)
+                    await Save(true);
+                else
+                    Reset(true);
+            }
+
+            ExecuteSelectItemCommand(vm);
         }
 
         private void ExecuteSelectItemCommand(AlarmItemVm vm)
