@@ -1,3 +1,5 @@
+using Prism.Ioc;
+using Prism.Unity;
 using Dravavik.Common.Models;
 using Dravavik.Common.Models.Configuration;
 using Dravavik.Common.Models.Enums;
@@ -8,8 +10,12 @@ using Xunit;
 
 namespace Dravavik.Tests.Configuration;
 
+[Collection(nameof(ContainerLocator))]
 public class AudioMonitorsTests
 {
+    // The tabs resolve their logger through the container that other tests set; an empty one gives none.
+    public AudioMonitorsTests() => ContainerLocator.SetContainerExtension(new UnityContainerExtension());
+
     /// <summary>The audio channel settings of the server, as IAudioChannelService hands them over.</summary>
     private class FakeAudioChannelService : IAudioChannelService
     {

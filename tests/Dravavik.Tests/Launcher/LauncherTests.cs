@@ -3,6 +3,8 @@ using Xunit;
 
 namespace Dravavik.Tests.Launcher;
 
+// Changes the working directory, as MiniServicesTests does: the two run one after the other.
+[Collection(nameof(Directory.SetCurrentDirectory))]
 public class LauncherTests
 {
     [Fact]

@@ -8,6 +8,7 @@ using Xunit;
 
 namespace Dravavik.Tests.Mini;
 
+[Collection(nameof(Directory.SetCurrentDirectory))]
 public class MiniServicesTests
 {
     [Fact]

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reactive.Disposables;
+using System.Reactive.Linq;
 using System.Windows;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Models;
@@ -91,7 +92,8 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Alarms
                     _monitorList = v?.Where(m => m.ResourceType == ResourceType.Monitor).ToList()),
                 resourceService.ExternalPartnersStream.Subscribe(v => _externalPartnerList = v),
                 resourceService.VaxPartnerUsersStream.Subscribe(v => _vaxPartnerUsers = v),
-                _authZService.UpdateStream.Subscribe(ValidateAuthZ)
+                // A reset session (false) carries no licence to check.
+                _authZService.UpdateStream.Where(v => v).Subscribe(ValidateAuthZ)
             };
             LoadModels();
         }
