@@ -5,8 +5,8 @@ namespace Dravavik.Common
 {
     /// <summary>
     /// Inherits every LoggerCategory name and adds the network one. An instance writes one line a
-    /// message to "{name}-yyyy-MM-dd.log" in the LOGPATH folder (the daily file names LogArchiver
-    /// zips); with no LOGPATH set nothing is written.
+    /// message to "{name}-yyyy-MM-dd.log" in the LOGPATH folder, made when missing (the daily file
+    /// names LogArchiver zips); with no LOGPATH set nothing is written.
     /// </summary>
     public class SystemLogger : LoggerCategory, ISystemLogger
     {
@@ -35,6 +35,7 @@ namespace Dravavik.Common
                 var path = Path.Combine(folder, $"{_name}-{DateTime.Now:yyyy-MM-dd}.log");
                 lock (FileLock)
                 {
+                    Directory.CreateDirectory(folder);
                     File.AppendAllText(path, $"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} {level} {message}{Environment.NewLine}");
                 }
             }

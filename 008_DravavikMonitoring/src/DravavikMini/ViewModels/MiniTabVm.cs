@@ -16,11 +16,11 @@ namespace Dravavik.Monitoring.DravavikMini.ViewModels
     /// </summary>
     public class MiniTabVm : LocaleVm
     {
-        private readonly ResourceService _resourceService;
+        private readonly IResourceService _resourceService;
         private readonly IDialogService _dialogService;
         private readonly IVmdcMonitoringService _vmdcMonitoringService;
 
-        public MiniTabVm(IDialogService dialogService, ResourceService resourceService, INotificationService notificationService, IVmdcMonitoringService vmdcMonitoringService)
+        public MiniTabVm(IDialogService dialogService, IResourceService resourceService, INotificationService notificationService, IVmdcMonitoringService vmdcMonitoringService)
         {
             _notificationService = notificationService;
             _resourceService = resourceService;
