@@ -28,11 +28,6 @@ namespace Dravavik.Monitoring.ViewModels
 
         public event Action<TourResourceVm> DeletionRequested;
 
-        /// <summary>
-        /// The scheduler the dwell timer runs on.
-        /// </summary>
-        public IScheduler Scheduler { get; set; } = DefaultScheduler.Instance;
-
         public TabContentTourVisitorVm(IResourceService resourceService)
         {
             _resourceService = resourceService;
@@ -90,7 +85,7 @@ namespace Dravavik.Monitoring.ViewModels
                 else
                     _host?.Visit(parameter);
             }
-            _timer = Scheduler.Schedule(TimeSpan.FromSeconds(Math.Max(1, tourItem.DwellTime)), ShowNext);
+            _timer = DefaultScheduler.Instance.Schedule(TimeSpan.FromSeconds(Math.Max(1, tourItem.DwellTime)), ShowNext);
         }
 
         private void TourVm_OnDeleted(TourResourceVm tourVm)

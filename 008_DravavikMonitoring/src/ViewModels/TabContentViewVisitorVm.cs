@@ -17,14 +17,9 @@ namespace Dravavik.Monitoring.ViewModels
         private IDisposable _subscription;
 
         public TabContentViewVisitorVm(TabContentLayoutVm host)
-            : this(host, ContainerLocator.Container.Resolve<IResourceService>())
-        {
-        }
-
-        public TabContentViewVisitorVm(TabContentLayoutVm host, IResourceService resourceService)
         {
             _host = host;
-            _resourceService = resourceService;
+            _resourceService = ContainerLocator.Container.Resolve<IResourceService>();
         }
 
         public void Accept(ViewResourceVm viewVm)

@@ -21,7 +21,7 @@ namespace Dravavik.Mini.Services
         private Subject<AppServerInfo> _appServerInfo;
         public IObservable<AppServerInfo> AppServerInfoStream => _appServerInfo 
                                                                       ?? new Subject<AppServerInfo>();
-    
+
         private readonly Subject<List<UpgradeFilesInfo>> _upgradeFilesInfo = new Subject<List<UpgradeFilesInfo>>();
         public IObservable<List<UpgradeFilesInfo>> UpgradeFilesInfoStream => _upgradeFilesInfo;
 
@@ -34,5 +34,5 @@ namespace Dravavik.Mini.Services
         {
             return Task.CompletedTask;
         }
-}
+    }
 }

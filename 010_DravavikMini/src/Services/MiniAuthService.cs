@@ -57,7 +57,7 @@ namespace Dravavik.Mini.Services
         {
             return Task.FromResult(false);
         }
-    
+
         public IObservable<bool?> IsActiveDirectoryEnabledStream => new Subject<bool?>();
 
         public Task<bool> LoginAfterLogout()
@@ -72,5 +72,5 @@ namespace Dravavik.Mini.Services
         public void NotifyUserMode(bool active)
         {
         }
-}
+    }
 }

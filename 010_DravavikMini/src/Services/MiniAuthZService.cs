@@ -61,7 +61,7 @@ namespace Dravavik.Mini.Services
         /// </summary>
         public LicenseInfo LicenseInfo => null;
         public UserAccount CurrentUserAccount => null;
-    
+
         public bool IsAdmin => false;
         public bool AllowTwoWayAudioResource => false;
         public bool AllowWiperAndWasher => false;
@@ -119,5 +119,5 @@ namespace Dravavik.Mini.Services
         public bool LicAllowIntegrationPartnerFR => false;
         public IObservable<LicenseInfo> AuthUpdateStream => _updateSubject.Select(_ => LicenseInfo);
         public Task<UserAccount> UserAccountTask => Task.FromResult(CurrentUserAccount);
-}
+    }
 }

@@ -75,7 +75,7 @@ namespace Dravavik.Mini.Services
         {
             return Task.FromResult(1);
         }
-    
+
         public IReadOnlyList<UserAccount> UserAccountList => new List<UserAccount>();
 
         public string GetFRUrl(string userProfileImagePath, DateTime dateTime)
@@ -92,5 +92,5 @@ namespace Dravavik.Mini.Services
         {
             return Task.FromResult(false);
         }
-}
+    }
 }

@@ -30,7 +30,7 @@ namespace Dravavik.Mini.Services
         public void LoadResources()
         {
         }
-    
+
         public ExtendedLicenseInfo ExtendedLicenseInfo => null;
         public List<Country> LicenseCountries => new List<Country>();
 
@@ -65,5 +65,5 @@ namespace Dravavik.Mini.Services
         public void LoadExtendedLicenseInfo()
         {
         }
-}
+    }
 }

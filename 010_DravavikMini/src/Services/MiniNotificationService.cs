@@ -57,8 +57,8 @@ namespace Dravavik.Mini.Services
         {
             return Task.FromResult(1);
         }
-    
+
         public IObservable<bool?> SocketStatus => new Subject<bool?>();
         public IObservable<string> SubscriptionStatus => new Subject<string>();
-}
+    }
 }

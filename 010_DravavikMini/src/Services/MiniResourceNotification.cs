@@ -56,7 +56,7 @@ namespace Dravavik.Mini.Services
             // start with.
             return _recordingeventsubject ?? new Subject<bool>();
         }
-    
+
         public IObservable<SystemEvent> SubscribeNvrStorageEvents(Guid resourceId)
         {
             return new Subject<SystemEvent>();
@@ -115,5 +115,5 @@ namespace Dravavik.Mini.Services
         public IObservable<ArchiveJob> ArchiveJobStatusStream => new Subject<ArchiveJob>();
         public IReadOnlyDictionary<Guid, TWAPayload> MicStatusDictionary => new Dictionary<Guid, TWAPayload>();
         public IObservable<IReadOnlyDictionary<Guid, TWAPayload>> MicStatusStream => new Subject<IReadOnlyDictionary<Guid, TWAPayload>>();
-}
+    }
 }

@@ -119,7 +119,7 @@ namespace Dravavik.Mini.Services
         {
             return null;
         }
-    
+
         public int GetNextMonitor()
         {
             return 0;
@@ -129,5 +129,5 @@ namespace Dravavik.Mini.Services
         {
             return false;
         }
-}
+    }
 }
