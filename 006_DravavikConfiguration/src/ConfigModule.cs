@@ -16,50 +16,50 @@ using Dravavik.Configuration.Services.Resources;
 using Dravavik.Configuration.Services.SystemSettings;
 using Dravavik.Configuration.Services.UserManagement;
 using Dravavik.Configuration.ViewModels;
+using Dravavik.Configuration.ViewModels.Advanced.Alarms;
+using Dravavik.Configuration.ViewModels.Advanced.ExternalEvents;
+using Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy;
+using Dravavik.Configuration.ViewModels.Advanced.Rules;
+using Dravavik.Configuration.ViewModels.Maintenance.Backup;
+using Dravavik.Configuration.ViewModels.Maintenance.LogCollection;
+using Dravavik.Configuration.ViewModels.Maintenance.Restore;
+using Dravavik.Configuration.ViewModels.Maintenance.SoftwareUpdate;
+using Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices;
+using Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices.AdvancedSettings;
+using Dravavik.Configuration.ViewModels.NetworkDevices.IntegrationPartners;
+using Dravavik.Configuration.ViewModels.NetworkDevices.Nvrs;
+using Dravavik.Configuration.ViewModels.NetworkDevices.RecordingFailover;
+using Dravavik.Configuration.ViewModels.NetworkDevices.StartQuickConfiguration;
+using Dravavik.Configuration.ViewModels.NetworkDevices.ValnebexNetGateway;
 using Dravavik.Configuration.ViewModels.PartnerResources;
 using Dravavik.Configuration.ViewModels.PartnerResources.FacialRecognition;
 using Dravavik.Configuration.ViewModels.PartnerResources.LPRSensor;
 using Dravavik.Configuration.ViewModels.PartnerResources.VaxResources;
+using Dravavik.Configuration.ViewModels.Resources;
 using Dravavik.Configuration.ViewModels.Resources.AudioChannels;
 using Dravavik.Configuration.ViewModels.Resources.DigitalInput;
 using Dravavik.Configuration.ViewModels.Resources.EventsFramework;
+using Dravavik.Configuration.ViewModels.Resources.Maps;
 using Dravavik.Configuration.ViewModels.Resources.Monitors;
 using Dravavik.Configuration.ViewModels.Resources.NumericId;
 using Dravavik.Configuration.ViewModels.Resources.Procedures;
 using Dravavik.Configuration.ViewModels.Resources.RelayOutput;
 using Dravavik.Configuration.ViewModels.Resources.Schedules;
 using Dravavik.Configuration.ViewModels.Resources.Tours;
-using Dravavik.Configuration.ViewModels.Resources.Views;
+using Dravavik.Configuration.ViewModels.Resources.VideoChannels;
+using Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannelSetting.PictureSetting;
 using Dravavik.Configuration.ViewModels.Resources.WebPages;
+using Dravavik.Configuration.ViewModels.Resources.Views;
+using Dravavik.Configuration.ViewModels.SystemSettings.AccessList;
+using Dravavik.Configuration.ViewModels.SystemSettings.AppServerRedundency;
+using Dravavik.Configuration.ViewModels.SystemSettings.AutoArchive;
 using Dravavik.Configuration.ViewModels.SystemSettings.EventsDatabaseSettings;
 using Dravavik.Configuration.ViewModels.SystemSettings.InternetGateway;
 using Dravavik.Configuration.ViewModels.SystemSettings.Licensing;
-using Dravavik.Configuration.ViewModels.UserManagement.Authentication;
-using Dravavik.Configuration.ViewModels.Advanced.ExternalEvents;
-using Dravavik.Configuration.ViewModels.Advanced.Rules;
-using Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy;
-using Dravavik.Configuration.ViewModels.Maintenance.Backup;
-using Dravavik.Configuration.ViewModels.Maintenance.Restore;
-using Dravavik.Configuration.ViewModels.SystemSettings.AppServerRedundency;
-using Dravavik.Configuration.ViewModels.SystemSettings.AccessList;
-using Dravavik.Configuration.ViewModels.SystemSettings.AutoArchive;
-using Dravavik.Configuration.ViewModels.Maintenance.LogCollection;
-using Dravavik.Configuration.ViewModels.Maintenance.SoftwareUpdate;
 using Dravavik.Configuration.ViewModels.SystemSettings.Networking;
-using Dravavik.Configuration.ViewModels.NetworkDevices.Nvrs;
-using Dravavik.Configuration.ViewModels.NetworkDevices.ValnebexNetGateway;
-using Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices.AdvancedSettings;
-using Dravavik.Configuration.ViewModels.NetworkDevices.RecordingFailover;
-using Dravavik.Configuration.ViewModels.Resources.Maps;
-using Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices;
+using Dravavik.Configuration.ViewModels.UserManagement.Authentication;
 using Dravavik.Configuration.ViewModels.UserManagement.AuthorizationRules;
 using Dravavik.Configuration.ViewModels.UserManagement.UserManager;
-using Dravavik.Configuration.ViewModels.NetworkDevices.IntegrationPartners;
-using Dravavik.Configuration.ViewModels.NetworkDevices.StartQuickConfiguration;
-using Dravavik.Configuration.ViewModels.Advanced.Alarms;
-using Dravavik.Configuration.ViewModels.Resources;
-using Dravavik.Configuration.ViewModels.Resources.VideoChannels;
-using Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannelSetting.PictureSetting;
 using Dravavik.Configuration.Views;
 using AudioChannelSetting = Dravavik.Configuration.ViewModels.Resources.AudioChannels.AudioChannelSetting;
 using VideoChannelSetting = Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannelSetting;
@@ -141,35 +141,12 @@ namespace Dravavik.Configuration
                 .Register<ConfigHomeVm>()
                 .Register<ConfigDetailsVm>()
                 .Register<ConfigOptionTreeVm>()
-                .Register<ConfigSectionBaseVm, SchedulesConfigVm>(nameof(SchedulesConfigVm))
-                .Register<ConfigSectionBaseVm, EFConfigVm>(nameof(EFConfigVm))
-                .Register<ConfigSectionBaseVm, ToursConfigVm>(nameof(ToursConfigVm))
-                .Register<ConfigSectionBaseVm, ViewsConfigVm>(nameof(ViewsConfigVm))
-                .Register<ConfigSectionBaseVm, NumericIdConfigVm>(nameof(NumericIdConfigVm))
-                .Register<ResourceTreeGroupVm>()
-                .Register<ViewContainerVm>()
-                .Register<TourContainerVm>()
-                .Register<ConfigSectionBaseVm, ProceduresConfigVm>(nameof(ProceduresConfigVm))
-                .Register<ConfigSectionBaseVm, AuthConfigVm>(nameof(AuthConfigVm))
-                .Register<ConfigSectionBaseVm, InternetGatewayConfigVm>(nameof(InternetGatewayConfigVm))
-                .Register<ConfigSectionBaseVm, LicensingConfigVm>(nameof(LicensingConfigVm))
-                .Register<ConfigSectionBaseVm, EventsDbSettingsConfigVm>(nameof(EventsDbSettingsConfigVm))
-                .Register<ConfigSectionBaseVm, RedundancyConfigVm>(nameof(RedundancyConfigVm))
-                .Register<ConfigSectionBaseVm, BackupConfigVm>(nameof(BackupConfigVm))
-                .Register<ConfigSectionBaseVm, RestoreConfigVm>(nameof(RestoreConfigVm))
-                .Register<ConfigSectionBaseVm, RelayOutputConfigVm>(nameof(RelayOutputConfigVm))
-                .Register<ConfigSectionBaseVm, DigitalInputConfigVm>(nameof(DigitalInputConfigVm))
-                .Register<ConfigSectionBaseVm, WebPagesConfigVm>(nameof(WebPagesConfigVm))
-                .Register<ConfigSectionBaseVm, ExternalEventsConfigVm>(nameof(ExternalEventsConfigVm))
-                .Register<ConfigSectionBaseVm, RulesConfigVm>(nameof(RulesConfigVm))
-                .Register<ConfigSectionBaseVm, GroupsHierarchyConfigVm>(nameof(GroupsHierarchyConfigVm))
-                .Register<ViewModels.Advanced.GroupsHierarchy.ResourceTreeVm>()
+                .Register<ScheduleManager>()
                 .Register<SettingBaseVm, CredentialsVm>(nameof(CredentialsVm))
                 .Register<SettingBaseVm, NetworkVm>(nameof(NetworkVm))
                 .Register<SettingBaseVm, OnvifProfileVm>(nameof(OnvifProfileVm))
                 .Register<SettingBaseVm, EventSubscriptionVm>(nameof(EventSubscriptionVm))
                 .Register<SettingBaseVm, SyncDeviceVm>(nameof(SyncDeviceVm))
-                .Register<ScheduleManager>()
                 .Register<VideoChannelSetting.SettingBaseVm, VideoChannelSetting.ChannelPropVm>(nameof(VideoChannelSetting.ChannelPropVm))
                 .Register<VideoChannelSetting.SettingBaseVm, VideoChannelSetting.StreamSettingVm>(nameof(VideoChannelSetting.StreamSettingVm))
                 .Register<VideoChannelSetting.SettingBaseVm, VideoChannelSetting.RecordingSettingVm>(nameof(VideoChannelSetting.RecordingSettingVm))
@@ -177,37 +154,60 @@ namespace Dravavik.Configuration
                 .Register<VideoChannelSetting.SettingBaseVm, VideoChannelSetting.MaskSettingVm>(nameof(VideoChannelSetting.MaskSettingVm))
                 .Register<VideoChannelSetting.SettingBaseVm, VideoChannelSetting.PtzSettingVm>(nameof(VideoChannelSetting.PtzSettingVm))
                 .Register<VideoChannelSetting.SettingBaseVm, VideoChannelSetting.Camera360SettingVm>(nameof(VideoChannelSetting.Camera360SettingVm))
-                .Register<ViewModels.Resources.Common.ResourceTreeVm>()
-                .RegisterSingleton<IGroupsHierarchyConfigService, GroupsHierarchyConfigService>()
-                .Register<ConfigSectionBaseVm, AccessListConfigVm>(nameof(AccessListConfigVm))
-                .Register<ConfigSectionBaseVm, AutoArchiveConfigVm>(nameof(AutoArchiveConfigVm))
-                .Register<ConfigSectionBaseVm, GatewayConfigVm>(nameof(GatewayConfigVm))
-                .Register<ClusterDetailsVm>()
-                .Register<ConfigSectionBaseVm, RecordingFailoverConfigVm>(nameof(RecordingFailoverConfigVm))
-                .Register<ConfigSectionBaseVm, NvrConfigVm>(nameof(NvrConfigVm))
-                .Register<IntPartnerResourceTreeVm>()
-                .Register<ConfigSectionBaseVm, PartnersConfigVm>(nameof(PartnersConfigVm))
-                .Register<ConfigSectionBaseVm, SoftwareUpdateConfigVm>(nameof(SoftwareUpdateConfigVm))
-                .Register<ConfigSectionBaseVm, NetworkingConfigVm>(nameof(NetworkingConfigVm))
-                .Register<ConfigSectionBaseVm, LogCollectionConfigVm>(nameof(LogCollectionConfigVm))
-                .Register<ConfigSectionBaseVm, AuthRulesConfigVm>(nameof(AuthRulesConfigVm))
-                .Register<ConfigSectionBaseVm, UserManagementConfigVm>(nameof(UserManagementConfigVm))
-                .Register<ConfigSectionBaseVm, MonitorsConfigVm>(nameof(MonitorsConfigVm))
-                .Register<PartnerResourceTreeVm>()
-                .Register<ViewModels.PartnerResources.ResourceTreeVm>()
-                .Register<ConfigSectionBaseVm, FacialRecognitionConfigVm>(nameof(FacialRecognitionConfigVm))
-                .Register<ConfigSectionBaseVm, LPRSensorConfigVm>(nameof(LPRSensorConfigVm))
-                .Register<ConfigSectionBaseVm, VaxResourcesConfigVm>(nameof(VaxResourcesConfigVm))
                 .Register<AudioChannelSetting.SettingBaseVm, AudioChannelSetting.ChannelPropVm>(nameof(AudioChannelSetting.ChannelPropVm))
                 .Register<AudioChannelSetting.SettingBaseVm, AudioChannelSetting.StreamSettingVm>(nameof(AudioChannelSetting.StreamSettingVm))
                 .Register<AudioChannelSetting.SettingBaseVm, AudioChannelSetting.RecordingSettingVm>(nameof(AudioChannelSetting.RecordingSettingVm))
-                .Register<ConfigSectionBaseVm, AudioChannelConfigVm>(nameof(AudioChannelConfigVm))
-                .Register<ConfigSectionBaseVm, MapsConfigVm>(nameof(MapsConfigVm))
+                .Register<ViewModels.Resources.Common.ResourceTreeVm>()
+                .Register<ViewModels.Advanced.GroupsHierarchy.ResourceTreeVm>()
+                .RegisterSingleton<IGroupsHierarchyConfigService, GroupsHierarchyConfigService>()
+                .Register<ResourceTreeGroupVm>()
+                .Register<ViewContainerVm>()
+                .Register<TourContainerVm>()
+                .Register<PartnerResourceTreeVm>()
+                .Register<ViewModels.PartnerResources.ResourceTreeVm>()
+                .Register<IntPartnerResourceTreeVm>()
+                .Register<ClusterDetailsVm>()
                 .Register<BulkUploadVm>()
-                .Register<ConfigSectionBaseVm, CamerasAndDevicesConfigVm>(nameof(CamerasAndDevicesConfigVm))
+                .Register<ConfigSectionBaseVm, VideoChannelConfigVm>(nameof(VideoChannelConfigVm))
+                .Register<ConfigSectionBaseVm, NvrConfigVm>(nameof(NvrConfigVm))
                 .Register<ConfigSectionBaseVm, QuickConfigVm>(nameof(QuickConfigVm))
+                .Register<ConfigSectionBaseVm, RecordingFailoverConfigVm>(nameof(RecordingFailoverConfigVm))
+                .Register<ConfigSectionBaseVm, CamerasAndDevicesConfigVm>(nameof(CamerasAndDevicesConfigVm))
+                .Register<ConfigSectionBaseVm, PartnersConfigVm>(nameof(PartnersConfigVm))
+                .Register<ConfigSectionBaseVm, GatewayConfigVm>(nameof(GatewayConfigVm))
+                .Register<ConfigSectionBaseVm, AudioChannelConfigVm>(nameof(AudioChannelConfigVm))
+                .Register<ConfigSectionBaseVm, DigitalInputConfigVm>(nameof(DigitalInputConfigVm))
+                .Register<ConfigSectionBaseVm, RelayOutputConfigVm>(nameof(RelayOutputConfigVm))
+                .Register<ConfigSectionBaseVm, WebPagesConfigVm>(nameof(WebPagesConfigVm))
+                .Register<ConfigSectionBaseVm, ProceduresConfigVm>(nameof(ProceduresConfigVm))
+                .Register<ConfigSectionBaseVm, ViewsConfigVm>(nameof(ViewsConfigVm))
+                .Register<ConfigSectionBaseVm, ToursConfigVm>(nameof(ToursConfigVm))
+                .Register<ConfigSectionBaseVm, SchedulesConfigVm>(nameof(SchedulesConfigVm))
+                .Register<ConfigSectionBaseVm, EFConfigVm>(nameof(EFConfigVm))
+                .Register<ConfigSectionBaseVm, MapsConfigVm>(nameof(MapsConfigVm))
+                .Register<ConfigSectionBaseVm, NumericIdConfigVm>(nameof(NumericIdConfigVm))
+                .Register<ConfigSectionBaseVm, MonitorsConfigVm>(nameof(MonitorsConfigVm))
+                .Register<ConfigSectionBaseVm, FacialRecognitionConfigVm>(nameof(FacialRecognitionConfigVm))
+                .Register<ConfigSectionBaseVm, LPRSensorConfigVm>(nameof(LPRSensorConfigVm))
+                .Register<ConfigSectionBaseVm, VaxResourcesConfigVm>(nameof(VaxResourcesConfigVm))
+                .Register<ConfigSectionBaseVm, RulesConfigVm>(nameof(RulesConfigVm))
+                .Register<ConfigSectionBaseVm, ExternalEventsConfigVm>(nameof(ExternalEventsConfigVm))
+                .Register<ConfigSectionBaseVm, GroupsHierarchyConfigVm>(nameof(GroupsHierarchyConfigVm))
                 .Register<ConfigSectionBaseVm, AlarmsConfigVm>(nameof(AlarmsConfigVm))
-                .Register<ConfigSectionBaseVm, VideoChannelConfigVm>(nameof(VideoChannelConfigVm));
+                .Register<ConfigSectionBaseVm, AuthConfigVm>(nameof(AuthConfigVm))
+                .Register<ConfigSectionBaseVm, AuthRulesConfigVm>(nameof(AuthRulesConfigVm))
+                .Register<ConfigSectionBaseVm, UserManagementConfigVm>(nameof(UserManagementConfigVm))
+                .Register<ConfigSectionBaseVm, InternetGatewayConfigVm>(nameof(InternetGatewayConfigVm))
+                .Register<ConfigSectionBaseVm, NetworkingConfigVm>(nameof(NetworkingConfigVm))
+                .Register<ConfigSectionBaseVm, LicensingConfigVm>(nameof(LicensingConfigVm))
+                .Register<ConfigSectionBaseVm, RedundancyConfigVm>(nameof(RedundancyConfigVm))
+                .Register<ConfigSectionBaseVm, EventsDbSettingsConfigVm>(nameof(EventsDbSettingsConfigVm))
+                .Register<ConfigSectionBaseVm, AccessListConfigVm>(nameof(AccessListConfigVm))
+                .Register<ConfigSectionBaseVm, AutoArchiveConfigVm>(nameof(AutoArchiveConfigVm))
+                .Register<ConfigSectionBaseVm, SoftwareUpdateConfigVm>(nameof(SoftwareUpdateConfigVm))
+                .Register<ConfigSectionBaseVm, BackupConfigVm>(nameof(BackupConfigVm))
+                .Register<ConfigSectionBaseVm, RestoreConfigVm>(nameof(RestoreConfigVm))
+                .Register<ConfigSectionBaseVm, LogCollectionConfigVm>(nameof(LogCollectionConfigVm));
 
             #endregion
 

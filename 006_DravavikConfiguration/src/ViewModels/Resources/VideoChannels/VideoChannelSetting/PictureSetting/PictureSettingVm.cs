@@ -4,12 +4,12 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using Newtonsoft.Json;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Models;
 using Dravavik.Common.Models.Configuration;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Helper;
+using Dravavik.Configuration.Models;
 
 namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannelSetting.PictureSetting;
 
@@ -114,7 +114,7 @@ public class PictureSettingVm : SettingBaseVm
             return false;
 
         ShowGlobalSpinner = !suppressSpinner;
-        var model = JsonConvert.DeserializeObject<PictureSettingModel>(JsonConvert.SerializeObject(_pictureSetting));
+        var model = _pictureSetting.CloneToType<PictureSettingModel>();
         foreach (var section in Sections)
         {
             section.GetModel(model);
