@@ -17,7 +17,8 @@ namespace Dravavik.Bootstrapper.Services
     /// </summary>
     public class ViewManager : IViewManager
     {
-        public const string ShellState = "ShellState";
+        // MonitoringVm reads the shell layout under this key too.
+        public const string ShellState = "ShellVmState";
         private readonly IUnityContainer _container;
         private readonly IViewService _viewService;
         private readonly ICacheService _cacheService;
