@@ -46,7 +46,9 @@ namespace Dravavik.Common.UI.ViewModels
 
         #region Constructor
         public AVBaseResourceVm()
-        { }
+        {
+            SessionId = UniqueID.ToString();
+        }
         #endregion
 
         #region Properties
@@ -217,6 +219,21 @@ namespace Dravavik.Common.UI.ViewModels
             set => SetProperty(ref _showHeader, value);
         }
 
+        /// <summary>
+        /// Hosts that show the tile in a restricted place (alarm details, search results) set these
+        /// to false, or the option commands to null, which hides their buttons.
+        /// </summary>
+        private bool _canShowCameraOptions = true;
+        public bool CanShowCameraOptions { get => _canShowCameraOptions; set => SetProperty(ref _canShowCameraOptions, value); }
+
+        private bool _canTogglePlaybackMode = true;
+        public bool CanTogglePlaybackMode { get => _canTogglePlaybackMode; set => SetProperty(ref _canTogglePlaybackMode, value); }
+
+        private ICommand _configurationCommand;
+        public ICommand ConfigurationCommand { get => _configurationCommand; set => SetProperty(ref _configurationCommand, value); }
+
+        private ICommand _playbackModeCommand;
+        public ICommand PlaybackModeCommand { get => _playbackModeCommand; set => SetProperty(ref _playbackModeCommand, value); }
 
         /// <summary>
         /// Notifies loop info changes of the resource.
@@ -253,6 +270,19 @@ namespace Dravavik.Common.UI.ViewModels
             // Must be resolved before SetSpeedRange, which reads it.
             _appSettingsProvider = ContainerLocator.Container.Resolve<IAppSettingsProvider>();
             SetSpeedRange();
+            _resourceService = Resolve<IResourceService>();
+            _canShowRecordingLine = true;
+            ConfigurationCommand = NavigateToConfigurationCommand;
+            PlaybackModeCommand = new DelegateCommand(() => IsOnPlaybackMode = !(IsOnPlaybackMode ?? false));
+        }
+
+        public override void Activate()
+        {
+            base.Activate();
+            if (UIModel != null)
+            {
+                Play();
+            }
         }
 
         public virtual void ChangePlayerState(bool isActivated) { }
@@ -329,7 +359,16 @@ namespace Dravavik.Common.UI.ViewModels
             return recordingStream == null ? null : GetUiModel(recordingStream, recordingStartTime.GetValueOrDefault(), recSections, isForward);
         }
 
-        public virtual Task<UIModel> ConfigureModelForRecordingLive(CancellationToken token = default) { return null; }
+        /// <summary>
+        /// The live stream of the source.
+        /// </summary>
+        public virtual Task<UIModel> ConfigureModelForRecordingLive(CancellationToken token = default)
+        {
+            IsLive = true;
+            return Task.FromResult(new UIModel { PlayerState = PlayerStates.PlayLive, SessionId = SessionId, ResourceId = ResourceModel?.Id ?? Guid.Empty, Speed = 1 });
+        }
+
+        public override ExportResourceVm GetExportableVm() => ExportableResource(ResourceModel);
 
         public override async Task AwaitContentLoad()
         {
@@ -434,7 +473,13 @@ namespace Dravavik.Common.UI.ViewModels
 
         public virtual void OnCurrentTimeChanged() { }
 
-        public virtual void OnUIModelChanged() { }
+        public virtual void OnUIModelChanged()
+        {
+            if (UIModel != null && IsReady)
+            {
+                Play();
+            }
+        }
 
         public virtual void SwitchToLiveStream(StrategyType strategyType) { }
 
@@ -480,7 +525,16 @@ namespace Dravavik.Common.UI.ViewModels
 
         protected virtual void ExecuteStopVideoCommand() { }
 
-        protected virtual void ExecuteSwitchToLiveCommand() { }
+        protected virtual void ExecuteSwitchToLiveCommand()
+        {
+            IsLive = true;
+            IsOnPlaybackMode = false;
+            IsOnLoopMode = false;
+            PlayerSpeed = 1;
+            if (UIModel == null) return;
+            UIModel.PlayerState = PlayerStates.SwitchToLive;
+            Play();
+        }
 
         /// <summary>
         /// Creates a resourceVM that can be exported as an element.
@@ -694,6 +748,15 @@ namespace Dravavik.Common.UI.ViewModels
         {
             // The base implementation only yields, leaving the stream list unchanged.
             await Task.Yield();
+        }
+
+        /// <summary>
+        /// Hands UIModel to the player under this tile's session; each tile plays it its own way.
+        /// </summary>
+        protected virtual void Play()
+        {
+            UIModel.SessionId = SessionId;
+            UIModel.ResourceId = ResourceModel?.Id ?? Guid.Empty;
         }
 
         protected virtual void UpdateRecording() {}

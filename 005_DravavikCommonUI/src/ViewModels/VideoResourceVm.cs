@@ -23,27 +23,16 @@ namespace Dravavik.Common.UI.ViewModels;
 /// </summary>
 public class VideoResourceVm : AVBaseResourceVm
 {
-    public VideoResourceVm()
-    {
-        SessionId = UniqueID.ToString();
-    }
-
     #region Options and commands
 
     private bool _allowSearch = true;
     public bool AllowSearch { get => _allowSearch; set => SetProperty(ref _allowSearch, value); }
-
-    private bool _canShowCameraOptions = true;
-    public bool CanShowCameraOptions { get => _canShowCameraOptions; set => SetProperty(ref _canShowCameraOptions, value); }
 
     private bool _canShowCamera360Commands;
     public bool CanShowCamera360Commands { get => _canShowCamera360Commands; set => SetProperty(ref _canShowCamera360Commands, value); }
 
     private bool _canShowPtzPanControl;
     public bool CanShowPtzPanControl { get => _canShowPtzPanControl; set => SetProperty(ref _canShowPtzPanControl, value); }
-
-    private bool _canTogglePlaybackMode = true;
-    public bool CanTogglePlaybackMode { get => _canTogglePlaybackMode; set => SetProperty(ref _canTogglePlaybackMode, value); }
 
     private bool _showMask;
     public bool ShowMask { get => _showMask; set => SetProperty(ref _showMask, value); }
@@ -55,12 +44,6 @@ public class VideoResourceVm : AVBaseResourceVm
     /// When set, the tile plays what its host gave it and takes no strategy from a visitor.
     /// </summary>
     public bool SuppressVisitor { get; set; }
-
-    private ICommand _configurationCommand;
-    public ICommand ConfigurationCommand { get => _configurationCommand; set => SetProperty(ref _configurationCommand, value); }
-
-    private ICommand _playbackModeCommand;
-    public ICommand PlaybackModeCommand { get => _playbackModeCommand; set => SetProperty(ref _playbackModeCommand, value); }
 
     private ICommand _ptzPresetsCommand;
     public ICommand PtzPresetsCommand { get => _ptzPresetsCommand; set => SetProperty(ref _ptzPresetsCommand, value); }
@@ -91,10 +74,6 @@ public class VideoResourceVm : AVBaseResourceVm
     public override void Build()
     {
         base.Build();
-        _resourceService = Resolve<IResourceService>();
-        _canShowRecordingLine = true;
-        ConfigurationCommand = NavigateToConfigurationCommand;
-        PlaybackModeCommand = new DelegateCommand(() => IsOnPlaybackMode = !(IsOnPlaybackMode ?? false));
         ShowMasksCommand = new DelegateCommand(() => ApplyMaskSetting(!ShowMask));
         ShowVideoInfoCommand = new DelegateCommand(() => _playerService?.RequestVideoInfo(SessionId));
 
@@ -105,23 +84,6 @@ public class VideoResourceVm : AVBaseResourceVm
             AcceptVisitor(Resolve<IAVStrategyVisitor>(ResourceModel.IsRemovedChannel() ? "RemovedCameraStrategyVisitor" : "AvStrategyVisitor"));
         }
         _aVStrategyVisitor?.AcceptHost(this, _logger);
-    }
-
-    public override void Activate()
-    {
-        base.Activate();
-        if (UIModel != null)
-        {
-            Play();
-        }
-    }
-
-    public override void OnUIModelChanged()
-    {
-        if (UIModel != null && IsReady)
-        {
-            Play();
-        }
     }
 
     /// <summary>
@@ -347,33 +309,10 @@ public class VideoResourceVm : AVBaseResourceVm
         Play();
     }
 
-    /// <summary>
-    /// The live stream of the camera.
-    /// </summary>
-    public override Task<UIModel> ConfigureModelForRecordingLive(CancellationToken token = default)
-    {
-        var model = new UIModel { PlayerState = PlayerStates.PlayLive, SessionId = SessionId, ResourceId = ResourceModel?.Id ?? Guid.Empty, Speed = 1 };
-        IsLive = true;
-        return Task.FromResult(model);
-    }
-
-    public override ExportResourceVm GetExportableVm() => ExportableResource(ResourceModel);
-
     protected override void ExecuteStopVideoCommand()
     {
         _playerService?.Stop(SessionId);
         if (UIModel != null) UIModel.PlayerState = PlayerStates.Stop;
-    }
-
-    protected override void ExecuteSwitchToLiveCommand()
-    {
-        IsLive = true;
-        IsOnPlaybackMode = false;
-        IsOnLoopMode = false;
-        PlayerSpeed = 1;
-        if (UIModel == null) return;
-        UIModel.PlayerState = PlayerStates.SwitchToLive;
-        Play();
     }
 
     protected override void ExecuteMaskUnMaskVideoCommand() => ApplyMaskSetting(!ShowMask);
@@ -388,10 +327,9 @@ public class VideoResourceVm : AVBaseResourceVm
 
     #endregion
 
-    private void Play()
+    protected override void Play()
     {
-        UIModel.SessionId = SessionId;
-        UIModel.ResourceId = ResourceModel?.Id ?? Guid.Empty;
+        base.Play();
         _playerService?.Play(SessionId, UIModel);
     }
 }
