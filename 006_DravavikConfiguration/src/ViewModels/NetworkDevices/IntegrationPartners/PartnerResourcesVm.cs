@@ -88,16 +88,16 @@ internal class PartnerResourcesVm : LocaleVm
     }
 
     /// <summary>
-    /// The controller's resources as picker rows; doors and action plans carry the server's own
-    /// source type numbers (10003, 10004) that VaxTreeVm groups by.
+    /// The controller's resources as picker rows; doors and action plans carry the source types
+    /// (Door 10003, ActionPlan 10004) that VaxTreeVm groups by.
     /// </summary>
     private static List<ResourceItem> ToResourceItems(VAXPartnerResources resources)
     {
         var items = new List<ResourceItem>();
-        items.AddRange(resources?.VaxDoor?.Select(v => NewItem(v.Id?.ToString(), v.Name, (SourceType)10003, v)) ?? []);
+        items.AddRange(resources?.VaxDoor?.Select(v => NewItem(v.Id?.ToString(), v.Name, SourceType.Door, v)) ?? []);
         items.AddRange(resources?.VaxInput?.Select(v => NewItem(v.Id, v.Name, SourceType.DigitalInput, v)) ?? []);
         items.AddRange(resources?.VaxOutput?.Select(v => NewItem(v.Id, v.Name, SourceType.RelayOutput, v)) ?? []);
-        items.AddRange(resources?.VaxActionPlan?.Select(v => NewItem(v.Id.ToString(), v.Name, (SourceType)10004, v)) ?? []);
+        items.AddRange(resources?.VaxActionPlan?.Select(v => NewItem(v.Id.ToString(), v.Name, SourceType.ActionPlan, v)) ?? []);
         return items;
     }
 

@@ -208,10 +208,11 @@ public class NvrConfigVm : ConfigSectionBaseVm
             Nvrs.Add(item);
         }
 
+        // Checking the first NVR loads the panels through NvrItem_PropertyChanged.
         if (!Nvrs.Any(v => v.IsSelected) && Nvrs.FirstOrDefault() is { } first)
             first.IsSelected = true;
-
-        LoadPanels();
+        else
+            LoadPanels();
     }
 
     private void NvrItem_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

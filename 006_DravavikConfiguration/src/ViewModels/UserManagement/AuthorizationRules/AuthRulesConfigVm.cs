@@ -7,6 +7,7 @@ using System.Windows;
 using Prism.Commands;
 using Unity;
 using Dravavik.Common;
+using Dravavik.Common.Constants;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Models.App;
 using Dravavik.Common.UI.ViewModels;
@@ -28,7 +29,7 @@ internal class AuthRulesConfigVm : ConfigSectionBaseVm
     /// <summary>
     /// The built-in administrator role, which holds every right.
     /// </summary>
-    private static readonly Guid SuperRoleId = new("00000000-0000-0000-0000-000000000001");
+    private static readonly Guid SuperRoleId = new(AuthConstants.AdminRoleId);
     private const string LocalAuthId = "00000000-0000-0000-0000-000000000001";
 
     private readonly IUserManagementService _userManagementService;
