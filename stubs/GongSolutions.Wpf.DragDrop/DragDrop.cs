@@ -118,19 +118,12 @@ namespace GongSolutions.Wpf.DragDrop
             return new DropInfo(data, insertIndex);
         }
 
-        private static void OnDragOver(object sender, DragEventArgs e)
-        {
-            var element = (UIElement)sender;
-            var handler = GetHandler(element);
-            if (handler == null)
-                return;
-            var dropInfo = CreateDropInfo(element, e);
-            handler.DragOver(dropInfo);
-            e.Effects = dropInfo.Effects;
-            e.Handled = true;
-        }
+        private static void OnDragOver(object sender, DragEventArgs e) => HandleDrag(sender, e, false);
 
-        private static void OnDrop(object sender, DragEventArgs e)
+        private static void OnDrop(object sender, DragEventArgs e) => HandleDrag(sender, e, true);
+
+        // The handler's DragOver decides the effects; on a drop that it allows, Drop follows.
+        private static void HandleDrag(object sender, DragEventArgs e, bool drop)
         {
             var element = (UIElement)sender;
             var handler = GetHandler(element);
@@ -138,7 +131,7 @@ namespace GongSolutions.Wpf.DragDrop
                 return;
             var dropInfo = CreateDropInfo(element, e);
             handler.DragOver(dropInfo);
-            if (dropInfo.Effects != DragDropEffects.None)
+            if (drop && dropInfo.Effects != DragDropEffects.None)
                 handler.Drop(dropInfo);
             e.Effects = dropInfo.Effects;
             e.Handled = true;

@@ -10,13 +10,7 @@ namespace Prism.Mvvm
 
         /// <summary>Stores the value and raises PropertyChanged; returns false when the value is unchanged.</summary>
         protected virtual bool SetProperty<T>(ref T storage, T value, [CallerMemberName] string propertyName = null)
-        {
-            if (EqualityComparer<T>.Default.Equals(storage, value))
-                return false;
-            storage = value;
-            RaisePropertyChanged(propertyName);
-            return true;
-        }
+            => SetProperty(ref storage, value, null, propertyName);
 
         /// <summary>As SetProperty, and calls onChanged after the value has changed.</summary>
         protected virtual bool SetProperty<T>(ref T storage, T value, Action onChanged, [CallerMemberName] string propertyName = null)

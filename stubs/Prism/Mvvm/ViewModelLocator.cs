@@ -44,6 +44,13 @@ namespace Prism.Mvvm
 
         public static void SetAutoWireViewModel(DependencyObject obj, bool? value) => obj.SetValue(AutoWireViewModelProperty, value);
 
+        /// <summary>Gives a view that has no DataContext yet its view model, unless AutoWireViewModel is set to false.</summary>
+        internal static void AutoWire(object view)
+        {
+            if (view is FrameworkElement element && element.DataContext == null && GetAutoWireViewModel(element) != false)
+                ViewModelLocationProvider.AutoWireViewModelChanged(element, (v, viewModel) => ((FrameworkElement)v).DataContext = viewModel);
+        }
+
         private static void OnAutoWireViewModelChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             // The designer has no container to build view models with.

@@ -40,8 +40,7 @@ namespace Prism.Unity
             if (shell != null)
             {
                 _shell = shell;
-                if (shell is FrameworkElement element && element.DataContext == null && ViewModelLocator.GetAutoWireViewModel(element) != false)
-                    ViewModelLocationProvider.AutoWireViewModelChanged(element, (view, viewModel) => ((FrameworkElement)view).DataContext = viewModel);
+                ViewModelLocator.AutoWire(shell);
                 InitializeShell(shell);
             }
             InitializeModules();

@@ -100,8 +100,7 @@ namespace Prism.Navigation.Regions
                 throw new InvalidOperationException($"No view is registered under the name {name}.");
             if (name != null)
                 ViewNames.AddOrUpdate(view, name);
-            if (view is FrameworkElement element && element.DataContext == null && ViewModelLocator.GetAutoWireViewModel(element) != false)
-                ViewModelLocationProvider.AutoWireViewModelChanged(element, (v, viewModel) => ((FrameworkElement)v).DataContext = viewModel);
+            ViewModelLocator.AutoWire(view);
             return view;
         }
     }
