@@ -17,6 +17,15 @@ public class Fake<T> : DispatchProxy where T : class
         return (service, (Fake<T>)(object)service);
     }
 
+    /// <summary>A stand-in with the given members (by method name, getters as get_Name).</summary>
+    public static T With(Dictionary<string, Func<object[], object>> members)
+    {
+        var (service, fake) = Create();
+        foreach (var (name, member) in members)
+            fake.On(name, member);
+        return service;
+    }
+
     public Fake<T> On(string name, Func<object[], object> handler)
     {
         Handlers[name] = handler;

@@ -57,8 +57,7 @@ public class ThickClientTests
     }
 
     /// <summary>Hands back the key it is asked for; the culture never changes.</summary>
-    private static ILocaleService Locale() => Fake<ILocaleService>.Create().Fake.On(nameof(ILocaleService.GetLocaleString), a => a[0]) is var fake
-        ? (ILocaleService)(object)fake : null;
+    private static ILocaleService Locale() => Fake<ILocaleService>.With(new() { [nameof(ILocaleService.GetLocaleString)] = a => a[0] });
 
     private static Client Join(string serverAddress)
     {

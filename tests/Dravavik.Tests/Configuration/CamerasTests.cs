@@ -1,7 +1,7 @@
 using Dravavik.Common.Models.Configuration;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices;
-using Dravavik.Tests.Search;
+using Dravavik.Tests.Bootstrapper;
 using Xunit;
 
 namespace Dravavik.Tests.Configuration;

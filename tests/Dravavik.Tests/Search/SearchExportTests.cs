@@ -7,6 +7,7 @@ using Dravavik.Common.Models.Alarms;
 using Dravavik.Common.Models.Enums;
 using Dravavik.Common.Models.Search;
 using Dravavik.Search.Services;
+using Dravavik.Tests.Bootstrapper;
 using Prism.Ioc;
 using Xunit;
 using Action = Dravavik.Common.Models.Action;

@@ -2,6 +2,7 @@ using System.Reactive.Linq;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Models.Search;
 using Dravavik.Search.ViewModels;
+using Dravavik.Tests.Bootstrapper;
 using Prism.Ioc;
 using Xunit;
 
