@@ -30,7 +30,7 @@ namespace Dravavik.Common.Services
 
         public void SaveAs(FileDetails file, bool browseLoc = false)
         {
-            var path = browseLoc || string.IsNullOrWhiteSpace(file.Location) ? BrowseSavePath(file.Name) : GetTargetPath(file, false);
+            var path = browseLoc ? BrowseSavePath(file.Name) : GetTargetPath(file, false);
             if (path == null)
             {
                 return;
@@ -117,6 +117,12 @@ namespace Dravavik.Common.Services
 
             return path;
         }
+
+        /// <summary>
+        /// The user's Downloads folder, ending in a separator so that a file name can follow.
+        /// </summary>
+        public static string GetDownloadsFolderPath() =>
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads") + Path.DirectorySeparatorChar;
 
         private string GetTargetPath(FileDetails file, bool uniqueFileName)
         {
