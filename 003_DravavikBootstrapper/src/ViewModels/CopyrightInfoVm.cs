@@ -8,6 +8,7 @@ using Prism.Commands;
 using Prism.Mvvm;
 using System.Text.Json;
 using Dravavik.Common.UI.ViewModels;
+using Dravavik.Common.Extensions;
 
 
 namespace Dravavik.Bootstrapper.ViewModels

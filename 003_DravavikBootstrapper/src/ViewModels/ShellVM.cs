@@ -24,6 +24,7 @@ using Dravavik.Common.UI.ViewModels;
 using Prism.Commands;
 using Prism.Events;
 using Unity;
+using Dravavik.Common.Extensions;
 
 namespace Dravavik.Bootstrapper.ViewModels
 {

@@ -9,6 +9,7 @@ using System.Reactive.Subjects;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Models.Enums;
 using Dravavik.Common.Models.Notifications;
+using Dravavik.Common.Extensions;
 using SystemEvent = Dravavik.Common.Models.Notifications.SystemEvent;
 using Dravavik.Common.Models;
 using Dravavik.Configuration.Contracts;

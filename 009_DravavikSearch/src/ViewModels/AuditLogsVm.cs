@@ -22,6 +22,7 @@ using Dravavik.Common.UI.Contracts;
 using Dravavik.Common.UI.Helpers;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Search.Helpers;
+using Dravavik.Common.Extensions;
 
 namespace Dravavik.Search.ViewModels;
 

@@ -12,6 +12,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using Dravavik.Common;
 using Dravavik.Common.Contracts;
+using Dravavik.Common.Extensions;
 using Dravavik.Common.Models.Search;
 using Dravavik.Common.UI.Contracts;
 using Dravavik.Common.UI.Helpers;

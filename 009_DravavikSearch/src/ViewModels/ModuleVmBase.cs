@@ -3,6 +3,7 @@ using Dravavik.Common;
 using Prism.Commands;
 using System.Reactive.Linq;
 using Dravavik.Common.Contracts;
+using Dravavik.Common.Extensions;
 using Dravavik.Common.UI.ViewModels;
 
 namespace Dravavik.Search.ViewModels

@@ -22,6 +22,7 @@ using Dravavik.Common.Models.Resources;
 using Dravavik.Common.Models.Search;
 using Dravavik.Common.UI.Commands;
 using Dravavik.Common.Services;
+using Dravavik.Common.Extensions;
 
 /// <summary>
 /// View model for the area search: the user picks a camera and time range, gets one still image,

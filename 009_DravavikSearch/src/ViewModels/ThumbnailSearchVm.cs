@@ -19,6 +19,7 @@ using System.Xml;
 using System.Threading.Tasks;
 using System.Linq.Expressions;
 using System.Reactive.Linq;
+using Dravavik.Common.Extensions;
 using Action = System.Action;
 
 namespace Dravavik.Search.ViewModels;

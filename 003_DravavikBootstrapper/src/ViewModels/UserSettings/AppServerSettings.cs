@@ -14,6 +14,7 @@ using System.Windows;
 using System.Windows.Input;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Models.App.UserSettings;
+using Dravavik.Common.Extensions;
 
 namespace Dravavik.Bootstrapper.ViewModels.UserSettings
 {

@@ -18,6 +18,7 @@ using Dravavik.Configuration.Models;
 using Dravavik.Common.Models;
 using Dravavik.Common.Models.App;
 using System.Text.Json;
+using Dravavik.Common.Extensions;
 using JsonSerializer = Newtonsoft.Json.JsonSerializer;
 using Dravavik.Common.Models.Resources;
 using Dravavik.Common.Models.Configuration;

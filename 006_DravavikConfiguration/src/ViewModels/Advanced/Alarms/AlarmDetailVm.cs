@@ -26,6 +26,7 @@ using Dravavik.Configuration.ViewModels.Advanced.Actions;
 using Dravavik.Configuration.ViewModels.Common;
 using Dravavik.Configuration.ViewModels.Resources;
 using Dravavik.Configuration.ViewModels.Resources.Schedules;
+using Dravavik.Common.Extensions;
 using RuleCondition = Dravavik.Common.Models.Alarms.RuleCondition;
 
 namespace Dravavik.Configuration.ViewModels.Advanced.Alarms

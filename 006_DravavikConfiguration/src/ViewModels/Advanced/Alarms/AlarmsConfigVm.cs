@@ -14,6 +14,7 @@ using Dravavik.Configuration.Helper;
 using Dravavik.Configuration.Models;
 using Dravavik.Configuration.Models.Rules;
 using Dravavik.Configuration.ViewModels.Advanced.Actions;
+using Dravavik.Common.Extensions;
 
 namespace Dravavik.Configuration.ViewModels.Advanced.Alarms
 {

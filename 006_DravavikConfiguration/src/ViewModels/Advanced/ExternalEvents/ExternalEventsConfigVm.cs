@@ -11,6 +11,7 @@ using Dravavik.Common.UI.ViewModels;
 using Dravavik.Common.Utilities;
 using Dravavik.Configuration.Helper;
 using Dravavik.Configuration.ViewModels.Common;
+using Dravavik.Common.Extensions;
 
 namespace Dravavik.Configuration.ViewModels.Advanced.ExternalEvents;
 

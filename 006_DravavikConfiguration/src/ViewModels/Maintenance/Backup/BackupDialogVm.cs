@@ -13,6 +13,7 @@ using Dravavik.Configuration.Contracts;
 using System.Collections.ObjectModel;
 using System.IO;
 using Dravavik.Common.UI.ViewModels;
+using Dravavik.Common.Extensions;
 
 namespace Dravavik.Configuration.ViewModels.Maintenance.Backup
 {

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reactive.Concurrency;
 using Prism.Services.Dialogs;
 using Dravavik.Common.Contracts;
+using Dravavik.Common.Extensions;
 using Dravavik.Common.Models;
 using Dravavik.Common.Models.Enums;
 using Dravavik.Common.Models.Resources;

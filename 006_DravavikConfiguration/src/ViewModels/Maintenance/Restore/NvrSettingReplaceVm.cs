@@ -17,6 +17,7 @@ using Dravavik.Common.UI.Services;
 using Dravavik.Common.UI.Helpers;
 using OpenFileDialog = System.Windows.Forms.OpenFileDialog;
 using Dravavik.Common.Services;
+using Dravavik.Common.Extensions;
 #endregion
 
 // ReSharper disable once CheckNamespace

@@ -13,6 +13,7 @@ using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
 using Dravavik.Common.Services;
+using Dravavik.Common.Extensions;
 
 namespace Dravavik.Configuration.ViewModels.Maintenance.Restore
 {

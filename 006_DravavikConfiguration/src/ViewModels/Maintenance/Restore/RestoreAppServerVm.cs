@@ -12,6 +12,7 @@ using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
 using Application = System.Windows.Application;
 using Dravavik.Common.Services;
+using Dravavik.Common.Extensions;
 
 namespace Dravavik.Configuration.ViewModels.Maintenance.Restore
 {

@@ -14,6 +14,7 @@ using Dravavik.Common.Services;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Helper;
 using Dravavik.Configuration.Models;
+using Dravavik.Common.Extensions;
 
 namespace Dravavik.Configuration.ViewModels.Maintenance.SoftwareUpdate;
 

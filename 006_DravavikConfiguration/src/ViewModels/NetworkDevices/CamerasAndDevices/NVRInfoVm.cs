@@ -7,6 +7,7 @@ using Dravavik.Common.Models;
 using Dravavik.Common.Models.Resources;
 using Dravavik.Common.UI.Helpers;
 using Dravavik.Common.UI.ViewModels;
+using Dravavik.Common.Extensions;
 
 namespace Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices;
 

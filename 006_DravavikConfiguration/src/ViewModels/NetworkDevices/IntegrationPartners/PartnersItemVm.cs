@@ -23,6 +23,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using Dravavik.Common.Models.Configuration;
 using Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices;
+using Dravavik.Common.Extensions;
 
 namespace Dravavik.Configuration.ViewModels.NetworkDevices.IntegrationPartners;
 

@@ -8,6 +8,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Security.AccessControl;
 using System.Windows.Input;
+using Dravavik.Common.Extensions;
 
 namespace Dravavik.Configuration.ViewModels.NetworkDevices.IntegrationPartners
 {

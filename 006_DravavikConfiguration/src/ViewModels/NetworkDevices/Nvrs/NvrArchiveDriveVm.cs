@@ -11,6 +11,7 @@ using Dravavik.Common.Models.NVR;
 using Dravavik.Common.Models.Resources;
 using Dravavik.Common.UI.Helpers;
 using Dravavik.Common.UI.ViewModels;
+using Dravavik.Common.Extensions;
 
 namespace Dravavik.Configuration.ViewModels.NetworkDevices.Nvrs;
 

@@ -7,6 +7,7 @@ using System.Windows.Input;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Models.Resources;
 using Dravavik.Common.UI.Helpers;
+using Dravavik.Common.Extensions;
 using ct = Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices.AdvancedSettings;
 
 namespace Dravavik.Configuration.ViewModels.NetworkDevices.Nvrs

@@ -19,6 +19,7 @@ using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Helper;
 using Dravavik.Configuration.ViewModels.Common;
+using Dravavik.Common.Extensions;
 
 namespace Dravavik.Configuration.ViewModels.NetworkDevices.ValnebexNetGateway;
 

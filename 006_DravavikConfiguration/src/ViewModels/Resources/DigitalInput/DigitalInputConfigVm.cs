@@ -19,6 +19,7 @@ using Dravavik.Common.UI.Services;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
+using Dravavik.Common.Extensions;
 
 namespace Dravavik.Configuration.ViewModels.Resources.DigitalInput;
 

@@ -7,6 +7,7 @@ using Dravavik.Common.Models;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Helper;
+using Dravavik.Common.Extensions;
 
 namespace Dravavik.Configuration.ViewModels.Resources.Procedures;
 

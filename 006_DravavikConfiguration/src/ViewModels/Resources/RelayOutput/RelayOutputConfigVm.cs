@@ -21,6 +21,7 @@ using Dravavik.Common.UI.Helpers;
 using Dravavik.Common.UI.Services;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
+using Dravavik.Common.Extensions;
 
 namespace Dravavik.Configuration.ViewModels.Resources.RelayOutput
 {

@@ -5,6 +5,7 @@ using Dravavik.Common.UI.Contracts;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Helper;
 using Dravavik.Configuration.Models;
+using Dravavik.Common.Extensions;
 using ScheduleType = Dravavik.Configuration.Models.ScheduleType;
 
 

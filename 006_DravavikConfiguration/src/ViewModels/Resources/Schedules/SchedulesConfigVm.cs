@@ -15,6 +15,7 @@ using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
 using Dravavik.Configuration.ViewModels.Common;
+using Dravavik.Common.Extensions;
 
 namespace Dravavik.Configuration.ViewModels.Resources.Schedules;
 

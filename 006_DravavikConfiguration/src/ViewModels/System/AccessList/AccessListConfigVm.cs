@@ -15,6 +15,7 @@ using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Helper;
 using Dravavik.Configuration.Models;
 using Dravavik.Configuration.ViewModels.Common;
+using Dravavik.Common.Extensions;
 using SystemEvent = Dravavik.Common.Models.Notifications.SystemEvent;
 
 namespace Dravavik.Configuration.ViewModels.SystemSettings.AccessList;

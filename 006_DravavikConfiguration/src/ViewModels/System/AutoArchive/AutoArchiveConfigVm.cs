@@ -18,6 +18,7 @@ using Dravavik.Configuration.Models;
 using Dravavik.Configuration.Models.Archive;
 using Dravavik.Configuration.ViewModels.Common;
 using Dravavik.Configuration.ViewModels.Maintenance.Restore;
+using Dravavik.Common.Extensions;
 using ScheduleType = Dravavik.Configuration.Models.ScheduleType;
 
 namespace Dravavik.Configuration.ViewModels.SystemSettings.AutoArchive;

@@ -15,6 +15,7 @@ using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Helper;
 using Dravavik.Configuration.Models;
 using Dravavik.Configuration.ViewModels.Common;
+using Dravavik.Common.Extensions;
 
 namespace Dravavik.Configuration.ViewModels.SystemSettings.InternetGateway
 {

@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Dravavik.Common.UI.Helpers;
 using Dravavik.Configuration.Models;
+using Dravavik.Common.Extensions;
 
 namespace Dravavik.Configuration.ViewModels.UserManagement.AuthorizationRules;
 

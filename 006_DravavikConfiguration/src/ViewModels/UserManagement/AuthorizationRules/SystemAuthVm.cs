@@ -9,6 +9,7 @@ using Prism.Mvvm;
 using Dravavik.Common.UI.Helpers;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
+using Dravavik.Common.Extensions;
 
 namespace Dravavik.Configuration.ViewModels.UserManagement.AuthorizationRules
 {

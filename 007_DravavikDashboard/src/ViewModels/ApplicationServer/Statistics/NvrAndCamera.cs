@@ -12,6 +12,7 @@ using System.Windows;
 using System.Windows.Threading;
 using Dravavik.Common.Constants;
 using Dravavik.Common.Contracts;
+using Dravavik.Common.Extensions;
 using Dravavik.Common.Models;
 using Dravavik.Common.Models.Configuration;
 using Dravavik.Common.Models.Resources;

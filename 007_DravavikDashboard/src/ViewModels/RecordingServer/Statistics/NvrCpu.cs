@@ -10,6 +10,7 @@ using Dravavik.Common.Contracts;
 using Dravavik.Common.Models;
 using Dravavik.Dashboard.Contracts;
 using Dravavik.Dashboard.Models;
+using Dravavik.Common.Extensions;
 
 namespace Dravavik.Dashboard.ViewModels.RecordingServer.Statistics;
 

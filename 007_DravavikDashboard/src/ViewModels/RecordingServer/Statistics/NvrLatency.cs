@@ -9,6 +9,7 @@ using System.Windows;
 using System.Text;
 using Dravavik.Common.Models;
 using System.Threading.Tasks;
+using Dravavik.Common.Extensions;
 
 namespace Dravavik.Dashboard.ViewModels.RecordingServer.Statistics
 {

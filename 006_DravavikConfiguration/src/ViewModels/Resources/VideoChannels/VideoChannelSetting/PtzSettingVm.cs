@@ -20,6 +20,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
     using Dravavik.Common.UI.Services;
     using Dravavik.Configuration.Contracts;
     using Dravavik.Configuration.ViewModels.Resources;
+using Dravavik.Common.Extensions;
 
     public class PtzSettingVm : SettingBaseVm
     {

@@ -21,6 +21,7 @@ using Dravavik.Configuration.Helper;
 using Dravavik.Configuration.Models;
 using Dravavik.Configuration.ViewModels.Common;
 using Dravavik.Configuration.ViewModels.Resources.Schedules;
+using Dravavik.Common.Extensions;
 
 namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannelSetting
 {

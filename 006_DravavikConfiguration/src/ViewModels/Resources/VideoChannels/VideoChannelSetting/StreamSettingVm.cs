@@ -16,6 +16,7 @@ using Dravavik.Common.UI.Helpers;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
+using Dravavik.Common.Extensions;
 
 namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannelSetting
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
-namespace Dravavik.Bootstrapper
+namespace Dravavik.Common.Extensions
 {
     public static class CollectionExtensions
     {
