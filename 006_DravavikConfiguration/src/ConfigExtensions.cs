@@ -2,7 +2,6 @@ using System.ComponentModel;
 using System.Net;
 using System.Net.Mail;
 using System.Net.Sockets;
-using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Threading;
 using System.Xml;
@@ -73,16 +72,6 @@ public static class ConfigExtensions
         var field = value.GetType().GetField(value.ToString());
         var attribute = field?.GetCustomAttributes(typeof(DescriptionAttribute), false).FirstOrDefault() as DescriptionAttribute;
         return attribute?.Description ?? value.ToString();
-    }
-
-    /// <summary>
-    /// Rx's ObserveOn(Dispatcher) (the served System.Reactive has it only for Windows 10 target
-    /// frameworks): values reach the observer on that dispatcher; with no dispatcher (no
-    /// application) they pass on the producer's thread.
-    /// </summary>
-    public static IObservable<T> ObserveOn<T>(this IObservable<T> source, Dispatcher dispatcher)
-    {
-        return dispatcher == null ? source : source.ObserveOn(new DispatcherSynchronizationContext(dispatcher));
     }
 
     /// <summary>

@@ -20,6 +20,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Data;
 using System.Windows.Threading;
+using Dravavik.Common.Helpers;
 
 namespace Dravavik.Search.ViewModels
 {
@@ -133,7 +134,7 @@ namespace Dravavik.Search.ViewModels
             };
 
             _userSettingsService?.UserSettingsStream
-                .ObserveOn(new System.Windows.Threading.DispatcherSynchronizationContext(Application.Current.Dispatcher))
+                .ObserveOn(Application.Current.Dispatcher)
                 .Subscribe(settings =>
                 {
                     // Changes the settings rebuild the resource view on the UI thread, hiding

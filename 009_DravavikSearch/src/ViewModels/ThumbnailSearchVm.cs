@@ -20,6 +20,7 @@ using System.Threading.Tasks;
 using System.Linq.Expressions;
 using System.Reactive.Linq;
 using Dravavik.Common.Extensions;
+using Dravavik.Common.Helpers;
 using Action = System.Action;
 
 namespace Dravavik.Search.ViewModels;
@@ -646,7 +647,7 @@ public class ThumbnailSearchVm : SearchVm
             // is obtained, not when results finish arriving. The spinner therefore covers only the
             // request setup.
             IObservable<ThumbnailSearchResult> resultStream = await this._searchProvider.GetThumbnailSearchResultStream(query, localCts.Token, 300, 300);
-            resultStream.ObserveOn(new System.Windows.Threading.DispatcherSynchronizationContext(Application.Current.Dispatcher)).Subscribe(
+            resultStream.ObserveOn(Application.Current.Dispatcher).Subscribe(
                 result =>
                 {
                     var value = resultFound;

@@ -10,6 +10,7 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Input;
+using Dravavik.Common.Helpers;
 
 namespace Dravavik.Configuration.ViewModels.Advanced.ExternalEvents
 {

@@ -14,6 +14,7 @@ using Dravavik.Common.Models.Resources;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Helper;
+using Dravavik.Common.Helpers;
 
 namespace Dravavik.Configuration.ViewModels.NetworkDevices.RecordingFailover
 {

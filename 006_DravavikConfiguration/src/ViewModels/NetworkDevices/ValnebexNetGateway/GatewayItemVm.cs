@@ -13,6 +13,7 @@ using Dravavik.Common.Models.Notifications;
 using Dravavik.Common.Models.Resources;
 using Dravavik.Common.UI.Helpers;
 using Dravavik.Configuration.ViewModels.Common;
+using Dravavik.Common.Helpers;
 
 namespace Dravavik.Configuration.ViewModels.NetworkDevices.ValnebexNetGateway;
 

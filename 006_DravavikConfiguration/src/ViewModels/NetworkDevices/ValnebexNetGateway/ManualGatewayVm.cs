@@ -16,6 +16,7 @@ using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Constants;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
+using Dravavik.Common.Helpers;
 using SystemEvent = Dravavik.Common.Models.Notifications.SystemEvent;
 
 namespace Dravavik.Configuration.ViewModels.NetworkDevices.ValnebexNetGateway;

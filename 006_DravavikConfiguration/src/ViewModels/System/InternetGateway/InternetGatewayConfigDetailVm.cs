@@ -11,6 +11,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using Dravavik.Common.Models.Configuration;
+using Dravavik.Common.Helpers;
 
 namespace Dravavik.Configuration.ViewModels.SystemSettings.InternetGateway
 {

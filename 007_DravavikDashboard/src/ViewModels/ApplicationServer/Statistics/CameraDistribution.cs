@@ -8,6 +8,7 @@ using Dravavik.Common.Models.Resources;
 using Dravavik.Dashboard.Constants;
 using Dravavik.Dashboard.Models;
 using Dravavik.Dashboard.ViewModels.RecordingServer.Statistics;
+using Dravavik.Common.Helpers;
 
 namespace Dravavik.Dashboard.ViewModels.ApplicationServer.Statistics;
 
@@ -39,7 +40,7 @@ public class CameraDistribution : WidgetVm
         _fileService = fileService;
         // Stream values are handled on the WPF dispatcher because CameraDistributions is bound to
         // the view and is changed in place here.
-        _subscription = resourceService.DevicesStream.ObserveOn(new System.Windows.Threading.DispatcherSynchronizationContext(System.Windows.Application.Current.Dispatcher)).Subscribe(v =>
+        _subscription = resourceService.DevicesStream.ObserveOn(System.Windows.Application.Current.Dispatcher).Subscribe(v =>
         {
             if (v != null)
             {

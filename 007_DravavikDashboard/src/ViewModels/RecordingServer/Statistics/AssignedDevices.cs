@@ -14,6 +14,7 @@ using Dravavik.Common.Models.Resources;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Dashboard.Constants;
 using Dravavik.Dashboard.Models;
+using Dravavik.Common.Helpers;
 
 namespace Dravavik.Dashboard.ViewModels.RecordingServer.Statistics;
 
@@ -59,7 +60,7 @@ public class AssignedDevices : WidgetVm
 		// Devices are filtered to those whose ParentId equals this NVR and grouped by Model. A
 		// null or empty model becomes "Unknown". The handler runs on the WPF dispatcher because it
 		// replaces a bound collection.
-		_subscription = resourceService.DevicesStream.ObserveOn(new DispatcherSynchronizationContext(((DispatcherObject)Application.Current).Dispatcher)).Subscribe(delegate(List<Device> v)
+		_subscription = resourceService.DevicesStream.ObserveOn(((DispatcherObject)Application.Current).Dispatcher).Subscribe(delegate(List<Device> v)
 		{
 			List<CameraModelInfo> source = (from r in v.Where((Device r) => r.ParentId == (Guid?)contentVm.NvrId).ToList()
 				group r by r.Model).Select((IGrouping<string, Device> k) => new CameraModelInfo

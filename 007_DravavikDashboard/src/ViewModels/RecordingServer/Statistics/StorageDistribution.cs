@@ -18,6 +18,7 @@ using Dravavik.Common.Services;
 using Dravavik.Dashboard.Constants;
 using Dravavik.Dashboard.Contracts;
 using Dravavik.Dashboard.Models;
+using Dravavik.Common.Helpers;
 using Colors = Dravavik.Dashboard.Constants.ColorConstants;
 
 namespace Dravavik.Dashboard.ViewModels.RecordingServer.Statistics
@@ -55,7 +56,7 @@ namespace Dravavik.Dashboard.ViewModels.RecordingServer.Statistics
             _nvrId = contentVm.NvrId.ToString();
             // Resource updates are handled on the UI thread because they replace
             // CameraDistributions, which the view binds to.
-            _compositeDisposable.Add(resourceService.ResourceStream.ObserveOn(new System.Windows.Threading.DispatcherSynchronizationContext(Application.Current.Dispatcher))
+            _compositeDisposable.Add(resourceService.ResourceStream.ObserveOn(Application.Current.Dispatcher)
                 .Subscribe(r =>
                 {
                     _resourceModels = r.Where(v => v.NvrId == contentVm.NvrId && IsSupportedResource(v.ResourceType))
