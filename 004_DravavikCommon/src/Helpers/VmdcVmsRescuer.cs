@@ -1,4 +1,5 @@
 using Dravavik.Common.Models.VMDC;
+using Dravavik.Common.UI.Helpers;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -42,34 +43,36 @@ public static class VmdcVmsRescuer
         return message;
     }
 
-    private const string BasicLayoutPrefix = "Basic_Layout_";
+    /// <summary>
+    /// The basic square grids, by their side: 1x1 to 6x6.
+    /// </summary>
+    private static readonly string[] SquareLayouts =
+    {
+        LayoutTemplateKeys.Basic_Layout_1, LayoutTemplateKeys.Basic_Layout_4, LayoutTemplateKeys.Basic_Layout_9,
+        LayoutTemplateKeys.Basic_Layout_16, LayoutTemplateKeys.Basic_Layout_25, LayoutTemplateKeys.Basic_Layout_36
+    };
 
     /// <summary>
-    /// The server's name of a grid layout: "kxk" for a basic square grid, e.g. "Basic_Layout_4"
+    /// The server's name of a grid layout: "kxk" for a basic square grid, e.g. Basic_Layout_4
     /// gives "2x2"; any other template key is its own name.
     /// </summary>
     public static string GetViewName(this string templateKey)
     {
-        if (templateKey != null && templateKey.StartsWith(BasicLayoutPrefix) &&
-            int.TryParse(templateKey[BasicLayoutPrefix.Length..], out var cells))
-        {
-            var side = (int)Math.Round(Math.Sqrt(cells));
-            if (side * side == cells) return $"{side}x{side}";
-        }
-
-        return templateKey;
+        var side = Array.IndexOf(SquareLayouts, templateKey) + 1;
+        return side > 0 ? $"{side}x{side}" : templateKey;
     }
 
     /// <summary>
-    /// The template key of a layout the server names: "2x2" gives "Basic_Layout_4", no name gives
+    /// The template key of a layout the server names: "2x2" gives Basic_Layout_4, no name gives
     /// the one-cell grid, and any other name is taken as a template key.
     /// </summary>
     public static string GetLayoutType(string viewName)
     {
-        if (string.IsNullOrWhiteSpace(viewName)) return BasicLayoutPrefix + 1;
+        if (string.IsNullOrWhiteSpace(viewName)) return LayoutTemplateKeys.Basic_Layout_1;
         var sides = viewName.ToLowerInvariant().Split('x');
-        if (sides.Length == 2 && int.TryParse(sides[0], out var rows) && int.TryParse(sides[1], out var columns) && rows == columns)
-            return BasicLayoutPrefix + rows * columns;
+        if (sides.Length == 2 && int.TryParse(sides[0], out var rows) && int.TryParse(sides[1], out var columns) &&
+            rows == columns && rows >= 1 && rows <= SquareLayouts.Length)
+            return SquareLayouts[rows - 1];
 
         return viewName;
     }
