@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.Windows.Controls;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Helpers;
+using Dravavik.Common.UI.Commands;
 using Dravavik.Common.UI.Helpers;
 
 namespace Dravavik.Vax.Views;
@@ -37,6 +38,7 @@ public partial class VaxModuleView : IInjectableView, IDetachableView, IResizabl
         // Maximized.
         LoadSupportedStates();
         Name = Common.Modules.VaxModule;
+        this.NotifyActiveModuleWhenVisible();
     }
 
     #endregion

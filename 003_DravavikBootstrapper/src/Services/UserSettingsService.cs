@@ -69,7 +69,7 @@ namespace Dravavik.Bootstrapper.Services
 
         /// <summary>
         /// Saves the local part, then the remote bag, then a pending password change, whose result
-        /// goes out on PassowrdSettingsStream.
+        /// goes out on PassowrdSettingsStream after the saved settings.
         /// </summary>
         public async Task SaveUserSettings()
         {
@@ -81,15 +81,20 @@ namespace Dravavik.Bootstrapper.Services
                 await _webApiClient.PutAsync(UserSettingsUrl, new RemoteSettingsSave { Bag = JsonConvert.SerializeObject(settings.RemoteSettings.Bag) }, CancellationToken.None).ConfigureAwait(false);
             }
 
+            Status? passwordStatus = null;
             if (settings.ChangePasswordModel != null)
             {
                 var request = settings.ChangePasswordModel;
                 settings.ChangePasswordModel = null;
                 var response = await _webApiClient.PutAsyncWithErrorResponse<object, ErrorModel, ChangePasswordModel>(ChangePasswordUrl, request, CancellationToken.None).ConfigureAwait(false);
-                _passwordSettingsSubject.OnNext(ToStatus(response?.Error));
+                passwordStatus = ToStatus(response?.Error);
             }
 
+            // The settings go out first: they re-initialise the password page, which would clear
+            // a password result published before them.
             _userSettingsSubject.OnNext(settings);
+            if (passwordStatus != null)
+                _passwordSettingsSubject.OnNext(passwordStatus.Value);
         }
 
         public Task<DiagnosticFileModel> GetDiagnosticLogFileName(List<Guid> ids) =>

@@ -223,7 +223,12 @@ namespace Dravavik.Bootstrapper.Views
             
             this.content.Content = view;
             
-            NextState = _resizableScreen.ResizableStateChain.Find(WinState).NextState.State;
+            // A view whose chain lacks the current state moves on to its chain's next state, as the
+            // shell does.
+            if (_resizableScreen.ResizableStateChain.Find(WinState) == null)
+                SetWinState(_resizableScreen.ResizableStateChain.NextState.State);
+            else
+                NextState = _resizableScreen.ResizableStateChain.Find(WinState).NextState.State;
             Show();
             Activate();
         }

@@ -21,6 +21,10 @@ namespace Dravavik.Bootstrapper.Views
 
         private void tab_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            // Selectors inside the modules raise this too; only a pick of a module's tab runs the
+            // module's tab-click hook.
+            if (e.OriginalSource == tabCtrl && tabCtrl.SelectedItem is FrameworkElement { DataContext: ViewModelBase module })
+                module.TabClickedCommand.Execute(null);
         }
 
         // The module tabs are up after the first login: the last display is restored now.

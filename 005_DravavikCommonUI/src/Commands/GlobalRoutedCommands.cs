@@ -1,4 +1,6 @@
+using System.Windows;
 using System.Windows.Input;
+using Dravavik.Common.UI.Helpers;
 
 namespace Dravavik.Common.UI.Commands;
 
@@ -17,4 +19,14 @@ public static class GlobalRoutedCommands
 
     /// <summary>Parameter: the module view that became active in its window.</summary>
     public static readonly RoutedUICommand NotifyActiveModuleCommand = new RoutedUICommand(nameof(NotifyActiveModuleCommand), nameof(NotifyActiveModuleCommand), typeof(GlobalRoutedCommands));
+
+    /// <summary>
+    /// Each time the module view becomes visible, it reports itself to its window as the active
+    /// module, whose states the window's resize and full-screen follow.
+    /// </summary>
+    public static void NotifyActiveModuleWhenVisible(this FrameworkElement view) => view.IsVisibleChanged += (_, _) =>
+    {
+        if (view.IsVisible)
+            NotifyActiveModuleCommand.Execute(view, view.FindParent<Window>());
+    };
 }

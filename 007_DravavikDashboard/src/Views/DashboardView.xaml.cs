@@ -2,6 +2,7 @@ using System.Windows.Controls;
 using Dravavik.Common;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Helpers;
+using Dravavik.Common.UI.Commands;
 
 namespace Dravavik.Dashboard.Views;
 
@@ -16,6 +17,7 @@ public partial class DashboardView : UserControl, IInjectableView, IDetachableVi
         // This is the same key the module uses to register and place this view.
         Name = ModuleNames.DashboardModule;
         LoadSupportedStates();
+        this.NotifyActiveModuleWhenVisible();
     }
     public int ViewOrder { get; set; } = 5;
     public bool IsStartup { get; set; }

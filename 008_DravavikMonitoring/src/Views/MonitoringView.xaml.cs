@@ -8,6 +8,7 @@ using Prism.Ioc;
 using Dravavik.Common;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Helpers;
+using Dravavik.Common.UI.Commands;
 using Dravavik.Common.UI.Contracts;
 using Dravavik.Common.UI.Controls.PlayerControl;
 using Dravavik.Common.UI.Helpers;
@@ -41,6 +42,7 @@ public partial class MonitoringView : IInjectableView, IDetachableView, IResizab
         Name = Modules.MonitoringModule;
         ResizableStateChain = ResizableStateChain.Create(WinState.Detached).Next(WinState.Normal).Finish();
         DataContextChanged += (_, _) => SyncTabs();
+        this.NotifyActiveModuleWhenVisible();
     }
 
     /// <summary>

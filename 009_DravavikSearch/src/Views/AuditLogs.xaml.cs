@@ -9,7 +9,7 @@ namespace Dravavik.Search.Views {
    /// <summary>
    /// AuditLogs.xaml 的交互逻辑
    /// </summary>
-   public partial class AuditLogs : UserControl, IModuleView {
+   public partial class AuditLogs : UserControl, IModuleView, IInjectableView {
       private Window _parent = null;
       public int ViewOrder { get; set; } = 4;
 

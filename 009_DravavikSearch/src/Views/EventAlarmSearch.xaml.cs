@@ -7,7 +7,7 @@ using Dravavik.Common.UI.Helpers;
 
 namespace Dravavik.Search.Views;
 
-public partial class EventAlarmSearch : UserControl, IModuleView {
+public partial class EventAlarmSearch : UserControl, IModuleView, IInjectableView {
    private Window _parent = null;
    public int ViewOrder { get; set; } = 3;
 

@@ -129,11 +129,17 @@ public class ThickClientTests
         Assert.True(await client.Auth.Login("admin", "secret"));
         client.Settings.UserSettings.UserName = "admin";
         var page = new UserPasswordSettingsVm { CurrentPassword = "old", NewPassword = "new", VerifyNewPassword = "new" };
+        // UserSettingsVm re-initialises every page on each settings push, which clears the page's
+        // answer (Init serialises WPF types, so it can't run here): the answer must come after.
+        var order = new List<string>();
+        client.Settings.UserSettingsStream.Skip(1).Subscribe(_ => order.Add("settings"));
+        client.Settings.PassowrdSettingsStream.Subscribe(_ => order.Add("password"));
 
         page.Save(client.Settings);
         await client.Settings.SaveUserSettings();
 
         Assert.Equal("Incorrect Password", page.Status);
+        Assert.Equal(new[] { "settings", "password" }, order);
         Assert.Null(client.Settings.UserSettings.ChangePasswordModel);
     }
 

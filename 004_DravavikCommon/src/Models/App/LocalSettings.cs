@@ -19,7 +19,7 @@ namespace Dravavik.Common.Models.App
         public bool LoginUIReturnToLastDisplay { get; set; }
         public bool PasswordChanged { get; set; }
         public List<CachedServer> CachedServers { get; set; }
-        public string SelectedLocale { get; set; }
+        public string SelectedLocale { get; set; } = "en";
 
         // Date and time: exactly one of these is set
         public bool IsLocal { get; set; }

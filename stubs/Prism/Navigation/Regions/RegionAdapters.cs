@@ -34,6 +34,8 @@ namespace Prism.Navigation.Regions
                 ?? throw new InvalidOperationException($"{GetType().Name} cannot adapt a {regionTarget?.GetType().Name ?? "null"}; it needs a {typeof(T).Name}.");
             var region = CreateRegion();
             region.Name = regionName;
+            // Adapters subscribe to the navigation service's events, so it comes first.
+            region.NavigationService = new RegionNavigationService(region, RegionManager.ResolveView);
             Adapt(region, target);
             return region;
         }

@@ -60,7 +60,6 @@ namespace Prism.Navigation.Regions
         private void CreateRegion(DependencyObject regionTarget, string regionName)
         {
             var region = _adapterMappings.GetMapping(regionTarget.GetType()).Initialize(regionTarget, regionName);
-            region.NavigationService = new RegionNavigationService(region, target => CreateView(() => _container.Resolve<object>(target), target));
             _regions[regionName] = region;
             if (_registeredViews.TryGetValue(regionName, out var factories))
             {
@@ -91,6 +90,8 @@ namespace Prism.Navigation.Regions
                 throw new KeyNotFoundException($"There is no region named {regionName}.");
             region.NavigationService.RequestNavigate(target, navigationParameters);
         }
+
+        internal static object ResolveView(string name) => CreateView(() => ContainerLocator.Container.Resolve<object>(name), name);
 
         /// <summary>Resolves a view and, when it has no DataContext yet, gives it its view model.</summary>
         private static object CreateView(Func<object> resolve, string name)
