@@ -1,6 +1,7 @@
 // Stand-in for the ExcelMapper package's column attribute (package Ganss.Excel, not served here), written from
 // 006's BulkAlarmDataModel: [Column("header text", MappingDirections.Both)] names the spreadsheet column a
-// property maps to and whether it is read, written or both. The caller uses the attributes only.
+// property maps to and whether it is read, written or both. The caller uses the attributes only, and nothing
+// reads them, so the attribute keeps neither value.
 namespace Ganss.Excel
 {
     [Flags]
@@ -16,13 +17,6 @@ namespace Ganss.Excel
     {
         public ColumnAttribute(string name, MappingDirections directions = MappingDirections.Both)
         {
-            Name = name;
-            Directions = directions;
         }
-
-        /// <summary>The header text of the column.</summary>
-        public string Name { get; }
-
-        public MappingDirections Directions { get; }
     }
 }

@@ -1,16 +1,12 @@
 // Stand-in for the native video renderer behind IPlayerService (a renderer is not rebuilt here), written from
 // what 004's PlayerService calls: Initialize / Shutdown, Send(action, sessionId, payload) for the commands of a
 // session (play, pause, stop ...), Request(action, sessionId, payload, token) for the questions it awaits, and
-// the Notification event. It decodes and draws no video and raises no notification of its own: Send only keeps
-// the last command of each session, and Request answers at once with what a renderer without video would give.
-using System.Collections.Concurrent;
-
+// the Notification event. It decodes and draws no video and raises no notification of its own: Send drops the
+// commands, and Request answers at once with what a renderer without video would give.
 namespace Dravavik.Player.Renderer
 {
     public sealed class NativeRenderer
     {
-        private readonly ConcurrentDictionary<string, string> _sessionStates = new ConcurrentDictionary<string, string>();
-
         public event Action<string, string, string> Notification;
 
         public bool IsInitialized { get; private set; }
@@ -23,17 +19,10 @@ namespace Dravavik.Player.Renderer
         public void Shutdown()
         {
             IsInitialized = false;
-            _sessionStates.Clear();
         }
 
         public void Send(string action, string sessionId, string payloadJson)
         {
-            if (!IsInitialized || sessionId == null)
-                return;
-            if (string.Equals(action, "Stop", StringComparison.OrdinalIgnoreCase))
-                _sessionStates.TryRemove(sessionId, out _);
-            else
-                _sessionStates[sessionId] = action;
         }
 
         public Task<string> Request(string action, string sessionId, string payloadJson, CancellationToken token)
@@ -43,8 +32,6 @@ namespace Dravavik.Player.Renderer
             switch (action)
             {
                 case "PreStop":
-                    if (sessionId != null)
-                        _sessionStates.TryRemove(sessionId, out _);
                     return Task.FromResult("ack");
                 case "DewarpInfoRequest":
                 case "Get360Providers":

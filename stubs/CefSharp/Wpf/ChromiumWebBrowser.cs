@@ -30,9 +30,6 @@ namespace CefSharp.Wpf
 
         public event EventHandler<JavascriptMessageReceivedEventArgs> JavascriptMessageReceived;
 
-        /// <summary>The url last asked for by Load.</summary>
-        public string Address { get; private set; }
-
         public bool IsBrowserInitialized => (bool)GetValue(IsBrowserInitializedProperty);
 
         public bool IsDisposed { get; private set; }
@@ -41,9 +38,9 @@ namespace CefSharp.Wpf
 
         public IJavascriptObjectRepository JavascriptObjectRepository { get; } = new JavascriptObjectRepository();
 
+        /// <summary>No page renders behind this control: the url is dropped.</summary>
         public void Load(string url)
         {
-            Address = url;
         }
 
         /// <summary>No script engine stands behind this control: the script is dropped.</summary>

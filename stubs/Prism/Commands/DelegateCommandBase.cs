@@ -12,24 +12,10 @@ namespace Prism.Commands
         private readonly SynchronizationContext _synchronizationContext = SynchronizationContext.Current;
         private readonly HashSet<string> _observedPaths = new HashSet<string>();
 
-        private bool _isActive;
-
         public event EventHandler CanExecuteChanged;
 
-        public event EventHandler IsActiveChanged;
-
-        /// <summary>Whether the command belongs to the active view; a change raises IsActiveChanged.</summary>
-        public bool IsActive
-        {
-            get => _isActive;
-            set
-            {
-                if (_isActive == value)
-                    return;
-                _isActive = value;
-                IsActiveChanged?.Invoke(this, EventArgs.Empty);
-            }
-        }
+        /// <summary>Whether the command belongs to the active view.</summary>
+        public bool IsActive { get; set; }
 
         protected abstract void Execute(object parameter);
 

@@ -11,9 +11,6 @@ namespace Prism.Unity
         public UnityContainerExtension()
         {
             Instance = new UnityContainer();
-            Instance.RegisterInstance<IContainerExtension>(this);
-            Instance.RegisterInstance<IContainerProvider>(this);
-            Instance.RegisterInstance<IContainerRegistry>(this);
         }
 
         public IUnityContainer Instance { get; }

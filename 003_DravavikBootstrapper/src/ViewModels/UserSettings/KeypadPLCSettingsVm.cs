@@ -80,7 +80,7 @@ namespace Dravavik.Bootstrapper.ViewModels.UserSettings
             IsEnabled = _authZService.AllowUserSettings;
             var allowSendToAll = _authZService.AllowSendToAll && _authZService.LicenseInfo.Tier == LicenseTier.Enterprise;
             // Send-to-all is kept only if already on and still allowed (AllowSendToAll plus the
-            // Ultimate tier). It is cleared here, never switched on.
+            // Enterprise tier). It is cleared here, never switched on.
             IsSendToAllClient = allowSendToAll && IsSendToAllClient;
             AllowSendToAllMonitors = allowSendToAll;
             IsLicensed = _authZService.LicAllowKeypadandPLC;

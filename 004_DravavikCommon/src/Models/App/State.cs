@@ -13,5 +13,6 @@ public enum State
     Trial,
     Valid,
     // Appended for the Configuration module (006), which names these.
-    Licensed
+    Licensed,
+    Evaluation
 }

@@ -57,7 +57,6 @@ public class SerialOptions
 public class TcpOptions
 {
     public int MinPort { get; set; }
-    public int MaxPort { get; set; }
 }
 
 public class UsbOptions

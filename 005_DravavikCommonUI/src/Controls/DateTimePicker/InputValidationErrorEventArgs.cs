@@ -13,7 +13,4 @@ public class InputValidationErrorEventArgs : EventArgs
     }
 
     public Exception Exception { get; }
-
-    /// <summary>Set by a handler that wants the exception thrown.</summary>
-    public bool ThrowException { get; set; }
 }

@@ -148,8 +148,8 @@ namespace Dravavik.Common.UI.Helpers.ResourceVmVisitor
     }
 
     /// <summary>
-    /// Immutable pair. default(StrategyModel) is NVR and None, not NoAction, which is why
-    /// GetStrategy sets NoAction first.
+    /// A strategy and its status. new StrategyModel() is NoAction and None; GetStrategy still
+    /// sets NoAction first.
     /// </summary>
     public class StrategyModel(StrategyType model, Status status)
     {

@@ -188,7 +188,7 @@ public class NVRInfoVm : DeviceInfoVm
     }
 
     /// <summary>
-    /// Notification types other than New, Remove and Modified are ignored.
+    /// Notification types other than Added, Deleted and Modified are ignored.
     /// </summary>
     internal async Task HandleDevice(NotificationPayload<Device> v)
     {

@@ -275,7 +275,7 @@ namespace Dravavik.Configuration.ViewModels.SystemSettings.Licensing
                 case State.Expired:
                     statusString = _localeService.GetLocaleString("expired");
                     break;
-                case State.Trial:
+                case State.Evaluation:
                     statusString = _localeService.GetLocaleString("evaluation");
                     break;
             }

@@ -188,7 +188,7 @@ namespace Dravavik.Configuration.ViewModels.UserManagement.AuthorizationRules
                 ExtraData = feature.ExtraData ?? "All";
                 var select = permission.FeaturePermission.FirstOrDefault(k => k.FeatureId == ControllerId);
                 // A feature that is its own controller is always allowed. Otherwise it is allowed
-                // only when the controller's entry exists and is Allow.
+                // only when the controller's entry exists and is ReadWrite.
                 if(ControllerId == feature.FeatureId)
                 {
                     IsAllow = true;

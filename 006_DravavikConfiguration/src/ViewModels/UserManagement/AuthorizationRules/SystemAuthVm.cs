@@ -203,8 +203,8 @@ namespace Dravavik.Configuration.ViewModels.UserManagement.AuthorizationRules
             return [.. FeatureInfoCol.
                 Select(v =>
                 {
-                    // Monitoring is always exported as Full, whatever IsEnable says. Every other
-                    // feature is Full when enabled and NotSet otherwise.
+                    // Monitoring is always exported as ReadWrite, whatever IsEnable says. Every other
+                    // feature is ReadWrite when enabled and None otherwise.
                     return new FeaturePermission()
                     {
                         FeatureId = v.Id,
