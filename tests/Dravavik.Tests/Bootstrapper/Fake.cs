@@ -1,5 +1,6 @@
 using System.Reactive.Linq;
 using System.Reflection;
+using Dravavik.Common.Contracts;
 
 namespace Dravavik.Tests.Bootstrapper;
 
@@ -50,4 +51,11 @@ public class Fake<T> : DispatchProxy where T : class
             return typeof(Observable).GetMethod(nameof(Observable.Never), Type.EmptyTypes)!.MakeGenericMethod(type.GetGenericArguments()[0]).Invoke(null, null);
         return type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
     }
+}
+
+/// <summary>The stand-ins several tests share.</summary>
+public static class Fakes
+{
+    /// <summary>A locale that hands back the key it is asked for.</summary>
+    public static ILocaleService Locale() => Fake<ILocaleService>.With(new() { [nameof(ILocaleService.GetLocaleString)] = a => a[0] });
 }

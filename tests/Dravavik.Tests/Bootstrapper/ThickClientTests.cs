@@ -51,27 +51,22 @@ public class ThickClientTests
     private sealed class Client
     {
         public AuthService Auth;
-        public AppConfigService Config;
         public MemoryCache Cache;
         public UserSettingsService Settings;
     }
-
-    /// <summary>Hands back the key it is asked for; the culture never changes.</summary>
-    private static ILocaleService Locale() => Fake<ILocaleService>.With(new() { [nameof(ILocaleService.GetLocaleString)] = a => a[0] });
 
     private static Client Join(string serverAddress)
     {
         var container = new UnityContainerExtension();
         ContainerLocator.SetContainerExtension(container);
-        container.Instance.RegisterInstance(Locale());
-        container.Instance.RegisterInstance(DispatchProxy.Create<INotificationService, LoginTests.SilentNotifications>());
+        container.Instance.RegisterInstance(Fakes.Locale());
+        container.Instance.RegisterInstance(Fake<INotificationService>.Create().Service);
         container.Instance.RegisterInstance<ILoggerFactory>(new LoggerFactory());
 
-        var client = new Client { Config = new AppConfigService(), Cache = (MemoryCache)(object)DispatchProxy.Create<ICacheService, MemoryCache>() };
-        client.Config.UpdateServer(serverAddress);
         var tokens = new TokenProvider();
-        var webApiClient = new WebApiClient(tokens, client.Config, new LoggerFactory(), new SystemInfra(), new FileService());
-        client.Auth = new AuthService(webApiClient, tokens, Locale(), new LicenseService(webApiClient),
+        var webApiClient = TestServer.Join(serverAddress, tokens).Client;
+        var client = new Client { Cache = (MemoryCache)(object)DispatchProxy.Create<ICacheService, MemoryCache>() };
+        client.Auth = new AuthService(webApiClient, tokens, Fakes.Locale(), new LicenseService(webApiClient),
             new EventAggregator(), new SystemInfra(), new LoggerFactory());
         container.Instance.RegisterInstance<IAuthService>(client.Auth);
         client.Settings = new UserSettingsService(webApiClient, (ICacheService)(object)client.Cache, client.Auth);

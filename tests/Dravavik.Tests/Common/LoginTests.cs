@@ -1,9 +1,7 @@
-using System.Reactive.Linq;
-using System.Reflection;
 using System.Text;
 using Dravavik.Common.Contracts;
-using Dravavik.Common.Models.Notifications;
 using Dravavik.Common.Services;
+using Dravavik.Tests.Bootstrapper;
 using Newtonsoft.Json;
 using Prism.Events;
 using Prism.Ioc;
@@ -21,33 +19,17 @@ namespace Dravavik.Tests.Common;
 [Collection(nameof(ContainerLocator))]
 public class LoginTests
 {
-    /// <summary>Hands back the key it is asked for.</summary>
-    public class KeyLocale : DispatchProxy
-    {
-        protected override object Invoke(MethodInfo method, object[] args) => args?.FirstOrDefault() as string;
-    }
-
-    /// <summary>A notification channel on which nothing arrives.</summary>
-    public class SilentNotifications : DispatchProxy
-    {
-        protected override object Invoke(MethodInfo method, object[] args) =>
-            method.Name == nameof(INotificationService.Subscribe) ? Observable.Never<SystemEvent>() : null;
-    }
-
     private static (AuthService Auth, TokenProvider Tokens, LicenseService License) Join(string serverAddress)
     {
         var container = new UnityContainerExtension();
-        container.Instance.RegisterInstance(DispatchProxy.Create<INotificationService, SilentNotifications>());
+        container.Instance.RegisterInstance(Fake<INotificationService>.Create().Service);
         ContainerLocator.SetContainerExtension(container);
 
-        var config = new AppConfigService();
-        config.UpdateServer(serverAddress);
         var tokens = new TokenProvider();
-        var loggerFactory = new LoggerFactory();
-        var webApiClient = new WebApiClient(tokens, config, loggerFactory, new SystemInfra(), new FileService());
+        var webApiClient = TestServer.Join(serverAddress, tokens).Client;
         var license = new LicenseService(webApiClient);
-        var auth = new AuthService(webApiClient, tokens, DispatchProxy.Create<ILocaleService, KeyLocale>(), license,
-            new EventAggregator(), new SystemInfra(), loggerFactory);
+        var auth = new AuthService(webApiClient, tokens, Fakes.Locale(), license,
+            new EventAggregator(), new SystemInfra(), new LoggerFactory());
         return (auth, tokens, license);
     }
 

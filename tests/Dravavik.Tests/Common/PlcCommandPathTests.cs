@@ -26,11 +26,8 @@ public class PlcCommandPathTests
 
     private static (PLCService Service, PLCCommandSource Source) Join(TestServer server)
     {
-        var config = new AppConfigService();
-        config.UpdateServer(server.Address);
-        var loggerFactory = new LoggerFactory();
-        var webApiClient = new WebApiClient(new TokenProvider(), config, loggerFactory, new SystemInfra(), new FileService());
-        var service = new PLCService(webApiClient, new WebSocketClient(config, loggerFactory), null);
+        var (webApiClient, config) = TestServer.Join(server.Address);
+        var service = new PLCService(webApiClient, new WebSocketClient(config, new LoggerFactory()), null);
         var translators = new List<IMessageTranslator<BaseCommand>> { new GoToPresetTranslator(), new StopPTZTranslator() };
         return (service, new PLCCommandSource(new List<IPLCDevice>(), translators, service));
     }

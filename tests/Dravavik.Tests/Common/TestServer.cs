@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Net.WebSockets;
 using System.Text;
+using Dravavik.Common.Services;
 
 namespace Dravavik.Tests.Common;
 
@@ -33,6 +34,17 @@ public sealed class TestServer : IDisposable
     public string Address => $"127.0.0.1:{Port}";
 
     public ConcurrentQueue<(string Method, string Path, string Authorization, string Body)> Requests { get; } = new();
+
+    /// <summary>
+    /// Common's WebApiClient as the program builds it, sending to a server address (host and port)
+    /// with the given tokens, and the settings that name that server.
+    /// </summary>
+    public static (WebApiClient Client, AppConfigService Config) Join(string serverAddress, TokenProvider tokens = null)
+    {
+        var config = new AppConfigService();
+        config.UpdateServer(serverAddress);
+        return (new WebApiClient(tokens ?? new TokenProvider(), config, new LoggerFactory(), new SystemInfra(), new FileService()), config);
+    }
 
     public BlockingCollection<string> SocketMessages { get; } = new();
 

@@ -41,7 +41,7 @@ public class ChangeNotifierTests
     }
 
     [Fact]
-    public void An_edit_marks_the_page_dirty_and_undoing_it_clears_it_again()
+    public void AnEditMarksThePageDirtyAndUndoingItClearsItAgain()
     {
         var page = new Page();
         var field = new Field("a");
@@ -56,34 +56,27 @@ public class ChangeNotifierTests
         Assert.False(page.IsDirty);
     }
 
-    [Fact]
-    public void Without_collective_errors_the_page_fails_only_when_every_child_fails()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void OneFailingChildFailsThePageOnlyWithCollectiveErrorsAndEveryFailingChildAlways(bool collectiveErrors)
     {
-        var page = new Page(collectiveErrors: false);
+        var page = new Page(collectiveErrors);
         var first = new Field("a");
         var second = new Field("b");
         page.RegisterObject(first);
         page.RegisterObject(second);
 
         first.Fail(true);
-        Assert.False(page.HasError);
+        Assert.Equal(collectiveErrors, page.HasError);
 
         second.Fail(true);
         Assert.True(page.HasError);
-    }
-
-    [Fact]
-    public void With_collective_errors_one_failing_child_fails_the_page()
-    {
-        var page = new Page();
-        var first = new Field("a");
-        page.RegisterObject(first);
-        page.RegisterObject(new Field("b"));
-
-        first.Fail(true);
-        Assert.True(page.HasError);
 
         first.Fail(false);
+        Assert.Equal(collectiveErrors, page.HasError);
+
+        second.Fail(false);
         Assert.False(page.HasError);
     }
 }

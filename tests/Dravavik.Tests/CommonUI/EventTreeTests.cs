@@ -33,7 +33,7 @@ public class EventTreeTests
     });
 
     [Fact]
-    public void Parents_become_groups_orphans_and_codeless_events_are_dropped_and_roots_follow_their_order()
+    public void ParentsBecomeGroupsOrphansAndCodelessEventsAreDroppedAndRootsFollowTheirOrder()
     {
         var events = new List<EventVm>
         {
@@ -54,7 +54,7 @@ public class EventTreeTests
     }
 
     [Fact]
-    public void A_group_stands_for_its_selected_child()
+    public void AGroupStandsForItsSelectedChild()
     {
         var group = (EventGroupVm)new EventItemVisitor<EventVm, EventGroupVm>()
             .Group(new List<EventVm> { Event(1, 10, 1), Event(2, 20, 1, parent: 1), Event(3, 21, 2, parent: 1) })

@@ -1,10 +1,10 @@
-using System.Reflection;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
 using Dravavik.Configuration.Models.Rules;
 using Dravavik.Configuration.ViewModels.Advanced.Actions;
 using Dravavik.Configuration.ViewModels.Advanced.Actions.ActionItems;
 using Dravavik.Configuration.ViewModels.Advanced.Rules;
+using Dravavik.Tests.Bootstrapper;
 using Xunit;
 using Action = Dravavik.Configuration.Models.Action;
 
@@ -40,25 +40,14 @@ public class AdvancedRuleAndActionTests
         Assert.Equal("PT3M5S", ((PauseActionModel)delay.GetModel().Data).Seconds);
     }
 
-    /// <summary>Records the rule payloads; an added rule gets a new id.</summary>
-    public class RecordingRulesService : DispatchProxy
-    {
-        public List<(string Method, BaseRulePayloadModel Payload)> Calls { get; } = new();
-
-        protected override object Invoke(MethodInfo method, object[] args)
-        {
-            Calls.Add((method.Name, (BaseRulePayloadModel)args[0]));
-            return method.Name == nameof(IRulesService.AddRules)
-                ? Task.FromResult(new RuleResponse { Id = Guid.NewGuid().ToString() })
-                : Task.FromResult(true);
-        }
-    }
-
     [Fact]
     public void RuleDetailsAddNewRulesAndUpdateSavedOnes()
     {
-        var service = DispatchProxy.Create<IRulesService, RecordingRulesService>();
-        var calls = ((RecordingRulesService)(object)service).Calls;
+        // The rule payloads are recorded; an added rule gets a new id.
+        var calls = new List<(string Method, BaseRulePayloadModel Payload)>();
+        var (service, rules) = Fake<IRulesService>.Create();
+        rules.On(nameof(IRulesService.AddRules), args => { calls.Add((nameof(IRulesService.AddRules), (BaseRulePayloadModel)args[0])); return new RuleResponse { Id = Guid.NewGuid().ToString() }; })
+            .On(nameof(IRulesService.UpdateRules), args => { calls.Add((nameof(IRulesService.UpdateRules), (BaseRulePayloadModel)args[0])); return true; });
         var details = new RuleDetailsVm(service, null, null, null, null, null, null);
         var saved = new RuleItemVm();
         saved.Load(new RuleModel { Id = Guid.NewGuid(), Name = "Door", Enabled = true,

@@ -1,14 +1,12 @@
-using System.Reflection;
 using Prism.Commands;
 using Prism.Ioc;
 using Prism.Unity;
 using Unity;
-using Dravavik.Common.Contracts;
 using Dravavik.Common.Models.Alarms;
 using Dravavik.Configuration.Models;
 using Dravavik.Configuration.ViewModels.Advanced.Alarms;
 using Dravavik.Configuration.ViewModels.Resources;
-using Dravavik.Tests.Common;
+using Dravavik.Tests.Bootstrapper;
 using Xunit;
 
 namespace Dravavik.Tests.Configuration;
@@ -19,7 +17,7 @@ public class AlarmsTests
     public AlarmsTests()
     {
         var container = new UnityContainerExtension();
-        container.Instance.RegisterInstance(DispatchProxy.Create<ILocaleService, LoginTests.KeyLocale>());
+        container.Instance.RegisterInstance(Fakes.Locale());
         ContainerLocator.SetContainerExtension(container);
     }
 

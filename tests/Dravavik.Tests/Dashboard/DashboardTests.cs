@@ -4,7 +4,6 @@ using ClosedXML.Excel;
 using Dravavik.Common.Contracts;
 using IDashboardNotificationService = Dravavik.Dashboard.Contracts.IDashboardNotificationService;
 using Dravavik.Common.Models;
-using Dravavik.Common.Services;
 using Dravavik.Dashboard.Models;
 using Dravavik.Dashboard.Services;
 using Dravavik.Dashboard.ViewModels.RecordingServer.Statistics;
@@ -22,13 +21,6 @@ namespace Dravavik.Tests.Dashboard;
 [Collection(nameof(ContainerLocator))]
 public class DashboardTests
 {
-    private static WebApiClient Client(string serverAddress)
-    {
-        var config = new AppConfigService();
-        config.UpdateServer(serverAddress);
-        return new WebApiClient(new TokenProvider(), config, new LoggerFactory(), new SystemInfra(), new FileService());
-    }
-
     private static Task<HealthInfo> Next(IObservable<HealthInfo> stream) => stream.FirstAsync().Timeout(TimeSpan.FromSeconds(10)).ToTask();
 
     [Fact]
@@ -43,7 +35,7 @@ public class DashboardTests
             "/AppServer/api/v1/internet-gateways" => (200, "[]"),
             _ => (404, "")
         });
-        var service = new DashboardService(Client(server.Address), Fake<IResourceService>.Create().Service);
+        var service = new DashboardService(TestServer.Join(server.Address).Client, Fake<IResourceService>.Create().Service);
 
         service.LoadResources();
 
@@ -63,7 +55,7 @@ public class DashboardTests
     public async Task ActivitiesAreListedPerDay()
     {
         using var server = new TestServer((_, _) => (200, """{"2024-05-01":"Monitoring, Search,,Alarm","2024-05-02":["Dashboard"],"2024-05-03":7}"""));
-        var service = new ActivityMappingService(Client(server.Address));
+        var service = new ActivityMappingService(TestServer.Join(server.Address).Client);
 
         var activities = await service.GetActivitiesAsync(new ActivityMappingRequestData { AuditlogEntryType = "Monitoring,Search", FromDate = "2024-04-28 00:00:00", ToDate = "2024-06-09 00:00:00" });
 

@@ -7,7 +7,7 @@ using Dravavik.Vax.ViewModels;
 using Prism.Ioc;
 using Xunit;
 
-namespace Dravavik.Tests.Dashboard;
+namespace Dravavik.Tests.Vax;
 
 /// <summary>
 /// The VAX panel's address follows the access-control server that NotifyVax events name.

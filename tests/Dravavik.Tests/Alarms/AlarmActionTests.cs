@@ -4,7 +4,7 @@ using Prism.Ioc;
 using Xunit;
 using Action = Dravavik.Common.Models.Action;
 
-namespace Dravavik.Tests.Search;
+namespace Dravavik.Tests.Alarms;
 
 /// <summary>
 /// The rules of the alarm actions (002) that the close and acknowledge dialogs rest on.
