@@ -19,6 +19,7 @@ namespace Dravavik.Search.ViewModels
         private bool _isExpanded;
         private object _selectedItem;
         private SearchVm _selectedSearchVm;
+        private bool _navigating;
         private ICommand _toggleSliderCommand;
 
         public List<SearchVm> VmCollection { get; set; }
@@ -46,10 +47,18 @@ namespace Dravavik.Search.ViewModels
             set => SetProperty(ref _selectedItem, value);
         }
 
+        /// <summary>
+        /// Set by the tab the user picks: the tab region is navigated to that search type, so its
+        /// view model is told it is reached (a tab that a navigation selects is not navigated again).
+        /// </summary>
         public SearchVm SelectedSearchVm
         {
             get => _selectedSearchVm;
-            set => SetProperty(ref _selectedSearchVm, value);
+            set
+            {
+                if (SetProperty(ref _selectedSearchVm, value) && value != null && !_navigating)
+                    Navigate(value.SearchType, null);
+            }
         }
 
         public ICommand ToggleSliderCommand
@@ -87,8 +96,7 @@ namespace Dravavik.Search.ViewModels
             object obj = navigationContext.Parameters["searchType"];
             if (obj != null)
             {
-                _navigationService.Navigate(obj.ToString(), navigationContext.Parameters,
-                    RegionNames.SearchTabView);
+                Navigate(obj.ToString(), navigationContext.Parameters);
             }
             else
                 SelectedSearchVm?.Load(navigationContext);
@@ -110,7 +118,7 @@ namespace Dravavik.Search.ViewModels
 
         public void Logout()
         {
-            _navigationService.Navigate(SearchTypes.Thumbnail, null, RegionNames.SearchTabView);
+            Navigate(SearchTypes.Thumbnail, null);
         }
 
         public override void Dispose()
@@ -126,11 +134,24 @@ namespace Dravavik.Search.ViewModels
             // The reset event is published before navigating, so subscribers clear their state
             // before the thumbnail view is shown.
             _eventAggregator.GetEvent<ResetSearchEvent>().Publish();
-            _navigationService.Navigate(SearchTypes.Thumbnail, null, RegionNames.SearchTabView);
+            Navigate(SearchTypes.Thumbnail, null);
         }
 
         public void OnLicenseRestored()
         {
+        }
+
+        private void Navigate(string searchType, INavigationParameters parameters)
+        {
+            _navigating = true;
+            try
+            {
+                _navigationService.Navigate(searchType, parameters, RegionNames.SearchTabView);
+            }
+            finally
+            {
+                _navigating = false;
+            }
         }
     }
 }
