@@ -1,4 +1,5 @@
 using System.Windows.Controls;
+using Dravavik.Search.ViewModels;
 
 namespace Dravavik.Search.Views;
 
@@ -8,6 +9,16 @@ namespace Dravavik.Search.Views;
 public partial class EventAlarmSearchResult : UserControl {
    public EventAlarmSearchResult() {
       InitializeComponent();
+   }
+
+   /// <summary>
+   /// A picked event row goes to the view model's selection command, which plays the types it accepts.
+   /// </summary>
+   private void EventsResultDataGrid_SelectionChanged(object sender, SelectionChangedEventArgs e) {
+      var command = (DataContext as EventAlarmSearchResultVm)?.SelectionChangedCommand;
+      var row = eventsResultDataGrid.SelectedItem;
+      if(command?.CanExecute(row) == true)
+         command.Execute(row);
    }
 
    /// <summary>
