@@ -1,7 +1,10 @@
+using System.Reactive.Linq;
 using System.Reflection;
+using Prism.Events;
 using Prism.Ioc;
 using Prism.Modularity;
 using Dravavik.Common.Contracts;
+using Dravavik.Common.Models.App;
 using Dravavik.Vax.ViewModels;
 using Dravavik.Vax.Views;
 using Prism.Navigation.Regions;
@@ -40,11 +43,28 @@ public class VaxModule : IModule
         containerProvider.Resolve<IRegionManager>()
             .RegisterViewWithRegion(Common.RegionNames.MainView, Common.Modules.VaxModule)
             .RegisterViewWithRegion<VaxModuleView>(Common.RegionNames.VaxView);
+        // After the views (and VaxModuleVm) exist, so the partner list replayed at once reaches it.
+        PublishVaxConfig(containerProvider.Resolve<IResourceService>(), containerProvider.Resolve<IEventAggregator>());
         // The pack URI is built from this assembly's name, so the resource path still resolves if
         // the assembly is renamed.
         _merger.AddDictionaryResource(
             new Uri($"pack://application:,,,/{Assembly.GetExecutingAssembly().GetName().Name};component/Resources/VaxResources.xaml"));
     }
+
+    /// <summary>
+    /// The access-control page is served by the VAX partner (the partner named "VAX", as the action
+    /// plans find it): each partner list, loaded after login, publishes its address, and a list
+    /// without it (such as the empty one at logout) hides the tab.
+    /// </summary>
+    public static IDisposable PublishVaxConfig(IResourceService resourceService, IEventAggregator eventAggregator) =>
+        resourceService.ExternalPartnersStream
+            .Select(v => v?.FirstOrDefault(p => p.Name == "VAX")?.PartnerDevice?.EndPoint)
+            .Subscribe(v => eventAggregator.GetEvent<VaxConfigEvent>().Publish(new VaxConfigContext
+            {
+                IsVisible = v != null,
+                IsEnabled = v != null,
+                Url = v == null ? null : $"https://{v.Host}:{v.Port}/index.html"
+            }));
 
     private void RegisterViewModels()
     {

@@ -215,6 +215,13 @@ namespace Dravavik.Dashboard.Services
             _sourceTypeMap2[EventType.SecurityGroupIsOnline] = ResourceCategory.Security;
             _sourceTypeMap2[EventType.SecurityGroupHasBeenArmed] = ResourceCategory.Security;
             _sourceTypeMap2[EventType.SecurityGroupEssentialResourcesAreOnline] = ResourceCategory.Security;
+            // The user and device alerts that the cyber-security health tabs list.
+            _sourceTypeMap2[EventType.DefaultUserPasswordAlert] = ResourceCategory.Security;
+            _sourceTypeMap2[EventType.DuplicateLoginAlert] = ResourceCategory.Security;
+            _sourceTypeMap2[EventType.LoginFailAlert] = ResourceCategory.Security;
+            _sourceTypeMap2[EventType.AccessViolationAlert] = ResourceCategory.Security;
+            _sourceTypeMap2[EventType.DefaultDevicePasswordAlert] = ResourceCategory.Security;
+            _sourceTypeMap2[EventType.DefaultDevicePasswordRemove] = ResourceCategory.Security;
         }
 
         private void ConfigureEventSubscription(IObservable<SystemEvent> eventStream, WarningType warningType = WarningType.Warning)
@@ -412,6 +419,12 @@ namespace Dravavik.Dashboard.Services
             ConfigureEventSubscription(_notificationService.Subscribe(EventType.SecurityGroupHasBeenDisarmedTo, true));
             ConfigureEventSubscription(_notificationService.Subscribe(EventType.SecurityGroupIsOnline, true));
             ConfigureEventSubscription(_notificationService.Subscribe(EventType.SecurityGroupIsOffline, true));
+            ConfigureEventSubscription(_notificationService.Subscribe(EventType.DefaultUserPasswordAlert, true));
+            ConfigureEventSubscription(_notificationService.Subscribe(EventType.DuplicateLoginAlert, true));
+            ConfigureEventSubscription(_notificationService.Subscribe(EventType.LoginFailAlert, true));
+            ConfigureEventSubscription(_notificationService.Subscribe(EventType.AccessViolationAlert, true));
+            ConfigureEventSubscription(_notificationService.Subscribe(EventType.DefaultDevicePasswordAlert, true));
+            ConfigureEventSubscription(_notificationService.Subscribe(EventType.DefaultDevicePasswordRemove, true));
             ConfigureEventSubscription(_notificationService.Subscribe(EventType.QueueSystemPartition, true));
             ConfigureEventSubscription(_notificationService.Subscribe(EventType.SqlMemoryLimitExceeded, true));
             ConfigureEventSubscription(_notificationService.Subscribe(EventType.AppServerConnectivityFail, true));

@@ -75,11 +75,16 @@ public class DashboardVm : BrowserVm
     private ICommand _selectContentCommand;
 
     /// <summary>
-    /// A null page clears the selection. IsSelected is set after the assignment, so the page's load
+    /// A null page clears the selection. The page left is deselected (its unload hook runs), so it
+    /// loads again when picked again. IsSelected is set after the assignment, so the page's load
     /// hook runs once it is already the selected page.
     /// </summary>
     private void SelectContentVm(ContentVm contentVm)
     {
+        if (SelectedContentVm != null && SelectedContentVm != contentVm)
+        {
+            SelectedContentVm.IsSelected = false;
+        }
         SelectedContentVm = contentVm;
         if (contentVm != null)
         {

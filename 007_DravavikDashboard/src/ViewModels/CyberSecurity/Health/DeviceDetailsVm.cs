@@ -159,7 +159,7 @@ internal class DeviceDetailsVm : BaseVm
         // missing from DeviceInfo, or all devices when DeviceInfo is null, are skipped. Every
         // alert is typed "Warning", and its start time is when the payload was processed.
         var securityUsers = notificationModelList
-            .Where(v => v.SystemEvent.EventType == EventType.UndeliveredDeviceDefaultPassword)
+            .Where(v => v.SystemEvent.EventType == EventType.DefaultDevicePasswordAlert)
             .Select(v => Newtonsoft.Json.JsonConvert.DeserializeObject<DefaultPassDevice>(v.SystemEvent.ExtraData[0].Value))
             .Where(v => v.Data != null)
             .SelectMany(v => v.Data)
@@ -180,7 +180,7 @@ internal class DeviceDetailsVm : BaseVm
         // Remove restored
 
         var defaultDevicePasswordRemoveList = notificationModelList
-            .Where(v => v.SystemEvent.EventType == EventType.DeviceDefaultPasswordRestored)
+            .Where(v => v.SystemEvent.EventType == EventType.DefaultDevicePasswordRemove)
             .Select(v => v.Id).ToList();
 
         // Alerts whose Id appears among this payload's restored events are removed. This ToList

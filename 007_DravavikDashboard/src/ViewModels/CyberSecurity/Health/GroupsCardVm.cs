@@ -7,7 +7,7 @@ namespace Dravavik.Dashboard.ViewModels.CyberSecurity.Health
     public class GroupsCardVm
     {
         /// <summary>
-        /// SecDefaultPasswordAlert: the users that still have the default password.
+        /// DefaultUserPasswordAlert: the users that still have the default password.
         /// </summary>
         public class PasswordAlertInfo
         {
@@ -48,7 +48,7 @@ namespace Dravavik.Dashboard.ViewModels.CyberSecurity.Health
         }
 
         /// <summary>
-        /// SecLoginFailedAlert: failed logins of one user.
+        /// LoginFailAlert: failed logins of one user.
         /// </summary>
         public class LoginFailAlertModel
         {
@@ -69,7 +69,7 @@ namespace Dravavik.Dashboard.ViewModels.CyberSecurity.Health
         }
 
         /// <summary>
-        /// SecAccessListViolationAlert: access-list violations of one user.
+        /// AccessViolationAlert: access-list violations of one user.
         /// </summary>
         public class AccessViolationModel
         {

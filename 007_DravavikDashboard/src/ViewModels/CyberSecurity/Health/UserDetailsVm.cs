@@ -195,16 +195,16 @@ internal class UserDetailsVm : BaseVm
             {
                 switch (val.SystemEvent.EventType)
                 {
-                    case Common.Models.Enums.EventType.SecDefaultPasswordAlert:
+                    case Common.Models.Enums.EventType.DefaultUserPasswordAlert:
                         securityUsers.AddRange(GetDefaultUserPasswordAlertList(val));
                         break;
                     case Common.Models.Enums.EventType.DuplicateLoginAlert:
                         securityUsers.AddRange(GetDuplicateLoginAlertList(val));
                         break;
-                    case Common.Models.Enums.EventType.SecLoginFailedAlert:
+                    case Common.Models.Enums.EventType.LoginFailAlert:
                         securityUsers.AddRange(GetLoginFailAlertList(val));
                         break;
-                    case Common.Models.Enums.EventType.SecAccessListViolationAlert:
+                    case Common.Models.Enums.EventType.AccessViolationAlert:
                         securityUsers.AddRange(GetAccessViolationAlertList(val));
                         break;
                     default:

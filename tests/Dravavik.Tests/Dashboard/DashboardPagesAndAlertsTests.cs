@@ -1,0 +1,78 @@
+using System.Reactive.Linq;
+using System.Reactive.Subjects;
+using System.Reactive.Threading.Tasks;
+using Dravavik.Common.Contracts;
+using Dravavik.Common.Models.Enums;
+using Dravavik.Common.Models.Notifications;
+using Dravavik.Dashboard.Contracts;
+using Dravavik.Dashboard.Models;
+using Dravavik.Dashboard.ViewModels;
+using Dravavik.Dashboard.ViewModels.ActivityMapping;
+using Dravavik.Tests.Bootstrapper;
+using Prism.Ioc;
+using Prism.Unity;
+using Unity;
+using Xunit;
+using IDashboardNotificationService = Dravavik.Dashboard.Contracts.IDashboardNotificationService;
+using DashboardNotificationService = Dravavik.Dashboard.Services.DashboardNotificationService;
+
+namespace Dravavik.Tests.Dashboard;
+
+/// <summary>
+/// The dashboard's page list loads a page each time it is picked, and the security alerts that the
+/// server sends reach the cyber-security health list.
+/// </summary>
+[Collection(nameof(ContainerLocator))]
+public class DashboardPagesAndAlertsTests
+{
+    public DashboardPagesAndAlertsTests()
+    {
+        var container = new UnityContainerExtension();
+        container.Instance.RegisterInstance(Fake<ILoggerFactory>.With(new()
+        {
+            [nameof(ILoggerFactory.GetAuditLogger)] = _ => Fake<IAuditLogger>.Create().Service
+        }));
+        ContainerLocator.SetContainerExtension(container);
+    }
+
+    [Fact]
+    public void PickingAPageAgainLoadsItAgain()
+    {
+        var loads = 0;
+        var calendar = new ActivityMappingVm(Fake<IActivityMappingService>.With(new()
+        {
+            [nameof(IActivityMappingService.GetActivitiesAsync)] = _ => { loads++; return null; }
+        }));
+        var other = new ActivityMappingVm(Fake<IActivityMappingService>.Create().Service);
+        var dashboard = new DashboardVm(Fake<ILicenseService>.Create().Service, Fake<IDashboardNotificationService>.Create().Service,
+            Fake<IDashboardModuleService>.Create().Service, Fake<IActivityMappingService>.Create().Service) { ContentVms = [calendar, other] };
+
+        foreach (var page in new ContentVm[] { calendar, other, calendar })
+        {
+            dashboard.SelectContentCommand.Execute(page);
+        }
+
+        Assert.Equal(2, loads);
+        Assert.Equal((true, false, calendar), (calendar.IsSelected, other.IsSelected, dashboard.SelectedContentVm));
+    }
+
+    [Fact]
+    public async Task UserAlertReachesTheSecurityHealthList()
+    {
+        var alerts = new Subject<SystemEvent>();
+        var notifications = Fake<INotificationService>.With(new()
+        {
+            [nameof(INotificationService.Subscribe)] = args => (EventType)args[0] == EventType.DefaultUserPasswordAlert ? alerts : Observable.Never<SystemEvent>()
+        });
+        var service = new DashboardNotificationService(notifications, Fake<IAuthService>.Create().Service,
+            Fake<IResourceService>.Create().Service, Fake<IAppVersionHandler>.Create().Service);
+        var payload = service.SubscribeHealthStatus(ResourceCategory.Security).FirstAsync().Timeout(TimeSpan.FromSeconds(10)).ToTask();
+
+        // A server-wide source (an application server category by source) is listed under Security.
+        alerts.OnNext(new SystemEvent { EventType = EventType.DefaultUserPasswordAlert, EventState = EventState.Warning, SourceType = SourceType.System, SourceId = Guid.NewGuid() });
+
+        var alert = (await payload).NotificationModelList().Single();
+        Assert.Equal((EventType.DefaultUserPasswordAlert, ResourceCategory.Security, "Warning"),
+            (alert.SystemEvent.EventType, alert.ResourceCategory, alert.WarningType.ToString()));
+    }
+}
