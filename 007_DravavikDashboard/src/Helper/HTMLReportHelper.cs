@@ -15,6 +15,15 @@ namespace Dravavik.Dashboard.Helper
         /// </summary>
         public static string GetImagefromControl(string path, FrameworkElement element)
         {
+            System.IO.File.WriteAllBytes(path, GetPng(element));
+            return path;
+        }
+
+        /// <summary>
+        /// The element drawn as PNG bytes, at the screen's resolution.
+        /// </summary>
+        public static byte[] GetPng(FrameworkElement element)
+        {
             var dpi = VisualTreeHelper.GetDpi(element);
             var bitmap = new RenderTargetBitmap(
                 Math.Max(1, (int)Math.Ceiling(element.ActualWidth * dpi.DpiScaleX)),
@@ -23,11 +32,9 @@ namespace Dravavik.Dashboard.Helper
             bitmap.Render(element);
             var encoder = new PngBitmapEncoder();
             encoder.Frames.Add(BitmapFrame.Create(bitmap));
-            using (var stream = System.IO.File.Create(path))
-            {
-                encoder.Save(stream);
-            }
-            return path;
+            using var stream = new System.IO.MemoryStream();
+            encoder.Save(stream);
+            return stream.ToArray();
         }
     }
 }
