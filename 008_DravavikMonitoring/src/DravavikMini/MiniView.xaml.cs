@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using Dravavik.Common.UI.Constants;
 using Dravavik.Common.UI.Helpers;
 
 using WinForms = System.Windows.Forms;
@@ -43,6 +44,8 @@ namespace Dravavik.Monitoring.DravavikMini
                 && (e.OriginalSource as FrameworkElement)?.DataContext is ResourceTreeItem { ResourceVm: { } resourceVm })
             {
                 var data = new DataObject(typeof(DraggableResource), new DraggableResource { MonitoringResource = resourceVm });
+                // A tile's mouse-up marks drops handled; this drag's drop must be taken.
+                GenericConstants.IsDropOperationHandled = false;
                 DragDrop.DoDragDrop(resourceTree, data, DragDropEffects.Copy | DragDropEffects.Move);
             }
         }

@@ -8,6 +8,8 @@ using Prism.Ioc;
 using Dravavik.Common;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Helpers;
+using Dravavik.Common.Persistence;
+using Dravavik.Common.UI.Constants;
 using Dravavik.Common.UI.Contracts;
 using Dravavik.Common.UI.Controls.PlayerControl;
 using Dravavik.Common.UI.Helpers;
@@ -19,9 +21,10 @@ namespace Dravavik.Monitoring.Views;
 /// <summary>
 /// A monitoring window's content: one tab per TabContentVm of its MonitoringVm's TabVm, each shown
 /// in a TabContentView, over the floating views. The same view is placed in the main region and in
-/// detached windows.
+/// detached windows. As a view container it gives a tab view up to a window of its own (the
+/// detach command) and takes one in (Attach); its layout is its window's.
 /// </summary>
-public partial class MonitoringView : IInjectableView, IDetachableView, IResizableScreen, IPlayerVisibilityController, IFloatingViewContainer, IModuleView
+public partial class MonitoringView : IInjectableView, IDetachableView, IResizableScreen, IPlayerVisibilityController, IFloatingViewContainer, IModuleView, IViewContainer
 {
     private TabVm _tabVm;
     private INotifyCollectionChanged _items;
@@ -32,6 +35,7 @@ public partial class MonitoringView : IInjectableView, IDetachableView, IResizab
     public int ViewOrder { get; set; } = 1;
     public bool CanDetach => true;
     public ResizableStateChain ResizableStateChain { get; set; }
+    public IViewManager ViewManager { get; set; }
 
     public event Action OnDispose;
 
@@ -61,6 +65,8 @@ public partial class MonitoringView : IInjectableView, IDetachableView, IResizab
             && (e.OriginalSource as FrameworkElement)?.DataContext is ResourceTreeItem { ResourceVm: { } resourceVm })
         {
             var data = new DataObject(typeof(DraggableResource), new DraggableResource { MonitoringResource = resourceVm });
+            // A tile's mouse-up marks drops handled; this drag's drop must be taken.
+            GenericConstants.IsDropOperationHandled = false;
             DragDrop.DoDragDrop(resourceTree, data, DragDropEffects.Copy | DragDropEffects.Move);
         }
     }
@@ -115,6 +121,8 @@ public partial class MonitoringView : IInjectableView, IDetachableView, IResizab
         tabCtrl.Items.Cast<TabItem>().Where(t => !items.Contains(t.DataContext)).ToList().ForEach(t =>
         {
             (t.Content as IDisposable)?.Dispose();
+            // A detached tab's view goes on in another window's tab.
+            t.Content = null;
             tabCtrl.Items.Remove(t);
         });
         foreach (var vm in items.Where(v => FindTab(v) == null))
@@ -124,6 +132,26 @@ public partial class MonitoringView : IInjectableView, IDetachableView, IResizab
             Attach(view);
         }
     }
+
+    public void Attach(string region)
+    {
+    }
+
+    public void Detach(IDetachableView view)
+    {
+        var item = tabCtrl.Items.Cast<TabItem>().FirstOrDefault(t => t.Content == view);
+        if (item != null)
+        {
+            item.Content = null;
+            tabCtrl.Items.Remove(item);
+        }
+    }
+
+    public void AdjustDisplay(LayoutInfo layoutInfo)
+    {
+    }
+
+    public LayoutInfo GetLayoutInfo() => (Window.GetWindow(this) as IViewContainer)?.GetLayoutInfo();
 
     private TabItem FindTab(object dataContext) =>
         tabCtrl.Items.Cast<TabItem>().FirstOrDefault(t => t.DataContext == dataContext);
