@@ -25,14 +25,12 @@ public class VaxDoorTileTests
     public async Task PulseAndOverridePostForTheTilesDoor()
     {
         using var server = new TestServer((_, _) => (200, ""));
-        var config = new AppConfigService();
-        config.UpdateServer(server.Address);
-        var client = new WebApiClient(new TokenProvider(), config, new LoggerFactory(), new SystemInfra(), new FileService());
+        var client = TestServer.Join(server.Address).Client;
         var container = new UnityContainerExtension();
         container.Instance.RegisterInstance<IVaxService>(new VaxService(client, Fake<IGenericService>.Create().Service));
         container.Instance.RegisterInstance(Fake<INotificationService>.Create().Service);
         container.Instance.RegisterInstance(Fake<IAlarmService>.Create().Service);
-        container.Instance.RegisterInstance(DispatchProxy.Create<ILocaleService, LoginTests.KeyLocale>());
+        container.Instance.RegisterInstance(Fakes.Locale());
         ContainerLocator.SetContainerExtension(container);
         var deviceId = Guid.NewGuid();
         var door = new VAXDoorResourceVm { ResourceModel = new ResourceModel { DeviceId = deviceId, VAXDoor = new VAXDoor { Id = 7 } } };
