@@ -1,12 +1,13 @@
 // Stand-in for GongSolutions.Wpf.DragDrop's DragDrop attached properties (package not served here): they hand
 // WPF's own drag and drop on to the project's IDropTarget handlers (006's DropHandler, ProcedureDetailsVm,
 // TourContainerVm). IsDropTarget makes an element a drop target whose DragOver / Drop go to DropHandler, or to
-// its DataContext when that is an IDropTarget; IsDragSource lets the items of an ItemsControl (or the element's
-// DataContext) be dragged. Written from those callers; no drag adorners are drawn.
+// its DataContext when that is an IDropTarget; IsDragSource lets the items of an ItemsControl (in a TreeView the
+// innermost one), or the element's DataContext, be dragged. Written from those callers; no drag adorners are drawn.
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Markup;
+using System.Windows.Media;
 using GongSolutions.Wpf.DragDrop.Utilities;
 
 [assembly: XmlnsDefinition("urn:gong-wpf-dragdrop", "GongSolutions.Wpf.DragDrop")]
@@ -88,6 +89,13 @@ namespace GongSolutions.Wpf.DragDrop
 
         private static object GetDataUnder(UIElement source, DependencyObject hit)
         {
+            if (source is TreeView)
+            {
+                // The innermost item under the mouse, not the top-level group that holds it.
+                while (hit != null && hit is not TreeViewItem && hit != source)
+                    hit = hit is Visual ? VisualTreeHelper.GetParent(hit) : LogicalTreeHelper.GetParent(hit);
+                return (hit as TreeViewItem)?.DataContext;
+            }
             if (source is ItemsControl itemsControl)
             {
                 var container = itemsControl.GetItemContainer(hit);

@@ -326,8 +326,10 @@ public class ResourceVm : LocaleVm, IMonitoringResource, ISelectableResource, IS
     private void ExecuteNavigateToConfiguration()
     {
         if (ResourceModel == null) return;
-        // The configuration module opens the resource details page of this id.
-        var parameters = new NavigationParameters { { "id", ResourceModel.Id }, { "configType", ConfigTypeEnum.ResourceDetails } };
+        // The configuration module opens the page of the resource's type (a channel's, a door's) at this id; a type
+        // no page names goes to the devices page, as the Dashboard's ResourceDetails does.
+        var type = Enum.TryParse(ResourceModel.ResourceType.ToString(), out ConfigTypeEnum configType) ? configType : ConfigTypeEnum.ResourceDetails;
+        var parameters = new NavigationParameters { { "id", ResourceModel.Id }, { "configType", type } };
         Resolve<INavigationService>()?.Navigate(Modules.ConfigModule, parameters, RegionNames.MainView);
     }
 }

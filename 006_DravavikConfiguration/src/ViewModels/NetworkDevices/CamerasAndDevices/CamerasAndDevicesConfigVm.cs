@@ -184,16 +184,20 @@ public class CamerasAndDevicesConfigVm : ConfigSectionBaseVm
         RunContext?.RequestNavigation(new NavigationParameters
         {
             { "id", v?.Id ?? Guid.Empty },
-            { "configType", Enum.TryParse(v?.ResourceType.ToString(), true, out ConfigTypeEnum type) ? type : ConfigTypeEnum.Cameras }
+            { "configType", Enum.TryParse(v?.ResourceType.ToString(), true, out ConfigTypeEnum type) ? type : ConfigTypeEnum.CameraAndDevices }
         }));
 
     #endregion
 
     #region Section
 
+    /// <summary>
+    /// Takes the device navigations of the other pages: PartnersItemVm's fallback (Cameras) and the Dashboard's
+    /// "go to device" (ResourceDetails, Network), each with the device's id.
+    /// </summary>
     public override bool CanHandle(object context)
     {
-        return context is ConfigTypeEnum configType && configType == ConfigTypeEnum.CameraAndDevices;
+        return context is ConfigTypeEnum.CameraAndDevices or ConfigTypeEnum.Cameras or ConfigTypeEnum.ResourceDetails or ConfigTypeEnum.Network;
     }
 
     /// <summary>

@@ -36,6 +36,11 @@ public class ConfigMapResourceVm : MapResourceVm, IConfigResource
 
     public IObservable<Tuple<string, object[]>> ScriptChannel => _scriptChannel;
 
+    /// <summary>
+    /// The server's page of this map, which MapControl loads (the address is assumed: README).
+    /// </summary>
+    public string Url => Resolve<IAppConfigService>()?.ServerUrl + $"/#/configuration/network/maps/{ResourceModel?.Id}?client=thick_client&isHideConfigNav=True";
+
     public ICommand AddMapResourceCommand { get; set; }
     public ICommand RemoveMapResourceCommand { get; set; }
     public ICommand SaveCommand { get; set; }

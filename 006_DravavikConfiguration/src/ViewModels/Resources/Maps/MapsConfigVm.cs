@@ -683,7 +683,9 @@ internal class MapsConfigVm : NavigationBaseVm<MapItemVm>
         HideDialog(_dialogVm);
     }
 
-    protected override async void ExecuteSaveSettings()
+    protected override async void ExecuteSaveSettings() => await SaveSettings();
+
+    private async Task SaveSettings()
     {
         try
         {
@@ -743,13 +745,9 @@ internal class MapsConfigVm : NavigationBaseVm<MapItemVm>
     }
 
     /// <summary>
-    /// Saving from the leave dialog saves as the Save button does.
+    /// Saving from the leave dialog saves as the Save button does, and ends when that save has.
     /// </summary>
-    public override Task Save(bool suppressSpinner)
-    {
-        ExecuteSaveSettings();
-        return Task.CompletedTask;
-    }
+    public override Task Save(bool suppressSpinner) => SaveSettings();
 
     public override void Reset(bool suppressSpinner)
     {

@@ -54,6 +54,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels
                 {
                     case ConfigTypeEnum.Channels:
                     case ConfigTypeEnum.Resource:
+                    case ConfigTypeEnum.VideoSource:
                         return true;
                 }
             }

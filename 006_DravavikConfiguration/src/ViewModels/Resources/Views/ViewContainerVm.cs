@@ -370,7 +370,7 @@ public class ViewContainerVm : ChangeNotifier
         if (e != null)
         {
             RegisterObject(GridVm, true);
-            GridVm.DelinkRegisteredProps();
+            GridVm?.DelinkRegisteredProps();
             var prevContainers = GridVm?.ResourceContainerVmCollection;
             GridVm = new GridVm(_resourceService, _logger)
             {
