@@ -1,4 +1,5 @@
 using Dravavik.Common.Models.Configuration;
+using Dravavik.Configuration.Constants;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices;
 using Dravavik.Tests.Bootstrapper;
@@ -6,6 +7,7 @@ using Xunit;
 
 namespace Dravavik.Tests.Configuration;
 
+[Collection(nameof(ConfigConstants))]
 public class CamerasTests
 {
     [Fact]

@@ -334,6 +334,7 @@ public class ManualDevicesVm : LocaleVm
                         NVRProviders.Add(modelVm);
                     }
                 });
+                ConfigConstants.LoadProviderIds(NVRProviders);
                 // ONVIF is preselected when offered, which sets port 80; otherwise nothing is
                 // selected.
                 SelectedNVRProvider = NVRProviders.FirstOrDefault(item => item.Name.Equals(ONVIFText, StringComparison.OrdinalIgnoreCase));
@@ -437,7 +438,7 @@ public class ManualDevicesVm : LocaleVm
     }
 
     /// <summary>
-    /// The shape is chosen by provider Id against ConfigConstants, not by name. Any other provider,
+    /// The shape is chosen by provider Id against ConfigConstants (taken from the provider list), not by name. Any other provider,
     /// ONVIF included, gets the default shape.
     /// </summary>
     public ManualDeviceCreation GetDevice(Guid? providerrID)

@@ -158,7 +158,7 @@ internal class UserManagementConfigVm : ConfigSectionBaseVm
             Description = user.Remarks,
             UserName = user.UserName,
             // Credentials leave a null password out: an update keeps the user's password.
-            Credentials = new Credentials { Username = user.UserName, Password = isNew ? Password : null }
+            Credentials = new Credentials { Username = user.UserName, Password = isNew ? _userManagementService.Base64Encode(user.UserName, Password) : null }
         };
 
         ShowGlobalSpinner = !suppressSpinner;
