@@ -2,7 +2,9 @@ using Dravavik.Common.Models.Configuration;
 using Dravavik.Common.Models.Resources;
 using Dravavik.Configuration.Constants;
 using Dravavik.Configuration.Contracts;
+using Dravavik.Configuration.Models;
 using Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices;
+using Dravavik.Configuration.ViewModels.NetworkDevices.IntegrationPartners;
 using Dravavik.Tests.Bootstrapper;
 using Xunit;
 
@@ -36,5 +38,37 @@ public class ProviderPartnerRuleTests
         var shown = new DeviceInfoVm();
         shown.LoadModel(new Device { Id = Guid.NewGuid(), ProviderId = rtspId });
         Assert.Equal("GenericRTSP", shown.DeviceType);
+    }
+
+    [Fact]
+    public void ANewPartnerPostsTheFormsModelUnderTheChosenRecorder()
+    {
+        var posted = new List<(PartnerModel Model, Guid NvrId)>();
+        var answer = new CreatePartnerResponse { Message = "Partner already exists" };
+        var service = Fake<IPartnerService>.With(new()
+        {
+            ["CreatePartner"] = a => { posted.Add(((PartnerModel)a[0], (Guid)a[1])); return Task.FromResult(answer); }
+        });
+        var nvr = new Nvr { Id = Guid.NewGuid(), Name = "nvr" };
+        var dialog = new NewPartnerVm(service, [new Nvr { Id = Guid.NewGuid() }, nvr]) { SelectedNvr = nvr };
+        dialog.SelectedForm = dialog.Forms.Single(v => v.PartnerType == "Access Control");
+        var form = (VaxPartnerInfoVm)dialog.SelectedForm;
+        form.Name = "Doors";
+        form.Address = "10.0.0.9";
+        form.Username = "admin";
+        form.Password = "pw";
+
+        Assert.False(dialog.Create().Result);
+        Assert.Equal("Partner already exists", dialog.ErrorMessage);
+
+        answer = new CreatePartnerResponse { Id = Guid.NewGuid().ToString() };
+        Assert.True(dialog.Create().Result);
+
+        var (model, nvrId) = posted.Last();
+        var vax = Assert.IsType<VaxPartnerModel>(model);
+        Assert.Equal(nvr.Id, nvrId);
+        Assert.Equal(("Doors", "10.0.0.9", 11001, true), (vax.Name, vax.EndPoint.Host, vax.EndPoint.Port, vax.EndPoint.Secured));
+        Assert.Equal("Basic YWRtaW46cHc=", vax.Credentials.Password);
+        Assert.Equal(("00000000-0000-0000-0000-000000000004", "00000000-0000-0000-0000-000000000003"), (vax.PartnerId, vax.PartnerTypeId));
     }
 }

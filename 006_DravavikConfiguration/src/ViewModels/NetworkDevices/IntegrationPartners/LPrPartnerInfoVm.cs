@@ -1,6 +1,7 @@
 #region
 
 using System;
+using Dravavik.Configuration.Models;
 
 #endregion
 
@@ -28,4 +29,17 @@ internal class LprPartnerInfoVm : PartnerInfoVm
         get => _eventPort;
         set => SetProperty(ref _eventPort, value);
     }
+
+    public override string PartnerType => "LPR";
+
+    /// <summary>
+    /// An event port that is no number is sent as 0.
+    /// </summary>
+    public override PartnerModel GetPartner() => new LPRPartnerModel
+    {
+        ExternalEventListenerPort = int.TryParse(EventPort, out var port) ? port : 0,
+        Name = Name,
+        PartnerId = "00000000-0000-0000-0000-000000000006",
+        PartnerTypeId = "00000000-0000-0000-0000-000000000002"
+    };
 }

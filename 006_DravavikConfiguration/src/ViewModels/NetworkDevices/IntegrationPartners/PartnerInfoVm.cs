@@ -1,4 +1,8 @@
+using System;
+using System.Text;
+using Dravavik.Common.Models;
 using Dravavik.Common.UI.ViewModels;
+using Dravavik.Configuration.Models;
 
 namespace Dravavik.Configuration.ViewModels.NetworkDevices.IntegrationPartners
 {
@@ -7,6 +11,18 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.IntegrationPartners
     /// </summary>
     internal abstract class PartnerInfoVm : LocaleVm
     {
+        /// <summary>
+        /// The partner type's name, as PartnersItemVm reads it from a saved partner.
+        /// </summary>
+        public abstract string PartnerType { get; }
+
+        /// <summary>
+        /// The model that creates the partner, built as PartnersItemVm.GetPartner builds a saved one's.
+        /// </summary>
+        public abstract PartnerModel GetPartner();
+
+        protected static string Basic(string username, string password) =>
+            "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(username + ":" + password));
     }
 
     /// <summary>
@@ -57,6 +73,18 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.IntegrationPartners
             get => _eventPort;
             set => SetProperty(ref _eventPort, value);
         }
+
+        public override string PartnerType => "Thermal Radar";
+
+        public override PartnerModel GetPartner() => new ThermalPartnerModel
+        {
+            Credentials = new Credentials { Username = Username, Password = Basic(Username, Password) },
+            EndPoint = new EndPoint { Host = Ip, Port = Port },
+            ExternalEventListenerPort = EventPort,
+            Name = Name,
+            PartnerId = "00000000-0000-0000-0000-000000000001",
+            PartnerTypeId = "00000000-0000-0000-0000-000000000001"
+        };
     }
 
     /// <summary>
@@ -107,5 +135,16 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.IntegrationPartners
             get => _password;
             set => SetProperty(ref _password, value);
         }
+
+        public override string PartnerType => "Access Control";
+
+        public override PartnerModel GetPartner() => new VaxPartnerModel
+        {
+            Credentials = new Credentials { Username = Username, Password = Basic(Username, Password) },
+            EndPoint = new EndPoint { Host = Address, Port = Port, Secured = IsSecured },
+            Name = Name,
+            PartnerId = "00000000-0000-0000-0000-000000000004",
+            PartnerTypeId = "00000000-0000-0000-0000-000000000003"
+        };
     }
 }

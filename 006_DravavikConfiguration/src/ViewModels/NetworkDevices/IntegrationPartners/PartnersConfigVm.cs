@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Disposables;
 using System.Threading.Tasks;
+using System.Windows;
 using System.Windows.Data;
 using System.Windows.Input;
 using Prism.Commands;
@@ -17,7 +18,7 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.IntegrationPartners;
 /// <summary>
 /// The Integration Partners section: the server's external partners. The selected partner is
 /// edited in its own row view model, which saves it and opens its resource picker; partners are
-/// removed after a confirmation.
+/// added through the NewPartnerVm dialog and removed after a confirmation.
 /// </summary>
 internal class PartnersConfigVm : NavigationBaseVm<PartnersItemVm>
 {
@@ -26,6 +27,7 @@ internal class PartnersConfigVm : NavigationBaseVm<PartnersItemVm>
     private readonly INavigationService _navigationService;
     private readonly IAppConfigService _appConfigService;
     private readonly CompositeDisposable _disposables = new();
+    private readonly DialogVm _addPartnerDialog;
     private PartnersItemVm _itemToDelete;
     private ICommand _selectPartnerCommand;
 
@@ -44,6 +46,16 @@ internal class PartnersConfigVm : NavigationBaseVm<PartnersItemVm>
 
         _disposables.Add(GetAuthZStream().Subscribe(_ => IsLicensed = _authZService.LicAllowPartnerIntegration));
         Init();
+        _addPartnerDialog = new DialogVm
+        {
+            Margin = new Thickness(0, 100, 0, 0),
+            Width = 450,
+            Height = 500,
+            ShowHeader = true,
+            Header = "Integration Partner",
+            OkCommand = new DelegateCommand(CreatePartner),
+            CancelCommand = new DelegateCommand(() => HideDialog(_addPartnerDialog))
+        };
     }
 
     public ICommand SelectPartnerCommand => _selectPartnerCommand ??= new DelegateCommand<PartnersItemVm>(item =>
@@ -116,6 +128,26 @@ internal class PartnersConfigVm : NavigationBaseVm<PartnersItemVm>
         ItemCollectionView = CollectionViewSource.GetDefaultView(ItemsCollection);
         ItemCollectionView.Filter = o => o is PartnersItemVm item && (item.Name?.Contains(FilterText ?? string.Empty) ?? false);
         SelectPartnerCommand.Execute(ItemsCollection.FirstOrDefault(v => v.Id == selectedId) ?? ItemsCollection.FirstOrDefault());
+    }
+
+    protected override void ExecuteAddItemCommand()
+    {
+        _addPartnerDialog.Content = new NewPartnerVm(_partnerService, _resourceService.NvrStreamModels);
+        ShowDialog(_addPartnerDialog);
+    }
+
+    private async void CreatePartner()
+    {
+        try
+        {
+            if (!await ((NewPartnerVm)_addPartnerDialog.Content).Create())
+                return;
+            HideDialog(_addPartnerDialog);
+            await _auditLogger.Log("ConfigIntegrationPartners", "Modification", "Add", "IntegrationPartners modified");
+        }
+        catch (Exception)
+        {
+        }
     }
 
     protected override void ExecuteRemoveItemCommand(INavigationalItem selected)
