@@ -1,10 +1,17 @@
+using Dravavik.Common.Models.Alarms;
 using Dravavik.Common.Models.Configuration;
+using Dravavik.Common.Models.Enums;
 using Dravavik.Common.Models.Resources;
+using Dravavik.Common.Models.Search;
 using Dravavik.Configuration.Constants;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
+using Dravavik.Configuration.Models.Rules;
+using Dravavik.Configuration.ViewModels.Advanced.Rules;
+using Dravavik.Configuration.ViewModels.Common;
 using Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices;
 using Dravavik.Configuration.ViewModels.NetworkDevices.IntegrationPartners;
+using Dravavik.Configuration.ViewModels.Resources;
 using Dravavik.Tests.Bootstrapper;
 using Xunit;
 
@@ -70,5 +77,35 @@ public class ProviderPartnerRuleTests
         Assert.Equal(("Doors", "10.0.0.9", 11001, true), (vax.Name, vax.EndPoint.Host, vax.EndPoint.Port, vax.EndPoint.Secured));
         Assert.Equal("Basic YWRtaW46cHc=", vax.Credentials.Password);
         Assert.Equal(("00000000-0000-0000-0000-000000000004", "00000000-0000-0000-0000-000000000003"), (vax.PartnerId, vax.PartnerTypeId));
+    }
+
+    [Fact]
+    public void ANewRulePostsTheChosenEventOnTheCheckedResources()
+    {
+        var posted = new List<BaseRulePayloadModel>();
+        var service = Fake<IRulesService>.With(new()
+        {
+            ["AddRules"] = a => { posted.Add((BaseRulePayloadModel)a[0]); return new RuleResponse { Id = Guid.NewGuid().ToString() }; }
+        });
+        var details = new RuleDetailsVm(service, null, null, null, null, null, null);
+        var rule = new RuleItemVm();
+        rule.Load(new RuleModel { Id = Guid.Empty, Name = "Gate" });
+        details.LoadModel(rule);
+
+        details.SelectedEvent = new ConfigEventVm(new EventModel { EventDisplayText = "Vehicle motion" });
+        details.AlarmResourceVm.SelectedResources = new[] { "cam1", "cam2" }.Select(id => new ResourceItem
+        {
+            ResourceId = id, SourceType = SourceType.Camera, EventType = EventType.VehicleMotion, ConditionEventType = EventType.VehicleMotion
+        }).ToList();
+        Assert.True(details.IsDirty);
+        Assert.True(details.Save().Result);
+
+        var root = posted.Single().Condition;
+        Assert.Equal((Operator.And, Scope.CompoundLogic), (root.Operator, root.Scope));
+        var either = Assert.Single(root.Conditions);
+        Assert.Equal(Operator.Or, either.Operator);
+        Assert.Equal([["Camera", "VehicleMotion", "On", "cam1"], ["Camera", "VehicleMotion", "On", "cam2"]],
+            either.Conditions.Select(v => v.Conditions.Select(c => c.TargetValue).ToArray()));
+        Assert.Empty(posted.Single().OnActions);
     }
 }

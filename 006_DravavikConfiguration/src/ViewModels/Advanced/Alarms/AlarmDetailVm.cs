@@ -1568,7 +1568,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Alarms
         {
             List<RuleCondition> conditions = new List<RuleCondition>();
 
-            EventCondition eventCondition = GetSelectedEvents(resources)?.
+            EventCondition eventCondition = GetSelectedEvents(resources, IsAnyResource)?.
                 FirstOrDefault(v => v.EventType == EventType.DatabaseStatusChangedEvent);
 
             if (eventCondition != null)
@@ -1641,12 +1641,12 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Alarms
             return ruleCondition;
         }
 
-        private List<RuleCondition> GetResourceConditions(List<ResourceItem> resources)
+        internal static List<RuleCondition> GetResourceConditions(List<ResourceItem> resources, bool isAnyResource)
         {
             // Unknown source types and database status events are left out here. Database status
             // events are expanded separately by GetDatabaseStatusEvent, and including them would
             // duplicate them.
-            List<RuleCondition> conditions = GetSelectedEvents(resources)
+            List<RuleCondition> conditions = GetSelectedEvents(resources, isAnyResource)
                 .Where(r => r.SourceType != SourceType.Unknown && r.EventType != EventType.DatabaseStatusChangedEvent)
                 .Select(s =>
                 {
@@ -1807,7 +1807,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Alarms
 
             var databaseConditions = GetDatabaseStatusEvent(selectedResource);
 
-            List<RuleCondition> resourceConditions = GetResourceConditions(selectedResource);
+            List<RuleCondition> resourceConditions = GetResourceConditions(selectedResource, IsAnyResource);
             List<RuleCondition> conditions = resourceConditions.Concat(databaseConditions).ToList();
 
             if (conditions.Any())
@@ -1912,14 +1912,14 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Alarms
             };
         }
 
-        private List<EventCondition> GetSelectedEvents(List<ResourceItem> resources)
+        private static List<EventCondition> GetSelectedEvents(List<ResourceItem> resources, bool isAnyResource)
         {
             // Event types rejected by IsValidEventType never produce conditions. The condition
             // uses ConditionEventType, which can differ from the displayed EventType.
             return resources?.Where(r => IsValidEventType(r.EventType))
                                .Select(v => new EventCondition
                                {
-                                   SourceId = IsAnyResource ? null : v.ResourceId,
+                                   SourceId = isAnyResource ? null : v.ResourceId,
                                    EventState = EventState.On,
                                    SourceType = v.SourceType,
                                    EventType = v.ConditionEventType,
