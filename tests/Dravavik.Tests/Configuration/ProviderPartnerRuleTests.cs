@@ -1,0 +1,111 @@
+using Dravavik.Common.Models.Alarms;
+using Dravavik.Common.Models.Configuration;
+using Dravavik.Common.Models.Enums;
+using Dravavik.Common.Models.Resources;
+using Dravavik.Common.Models.Search;
+using Dravavik.Configuration.Constants;
+using Dravavik.Configuration.Contracts;
+using Dravavik.Configuration.Models;
+using Dravavik.Configuration.Models.Rules;
+using Dravavik.Configuration.ViewModels.Advanced.Rules;
+using Dravavik.Configuration.ViewModels.Common;
+using Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices;
+using Dravavik.Configuration.ViewModels.NetworkDevices.IntegrationPartners;
+using Dravavik.Configuration.ViewModels.Resources;
+using Dravavik.Tests.Bootstrapper;
+using Xunit;
+
+namespace Dravavik.Tests.Configuration;
+
+/// <summary>The provider ids are the process's own (ConfigConstants): tests that load a provider list run one at a time.</summary>
+[Collection(nameof(ConfigConstants))]
+public class ProviderPartnerRuleTests
+{
+    [Fact]
+    public void AGenericRtspDeviceTakesItsProviderIdFromTheServersList()
+    {
+        var rtspId = Guid.NewGuid();
+        ManualDeviceCreation sent = null;
+        var service = Fake<ICameraAndDeviceService>.With(new()
+        {
+            ["GetNVRProviders"] = _ => Task.FromResult<List<NVRProviders>?>(
+                [new NVRProviders { Id = Guid.NewGuid(), Name = "ONVIF" }, new NVRProviders { Id = rtspId, Name = "GenericRTSP" }]),
+            ["CreateDevice"] = a => { sent = (ManualDeviceCreation)a[1]; return Task.FromResult(new CreateServerRespModel { Id = Guid.NewGuid() }); }
+        });
+        var vm = new ManualDevicesVm(service, [new NVRInfoVm { Id = Guid.NewGuid() }]);
+
+        vm.SelectedNVRProvider = vm.NVRProviders[1];
+        vm.IpAddress = "10.0.0.8";
+        vm.VideoSources[0].StreamUris[0].StreamUri = "main";
+        vm.ApplyCommand.Execute();
+
+        var device = Assert.IsType<GenericDeviceCreation>(sent);
+        Assert.Equal(rtspId, device.ProviderId);
+        Assert.Equal(["rtsp://10.0.0.8:554/main"], device.GenericVideoSources.Single().StreamsUri);
+        var shown = new DeviceInfoVm();
+        shown.LoadModel(new Device { Id = Guid.NewGuid(), ProviderId = rtspId });
+        Assert.Equal("GenericRTSP", shown.DeviceType);
+    }
+
+    [Fact]
+    public void ANewPartnerPostsTheFormsModelUnderTheChosenRecorder()
+    {
+        var posted = new List<(PartnerModel Model, Guid NvrId)>();
+        var answer = new CreatePartnerResponse { Message = "Partner already exists" };
+        var service = Fake<IPartnerService>.With(new()
+        {
+            ["CreatePartner"] = a => { posted.Add(((PartnerModel)a[0], (Guid)a[1])); return Task.FromResult(answer); }
+        });
+        var nvr = new Nvr { Id = Guid.NewGuid(), Name = "nvr" };
+        var dialog = new NewPartnerVm(service, [new Nvr { Id = Guid.NewGuid() }, nvr]) { SelectedNvr = nvr };
+        dialog.SelectedForm = dialog.Forms.Single(v => v.PartnerType == "Access Control");
+        var form = (VaxPartnerInfoVm)dialog.SelectedForm;
+        form.Name = "Doors";
+        form.Address = "10.0.0.9";
+        form.Username = "admin";
+        form.Password = "pw";
+
+        Assert.False(dialog.Create().Result);
+        Assert.Equal("Partner already exists", dialog.ErrorMessage);
+
+        answer = new CreatePartnerResponse { Id = Guid.NewGuid().ToString() };
+        Assert.True(dialog.Create().Result);
+
+        var (model, nvrId) = posted.Last();
+        var vax = Assert.IsType<VaxPartnerModel>(model);
+        Assert.Equal(nvr.Id, nvrId);
+        Assert.Equal(("Doors", "10.0.0.9", 11001, true), (vax.Name, vax.EndPoint.Host, vax.EndPoint.Port, vax.EndPoint.Secured));
+        Assert.Equal("Basic YWRtaW46cHc=", vax.Credentials.Password);
+        Assert.Equal(("00000000-0000-0000-0000-000000000004", "00000000-0000-0000-0000-000000000003"), (vax.PartnerId, vax.PartnerTypeId));
+    }
+
+    [Fact]
+    public void ANewRulePostsTheChosenEventOnTheCheckedResources()
+    {
+        var posted = new List<BaseRulePayloadModel>();
+        var service = Fake<IRulesService>.With(new()
+        {
+            ["AddRules"] = a => { posted.Add((BaseRulePayloadModel)a[0]); return new RuleResponse { Id = Guid.NewGuid().ToString() }; }
+        });
+        var details = new RuleDetailsVm(service, null, null, null, null, null, null);
+        var rule = new RuleItemVm();
+        rule.Load(new RuleModel { Id = Guid.Empty, Name = "Gate" });
+        details.LoadModel(rule);
+
+        details.SelectedEvent = new ConfigEventVm(new EventModel { EventDisplayText = "Vehicle motion" });
+        details.AlarmResourceVm.SelectedResources = new[] { "cam1", "cam2" }.Select(id => new ResourceItem
+        {
+            ResourceId = id, SourceType = SourceType.Camera, EventType = EventType.VehicleMotion, ConditionEventType = EventType.VehicleMotion
+        }).ToList();
+        Assert.True(details.IsDirty);
+        Assert.True(details.Save().Result);
+
+        var root = posted.Single().Condition;
+        Assert.Equal((Operator.And, Scope.CompoundLogic), (root.Operator, root.Scope));
+        var either = Assert.Single(root.Conditions);
+        Assert.Equal(Operator.Or, either.Operator);
+        Assert.Equal([["Camera", "VehicleMotion", "On", "cam1"], ["Camera", "VehicleMotion", "On", "cam2"]],
+            either.Conditions.Select(v => v.Conditions.Select(c => c.TargetValue).ToArray()));
+        Assert.Empty(posted.Single().OnActions);
+    }
+}
