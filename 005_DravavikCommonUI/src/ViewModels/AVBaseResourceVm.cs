@@ -276,13 +276,18 @@ namespace Dravavik.Common.UI.ViewModels
             PlaybackModeCommand = new DelegateCommand(() => IsOnPlaybackMode = !(IsOnPlaybackMode ?? false));
         }
 
-        public override void Activate()
+        /// <summary>
+        /// Plays the model a host gave the tile, else the source's live stream.
+        /// </summary>
+        public override async void Activate()
         {
             base.Activate();
             if (UIModel != null)
             {
                 Play();
+                return;
             }
+            UIModel = await ConfigureModelForRecordingLive();
         }
 
         public virtual void ChangePlayerState(bool isActivated) { }
@@ -619,6 +624,24 @@ namespace Dravavik.Common.UI.ViewModels
 
         protected virtual UIModel GetUiModel(RecordingStream recordingStream, DateTime recordingStartTime,
             List<RecordingSection> recSections, bool isForward = true) { return null; }
+
+        /// <summary>
+        /// The recorded model from <paramref name="recordingStartTime"/> in the stream, without the
+        /// stream info of the tile's kind.
+        /// </summary>
+        protected UIModel GetRecordingModel(RecordingStream recordingStream, DateTime recordingStartTime, List<RecordingSection> recSections) => new UIModel
+        {
+            PlayerState = PlayerStates.PlaySeekedRecording,
+            PlayerMode = PlayerMode.Recording,
+            SessionId = SessionId,
+            ResourceId = ResourceModel?.Id ?? Guid.Empty,
+            Speed = 1,
+            SeekTime = recordingStartTime,
+            RecordingStartTime = recordingStartTime.ToUniversalTime().ToString(Dravavik.Common.Services.ResourceService.RecDatetimeFormat),
+            RecordingStream = recordingStream,
+            RecordingUrl = _resourceService.GetRecordingStreamUri(recordingStream),
+            RecordingSectionsInfo = GetRecordingInfo(recSections)
+        };
 
         protected void NotifyGoToCurrentTime(bool isCurrent)
         {

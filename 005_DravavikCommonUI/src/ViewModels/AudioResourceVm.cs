@@ -1,5 +1,10 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Input;
 using Prism.Commands;
+using Dravavik.Common.Models;
 using Dravavik.Common.Models.Enums;
 
 namespace Dravavik.Common.UI.ViewModels;
@@ -35,6 +40,30 @@ public class AudioResourceVm : AVBaseResourceVm
         if (IsDisposed) return;
         _playerService?.ReleaseAudio(SessionId);
         base.Dispose();
+    }
+
+    /// <summary>
+    /// The live model with the audio stream the resource service holds for the source.
+    /// </summary>
+    public override async Task<UIModel> ConfigureModelForRecordingLive(CancellationToken token = default)
+    {
+        var model = await base.ConfigureModelForRecordingLive(token);
+        model.AudioStreamingInfo = _resourceService?.GetAudioStreamInfo(model.ResourceId);
+        return model;
+    }
+
+    protected override async Task RefreshRecordingStreams()
+    {
+        if (ResourceModel == null || _resourceService == null) return;
+        UpdateRecordingStreamList(await _resourceService.GetAudioRecordingStreamList(ResourceModel.Id));
+    }
+
+    protected override UIModel GetUiModel(RecordingStream recordingStream, DateTime recordingStartTime,
+        List<RecordingSection> recSections, bool isForward = true)
+    {
+        var model = GetRecordingModel(recordingStream, recordingStartTime, recSections);
+        model.AudioRecordingInfo = _resourceService.GetAudioRecordingStreamInfo(recordingStream);
+        return model;
     }
 
     private void ToggleMute()

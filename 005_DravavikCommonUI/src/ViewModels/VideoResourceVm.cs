@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -306,7 +307,40 @@ public class VideoResourceVm : AVBaseResourceVm
     {
         if (UIModel == null) return;
         UIModel.PlayerState = PlayerStates.SwitchToLive;
+        UIModel.IsStreamingFromDevice = strategyType == StrategyType.CAMERA;
         Play();
+    }
+
+    /// <summary>
+    /// The live model with the video streams the resource service holds for the source.
+    /// </summary>
+    public override async Task<UIModel> ConfigureModelForRecordingLive(CancellationToken token = default)
+    {
+        var model = await base.ConfigureModelForRecordingLive(token);
+        model.StreamingInfoModels = _resourceService?.GetLiveStreamingInfo(model.ResourceId);
+        model.StreamingInfo = model.StreamingInfoModels?.FirstOrDefault();
+        return model;
+    }
+
+    protected override async Task RefreshRecordingStreams()
+    {
+        if (ResourceModel == null || _resourceService == null) return;
+        UpdateRecordingStreamList(await _resourceService.GetRecordingStreamList(ResourceModel.Id));
+    }
+
+    /// <summary>
+    /// Removed channels, which the resource service no longer lists, take their streams from the
+    /// recording alone.
+    /// </summary>
+    protected override UIModel GetUiModel(RecordingStream recordingStream, DateTime recordingStartTime,
+        List<RecordingSection> recSections, bool isForward = true)
+    {
+        var model = GetRecordingModel(recordingStream, recordingStartTime, recSections);
+        model.RecordingInfoModel = _resourceService.GetRecordingStreamingInfo(recordingStream);
+        model.StreamingInfoModels = ResourceModel.IsRemovedChannel()
+            ? _resourceService.GetRemovedChannelRecStreamingUri(recordingStream)
+            : _resourceService.GetRecordingStreamUri(ResourceModel.Id, recordingStream);
+        return model;
     }
 
     protected override void ExecuteStopVideoCommand()

@@ -114,6 +114,8 @@ public class ResourceContainerVm : ModuleVmBase, IPersistenceAware<ResourceState
                 _resourceVm.DataFabric = DataFabric;
                 if (!_resourceVm.IsVmdcResource && _resourceVm is not EmptyResourceVm)
                 {
+                    // A tile dropped on the cell starts here; the grid starts the ones it places.
+                    if (_resourceVm is ResourceVm { IsActivated: false } placed) placed.Activate();
                     // Set during a swap so that moving resources between cells does not announce
                     // them as newly added to the wall; the swap is sent as one Swap message
                     // instead.
