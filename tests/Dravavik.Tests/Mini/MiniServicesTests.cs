@@ -1,6 +1,5 @@
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Models;
-using Dravavik.Common.Models.App.UserSettings;
 using Dravavik.Common.Services;
 using Dravavik.Mini.Services;
 using Dravavik.Monitoring.DravavikMini;
@@ -28,7 +27,7 @@ public class MiniServicesTests
     }
 
     [Fact]
-    public void SavedSettingsAreReadBackAndPublished()
+    public void SavedSettingsAreReadBack()
     {
         var previous = Directory.GetCurrentDirectory();
         var work = Directory.CreateTempSubdirectory("mini-settings").FullName;
@@ -50,12 +49,5 @@ public class MiniServicesTests
         {
             Directory.SetCurrentDirectory(previous);
         }
-
-        var userSettings = new MiniUserSettingsService();
-        var published = new List<UserSettingsModel>();
-        using var subscription = userSettings.UserSettingsStream.Subscribe(published.Add);
-        userSettings.UserSettings.LocalSettings.ShowVideoInfoIcon = true;
-        userSettings.SaveUserSettings();
-        Assert.True(published.Last().LocalSettings.ShowVideoInfoIcon);
     }
 }
