@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using Prism.Ioc;
 using Prism.Unity;
 using Unity;
+using Dravavik.Common;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Models;
 using Dravavik.Common.Models.App;
@@ -13,7 +14,9 @@ using Dravavik.Common.Services;
 using Dravavik.Common.UI.Helpers;
 using Dravavik.Common.UI.Helpers.ResourceVmVisitor;
 using Dravavik.Common.UI.ViewModels;
+using MiniResourceService = Dravavik.Mini.Services.MiniResourceService;
 using Dravavik.Monitoring.Contracts;
+using Dravavik.Monitoring.DravavikMini;
 using Dravavik.Monitoring.Persistence;
 using Dravavik.Monitoring.ViewModels;
 using Dravavik.Tests.Bootstrapper;
@@ -41,6 +44,7 @@ public class TilePlaybackTests
         container.Instance.RegisterInstance(Fake<IAppSettingsProvider>.With(new() { ["get_AppSettings"] = _ => new AppSettings() }));
         container.Instance.RegisterInstance(Fake<IVmdcService>.Create().Service);
         container.Instance.RegisterInstance(Fake<IVmdcMonitoringService>.Create().Service);
+        container.Instance.RegisterInstance(LoggerCategory.MonitoringLogger, Fake<IAuditLogger>.Create().Service);
         ContainerLocator.SetContainerExtension(container);
     }
 
@@ -68,6 +72,24 @@ public class TilePlaybackTests
         tile.Visit(new StrategyModel { StrategyType = StrategyType.CAMERA });
         Assert.Equal(2, _played.Count);
         Assert.Equal((PlayerStates.SwitchToLive, true), (played.PlayerState, played.IsStreamingFromDevice));
+    }
+
+    [Fact]
+    public void AMediaFileDroppedOnACellOfTheMiniPlaysFromTheFile()
+    {
+        var video = Path.Combine(Directory.CreateTempSubdirectory("mini").FullName, "clip.mp4");
+        File.WriteAllText(video, "");
+        var resourceService = new MiniResourceService(null, null, null, new LoggerFactory(), null);
+        Register(resourceService);
+        var cell = new ResourceContainerVm();
+        var drop = new DraggableResource { ResourceModel = new MiniResourceHelper(resourceService).CreateResourceModel(video) };
+
+        Assert.True(cell.ChangeResourceCommand.CanExecute(drop));
+        cell.ChangeResourceCommand.Execute(drop);
+
+        var played = Assert.Single(_played);
+        Assert.Same(((VideoResourceVm)cell.ResourceVm).UIModel, played);
+        Assert.Equal(new Uri(video).AbsoluteUri, played.StreamingInfo.DEVICE_URI);
     }
 
     [Fact]
