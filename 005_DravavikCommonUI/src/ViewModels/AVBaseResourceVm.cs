@@ -530,15 +530,19 @@ namespace Dravavik.Common.UI.ViewModels
 
         protected virtual void ExecuteStopVideoCommand() { }
 
-        protected virtual void ExecuteSwitchToLiveCommand()
+        /// <summary>
+        /// A tile that plays a recording takes the live model again.
+        /// </summary>
+        protected virtual async void ExecuteSwitchToLiveCommand()
         {
             IsLive = true;
             IsOnPlaybackMode = false;
             IsOnLoopMode = false;
             PlayerSpeed = 1;
             if (UIModel == null) return;
-            UIModel.PlayerState = PlayerStates.SwitchToLive;
-            Play();
+            var model = await ConfigureModelForRecordingLive();
+            model.PlayerState = PlayerStates.SwitchToLive;
+            UIModel = model;
         }
 
         /// <summary>

@@ -72,6 +72,12 @@ public class TilePlaybackTests
         tile.Visit(new StrategyModel { StrategyType = StrategyType.CAMERA });
         Assert.Equal(2, _played.Count);
         Assert.Equal((PlayerStates.SwitchToLive, true), (played.PlayerState, played.IsStreamingFromDevice));
+
+        // Back from a recording, the tile plays the live streams again.
+        tile.UIModel = new UIModel { PlayerMode = PlayerMode.Recording };
+        tile.SwitchToLiveCommand.Execute();
+        Assert.Equal((PlayerStates.SwitchToLive, PlayerMode.Live), (_played[^1].PlayerState, _played[^1].PlayerMode));
+        Assert.Same(streams, _played[^1].StreamingInfoModels);
     }
 
     [Fact]
