@@ -114,7 +114,7 @@ public class ResourceContainerVm : ModuleVmBase, IPersistenceAware<ResourceState
                 _resourceVm.DataFabric = DataFabric;
                 if (!_resourceVm.IsVmdcResource && _resourceVm is not EmptyResourceVm)
                 {
-                    // A tile dropped on the cell starts here; the grid starts the ones it places.
+                    // A tile placed here unstarted (a drop, a resource the tab hands on) starts here.
                     if (_resourceVm is ResourceVm { IsActivated: false } placed) placed.Activate();
                     // Set during a swap so that moving resources between cells does not announce
                     // them as newly added to the wall; the swap is sent as one Swap message
