@@ -19,10 +19,15 @@ public sealed class TestServer : IDisposable
     public TestServer(Func<HttpListenerRequest, string, (int Status, string Body)> handler)
     {
         _handler = handler;
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        Port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
+        // A port that AppConfigService reads as an https port (":443" in ":44321") is passed over:
+        // this server speaks plain http.
+        do
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+        } while (new AppConfigService().ProcessProtocol(Address).StartsWith("https"));
         _listener.Prefixes.Add($"http://127.0.0.1:{Port}/");
         _listener.Start();
         _ = Task.Run(Serve);
