@@ -1,16 +1,17 @@
-namespace Dravavik.Configuration;
-
-/// <summary>
-/// List-style helpers that the Configuration view models call on their collections; in the
-/// root namespace, so every view model of the module finds them.
-/// </summary>
-public static class CollectionExtensions
+namespace Dravavik.Configuration
 {
-    public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
+    /// <summary>
+    /// List-style helpers that the Configuration view models call on their collections; in the
+    /// root namespace, so every view model of the module finds them.
+    /// </summary>
+    public static class CollectionExtensions
     {
-        foreach (var item in items.ToList())
+        public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
         {
-            action(item);
+            foreach (var item in items.ToList())
+            {
+                action(item);
+            }
         }
     }
 }

@@ -1,18 +1,19 @@
 using System;
 using System.Collections.Generic;
 
-namespace Dravavik.Common.Utilities;
-
-public static class EnumerableExtensions
+namespace Dravavik.Common.Utilities
 {
-    /// <summary>
-    /// Runs <paramref name="action"/> on every item, in order.
-    /// </summary>
-    public static void Each<T>(this IEnumerable<T> items, Action<T> action)
+    public static class EnumerableExtensions
     {
-        foreach (var item in items)
+        /// <summary>
+        /// Runs <paramref name="action"/> on every item, in order.
+        /// </summary>
+        public static void Each<T>(this IEnumerable<T> items, Action<T> action)
         {
-            action(item);
+            foreach (var item in items)
+            {
+                action(item);
+            }
         }
     }
 }

@@ -4,25 +4,26 @@ using Dravavik.Common.Helpers;
 using Dravavik.Common.UI.Helpers;
 using Dravavik.Common.UI.ViewModels;
 
-namespace Dravavik.Common.UI.Converters;
-
-/// <summary>
-/// Joins two bound values into the ViewCommandParameter a view command takes: the first value as
-/// Item1, the second as Item2; a value of another type is passed as null.
-/// </summary>
-public abstract class ViewCommandParamConverterBase<T1, T2> : IMultiValueConverter
+namespace Dravavik.Common.UI.Converters
 {
-    public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
+    /// <summary>
+    /// Joins two bound values into the ViewCommandParameter a view command takes: the first value as
+    /// Item1, the second as Item2; a value of another type is passed as null.
+    /// </summary>
+    public abstract class ViewCommandParamConverterBase<T1, T2> : IMultiValueConverter
     {
-        return new ViewCommandParameter<T1, T2>
+        public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
-            Item1 = values?.Length > 0 && values[0] is T1 item1 ? item1 : default,
-            Item2 = values?.Length > 1 && values[1] is T2 item2 ? item2 : default
-        };
-    }
+            return new ViewCommandParameter<T1, T2>
+            {
+                Item1 = values?.Length > 0 && values[0] is T1 item1 ? item1 : default,
+                Item2 = values?.Length > 1 && values[1] is T2 item2 ? item2 : default
+            };
+        }
 
-    public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
-    {
-        throw new NotSupportedException();
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
     }
 }

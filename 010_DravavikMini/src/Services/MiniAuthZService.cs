@@ -1,7 +1,7 @@
-using System.Threading.Tasks;
 using System;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
+using System.Threading.Tasks;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Models.App;
 

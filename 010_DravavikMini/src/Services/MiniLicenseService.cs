@@ -1,9 +1,9 @@
-using Dravavik.Common.Models;
-using System.Collections.Generic;
 using System;
+using System.Collections.Generic;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
 using Dravavik.Common.Contracts;
+using Dravavik.Common.Models;
 using Dravavik.Common.Models.App;
 
 namespace Dravavik.Mini.Services

@@ -1,10 +1,11 @@
-namespace Dravavik.Common.Models.Notifications;
-
-/// <summary>
-/// The Type of a message on the notification socket.
-/// </summary>
-public enum NotificationStatus
+namespace Dravavik.Common.Models.Notifications
 {
-    SubscriptionInfo,
-    Event
+    /// <summary>
+    /// The Type of a message on the notification socket.
+    /// </summary>
+    public enum NotificationStatus
+    {
+        SubscriptionInfo,
+        Event
+    }
 }

@@ -1,9 +1,10 @@
-namespace Dravavik.Common.Models.Partners;
-
-/// <summary>
-/// The payload of an external event listener notification.
-/// </summary>
-public class ExternalEventData
+namespace Dravavik.Common.Models.Partners
 {
-    public ExternalEventListener Data { get; set; }
+    /// <summary>
+    /// The payload of an external event listener notification.
+    /// </summary>
+    public class ExternalEventData
+    {
+        public ExternalEventListener Data { get; set; }
+    }
 }

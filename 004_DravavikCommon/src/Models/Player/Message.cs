@@ -1,5 +1,6 @@
-namespace Dravavik.Common.Models.Player;
-
-public class Message
+namespace Dravavik.Common.Models.Player
 {
+    public class Message
+    {
+    }
 }

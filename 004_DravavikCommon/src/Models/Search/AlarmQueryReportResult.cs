@@ -1,9 +1,10 @@
-namespace Dravavik.Common.Models.Search;
-
-/// <summary>
-/// One page of an alarm search report; an empty list ends the paging.
-/// </summary>
-public class AlarmQueryReportResult
+namespace Dravavik.Common.Models.Search
 {
-    public List<AlarmQueryReportObject> AlarmQueryReportList { get; set; } = new List<AlarmQueryReportObject>();
+    /// <summary>
+    /// One page of an alarm search report; an empty list ends the paging.
+    /// </summary>
+    public class AlarmQueryReportResult
+    {
+        public List<AlarmQueryReportObject> AlarmQueryReportList { get; set; } = new List<AlarmQueryReportObject>();
+    }
 }

@@ -1,9 +1,10 @@
-namespace Dravavik.Common.Models.Search;
-
-/// <summary>
-/// The handle of a running episode (museum) search, used to poll its results.
-/// </summary>
-public class MuseumSearchToken
+namespace Dravavik.Common.Models.Search
 {
-    public string SearchToken { get; set; }
+    /// <summary>
+    /// The handle of a running episode (museum) search, used to poll its results.
+    /// </summary>
+    public class MuseumSearchToken
+    {
+        public string SearchToken { get; set; }
+    }
 }

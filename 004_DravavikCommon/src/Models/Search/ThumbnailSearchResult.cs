@@ -1,15 +1,16 @@
-namespace Dravavik.Common.Models.Search;
-
-/// <summary>
-/// One batch of thumbnails of a thumbnail search.
-/// </summary>
-public class ThumbnailSearchResult
+namespace Dravavik.Common.Models.Search
 {
-    public List<Thumbnail> Thumbnails { get; set; }
-}
+    /// <summary>
+    /// One batch of thumbnails of a thumbnail search.
+    /// </summary>
+    public class ThumbnailSearchResult
+    {
+        public List<Thumbnail> Thumbnails { get; set; }
+    }
 
-public class Thumbnail
-{
-    public DateTime Time { get; set; }
-    public string HttpUri { get; set; }
+    public class Thumbnail
+    {
+        public DateTime Time { get; set; }
+        public string HttpUri { get; set; }
+    }
 }

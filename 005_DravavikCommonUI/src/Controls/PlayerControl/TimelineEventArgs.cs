@@ -1,16 +1,17 @@
 using System;
 
-namespace Dravavik.Common.UI.Controls.PlayerControl;
-
-/// <summary>
-/// A position on a player's timeline that the user jumped to.
-/// </summary>
-public class TimelineEventArgs : EventArgs
+namespace Dravavik.Common.UI.Controls.PlayerControl
 {
-    public TimelineEventArgs(DateTime position)
+    /// <summary>
+    /// A position on a player's timeline that the user jumped to.
+    /// </summary>
+    public class TimelineEventArgs : EventArgs
     {
-        Position = position;
-    }
+        public TimelineEventArgs(DateTime position)
+        {
+            Position = position;
+        }
 
-    public DateTime Position { get; }
+        public DateTime Position { get; }
+    }
 }

@@ -1,6 +1,7 @@
-namespace Dravavik.Common.Models.PLC.Commands;
-
-public class ChangeSpeedCommand : LayoutItemCommand
+namespace Dravavik.Common.Models.PLC.Commands
 {
-    public double Speed { get; set; }
+    public class ChangeSpeedCommand : LayoutItemCommand
+    {
+        public double Speed { get; set; }
+    }
 }

@@ -1,5 +1,6 @@
-namespace Dravavik.Common.Models.PLC.Commands;
-
-public class ClearMonitorCommand : BaseCommand
+namespace Dravavik.Common.Models.PLC.Commands
 {
+    public class ClearMonitorCommand : BaseCommand
+    {
+    }
 }

@@ -1,6 +1,7 @@
-namespace Dravavik.Common.Models.PLC.Commands;
-
-public class GotoPresetCommand : LayoutItemCommand
+namespace Dravavik.Common.Models.PLC.Commands
 {
-    public int PresetNumber { get; set; }
+    public class GotoPresetCommand : LayoutItemCommand
+    {
+        public int PresetNumber { get; set; }
+    }
 }

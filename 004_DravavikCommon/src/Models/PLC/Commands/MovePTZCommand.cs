@@ -1,8 +1,9 @@
-namespace Dravavik.Common.Models.PLC.Commands;
-
-public class MovePTZCommand : LayoutItemCommand
+namespace Dravavik.Common.Models.PLC.Commands
 {
-    public int PanSpeed { get; set; }
-    public int TiltSpeed { get; set; }
-    public int ZoomSpeed { get; set; }
+    public class MovePTZCommand : LayoutItemCommand
+    {
+        public int PanSpeed { get; set; }
+        public int TiltSpeed { get; set; }
+        public int ZoomSpeed { get; set; }
+    }
 }

@@ -1,6 +1,7 @@
-namespace Dravavik.Common.Models.PLC.Commands;
-
-public class PlaySingleFrameCommand : LayoutItemCommand
+namespace Dravavik.Common.Models.PLC.Commands
 {
-    public int Direction { get; set; }
+    public class PlaySingleFrameCommand : LayoutItemCommand
+    {
+        public int Direction { get; set; }
+    }
 }

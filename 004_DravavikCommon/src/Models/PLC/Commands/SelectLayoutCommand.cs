@@ -1,6 +1,7 @@
-namespace Dravavik.Common.Models.PLC.Commands;
-
-public class SelectLayoutCommand : BaseCommand
+namespace Dravavik.Common.Models.PLC.Commands
 {
-    public string LayoutKey { get; set; }
+    public class SelectLayoutCommand : BaseCommand
+    {
+        public string LayoutKey { get; set; }
+    }
 }

@@ -1,6 +1,7 @@
-namespace Dravavik.Common.Models.PLC.Commands;
-
-public class StartStopCameraCommand : LayoutItemCommand
+namespace Dravavik.Common.Models.PLC.Commands
 {
-    public Guid ResourceId { get; set; }
+    public class StartStopCameraCommand : LayoutItemCommand
+    {
+        public Guid ResourceId { get; set; }
+    }
 }

@@ -1,5 +1,6 @@
-namespace Dravavik.Common.Models.PLC.Commands;
-
-public class StopMonitorCommand : LayoutItemCommand
+namespace Dravavik.Common.Models.PLC.Commands
 {
+    public class StopMonitorCommand : LayoutItemCommand
+    {
+    }
 }

@@ -1,5 +1,6 @@
-namespace Dravavik.Common.Models.PLC.Commands;
-
-public class StopPTZCommand : LayoutItemCommand
+namespace Dravavik.Common.Models.PLC.Commands
 {
+    public class StopPTZCommand : LayoutItemCommand
+    {
+    }
 }
