@@ -559,9 +559,6 @@ namespace Dravavik.Common.Models.Enums
         RemoteServerIsOffline = 20038,
         RremoteServicesDisconnected = 20039,
         SchedulerStartEventReport = 20040,
-        SecAccessListViolationAlert = 20041,
-        SecDefaultPasswordAlert = 20042,
-        SecLoginFailedAlert = 20043,
         SecurityGroupEssentialResourcesAreOnline = 20044,
         SecurityGroupHasBeenArmed = 20045,
         SecurityGroupHasBeenDisarmed = 20046,
@@ -581,8 +578,6 @@ namespace Dravavik.Common.Models.Enums
         VideoAIJobFailed = 20060,
         VideoAIJobStopped = 20061,
         Dashboard = 20062,
-        UndeliveredDeviceDefaultPassword = 20063,
-        DeviceDefaultPasswordRestored = 20064,
         NotifyVax = 20065,
         // Appended for the Configuration module (006), which names these.
         ArchivingCommunicationFailure,
