@@ -281,6 +281,7 @@ internal class DeviceDetailsVm : BaseVm
         if (item != null)
         {
             _deviceDefaultPasswordAlertList.Remove(item);
+            MarkAndApply();
             UpdateStatus();
         }
         _dashboardService.RemoveDevicePassword(vm.Id.ToString());

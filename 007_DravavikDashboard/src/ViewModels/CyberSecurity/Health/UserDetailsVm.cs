@@ -491,6 +491,7 @@ internal class UserDetailsVm : BaseVm
         if (item != null)
         {
             _list.Remove(item);
+            MarkAndApply();
             UpdateStatus(_list);
             // Recorded so later processing skips this id, until the next CleanUp clears the list.
             if (!_removedIdList.Any(v => v == item.Id.ToString()))
