@@ -422,8 +422,9 @@ public partial class ShellWindow : MetroWindow, IShellView, IFloatingViewContain
 
             case WinState.Normal:
                 // Saved bounds are reapplied only when the window was not maximized before full
-                // screen. A maximized window gets its state back below instead.
-                if (_prevState != WindowState.Maximized)
+                // screen and a layout has been captured since login. A maximized window gets its
+                // state back below instead.
+                if (_prevState != WindowState.Maximized && _layoutInfo != null)
                 {
                     this.Top = _layoutInfo.Screen.Y;
                     this.Left = _layoutInfo.Screen.X;
@@ -446,10 +447,13 @@ public partial class ShellWindow : MetroWindow, IShellView, IFloatingViewContain
         WinState = state;
 
         // NextState is kept in step with the chain only once a resizable screen has been
-        // registered by CommandBinding_Executed.
+        // registered by CommandBinding_Executed; a state its chain lacks moves on as there.
         if (_resizableScreen != null)
         {
-            NextState = _resizableScreen.ResizableStateChain.Find(WinState).NextState.State;
+            if (_resizableScreen.ResizableStateChain.Find(WinState) == null)
+                SetWinState(_resizableScreen.ResizableStateChain.NextState.State);
+            else
+                NextState = _resizableScreen.ResizableStateChain.Find(WinState).NextState.State;
         }
 
         UpdateWinStateInfo();
