@@ -44,7 +44,7 @@ public class VaxModule : IModule
             .RegisterViewWithRegion(Common.RegionNames.MainView, Common.Modules.VaxModule)
             .RegisterViewWithRegion<VaxModuleView>(Common.RegionNames.VaxView);
         // After the views (and VaxModuleVm) exist, so the partner list replayed at once reaches it.
-        PublishVaxConfig(containerProvider.Resolve<IResourceService>(), containerProvider.Resolve<IEventAggregator>());
+        PublishVaxConfig(containerProvider.Resolve<IResourceService>(), containerProvider.Resolve<IAuthZService>(), containerProvider.Resolve<IEventAggregator>());
         // The pack URI is built from this assembly's name, so the resource path still resolves if
         // the assembly is renamed.
         _merger.AddDictionaryResource(
@@ -54,11 +54,14 @@ public class VaxModule : IModule
     /// <summary>
     /// The access-control page is served by the VAX partner (the partner named "VAX", as the action
     /// plans find it): each partner list, loaded after login, publishes its address, and a list
-    /// without it (such as the empty one at logout) hides the tab.
+    /// without it (such as the empty one at logout) hides the tab. The tab needs the VAX access-control
+    /// licence too; the licence data arrives apart from the list, so each of the two publishes again.
     /// </summary>
-    public static IDisposable PublishVaxConfig(IResourceService resourceService, IEventAggregator eventAggregator) =>
+    public static IDisposable PublishVaxConfig(IResourceService resourceService, IAuthZService authZService, IEventAggregator eventAggregator) =>
         resourceService.ExternalPartnersStream
-            .Select(v => v?.FirstOrDefault(p => p.Name == "VAX")?.PartnerDevice?.EndPoint)
+            .CombineLatest(authZService.AuthUpdateStream, (v, _) => authZService.LicAllowVAXAccessControl
+                ? v?.FirstOrDefault(p => p.Name == "VAX")?.PartnerDevice?.EndPoint
+                : null)
             .Subscribe(v => eventAggregator.GetEvent<VaxConfigEvent>().Publish(new VaxConfigContext
             {
                 IsVisible = v != null,
