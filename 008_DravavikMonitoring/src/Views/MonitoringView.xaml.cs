@@ -44,7 +44,9 @@ public partial class MonitoringView : IInjectableView, IDetachableView, IResizab
     {
         InitializeComponent();
         Name = Modules.MonitoringModule;
-        ResizableStateChain = ResizableStateChain.Create(WinState.Detached).Next(WinState.Normal).Finish();
+        // The shell's full-screen states: Normal, FullScreen, then FullScreenResizing; a state outside the
+        // chain goes to the first link's next, Normal.
+        ResizableStateChain = ResizableStateChain.Create(WinState.FullScreenResizing).Next(WinState.Normal).Next(WinState.FullScreen).Finish();
         DataContextChanged += (_, _) => SyncTabs();
         this.NotifyActiveModuleWhenVisible();
     }
