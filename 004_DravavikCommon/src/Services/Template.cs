@@ -19,8 +19,12 @@ public static class Template
     public const string Users = Api + "/users";
     public const string AuditLogs = Api + "/audit-logs";
     public const string UserPermissions = Api + "/users/permissions";
-    public const string MapFilesWithStaticUrl = Api + "/map-files";
-    public const string PartnerFilesWithStaticUrl = Api + "/partner-files?static=true";
+
+    /// <summary>
+    /// Full addresses that WebApiClient.GetUrl fills in: {0} is the server, {1} the login token.
+    /// </summary>
+    public const string MapFilesWithStaticUrl = "{0}" + Api + "/map-files";
+    public const string PartnerFilesWithStaticUrl = "{0}" + Api + "/partner-files?{1}";
     public const string SystemDefaultSettings = Api + "/system-default-settings";
     public const string TwoWayAudio = Api + "/two-way-audio";
     public const string ExtendedLicense = Api + "/licenses/extended";
