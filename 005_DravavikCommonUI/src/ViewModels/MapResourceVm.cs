@@ -1,4 +1,5 @@
 using System;
+using Dravavik.Common.Contracts;
 
 namespace Dravavik.Common.UI.ViewModels;
 
@@ -23,4 +24,13 @@ public class MapResourceVm : ResourceVm
     public Guid? HighlightedResourceId { get => _highlightedResourceId; set => SetProperty(ref _highlightedResourceId, value); }
 
     public void HighlightOnMap(Guid resourceId) => HighlightedResourceId = resourceId;
+
+    /// <summary>The map's file on the server, with the login token, which the map control loads.</summary>
+    public string Url { get; private set; }
+
+    public override void Build()
+    {
+        base.Build();
+        Url = Resolve<IGenericService>()?.GetStaticMapUrl(ResourceModel.Id.ToString());
+    }
 }
