@@ -31,11 +31,10 @@ public static class ResourceHelper
     /// </summary>
     public static Type GetResourceVmType(this ResourceModel resourceModel) => resourceModel?.ResourceType switch
     {
-        ResourceType.VideoSource or ResourceType.PlaybackVideoSource => typeof(VideoResourceVm),
-        // the event sources and pickers of Search: recorder and partner cameras, cameras, AVG, video and analytic resources
-        ResourceType.CameraRecorder or ResourceType.CameraPartner or ResourceType.Camera or ResourceType.AVG or ResourceType.Video or ResourceType.Analytic => typeof(VideoResourceVm),
-        ResourceType.AudioSource or ResourceType.PlaybackAudioSource or ResourceType.AudioOutput or ResourceType.PlaybackAudioOutput => typeof(AudioResourceVm),
-        ResourceType.Audio or ResourceType.AudioRecorder => typeof(AudioResourceVm),
+        ResourceType.VideoSource or ResourceType.PlaybackVideoSource or ResourceType.CameraRecorder or ResourceType.CameraPartner
+            or ResourceType.Camera or ResourceType.AVG or ResourceType.Video or ResourceType.Analytic => typeof(VideoResourceVm),
+        ResourceType.AudioSource or ResourceType.PlaybackAudioSource or ResourceType.AudioOutput or ResourceType.PlaybackAudioOutput
+            or ResourceType.Audio or ResourceType.AudioRecorder => typeof(AudioResourceVm),
         ResourceType.Map => typeof(MapResourceVm),
         ResourceType.Url => typeof(BrowserResourceVm),
         ResourceType.LPRSensorResource => typeof(LPRResourceVm),

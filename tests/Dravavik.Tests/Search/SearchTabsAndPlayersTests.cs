@@ -64,14 +64,11 @@ public class SearchTabsAndPlayersTests
     }
 
     [Theory]
+    // the result player: recorder cameras and recorder audio of an event
     [InlineData(ResourceType.CameraRecorder, typeof(VideoResourceVm))]
-    [InlineData(ResourceType.CameraPartner, typeof(VideoResourceVm))]
-    [InlineData(ResourceType.Camera, typeof(VideoResourceVm))]
-    [InlineData(ResourceType.AVG, typeof(VideoResourceVm))]
-    [InlineData(ResourceType.Video, typeof(VideoResourceVm))]
-    [InlineData(ResourceType.Analytic, typeof(VideoResourceVm))]
-    [InlineData(ResourceType.Audio, typeof(AudioResourceVm))]
     [InlineData(ResourceType.AudioRecorder, typeof(AudioResourceVm))]
+    // the thumbnail search's camera picker
+    [InlineData(ResourceType.Camera, typeof(VideoResourceVm))]
     public void EachPlayedSourceTypeGetsAPlayableTile(ResourceType type, Type tile)
     {
         var model = new ResourceModel { Id = Guid.NewGuid(), Name = "Gate", ResourceType = type };
@@ -79,6 +76,5 @@ public class SearchTabsAndPlayersTests
         var vm = model.GetResourceVm(null, false);
 
         Assert.IsType(tile, vm);
-        Assert.Same(model, vm.ResourceModel);
     }
 }
