@@ -41,7 +41,7 @@ public class AdvancedRuleAndActionTests
     }
 
     [Fact]
-    public void RuleDetailsAddNewRulesAndUpdateSavedOnes()
+    public async Task RuleDetailsAddNewRulesAndUpdateSavedOnes()
     {
         // The rule payloads are recorded; an added rule gets a new id.
         var calls = new List<(string Method, BaseRulePayloadModel Payload)>();
@@ -58,13 +58,13 @@ public class AdvancedRuleAndActionTests
         details.LoadModel(saved);
         details.Name = "Front door";
         Assert.True(details.IsDirty);
-        Assert.True(details.Save().Result);
+        Assert.True(await details.Save());
 
         details.LoadModel(draft);
         details.Name = " ";
-        Assert.False(details.Save().Result);
+        Assert.False(await details.Save());
         details.Name = "Gate";
-        Assert.True(details.Save().Result);
+        Assert.True(await details.Save());
 
         Assert.Equal(nameof(IRulesService.UpdateRules), calls[0].Method);
         Assert.Equal("Front door", calls[0].Payload.Name);

@@ -1,4 +1,5 @@
 using Dravavik.Common.Models.Configuration;
+using Dravavik.Common.Models.Resources;
 using Dravavik.Configuration.Constants;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices;
@@ -13,6 +14,7 @@ public class CamerasTests
     [Fact]
     public void ManualAddOffersTheRecorderProvidersAndBuildsAGenericRtspDevice()
     {
+        var rtspId = Guid.NewGuid();
         var service = Fake<ICameraAndDeviceService>.With(new()
         {
             ["GetNVRProviders"] = _ => Task.FromResult<List<NVRProviders>?>(
@@ -20,7 +22,7 @@ public class CamerasTests
                 new NVRProviders { Id = Guid.NewGuid(), Name = "ONVIF" },
                 new NVRProviders { Id = Guid.NewGuid(), Name = "LocalSerialPort" },
                 new NVRProviders { Id = Guid.NewGuid(), Name = "Adam" },
-                new NVRProviders { Id = Guid.NewGuid(), Name = "GenericRTSP" }
+                new NVRProviders { Id = rtspId, Name = "GenericRTSP" }
             ])
         });
         var vm = new ManualDevicesVm(service, [new NVRInfoVm { Id = Guid.NewGuid() }]);
@@ -35,8 +37,13 @@ public class CamerasTests
         var device = (GenericDeviceCreation)vm.GetGenericDevice();
 
         Assert.True(vm.IsGenericVisible);
+        Assert.Equal(rtspId, device.ProviderId);
         Assert.Equal(["rtsp://10.0.0.5:554/main"], device.GenericVideoSources.Single().StreamsUri);
         Assert.Empty(device.GenericAudioSources);
+        // The server's id is the generic RTSP provider's from now on: a device of it shows as such.
+        var shown = new DeviceInfoVm();
+        shown.LoadModel(new Device { Id = Guid.NewGuid(), ProviderId = rtspId });
+        Assert.Equal("GenericRTSP", shown.DeviceType);
     }
 
     [Fact]

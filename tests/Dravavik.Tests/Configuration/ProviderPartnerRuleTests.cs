@@ -3,13 +3,11 @@ using Dravavik.Common.Models.Configuration;
 using Dravavik.Common.Models.Enums;
 using Dravavik.Common.Models.Resources;
 using Dravavik.Common.Models.Search;
-using Dravavik.Configuration.Constants;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
 using Dravavik.Configuration.Models.Rules;
 using Dravavik.Configuration.ViewModels.Advanced.Rules;
 using Dravavik.Configuration.ViewModels.Common;
-using Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices;
 using Dravavik.Configuration.ViewModels.NetworkDevices.IntegrationPartners;
 using Dravavik.Configuration.ViewModels.Resources;
 using Dravavik.Tests.Bootstrapper;
@@ -17,38 +15,10 @@ using Xunit;
 
 namespace Dravavik.Tests.Configuration;
 
-/// <summary>The provider ids are the process's own (ConfigConstants): tests that load a provider list run one at a time.</summary>
-[Collection(nameof(ConfigConstants))]
 public class ProviderPartnerRuleTests
 {
     [Fact]
-    public void AGenericRtspDeviceTakesItsProviderIdFromTheServersList()
-    {
-        var rtspId = Guid.NewGuid();
-        ManualDeviceCreation sent = null;
-        var service = Fake<ICameraAndDeviceService>.With(new()
-        {
-            ["GetNVRProviders"] = _ => Task.FromResult<List<NVRProviders>?>(
-                [new NVRProviders { Id = Guid.NewGuid(), Name = "ONVIF" }, new NVRProviders { Id = rtspId, Name = "GenericRTSP" }]),
-            ["CreateDevice"] = a => { sent = (ManualDeviceCreation)a[1]; return Task.FromResult(new CreateServerRespModel { Id = Guid.NewGuid() }); }
-        });
-        var vm = new ManualDevicesVm(service, [new NVRInfoVm { Id = Guid.NewGuid() }]);
-
-        vm.SelectedNVRProvider = vm.NVRProviders[1];
-        vm.IpAddress = "10.0.0.8";
-        vm.VideoSources[0].StreamUris[0].StreamUri = "main";
-        vm.ApplyCommand.Execute();
-
-        var device = Assert.IsType<GenericDeviceCreation>(sent);
-        Assert.Equal(rtspId, device.ProviderId);
-        Assert.Equal(["rtsp://10.0.0.8:554/main"], device.GenericVideoSources.Single().StreamsUri);
-        var shown = new DeviceInfoVm();
-        shown.LoadModel(new Device { Id = Guid.NewGuid(), ProviderId = rtspId });
-        Assert.Equal("GenericRTSP", shown.DeviceType);
-    }
-
-    [Fact]
-    public void ANewPartnerPostsTheFormsModelUnderTheChosenRecorder()
+    public async Task ANewPartnerPostsTheFormsModelUnderTheChosenRecorder()
     {
         var posted = new List<(PartnerModel Model, Guid NvrId)>();
         var answer = new CreatePartnerResponse { Message = "Partner already exists" };
@@ -65,11 +35,11 @@ public class ProviderPartnerRuleTests
         form.Username = "admin";
         form.Password = "pw";
 
-        Assert.False(dialog.Create().Result);
+        Assert.False(await dialog.Create());
         Assert.Equal("Partner already exists", dialog.ErrorMessage);
 
         answer = new CreatePartnerResponse { Id = Guid.NewGuid().ToString() };
-        Assert.True(dialog.Create().Result);
+        Assert.True(await dialog.Create());
 
         var (model, nvrId) = posted.Last();
         var vax = Assert.IsType<VaxPartnerModel>(model);
@@ -80,7 +50,7 @@ public class ProviderPartnerRuleTests
     }
 
     [Fact]
-    public void ANewRulePostsTheChosenEventOnTheCheckedResources()
+    public async Task ANewRulePostsTheChosenEventOnTheCheckedResources()
     {
         var posted = new List<BaseRulePayloadModel>();
         var service = Fake<IRulesService>.With(new()
@@ -98,7 +68,7 @@ public class ProviderPartnerRuleTests
             ResourceId = id, SourceType = SourceType.Camera, EventType = EventType.VehicleMotion, ConditionEventType = EventType.VehicleMotion
         }).ToList();
         Assert.True(details.IsDirty);
-        Assert.True(details.Save().Result);
+        Assert.True(await details.Save());
 
         var root = posted.Single().Condition;
         Assert.Equal((Operator.And, Scope.CompoundLogic), (root.Operator, root.Scope));
