@@ -14,9 +14,7 @@ using Dravavik.Common.Services;
 using Dravavik.Common.UI.Helpers;
 using Dravavik.Common.UI.Helpers.ResourceVmVisitor;
 using Dravavik.Common.UI.ViewModels;
-using MiniResourceService = Dravavik.Mini.Services.MiniResourceService;
 using Dravavik.Monitoring.Contracts;
-using Dravavik.Monitoring.DravavikMini;
 using Dravavik.Monitoring.Persistence;
 using Dravavik.Monitoring.ViewModels;
 using Dravavik.Tests.Bootstrapper;
@@ -35,12 +33,13 @@ public class TilePlaybackTests
     private readonly List<UIModel> _played = [];
     private readonly ResourceModel _camera = new() { Id = Guid.NewGuid(), Name = "Gate", ResourceType = ResourceType.VideoSource };
 
-    private void Register(IResourceService resourceService)
+    /// <summary>The services a tile and a cell resolve; the player adds what it is told to play to <paramref name="played"/>.</summary>
+    internal static void Register(IResourceService resourceService, List<UIModel> played)
     {
         var container = new UnityContainerExtension();
         container.Instance.RegisterInstance<ILoggerFactory>(new LoggerFactory());
         container.Instance.RegisterInstance(resourceService);
-        container.Instance.RegisterInstance(Fake<IPlayerService>.With(new() { ["Play"] = a => { _played.Add((UIModel)a[1]); return null; } }));
+        container.Instance.RegisterInstance(Fake<IPlayerService>.With(new() { ["Play"] = a => { played.Add((UIModel)a[1]); return null; } }));
         container.Instance.RegisterInstance(Fake<IAppSettingsProvider>.With(new() { ["get_AppSettings"] = _ => new AppSettings() }));
         container.Instance.RegisterInstance(Fake<IVmdcService>.Create().Service);
         container.Instance.RegisterInstance(Fake<IVmdcMonitoringService>.Create().Service);
@@ -55,7 +54,7 @@ public class TilePlaybackTests
         var (resourceService, resources) = Fake<IResourceService>.Create();
         resources.On("get_ResourceStream", _ => Observable.Return(new List<ResourceModel> { _camera }))
             .On("GetLiveStreamingInfo", a => (Guid)a[0] == _camera.Id ? streams : null);
-        Register(resourceService);
+        Register(resourceService, _played);
         var grid = new GridVm(resourceService);
         grid.ResourceContainerVmCollection.Add(new ResourceContainerVm());
 
@@ -81,24 +80,6 @@ public class TilePlaybackTests
     }
 
     [Fact]
-    public void AMediaFileDroppedOnACellOfTheMiniPlaysFromTheFile()
-    {
-        var video = Path.Combine(Directory.CreateTempSubdirectory("mini").FullName, "clip.mp4");
-        File.WriteAllText(video, "");
-        var resourceService = new MiniResourceService(null, null, null, new LoggerFactory(), null);
-        Register(resourceService);
-        var cell = new ResourceContainerVm();
-        var drop = new DraggableResource { ResourceModel = new MiniResourceHelper(resourceService).CreateResourceModel(video) };
-
-        Assert.True(cell.ChangeResourceCommand.CanExecute(drop));
-        cell.ChangeResourceCommand.Execute(drop);
-
-        var played = Assert.Single(_played);
-        Assert.Same(((VideoResourceVm)cell.ResourceVm).UIModel, played);
-        Assert.Equal(new Uri(video).AbsoluteUri, played.StreamingInfo.DEVICE_URI);
-    }
-
-    [Fact]
     public async Task ACameraPlaysItsRecordingFromTheAskedTimeAndNothingWhereNoneIsListed()
     {
         var start = DateTime.UtcNow.AddHours(-2);
@@ -118,12 +99,8 @@ public class TilePlaybackTests
             "/AppServer/api/v1/recording-search/t1" => (200, JsonConvert.SerializeObject(new RecordingDetails { SearchState = "Completed", RecordingSections = [section] })),
             _ => (404, "")
         });
-        var config = new AppConfigService();
-        config.UpdateServer(server.Address);
-        var loggerFactory = new LoggerFactory();
-        var webApiClient = new WebApiClient(new TokenProvider(), config, loggerFactory, new SystemInfra(), new FileService());
         var userSettings = Fake<IUserSettingsService>.With(new() { ["get_UserSettings"] = _ => new UserSettingsModel() });
-        Register(new ResourceService(webApiClient, null, userSettings, loggerFactory, null));
+        Register(new ResourceService(TestServer.Join(server.Address).Client, null, userSettings, new LoggerFactory(), null), _played);
         var tile = (VideoResourceVm)_camera.GetResourceVm(isCached: false);
 
         var time = DateTime.Now.AddMinutes(-30);

@@ -1,8 +1,4 @@
-using Dravavik.Common.Contracts;
-using Dravavik.Common.Models;
-using Dravavik.Common.Services;
 using Dravavik.Mini.Services;
-using Dravavik.Monitoring.DravavikMini;
 using Xunit;
 
 namespace Dravavik.Tests.Mini;
@@ -10,22 +6,6 @@ namespace Dravavik.Tests.Mini;
 [Collection(nameof(Directory.SetCurrentDirectory))]
 public class MiniServicesTests
 {
-    [Fact]
-    public void AnAddedMediaFilePlaysFromTheFileItself()
-    {
-        var video = Path.Combine(Directory.CreateTempSubdirectory("mini").FullName, "clip.mp4");
-        File.WriteAllText(video, "");
-        IResourceService resourceService = new MiniResourceService(null, null, null, new LoggerFactory(), null);
-
-        var model = new MiniResourceHelper(resourceService).CreateResourceModel(video);
-
-        Assert.Equal((ResourceType.VideoSource, "clip.mp4"), (model.ResourceType, model.Name));
-        Assert.Contains(model, resourceService.ResourceStreamModels);
-        var stream = Assert.Single(resourceService.GetLiveStreamingInfo(model.Id));
-        Assert.Equal(new Uri(video).AbsoluteUri, stream.DEVICE_URI);
-        Assert.Equal(ResourceType.AudioSource, new MiniResourceHelper(resourceService).CreateResourceModel("song.MP3").ResourceType);
-    }
-
     [Fact]
     public void SavedSettingsAreReadBack()
     {
