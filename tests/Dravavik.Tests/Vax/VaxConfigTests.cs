@@ -12,7 +12,7 @@ using Prism.Unity;
 using Unity;
 using Xunit;
 
-namespace Dravavik.Tests.Dashboard;
+namespace Dravavik.Tests.Vax;
 
 /// <summary>
 /// The VAX tab shows the access-control page of the VAX partner that the partner list names.
