@@ -1,8 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Input;
-using Dravavik.Common.UI.Constants;
-using Dravavik.Common.UI.Helpers;
 
 using WinForms = System.Windows.Forms;
 
@@ -32,21 +29,6 @@ namespace Dravavik.Monitoring.DravavikMini
                 // The folder path is wrapped in an array so the command always receives a string
                 // array, the same shape as the file selection below.
                 browseButton.Command.Execute(new string[] { folderBrowser.SelectedPath });
-            }
-        }
-
-        /// <summary>
-        /// A file of the tree dragged with the left button goes to the layout as a DraggableResource.
-        /// </summary>
-        private void ResourceTree_PreviewMouseMove(object sender, MouseEventArgs e)
-        {
-            if (e.LeftButton == MouseButtonState.Pressed
-                && (e.OriginalSource as FrameworkElement)?.DataContext is ResourceTreeItem { ResourceVm: { } resourceVm })
-            {
-                var data = new DataObject(typeof(DraggableResource), new DraggableResource { MonitoringResource = resourceVm });
-                // A tile's mouse-up marks drops handled; this drag's drop must be taken.
-                GenericConstants.IsDropOperationHandled = false;
-                DragDrop.DoDragDrop(resourceTree, data, DragDropEffects.Copy | DragDropEffects.Move);
             }
         }
 

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
-using System.Windows.Input;
 using Prism.Ioc;
 using Dravavik.Common;
 using Dravavik.Common.Contracts;
@@ -56,21 +55,6 @@ public partial class MonitoringView : IInjectableView, IDetachableView, IResizab
     {
         Loaded -= MonitoringView_Loaded;
         (DataContext as MonitoringVm)?.LoadStateCommand.Execute(null);
-    }
-
-    /// <summary>
-    /// A resource of the tree dragged with the left button goes to a layout as a DraggableResource.
-    /// </summary>
-    private void ResourceTree_PreviewMouseMove(object sender, MouseEventArgs e)
-    {
-        if (e.LeftButton == MouseButtonState.Pressed
-            && (e.OriginalSource as FrameworkElement)?.DataContext is ResourceTreeItem { ResourceVm: { } resourceVm })
-        {
-            var data = new DataObject(typeof(DraggableResource), new DraggableResource { MonitoringResource = resourceVm });
-            // A tile's mouse-up marks drops handled; this drag's drop must be taken.
-            GenericConstants.IsDropOperationHandled = false;
-            DragDrop.DoDragDrop(resourceTree, data, DragDropEffects.Copy | DragDropEffects.Move);
-        }
     }
 
     /// <summary>
