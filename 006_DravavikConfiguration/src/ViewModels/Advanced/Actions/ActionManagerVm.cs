@@ -27,9 +27,9 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Actions
         protected List<Item> _monitorIdList;
         protected readonly IRulesService _rulesService;
         protected readonly IGenericService _genericService;
-        private readonly IResourceService _resourceService;
+        protected readonly IResourceService _resourceService;
         protected List<ExternalPartner> _externalPartnerList;
-        private readonly IDialogService _dialogService;
+        protected readonly IDialogService _dialogService;
         private ActionItemBase _selectedActionItem;
         private Action _action;
         private bool _isLoaded ;

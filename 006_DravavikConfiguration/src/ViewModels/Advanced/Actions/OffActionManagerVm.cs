@@ -15,23 +15,14 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Actions;
 /// </summary>
 public class OffActionManagerVm : ActionManagerVm
 {
-    /// <summary>
-    /// Copied here because the base class keeps these fields private.
-    /// </summary>
-    private IResourceService _resourceService;
-    private readonly IDialogService _dialogService;
-
     public OffActionManagerVm(IRulesService rulesService, IGenericService genericService,
         IResourceService resourceService, List<ResourceModel> monitorList, List<ExternalPartner> externalPartners, IDialogService dialogService)
         : base(rulesService, genericService, resourceService, monitorList, externalPartners, dialogService)
     {
-        _resourceService = resourceService;
-        _dialogService = dialogService;
     }
 
     /// <summary>
-    /// Runs from the base constructor before this class's constructor body, so _resourceService and
-    /// _dialogService are still null when these items are built.
+    /// Runs from the base constructor, after it has set the fields these items are built with.
     /// </summary>
     public override void InitActionItem()
     {
