@@ -1,9 +1,13 @@
+using Dravavik.Common.Models.Enums;
+using Dravavik.Common.Models.Search;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
 using Dravavik.Configuration.Models.Rules;
 using Dravavik.Configuration.ViewModels.Advanced.Actions;
 using Dravavik.Configuration.ViewModels.Advanced.Actions.ActionItems;
 using Dravavik.Configuration.ViewModels.Advanced.Rules;
+using Dravavik.Configuration.ViewModels.Common;
+using Dravavik.Configuration.ViewModels.Resources;
 using Dravavik.Tests.Bootstrapper;
 using Xunit;
 using Action = Dravavik.Configuration.Models.Action;
@@ -73,5 +77,38 @@ public class AdvancedRuleAndActionTests
         Assert.Equal(2, calls.Count);
         Assert.NotEqual(Guid.Empty, draft.Id);
         Assert.Equal("Front door", saved.Name);
+    }
+
+    [Fact]
+    public void ANewRuleIsReportedValidOnceItsEventIsPickedAndOnAnyResourcePostsTheEventWithNoSource()
+    {
+        var posted = new List<BaseRulePayloadModel>();
+        var service = Fake<IRulesService>.With(new()
+        {
+            ["AddRules"] = a => { posted.Add((BaseRulePayloadModel)a[0]); return new RuleResponse { Id = Guid.NewGuid().ToString() }; }
+        });
+        var details = new RuleDetailsVm(service, null, null, null, null, null, null);
+        var rule = new RuleItemVm();
+        rule.Load(new RuleModel { Id = Guid.Empty, Name = "Rule1" });
+        details.LoadModel(rule);
+        // The rules page marks a new rule in error until the pane reports again.
+        var reports = new List<bool>();
+        details.OnErrorChanged += (_, hasError) => reports.Add(hasError);
+
+        details.SelectedEvent = new ConfigEventVm(new EventModel { EventDisplayText = "Vehicle motion", RelatedResources = "Video Channels" });
+        Assert.Equal([false], reports);
+        // Video channels are offered as cameras.
+        details.AlarmResourceVm.ResourceList = new(new[] { "cam1", "cam2" }.Select(id => new ResourceItem
+        {
+            ResourceId = id, SourceType = SourceType.Camera, EventType = EventType.VehicleMotion, ConditionEventType = EventType.VehicleMotion
+        }));
+        details.AlarmResourceVm.SelectedResources = [details.AlarmResourceVm.ResourceList[0]];
+        Assert.Equal([false, false], reports);
+
+        details.IsAnyResource = true;
+        Assert.True(details.Save().Result);
+
+        var condition = Assert.Single(posted.Single().Condition.Conditions);
+        Assert.Equal(["Camera", "VehicleMotion", "On"], condition.Conditions.Select(c => c.TargetValue));
     }
 }

@@ -62,6 +62,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Rules
             _dialogService = dialogService;
             TrackErrors = true;
             AlarmResourceVm = new AlarmResourceVm();
+            AlarmResourceVm.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(AlarmResourceVm.SelectedResources)) ReportError(); };
             if (eventService != null)
             {
                 _disposables.Add(eventService.ResourceStream.Subscribe(v => _resourceVmList = v));
@@ -83,7 +84,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Rules
         public IEventItem SelectedEvent
         {
             get => _selectedEvent;
-            set => SetProperty(ref _selectedEvent, value);
+            set => SetProperty(ref _selectedEvent, value, ReportError);
         }
 
         /// <summary>
@@ -154,9 +155,15 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Rules
             set
             {
                 SetProperty(ref _name, value);
-                SetError(!AreMultipleSelected && string.IsNullOrWhiteSpace(_name));
+                ReportError();
             }
         }
+
+        /// <summary>
+        /// Reported again when the event or the resources change too, so the page re-reads it (a new rule
+        /// starts there in error).
+        /// </summary>
+        private void ReportError() => SetError(!AreMultipleSelected && string.IsNullOrWhiteSpace(_name));
 
         /// <summary>
         /// Shows the given rules; null or none clears the pane.
@@ -316,13 +323,13 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Rules
         }
 
         /// <summary>
-        /// The chosen event's conditions on the checked resources (on any resource, one of the event's source
-        /// type), built by the alarms page's AlarmDetailVm.GetResourceConditions; several are joined by Or.
+        /// The chosen event's conditions on the checked resources (on any resource, the first offered one, with
+        /// no source id), built by the alarms page's AlarmDetailVm.GetResourceConditions; several are joined by Or.
         /// </summary>
         private RuleCondition GetCondition()
         {
             var resources = IsAnyResource
-                ? AlarmResourceVm.ResourceList.Where(v => DravavikEventHelper.GetRelatedSourceType(SelectedEvent?.GetItem().RelatedResources?.Trim()) == v.SourceType).Take(1).ToList()
+                ? AlarmResourceVm.ResourceList.Take(1).ToList()
                 : AlarmResourceVm.SelectedResources?.ToList();
             var conditions = AlarmDetailVm.GetResourceConditions(resources, IsAnyResource);
             return new RuleCondition
