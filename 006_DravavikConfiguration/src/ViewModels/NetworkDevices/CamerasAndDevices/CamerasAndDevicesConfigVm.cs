@@ -17,6 +17,7 @@ using Dravavik.Common.Models.Configuration;
 using Dravavik.Common.Models.Enums;
 using Dravavik.Common.Models.Resources;
 using Dravavik.Common.UI.ViewModels;
+using Dravavik.Configuration.Constants;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Helper;
 using SystemEvent = Dravavik.Common.Models.Notifications.SystemEvent;
@@ -255,14 +256,17 @@ public class CamerasAndDevicesConfigVm : ConfigSectionBaseVm
 
     /// <summary>
     /// Recorders come from the resource service, their devices from the device service; each
-    /// device gets its status events and the resources it serves.
+    /// device gets its status events and the resources it serves. The provider ids that tell the
+    /// devices' types are taken first from the first recorder's provider list.
     /// </summary>
     private async Task Load()
     {
         ShowGlobalSpinner = true;
         Cleanup();
         var devices = await _cameraAndDeviceService.GetDevices() ?? new List<Device>();
-        foreach (var nvr in _resourceService.NvrStreamModels.Where(v => v != null && v.ServerType == ServerType.NVR))
+        var nvrs = _resourceService.NvrStreamModels.Where(v => v != null && v.ServerType == ServerType.NVR).ToList();
+        ConfigConstants.LoadProviderIds(await _cameraAndDeviceService.GetNVRProviders(nvrs.FirstOrDefault()?.Id ?? Guid.Empty) ?? []);
+        foreach (var nvr in nvrs)
         {
             var nvrVm = new NVRInfoVm
             {

@@ -334,7 +334,7 @@ public class ManualDevicesVm : LocaleVm
                         NVRProviders.Add(modelVm);
                     }
                 });
-                ConfigConstants.LoadProviderIds(NVRProviders);
+                ConfigConstants.LoadProviderIds(nvrs);
                 // ONVIF is preselected when offered, which sets port 80; otherwise nothing is
                 // selected.
                 SelectedNVRProvider = NVRProviders.FirstOrDefault(item => item.Name.Equals(ONVIFText, StringComparison.OrdinalIgnoreCase));
