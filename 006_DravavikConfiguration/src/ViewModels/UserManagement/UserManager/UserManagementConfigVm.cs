@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Prism.Commands;
 using Dravavik.Common.Models;
 using Dravavik.Common.Models.App;
+using Dravavik.Common.Models.Configuration;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Helper;
@@ -109,9 +110,14 @@ internal class UserManagementConfigVm : ConfigSectionBaseVm
     /// </summary>
     protected override bool ValidateLocaleDirtySource() => IsNewUser;
 
+    /// <summary>
+    /// Takes the Dashboard's "open user" (Users, with the user's id), which then shows that user.
+    /// </summary>
+    public override bool CanHandle(object context) => context is ConfigTypeEnum.Users;
+
     public override async Task Handle(object metaInfo)
     {
-        if (IsSelected) await Load(SelectedUser?.Id);
+        if (IsSelected) await Load(metaInfo is Guid id ? id.ToString() : SelectedUser?.Id);
 
         await _auditLogger.Log(nameof(UiComponent.ConfigUsers), nameof(AuditType.Navigation),
             nameof(AuditOpType.Click), $"{UiStrings.ClickedTo}: {DisplayName}");
@@ -214,7 +220,7 @@ internal class UserManagementConfigVm : ConfigSectionBaseVm
                 return new SelectableVm<UserInfoVm>(user);
             }).OrderBy(v => v.Item.UserName));
             SelectedUser = null;
-            ShowUser(Users.FirstOrDefault(v => v.Item.Id == userId) ?? Users.FirstOrDefault());
+            ShowUser(Users.FirstOrDefault(v => string.Equals(v.Item.Id, userId, StringComparison.OrdinalIgnoreCase)) ?? Users.FirstOrDefault());
         }
         catch (Exception)
         {
