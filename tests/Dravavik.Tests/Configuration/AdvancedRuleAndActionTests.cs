@@ -80,7 +80,7 @@ public class AdvancedRuleAndActionTests
     }
 
     [Fact]
-    public void ANewRuleIsReportedValidOnceItsEventIsPickedAndOnAnyResourcePostsTheEventWithNoSource()
+    public async Task ANewRuleIsReportedValidOnceItsEventIsPickedAndOnAnyResourcePostsTheEventWithNoSource()
     {
         var posted = new List<BaseRulePayloadModel>();
         var service = Fake<IRulesService>.With(new()
@@ -106,7 +106,7 @@ public class AdvancedRuleAndActionTests
         Assert.Equal([false, false], reports);
 
         details.IsAnyResource = true;
-        Assert.True(details.Save().Result);
+        Assert.True(await details.Save());
 
         var condition = Assert.Single(posted.Single().Condition.Conditions);
         Assert.Equal(["Camera", "VehicleMotion", "On"], condition.Conditions.Select(c => c.TargetValue));

@@ -1725,12 +1725,9 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Alarms
             // else falls back to the resources picked in AlarmResourceVm.
             if (!IsAllEvent && IsAnyResource && SelectedEvent != null && IsPartnerAlarm == false)
             {
-                selectedResource = new List<ResourceItem>
-                {
-                    AlarmResourceVm.ResourceList.FirstOrDefault(v =>
-                        DravavikEventHelper.GetRelatedSourceType(SelectedEvent.GetItem().RelatedResources.Trim()) ==
-                        v.SourceType)
-                };
+                // The first offered resource, with its own source type (Camera for video channels, which
+                // GetRelatedSourceType names VideoSource), as the rules page takes it.
+                selectedResource = AlarmResourceVm.ResourceList.Take(1).ToList();
             }
             else if (!IsAllEvent && IsAnyResource && IsPartnerAlarm && PartnerResourceItem != null)
             {
