@@ -421,6 +421,7 @@ public partial class ShellWindow : MetroWindow, IShellView, IFloatingViewContain
                 break;
 
             case WinState.Normal:
+            case WinState.Maximized:
                 // Saved bounds are reapplied only when the window was not maximized before full
                 // screen and a layout has been captured since login. A maximized window gets its
                 // state back below instead.

@@ -382,6 +382,7 @@ namespace Dravavik.Bootstrapper.Views
                     vm.CancelCommand = content.CloseDialogCommand;
                     break;
                 case WinState.Normal:
+                case WinState.Maximized:
                     // A window that was maximized before full screen skips the saved geometry.
                     // Restoring WindowState below handles it instead.
                     if (_prevState != WindowState.Maximized)
@@ -418,8 +419,14 @@ namespace Dravavik.Bootstrapper.Views
             // The Screen case compares against the old value, so the field can only change after
             // the switch.
             WinState = state;
-            if(_resizableScreen!=null)
-                NextState = _resizableScreen.ResizableStateChain.Find(WinState).NextState.State;
+            // A state the chain lacks moves on to the chain's next state, as the shell does.
+            if (_resizableScreen != null)
+            {
+                if (_resizableScreen.ResizableStateChain.Find(WinState) == null)
+                    SetWinState(_resizableScreen.ResizableStateChain.NextState.State);
+                else
+                    NextState = _resizableScreen.ResizableStateChain.Find(WinState).NextState.State;
+            }
             UpdateWinStateInfo();
             WinStateChanged?.Invoke(this, EventArgs.Empty);
         }
