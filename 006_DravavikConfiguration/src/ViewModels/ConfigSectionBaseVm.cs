@@ -97,9 +97,9 @@ namespace Dravavik.Configuration.ViewModels
         }
         /// <summary>
         /// ConfigDetailsVm reads this CanExecute to decide whether its leave dialog may offer Save.
-        /// Errors block saving only when TrackErrors is set.
+        /// An unlicensed section never saves; errors block saving only when TrackErrors is set.
         /// </summary>
-        public ICommand SaveCommand => _saveCommand ??= new DelegateCommand(this.ExecuteSaveSettings, () => IsDirty && (!TrackErrors || !HasError)).ObservesProperty(() => IsDirty).ObservesProperty(() => HasError);
+        public ICommand SaveCommand => _saveCommand ??= new DelegateCommand(this.ExecuteSaveSettings, () => IsLicensed && IsDirty && (!TrackErrors || !HasError)).ObservesProperty(() => IsLicensed).ObservesProperty(() => IsDirty).ObservesProperty(() => HasError);
 
         protected virtual void ExecuteSaveSettings()
         {

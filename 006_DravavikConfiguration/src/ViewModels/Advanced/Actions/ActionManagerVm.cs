@@ -64,6 +64,8 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Actions
             // A virtual call from the constructor: derived fields assigned in a derived
             // constructor are still unset when an override runs here.
             InitActionItem();
+            // A new action is loaded as it stands; LoadModel clears this while it loads a saved one.
+            _isLoaded = true;
         }
 
         public ActionItemBase SelectedActionItem
@@ -116,6 +118,8 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Actions
             SelectedActionItem = ActionItemList.FirstOrDefault();
             // Items are registered so their changes count toward this view model's change state.
             ActionItemList.ForEach(v => RegisterObject(v, false));
+            // The default item checked itself before it was registered; it reports again here.
+            SelectedActionItem?.OnItemSelected();
         }
 
         public void LoadModel(Action action)

@@ -45,5 +45,6 @@ public class OffActionManagerVm : ActionManagerVm
         };
         SelectedActionItem = ActionItemList.FirstOrDefault();
         ActionItemList.ForEach(v => RegisterObject(v, false));
+        SelectedActionItem?.OnItemSelected();
     }
 }

@@ -160,10 +160,10 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Rules
         }
 
         /// <summary>
-        /// Reported again when the event or the resources change too, so the page re-reads it (a new rule
-        /// starts there in error).
+        /// Reported again when the event, the resources or the actions change too, so the page re-reads it (a
+        /// new rule starts there in error); the actions' own errors count as well.
         /// </summary>
-        private void ReportError() => SetError(!AreMultipleSelected && string.IsNullOrWhiteSpace(_name));
+        private void ReportError() => SetError(!AreMultipleSelected && string.IsNullOrWhiteSpace(_name), true);
 
         /// <summary>
         /// Shows the given rules; null or none clears the pane.
@@ -293,6 +293,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Rules
         {
             var action = NewAction(eventActionType);
             RegisterObject(action);
+            ReportError();
 
             if (action.EventActionType == EventActionType.Off)
                 OnOffActionVm.ActionOff = [.. OnOffActionVm.ActionOff, action];
