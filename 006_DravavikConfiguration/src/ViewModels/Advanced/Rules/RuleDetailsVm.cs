@@ -163,7 +163,12 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Rules
         /// Reported again when the event, the resources or the actions change too, so the page re-reads it (a
         /// new rule starts there in error); the actions' own errors count as well.
         /// </summary>
-        private void ReportError() => SetError(!AreMultipleSelected && string.IsNullOrWhiteSpace(_name), true);
+        private void ReportError() => SetError(ValidateLocaleErrorSource(), true);
+
+        /// <summary>
+        /// The rule's own error (a blank name), kept when an action's error changes.
+        /// </summary>
+        protected override bool ValidateLocaleErrorSource() => !AreMultipleSelected && string.IsNullOrWhiteSpace(_name);
 
         /// <summary>
         /// Shows the given rules; null or none clears the pane.
@@ -306,6 +311,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Rules
         private DelegateCommand<ActionManagerVm> DeleteActionCommand => _deleteActionCommand ??= new DelegateCommand<ActionManagerVm>(v =>
         {
             RegisterObject(v, true);
+            ReportError();
             OnOffActionVm.ActionOn = OnOffActionVm.ActionOn.Where(a => a != v).ToList();
             OnOffActionVm.ActionOff = OnOffActionVm.ActionOff.Where(a => a != v).ToList();
             _actionAddedOrRemoved = true;
