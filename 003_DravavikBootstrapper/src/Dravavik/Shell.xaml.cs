@@ -305,12 +305,21 @@ public partial class ShellWindow : MetroWindow, IShellView, IFloatingViewContain
 
         if (_resizableScreen.IsVisible)
         {
-            if (_resizableScreen.ResizableStateChain.Find(WinState) == null)
-                SetWinState(_resizableScreen.ResizableStateChain.NextState.State);
-            else
-            {
-                NextState = _resizableScreen.ResizableStateChain.Find(WinState).NextState.State;
-            }
+            FollowStateChain();
+        }
+    }
+
+    /// <summary>
+    /// A state the chain of the registered screen lacks moves on to the chain's first next state;
+    /// otherwise only NextState follows the chain.
+    /// </summary>
+    private void FollowStateChain()
+    {
+        if (_resizableScreen.ResizableStateChain.Find(WinState) == null)
+            SetWinState(_resizableScreen.ResizableStateChain.NextState.State);
+        else
+        {
+            NextState = _resizableScreen.ResizableStateChain.Find(WinState).NextState.State;
         }
     }
 
@@ -451,10 +460,7 @@ public partial class ShellWindow : MetroWindow, IShellView, IFloatingViewContain
         // registered by CommandBinding_Executed; a state its chain lacks moves on as there.
         if (_resizableScreen != null)
         {
-            if (_resizableScreen.ResizableStateChain.Find(WinState) == null)
-                SetWinState(_resizableScreen.ResizableStateChain.NextState.State);
-            else
-                NextState = _resizableScreen.ResizableStateChain.Find(WinState).NextState.State;
+            FollowStateChain();
         }
 
         UpdateWinStateInfo();

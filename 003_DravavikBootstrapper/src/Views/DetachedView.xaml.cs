@@ -223,12 +223,7 @@ namespace Dravavik.Bootstrapper.Views
             
             this.content.Content = view;
             
-            // A view whose chain lacks the current state moves on to its chain's next state, as the
-            // shell does.
-            if (_resizableScreen.ResizableStateChain.Find(WinState) == null)
-                SetWinState(_resizableScreen.ResizableStateChain.NextState.State);
-            else
-                NextState = _resizableScreen.ResizableStateChain.Find(WinState).NextState.State;
+            FollowStateChain();
             Show();
             Activate();
         }
@@ -419,16 +414,22 @@ namespace Dravavik.Bootstrapper.Views
             // The Screen case compares against the old value, so the field can only change after
             // the switch.
             WinState = state;
-            // A state the chain lacks moves on to the chain's next state, as the shell does.
-            if (_resizableScreen != null)
-            {
-                if (_resizableScreen.ResizableStateChain.Find(WinState) == null)
-                    SetWinState(_resizableScreen.ResizableStateChain.NextState.State);
-                else
-                    NextState = _resizableScreen.ResizableStateChain.Find(WinState).NextState.State;
-            }
+            if(_resizableScreen!=null)
+                FollowStateChain();
             UpdateWinStateInfo();
             WinStateChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// A state the view's chain lacks moves on to the chain's next state, as the shell does;
+        /// otherwise NextState follows the chain from the current state.
+        /// </summary>
+        private void FollowStateChain()
+        {
+            if (_resizableScreen.ResizableStateChain.Find(WinState) == null)
+                SetWinState(_resizableScreen.ResizableStateChain.NextState.State);
+            else
+                NextState = _resizableScreen.ResizableStateChain.Find(WinState).NextState.State;
         }
 
         private DialogVm GetDialogVm()
