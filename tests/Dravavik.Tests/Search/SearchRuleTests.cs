@@ -1,5 +1,4 @@
 using System.Reactive.Linq;
-using Dravavik.Common.Contracts;
 using Dravavik.Common.Models.Search;
 using Dravavik.Search.ViewModels;
 using Dravavik.Tests.Bootstrapper;
@@ -32,7 +31,7 @@ public class SearchRuleTests
     [Fact]
     public void MessageRuleMatchesOnlyTheSameTextOfAnotherMessageRule()
     {
-        var locale = Fake<ILocaleService>.With(new() { ["GetLocaleString"] = a => a[0] });
+        var locale = Fakes.Locale();
         var rule = new MessageRule(locale) { MessageValue = "door forced" };
 
         Assert.True(rule.IsValid());
