@@ -44,6 +44,29 @@ public class AdvancedRuleAndActionTests
         Assert.Equal("PT3M5S", ((PauseActionModel)delay.GetModel().Data).Seconds);
     }
 
+    /// <summary>
+    /// The details pane of a new rule named <paramref name="name"/>; the service puts each rule it adds in
+    /// <paramref name="posted"/> and answers with a new id.
+    /// </summary>
+    internal static RuleDetailsVm NewRuleDetails(string name, List<BaseRulePayloadModel> posted)
+    {
+        var service = Fake<IRulesService>.With(new()
+        {
+            ["AddRules"] = a => { posted.Add((BaseRulePayloadModel)a[0]); return new RuleResponse { Id = Guid.NewGuid().ToString() }; }
+        });
+        var details = new RuleDetailsVm(service, null, null, null, null, null, null);
+        var rule = new RuleItemVm();
+        rule.Load(new RuleModel { Id = Guid.Empty, Name = name });
+        details.LoadModel(rule);
+        return details;
+    }
+
+    /// <summary>Two cameras, cam1 and cam2, as offered for vehicle motion.</summary>
+    internal static IEnumerable<ResourceItem> VehicleMotionCameras() => new[] { "cam1", "cam2" }.Select(id => new ResourceItem
+    {
+        ResourceId = id, SourceType = SourceType.Camera, EventType = EventType.VehicleMotion, ConditionEventType = EventType.VehicleMotion
+    });
+
     [Fact]
     public async Task RuleDetailsAddNewRulesAndUpdateSavedOnes()
     {
@@ -83,14 +106,7 @@ public class AdvancedRuleAndActionTests
     public async Task ANewRuleIsReportedValidOnceItsEventIsPickedAndOnAnyResourcePostsTheEventWithNoSource()
     {
         var posted = new List<BaseRulePayloadModel>();
-        var service = Fake<IRulesService>.With(new()
-        {
-            ["AddRules"] = a => { posted.Add((BaseRulePayloadModel)a[0]); return new RuleResponse { Id = Guid.NewGuid().ToString() }; }
-        });
-        var details = new RuleDetailsVm(service, null, null, null, null, null, null);
-        var rule = new RuleItemVm();
-        rule.Load(new RuleModel { Id = Guid.Empty, Name = "Rule1" });
-        details.LoadModel(rule);
+        var details = NewRuleDetails("Rule1", posted);
         // The rules page marks a new rule in error until the pane reports again.
         var reports = new List<bool>();
         details.OnErrorChanged += (_, hasError) => reports.Add(hasError);
@@ -98,10 +114,7 @@ public class AdvancedRuleAndActionTests
         details.SelectedEvent = new ConfigEventVm(new EventModel { EventDisplayText = "Vehicle motion", RelatedResources = "Video Channels" });
         Assert.Equal([false], reports);
         // Video channels are offered as cameras.
-        details.AlarmResourceVm.ResourceList = new(new[] { "cam1", "cam2" }.Select(id => new ResourceItem
-        {
-            ResourceId = id, SourceType = SourceType.Camera, EventType = EventType.VehicleMotion, ConditionEventType = EventType.VehicleMotion
-        }));
+        details.AlarmResourceVm.ResourceList = new(VehicleMotionCameras());
         details.AlarmResourceVm.SelectedResources = [details.AlarmResourceVm.ResourceList[0]];
         Assert.Equal([false, false], reports);
 

@@ -1,15 +1,12 @@
 using Dravavik.Common.Models.Alarms;
 using Dravavik.Common.Models.Configuration;
-using Dravavik.Common.Models.Enums;
 using Dravavik.Common.Models.Resources;
 using Dravavik.Common.Models.Search;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
 using Dravavik.Configuration.Models.Rules;
-using Dravavik.Configuration.ViewModels.Advanced.Rules;
 using Dravavik.Configuration.ViewModels.Common;
 using Dravavik.Configuration.ViewModels.NetworkDevices.IntegrationPartners;
-using Dravavik.Configuration.ViewModels.Resources;
 using Dravavik.Tests.Bootstrapper;
 using Xunit;
 
@@ -53,20 +50,10 @@ public class ProviderPartnerRuleTests
     public async Task ANewRulePostsTheChosenEventOnTheCheckedResources()
     {
         var posted = new List<BaseRulePayloadModel>();
-        var service = Fake<IRulesService>.With(new()
-        {
-            ["AddRules"] = a => { posted.Add((BaseRulePayloadModel)a[0]); return new RuleResponse { Id = Guid.NewGuid().ToString() }; }
-        });
-        var details = new RuleDetailsVm(service, null, null, null, null, null, null);
-        var rule = new RuleItemVm();
-        rule.Load(new RuleModel { Id = Guid.Empty, Name = "Gate" });
-        details.LoadModel(rule);
+        var details = AdvancedRuleAndActionTests.NewRuleDetails("Gate", posted);
 
         details.SelectedEvent = new ConfigEventVm(new EventModel { EventDisplayText = "Vehicle motion" });
-        details.AlarmResourceVm.SelectedResources = new[] { "cam1", "cam2" }.Select(id => new ResourceItem
-        {
-            ResourceId = id, SourceType = SourceType.Camera, EventType = EventType.VehicleMotion, ConditionEventType = EventType.VehicleMotion
-        }).ToList();
+        details.AlarmResourceVm.SelectedResources = AdvancedRuleAndActionTests.VehicleMotionCameras().ToList();
         Assert.True(details.IsDirty);
         Assert.True(await details.Save());
 
