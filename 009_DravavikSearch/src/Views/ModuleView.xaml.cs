@@ -29,7 +29,7 @@ public partial class ModuleView : IInjectableView, IDetachableView, IResizableSc
       InitializeComponent();
       _logger = loggerFactory.GetSystemLogger(ModuleNames.SearchModule);
       LoadSupportedStates();
-      IsVisibleChanged += SearchView_IsVisibleChanged;
+      this.NotifyActiveModuleWhenVisible();
       Name = ModuleNames.SearchModule;
       Loaded += ModuleView_Loaded;
    }
@@ -38,17 +38,6 @@ public partial class ModuleView : IInjectableView, IDetachableView, IResizableSc
    private void ModuleView_Loaded(object sender, RoutedEventArgs e) {
       Loaded -= ModuleView_Loaded;
       ModuleLoggerBehavior.SetModuleLogger(this, _logger);
-   }
-
-   /// <summary>
-   /// When the view becomes visible, it reports itself as the active module to its window; becoming
-   /// hidden sends nothing.
-   /// </summary>
-   private void SearchView_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e) {
-      if(IsVisible) {
-         var window = this.FindParent<Window>();
-         GlobalRoutedCommands.NotifyActiveModuleCommand.Execute(this, window);
-      }
    }
 
    public ResizableStateChain ResizableStateChain { get; set; }
