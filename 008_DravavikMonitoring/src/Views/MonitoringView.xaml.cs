@@ -125,14 +125,12 @@ public partial class MonitoringView : IInjectableView, IDetachableView, IResizab
     {
     }
 
+    /// <summary>
+    /// Nothing to do: the detach command removes the tab's view model first, and Items_CollectionChanged
+    /// has already taken its TabItem, and the view out of it, from the strip.
+    /// </summary>
     public void Detach(IDetachableView view)
     {
-        var item = tabCtrl.Items.Cast<TabItem>().FirstOrDefault(t => t.Content == view);
-        if (item != null)
-        {
-            item.Content = null;
-            tabCtrl.Items.Remove(item);
-        }
     }
 
     public void AdjustDisplay(LayoutInfo layoutInfo)
