@@ -64,6 +64,9 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Actions
             // A virtual call from the constructor: derived fields assigned in a derived
             // constructor are still unset when an override runs here.
             InitActionItem();
+            // The default item checks itself only now that InitActionItem has registered the items, so it reports
+            // to this view model.
+            SelectedActionItem?.OnItemSelected();
             // A new action is loaded as it stands; LoadModel clears this while it loads a saved one.
             _isLoaded = true;
         }
@@ -118,8 +121,6 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Actions
             SelectedActionItem = ActionItemList.FirstOrDefault();
             // Items are registered so their changes count toward this view model's change state.
             ActionItemList.ForEach(v => RegisterObject(v, false));
-            // The default item checked itself before it was registered; it reports again here.
-            SelectedActionItem?.OnItemSelected();
         }
 
         public void LoadModel(Action action)

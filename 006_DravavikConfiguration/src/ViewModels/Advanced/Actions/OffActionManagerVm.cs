@@ -45,6 +45,5 @@ public class OffActionManagerVm : ActionManagerVm
         };
         SelectedActionItem = ActionItemList.FirstOrDefault();
         ActionItemList.ForEach(v => RegisterObject(v, false));
-        SelectedActionItem?.OnItemSelected();
     }
 }
