@@ -71,6 +71,20 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Actions
             _isLoaded = true;
         }
 
+        /// <summary>
+        /// A new start action for "On", an end action for anything else, offered the resource service's monitors
+        /// and partners; the alarms and rules pages add their actions through it.
+        /// </summary>
+        internal static ActionManagerVm Create(string eventActionType, IRulesService rulesService, IGenericService genericService,
+            IResourceService resourceService, IDialogService dialogService)
+        {
+            var monitors = resourceService?.ResourceStreamModels?.Where(v => v.ResourceType == ResourceType.Monitor).ToList();
+            var partners = resourceService?.ExternalPartnersList?.ToList();
+            return eventActionType == nameof(EventActionType.On)
+                ? new OnActionManagerVm(rulesService, genericService, resourceService, monitors, partners, dialogService)
+                : new OffActionManagerVm(rulesService, genericService, resourceService, monitors, partners, dialogService) { EventActionType = EventActionType.Off };
+        }
+
         public ActionItemBase SelectedActionItem
         {
             get => _selectedActionItem;

@@ -348,11 +348,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Alarms
         /// </summary>
         private void ExecuteAddActionCommand(string eventActionType)
         {
-            var monitors = _resourceService.ResourceStreamModels?.Where(v => v.ResourceType == ResourceType.Monitor).ToList();
-            var partners = _resourceService.ExternalPartnersList?.ToList();
-            ActionManagerVm action = eventActionType == nameof(EventActionType.On)
-                ? new OnActionManagerVm(_rulesService, _genericService, _resourceService, monitors, partners, _dialogService)
-                : new OffActionManagerVm(_rulesService, _genericService, _resourceService, monitors, partners, _dialogService) { EventActionType = EventActionType.Off };
+            var action = ActionManagerVm.Create(eventActionType, _rulesService, _genericService, _resourceService, _dialogService);
             action.DeleteCommand = DeleteActionCommand;
 
             if (action.EventActionType == EventActionType.Off)

@@ -5,7 +5,6 @@ using System.Reactive.Disposables;
 using System.Threading.Tasks;
 using Prism.Commands;
 using Dravavik.Common.Contracts;
-using Dravavik.Common.Models;
 using Dravavik.Common.Models.Alarms;
 using Dravavik.Common.Models.Configuration;
 using Dravavik.Common.Models.Enums;
@@ -283,11 +282,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Rules
         /// </summary>
         private ActionManagerVm NewAction(string eventActionType, Dravavik.Configuration.Models.Action model = null)
         {
-            var monitors = _resourceService?.ResourceStreamModels?.Where(v => v.ResourceType == ResourceType.Monitor).ToList();
-            var partners = _resourceService?.ExternalPartnersList?.ToList();
-            ActionManagerVm action = eventActionType == nameof(EventActionType.On)
-                ? new OnActionManagerVm(_rulesService, _genericService, _resourceService, monitors, partners, _dialogService)
-                : new OffActionManagerVm(_rulesService, _genericService, _resourceService, monitors, partners, _dialogService) { EventActionType = EventActionType.Off };
+            var action = ActionManagerVm.Create(eventActionType, _rulesService, _genericService, _resourceService, _dialogService);
             if (model != null)
                 action.LoadModel(model);
             action.DeleteCommand = DeleteActionCommand;
