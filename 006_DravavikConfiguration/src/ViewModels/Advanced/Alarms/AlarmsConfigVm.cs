@@ -339,8 +339,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Alarms
 
         private DelegateCommand<ActionManagerVm> DeleteActionCommand => _deleteActionCommand ??= new DelegateCommand<ActionManagerVm>(v =>
         {
-            _editedActions.ActionOn = _editedActions.ActionOn.Where(a => a != v).ToList();
-            _editedActions.ActionOff = _editedActions.ActionOff.Where(a => a != v).ToList();
+            _editedActions.Remove(v);
         });
 
         /// <summary>
@@ -350,11 +349,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Alarms
         {
             var action = ActionManagerVm.Create(eventActionType, _rulesService, _genericService, _resourceService, _dialogService);
             action.DeleteCommand = DeleteActionCommand;
-
-            if (action.EventActionType == EventActionType.Off)
-                _editedActions.ActionOff = [.. _editedActions.ActionOff, action];
-            else
-                _editedActions.ActionOn = [.. _editedActions.ActionOn, action];
+            _editedActions.Add(action);
         }
 
         private void ExecuteActionsOkCommand()

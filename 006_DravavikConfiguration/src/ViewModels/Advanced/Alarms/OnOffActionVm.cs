@@ -29,5 +29,22 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Alarms
             get => _actionOff;
             set => SetProperty(ref _actionOff, value);
         }
+
+        /// <summary>
+        /// Appends an end action to ActionOff, any other to ActionOn.
+        /// </summary>
+        public void Add(ActionManagerVm action)
+        {
+            if (action.EventActionType == EventActionType.Off)
+                ActionOff = [.. ActionOff, action];
+            else
+                ActionOn = [.. ActionOn, action];
+        }
+
+        public void Remove(ActionManagerVm action)
+        {
+            ActionOn = ActionOn.Where(a => a != action).ToList();
+            ActionOff = ActionOff.Where(a => a != action).ToList();
+        }
     }
 }

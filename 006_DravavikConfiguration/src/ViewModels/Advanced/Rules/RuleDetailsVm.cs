@@ -294,11 +294,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Rules
             var action = NewAction(eventActionType);
             RegisterObject(action);
             ReportError();
-
-            if (action.EventActionType == EventActionType.Off)
-                OnOffActionVm.ActionOff = [.. OnOffActionVm.ActionOff, action];
-            else
-                OnOffActionVm.ActionOn = [.. OnOffActionVm.ActionOn, action];
+            OnOffActionVm.Add(action);
             _actionAddedOrRemoved = true;
             RaisePropertyChanged(nameof(OnOffActionVm));
         }
@@ -307,8 +303,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Rules
         {
             RegisterObject(v, true);
             ReportError();
-            OnOffActionVm.ActionOn = OnOffActionVm.ActionOn.Where(a => a != v).ToList();
-            OnOffActionVm.ActionOff = OnOffActionVm.ActionOff.Where(a => a != v).ToList();
+            OnOffActionVm.Remove(v);
             _actionAddedOrRemoved = true;
             RaisePropertyChanged(nameof(OnOffActionVm));
         });
