@@ -64,8 +64,25 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Actions
             // A virtual call from the constructor: derived fields assigned in a derived
             // constructor are still unset when an override runs here.
             InitActionItem();
+            // The default item checks itself only now that InitActionItem has registered the items, so it reports
+            // to this view model.
+            SelectedActionItem?.OnItemSelected();
             // A new action is loaded as it stands; LoadModel clears this while it loads a saved one.
             _isLoaded = true;
+        }
+
+        /// <summary>
+        /// A new start action for "On", an end action for anything else, offered the resource service's monitors
+        /// and partners; the alarms and rules pages add their actions through it.
+        /// </summary>
+        internal static ActionManagerVm Create(string eventActionType, IRulesService rulesService, IGenericService genericService,
+            IResourceService resourceService, IDialogService dialogService)
+        {
+            var monitors = resourceService?.ResourceStreamModels?.Where(v => v.ResourceType == ResourceType.Monitor).ToList();
+            var partners = resourceService?.ExternalPartnersList?.ToList();
+            return eventActionType == nameof(EventActionType.On)
+                ? new OnActionManagerVm(rulesService, genericService, resourceService, monitors, partners, dialogService)
+                : new OffActionManagerVm(rulesService, genericService, resourceService, monitors, partners, dialogService) { EventActionType = EventActionType.Off };
         }
 
         public ActionItemBase SelectedActionItem
@@ -118,8 +135,6 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Actions
             SelectedActionItem = ActionItemList.FirstOrDefault();
             // Items are registered so their changes count toward this view model's change state.
             ActionItemList.ForEach(v => RegisterObject(v, false));
-            // The default item checked itself before it was registered; it reports again here.
-            SelectedActionItem?.OnItemSelected();
         }
 
         public void LoadModel(Action action)
