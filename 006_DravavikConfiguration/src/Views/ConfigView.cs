@@ -47,7 +47,7 @@ namespace Dravavik.Configuration.Views
             _configService = configService;
             InitializeComponent();
 
-            IsVisibleChanged += ConfigurationView_IsVisibleChanged;
+            this.NotifyActiveModuleWhenVisible();
             _logger = loggerFactory.GetSystemLogger(Modules.ConfigModule);
 
             // Runs on the UI thread. While logged in, only the first emission sets _isLoaded and
@@ -103,17 +103,6 @@ namespace Dravavik.Configuration.Views
         public string Title => Tag?.ToString();
 
         public bool CanDetach => true;
-
-        private void ConfigurationView_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
-        {
-            if (IsVisible)
-            {
-                var window = TreeHelper.FindParent<Window>(this);
-                // The view is the parameter and its hosting window is the target, so a detached
-                // window reports through its own window.
-                GlobalRoutedCommands.NotifyActiveModuleCommand.Execute(this, window);
-            }
-        }
 
         public ResizableStateChain ResizableStateChain { get; set; }
 
