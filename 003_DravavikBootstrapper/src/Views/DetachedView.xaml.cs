@@ -379,8 +379,9 @@ namespace Dravavik.Bootstrapper.Views
                 case WinState.Normal:
                 case WinState.Maximized:
                     // A window that was maximized before full screen skips the saved geometry.
-                    // Restoring WindowState below handles it instead.
-                    if (_prevState != WindowState.Maximized)
+                    // Restoring WindowState below handles it instead. A window just attached has
+                    // no layout yet, so it keeps the bounds it opened with.
+                    if (_prevState != WindowState.Maximized && _layoutInfo != null)
                     {
                         this.Top = _layoutInfo.Screen.Y;
                         this.Left = _layoutInfo.Screen.X;
