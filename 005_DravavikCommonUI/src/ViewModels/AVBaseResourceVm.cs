@@ -41,6 +41,7 @@ namespace Dravavik.Common.UI.ViewModels
         /// </summary>
         protected IPlayerService _playerService = ContainerLocator.Container.Resolve<IPlayerService>();
         protected List<RecordingStream> _recordingStreamList = new List<RecordingStream>();
+        private IDisposable _authZSubscription;
 
 	    #endregion
 
@@ -48,6 +49,19 @@ namespace Dravavik.Common.UI.ViewModels
         public AVBaseResourceVm()
         {
             SessionId = UniqueID.ToString();
+            // As on the door tile, each emission re-reads AllowConfiguration from the service.
+            _authZSubscription = GetAuthZStream().Subscribe(ValidateAuthZ);
+        }
+
+        private void ValidateAuthZ(bool state)
+        {
+            AllowConfiguration = _authZService.AllowConfiguration;
+        }
+
+        public override void Dispose()
+        {
+            _authZSubscription.Dispose();
+            base.Dispose();
         }
         #endregion
 

@@ -1,4 +1,5 @@
 using System.Reactive.Linq;
+using System.Reactive.Subjects;
 using Newtonsoft.Json;
 using Prism.Ioc;
 using Prism.Unity;
@@ -114,5 +115,26 @@ public class TilePlaybackTests
 
         var other = (VideoResourceVm)new ResourceModel { Id = unrecorded, ResourceType = ResourceType.VideoSource }.GetResourceVm(isCached: false);
         Assert.Null(await other.ConfigureModelForRecording(time));
+    }
+
+    [Fact]
+    public void ACameraOffersConfigureOnlyWhileTheUserHasTheConfigurationPermission()
+    {
+        var allowed = false;
+        var permissions = new Subject<bool>();
+        Register(Fake<IResourceService>.Create().Service, _played);
+        ((UnityContainerExtension)ContainerLocator.Container).Instance.RegisterInstance(
+            Fake<IAuthZService>.With(new() { ["get_UpdateStream"] = _ => permissions, ["get_AllowConfiguration"] = _ => allowed }));
+        var tile = (VideoResourceVm)_camera.GetResourceVm(isCached: false);
+
+        permissions.OnNext(true);
+        Assert.False(tile.AllowConfiguration);
+        allowed = true;
+        permissions.OnNext(true);
+        Assert.True(tile.AllowConfiguration);
+        tile.Dispose();
+        allowed = false;
+        permissions.OnNext(true);
+        Assert.True(tile.AllowConfiguration);
     }
 }
