@@ -34,7 +34,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
 		private readonly IDisposable _subscription;
 		private StreamItemVm _selectedStreamItem;
 
-		private ObservableCollection<StreamItemVm> _streamSettingModelList;
+		private ObservableCollection<StreamItemVm> _streamSettingModelList = new();
 
 		public ObservableCollection<StreamItemVm> StreamSettingModelList
 		{
@@ -76,7 +76,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
 		private bool CanExecuteDeleteStreamCommand(StreamItemVm stream)
 		{
 			// Deletion is allowed only while more than two streams remain, so a channel never
-			// drops below two through this page; a null list disables it.
+			// drops below two through this page.
 			return _streamSettingModelList?.Count > 2;
 		}
 
@@ -108,6 +108,18 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
 		public ICommand ConfirmStreamDelActionCommand =>
 			confirmStreamDelActionCommand ??= new DelegateCommand<string>(ExecuteConfirmDelStreamActionCommand);
 		#endregion
+
+		public StreamSettingVm(IVideoChannelService videoChannelService, IConfigService configService,
+			IConfigNotificationService configNotificationService)
+		{
+			Header = "Streams";
+			IconKey = Helper.ConfigIconKeys.Streams;
+			ShowFooter = true;
+			_videoChannelService = videoChannelService;
+			_configService = configService;
+			_configNotificationService = configNotificationService;
+			StreamingProtocolList = [StreamingProtocol.TCP, StreamingProtocol.UDP];
+		}
 		#region Init
 		private async Task LoadServerSetting()
 		{
