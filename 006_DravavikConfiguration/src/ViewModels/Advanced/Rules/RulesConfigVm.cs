@@ -193,6 +193,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Rules
             }
 
             RuleDetailsVm.Reset();
+            ResetChangeStatus();
             ShowGlobalSpinner = false;
         }
 
