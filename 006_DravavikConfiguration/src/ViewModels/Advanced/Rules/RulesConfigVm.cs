@@ -123,9 +123,10 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Rules
             {
                 ShowSpinner = true;
                 await LoadModel();
-                // Keeps the previous selection if there is one, otherwise falls back to the first
-                // rule. With an empty list this passes null and clears the details.
-                ExecuteSelectItemCommand(SelectedRuleItemVm ?? ItemsCollection.FirstOrDefault());
+                // Keeps the previous selection (the reloaded rule with its Id) if there is one,
+                // otherwise falls back to the first rule. With an empty list this passes null and
+                // clears the details.
+                ExecuteSelectItemCommand(ItemsCollection.FirstOrDefault(v => v.Id == SelectedRuleItemVm?.Id) ?? ItemsCollection.FirstOrDefault());
                 ShowSpinner = false;
             }
 
