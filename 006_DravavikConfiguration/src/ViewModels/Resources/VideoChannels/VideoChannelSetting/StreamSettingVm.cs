@@ -119,6 +119,22 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
 			_configService = configService;
 			_configNotificationService = configNotificationService;
 			StreamingProtocolList = [StreamingProtocol.TCP, StreamingProtocol.UDP];
+			// The alerts' own buttons run the dialog's commands; the delete prompt's Yes confirms with "True"
+			// and its No passes "False".
+			_alertDialogVm = new DialogVm
+			{
+				Margin = new Thickness(0, 200, 0, 0), Width = 400, Height = 250, ShowHeader = true, Header = "H265", ShowActionButtons = false,
+				Content = new AlertVm { Content = _localeService?.GetLocaleString("h265_udp_alert_msg") },
+				OkCommand = AlertOkCommand,
+				CancelCommand = AlertCancelCommand
+			};
+			_confirmDeleteStreamDialogVm = new DialogVm
+			{
+				Margin = new Thickness(0, 200, 0, 0), Width = 400, Height = 250, ShowHeader = true, Header = "Delete", ShowActionButtons = false,
+				Content = new AlertVm { Content = _localeService?.GetLocaleString("delete_stream_confirm_msg"), OkContent = "Yes", CancelContent = "No" },
+				OkCommand = new DelegateCommand(() => ConfirmStreamDelActionCommand.Execute(bool.TrueString)),
+				CancelCommand = ConfirmStreamDelActionCommand
+			};
 		}
 		#region Init
 		private async Task LoadServerSetting()
