@@ -34,7 +34,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
 		private readonly IDisposable _subscription;
 		private StreamItemVm _selectedStreamItem;
 
-		private ObservableCollection<StreamItemVm> _streamSettingModelList;
+		private ObservableCollection<StreamItemVm> _streamSettingModelList = new();
 
 		public ObservableCollection<StreamItemVm> StreamSettingModelList
 		{
@@ -76,7 +76,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
 		private bool CanExecuteDeleteStreamCommand(StreamItemVm stream)
 		{
 			// Deletion is allowed only while more than two streams remain, so a channel never
-			// drops below two through this page; a null list disables it.
+			// drops below two through this page.
 			return _streamSettingModelList?.Count > 2;
 		}
 
@@ -108,6 +108,34 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
 		public ICommand ConfirmStreamDelActionCommand =>
 			confirmStreamDelActionCommand ??= new DelegateCommand<string>(ExecuteConfirmDelStreamActionCommand);
 		#endregion
+
+		public StreamSettingVm(IVideoChannelService videoChannelService, IConfigService configService,
+			IConfigNotificationService configNotificationService)
+		{
+			Header = "Streams";
+			IconKey = Helper.ConfigIconKeys.Streams;
+			ShowFooter = true;
+			_videoChannelService = videoChannelService;
+			_configService = configService;
+			_configNotificationService = configNotificationService;
+			StreamingProtocolList = [StreamingProtocol.TCP, StreamingProtocol.UDP];
+			// The alerts' own buttons run the dialog's commands; the delete prompt's Yes confirms with "True"
+			// and its No passes "False".
+			_alertDialogVm = new DialogVm
+			{
+				Margin = new Thickness(0, 200, 0, 0), Width = 400, Height = 250, ShowHeader = true, Header = "H265", ShowActionButtons = false,
+				Content = new AlertVm { Content = _localeService?.GetLocaleString("h265_udp_alert_msg") },
+				OkCommand = AlertOkCommand,
+				CancelCommand = AlertCancelCommand
+			};
+			_confirmDeleteStreamDialogVm = new DialogVm
+			{
+				Margin = new Thickness(0, 200, 0, 0), Width = 400, Height = 250, ShowHeader = true, Header = "Delete", ShowActionButtons = false,
+				Content = new AlertVm { Content = _localeService?.GetLocaleString("delete_stream_confirm_msg"), OkContent = "Yes", CancelContent = "No" },
+				OkCommand = new DelegateCommand(() => ConfirmStreamDelActionCommand.Execute(bool.TrueString)),
+				CancelCommand = ConfirmStreamDelActionCommand
+			};
+		}
 		#region Init
 		private async Task LoadServerSetting()
 		{
