@@ -38,6 +38,7 @@ namespace Dravavik.Bootstrapper.Views
         private WindowState? _prevState =null;
         private readonly IEventAggregator _eventAggregator;
         private bool _isClosing;
+        private IDisposable _plcSubscription;
 
         public IViewManager ViewManager { get; set; }
 
@@ -100,7 +101,7 @@ namespace Dravavik.Bootstrapper.Views
 
             // Every window receives these commands and reacts only to its own monitor number.
             // Handling is marshalled to the dispatcher because it changes window state.
-            plcCommandSource.GetCommandStream<FullScreenCommand>(600)
+            _plcSubscription = plcCommandSource.GetCommandStream<FullScreenCommand>(600)
                 .ObserveOnDispatcher(System.Windows.Threading.DispatcherPriority.Render)
                 .Subscribe(HandlePlcCommand);
      
@@ -175,6 +176,7 @@ namespace Dravavik.Bootstrapper.Views
         private void DetachedView_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             _isClosing = true;
+            _plcSubscription?.Dispose();
             (DataContext as DetachedVm)?.CloseViewCommand.Execute(null);
         }
 
