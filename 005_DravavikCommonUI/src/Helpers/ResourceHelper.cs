@@ -51,7 +51,7 @@ public static class ResourceHelper
     /// The built view model of <paramref name="resourceModel"/>. With <paramref name="isCached"/>
     /// the application's view model cache (IResourceVmFactory) is asked first.
     /// </summary>
-    public static ResourceVm GetResourceVm(this ResourceModel resourceModel, ISystemLogger logger = null, bool isCached = true)
+    public static ResourceVm GetResourceVm(this ResourceModel resourceModel, ISystemLogger logger = null, bool isCached = false)
     {
         if (resourceModel == null)
         {

@@ -18,7 +18,7 @@ public class CommonEventService : ICommonEventService
     public CommonEventService(IResourceService resourceService)
     {
         var stream = resourceService.ResourceStream
-            .Select(v => v?.Select(m => m.GetResourceVm()).Where(m => m != null).ToList() ?? new List<ResourceVm>())
+            .Select(v => v?.Select(m => m.GetResourceVm(null, true)).Where(m => m != null).ToList() ?? new List<ResourceVm>())
             .Replay(1);
         stream.Connect();
         ResourceStream = stream;

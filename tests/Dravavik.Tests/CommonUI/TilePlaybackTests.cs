@@ -14,6 +14,7 @@ using Dravavik.Common.Models.VMDC;
 using Dravavik.Common.Services;
 using Dravavik.Common.UI.Helpers;
 using Dravavik.Common.UI.Helpers.ResourceVmVisitor;
+using Dravavik.Common.UI.Services;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Monitoring.Contracts;
 using Dravavik.Monitoring.Persistence;
@@ -78,6 +79,34 @@ public class TilePlaybackTests
         tile.SwitchToLiveCommand.Execute();
         Assert.Equal((PlayerStates.SwitchToLive, PlayerMode.Live), (_played[^1].PlayerState, _played[^1].PlayerMode));
         Assert.Same(streams, _played[^1].StreamingInfoModels);
+    }
+
+    [Fact]
+    public void ACellThatClearsItsCameraLeavesTheTreeAndTheOtherCellPlayingAndTakesTheCameraAgain()
+    {
+        var (resourceService, resources) = Fake<IResourceService>.Create();
+        resources.On("get_ResourceStream", _ => Observable.Return(new List<ResourceModel> { _camera }));
+        Register(resourceService, _played);
+        var cache = new ResourceVmFactory();
+        ((UnityContainerExtension)ContainerLocator.Container).Instance.RegisterInstance<IResourceVmFactory>(cache);
+        var treeTile = new ResourceTreeItem(_camera, null, cache).ResourceVm;
+        var grid = new GridVm(resourceService);
+        grid.ResourceContainerVmCollection.Add(new ResourceContainerVm());
+        grid.ResourceContainerVmCollection.Add(new ResourceContainerVm());
+        grid.LoadState(new GridVmState { ResourceStates = [new ResourceState { Id = _camera.Id, TileNumber = 1 }, new ResourceState { Id = _camera.Id, TileNumber = 2 }] });
+        var (cell, other) = (grid.ResourceContainerVmCollection[0], grid.ResourceContainerVmCollection[1]);
+        var kept = other.ResourceVm;
+
+        cell.RemoveCommand.Execute(cell.ResourceVm);
+        var drop = new DraggableResource { ResourceModel = _camera };
+        Assert.True(cell.ChangeResourceCommand.CanExecute(drop));
+        cell.ChangeResourceCommand.Execute(drop);
+
+        var tile = Assert.IsType<VideoResourceVm>(cell.ResourceVm);
+        Assert.Equal(3, _played.Count);
+        Assert.Same(tile.UIModel, _played[^1]);
+        Assert.Equal(3, new[] { tile, kept, treeTile }.Distinct().Count());
+        Assert.All(new[] { tile, kept, treeTile }, t => Assert.False(t.IsDisposed));
     }
 
     [Fact]

@@ -181,7 +181,7 @@ public class ResourceContainerVm : ChangeNotifier, IControlUserAction
        /// </summary>
        private bool CanExecuteChangeResource(DraggableResource parameter)
        {
-           if (ResourceFactory.GetResourceVm((parameter.MonitoringResource as ResourceVm)?.ResourceModel) is not
+           if (ResourceFactory.GetResourceVm((parameter.MonitoringResource as ResourceVm)?.ResourceModel ?? parameter.ResourceModel) is not
                IConfigResource config)
            {
                // Resources the factory cannot map to a config view model are rejected before any
