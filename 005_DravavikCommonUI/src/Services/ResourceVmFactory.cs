@@ -8,8 +8,9 @@ using Dravavik.Common.UI.ViewModels;
 namespace Dravavik.Common.UI.Services;
 
 /// <summary>
-/// One view model per resource for the whole session, so every screen that shows a camera shares
-/// its state. Dispose (at logout) disposes them all; the factory then starts again empty.
+/// One view model per resource for the whole session, shared by the trees, pickers and lists that
+/// show a camera; a cell or player builds its own. Dispose (at logout) disposes them all; the
+/// factory then starts again empty.
 /// </summary>
 public class ResourceVmFactory : IResourceVmFactory
 {
