@@ -47,6 +47,14 @@ public partial class MonitoringView : IInjectableView, IDetachableView, IResizab
         // chain goes to the first link's next, Normal.
         ResizableStateChain = ResizableStateChain.Create(WinState.FullScreenResizing).Next(WinState.Normal).Next(WinState.FullScreen).Finish();
         DataContextChanged += (_, _) => SyncTabs();
+        DataContextChanged += (_, e) =>
+        {
+            if (e.OldValue is MonitoringVm old)
+                old.PropertyChanged -= MonitoringVm_PropertyChanged;
+            if (e.NewValue is MonitoringVm vm)
+                vm.PropertyChanged += MonitoringVm_PropertyChanged;
+        };
+        Loaded += (_, _) => NotifyMonitorId();
         this.NotifyActiveModuleWhenVisible();
     }
 
@@ -57,6 +65,22 @@ public partial class MonitoringView : IInjectableView, IDetachableView, IResizab
     {
         Loaded -= MonitoringView_Loaded;
         (DataContext as MonitoringVm)?.LoadStateCommand.Execute(null);
+    }
+
+    private void MonitoringVm_PropertyChanged(object sender, PropertyChangedEventArgs e)
+    {
+        if (e.PropertyName == nameof(MonitoringVm.MonitorId))
+            Dispatcher.Invoke(NotifyMonitorId);
+    }
+
+    /// <summary>
+    /// Tells the window that hosts this view its monitor number, so it answers the keypad's commands
+    /// for that number and shows it.
+    /// </summary>
+    private void NotifyMonitorId()
+    {
+        if (DataContext is MonitoringVm vm)
+            AppCommands.MonitorIdNotifyCommand.Execute(vm.MonitorId, this);
     }
 
     /// <summary>
