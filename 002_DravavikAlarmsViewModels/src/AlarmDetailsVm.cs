@@ -562,7 +562,7 @@ public class AlarmDetailsVm : LocaleVm
                 .SourceID);
         if (triggered != null)
         {
-            var triggeredVm = triggered.GetResourceVm();
+            var triggeredVm = triggered.GetResourceVm(null, true);
             treeVms.Add("Triggered", [triggeredVm]);
 
             // Streamless sources have nothing to play, so screen 1 stays free for the first
@@ -615,7 +615,7 @@ public class AlarmDetailsVm : LocaleVm
             .Select(r =>
             {
                 var model = resources.FirstOrDefault(re => re.Id.ToString() == r);
-                return model?.GetResourceVm(_logger);
+                return model?.GetResourceVm(_logger, true);
             })
             .Where(v => v != null)
             .ToList()

@@ -752,7 +752,7 @@ public class EventAlarmSearchResultVm : ModuleVmBase
            .Select(r =>
             {
                 ResourceModel? model = resourceList.FirstOrDefault(re => re.Id.ToString() == r);
-                return model == null ? null : ResourceHelper.GetResourceVm(model, _systemLogger);
+                return model == null ? null : ResourceHelper.GetResourceVm(model, _systemLogger, true);
             })
            .Where(v => v != null)
            .ToList()
