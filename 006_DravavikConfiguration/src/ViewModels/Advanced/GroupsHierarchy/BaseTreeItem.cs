@@ -177,7 +177,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
                     MonitoringResource = new GroupContainerVm(group) { MetaInfo = group }
                 },
                 HierarchyTreeItem leaf when leaf.ResourceVm is IConfigResource configResource => Dragged(configResource, leaf),
-                ResourceTreeItem treeItem => new DraggableResource { MonitoringResource = treeItem.ResourceVm },
+                ResourceTreeItem { ResourceVm: IConfigResource configResource } => Dragged(configResource, null),
                 IMonitoringResource monitoringResource => new DraggableResource { MonitoringResource = monitoringResource },
                 _ => null
             };

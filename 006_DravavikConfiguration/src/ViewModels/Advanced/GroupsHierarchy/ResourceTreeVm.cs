@@ -19,6 +19,7 @@ using Dravavik.Common.UI.Contracts;
 using Dravavik.Common.UI.Extensions;
 using Dravavik.Common.UI.Helpers;
 using Dravavik.Common.UI.ViewModels;
+using Unity;
 
 namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
 {
@@ -47,7 +48,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
 
         #region Constructor definition
 
-        public ResourceTreeVm(IResourceService resourceService, IResourceVmFactory resourceVmFactory, 
+        public ResourceTreeVm(IResourceService resourceService, [Dependency("ConfigResourceVmFactory")] IResourceVmFactory resourceVmFactory, 
             IUserSettingsService userSettingsService)
         {
             _resourceService = resourceService;
