@@ -214,13 +214,11 @@ namespace Dravavik.Configuration.ViewModels.Resources.Procedures
         {
             var action = dropInfo.Data as ActionItemVm;
 
-            // Index 0 is ignored. Otherwise the action moves to InsertIndex - 1, counted after it
-            // has been removed.
-            if(dropInfo.InsertIndex > 0)
-            {
-                ProcedureActionVms.Remove(action);
-                ProcedureActionVms.Insert(dropInfo.InsertIndex - 1, action);
-            }
+            // InsertIndex counts the action itself, so it moves one place less when it came from
+            // above the drop point.
+            var index = ProcedureActionVms.IndexOf(action) < dropInfo.InsertIndex ? dropInfo.InsertIndex - 1 : dropInfo.InsertIndex;
+            ProcedureActionVms.Remove(action);
+            ProcedureActionVms.Insert(index, action);
         }
 
         public ICommand ResourceDropCommand
