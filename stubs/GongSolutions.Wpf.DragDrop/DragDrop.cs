@@ -123,7 +123,18 @@ namespace GongSolutions.Wpf.DragDrop
                         insertIndex++;
                 }
             }
-            return new DropInfo(data, insertIndex);
+            return new DropInfo(data, insertIndex, GetInsertPosition(element, e));
+        }
+
+        // The target's own row: a TreeViewItem's header, as its height also covers its expanded children.
+        private static RelativeInsertPosition GetInsertPosition(UIElement element, DragEventArgs e)
+        {
+            var row = element is TreeViewItem item ? item.Template?.FindName("PART_Header", item) as FrameworkElement : null;
+            row ??= element as FrameworkElement;
+            var y = row == null ? 0 : e.GetPosition(row).Y;
+            return row != null && y > row.ActualHeight / 4 && y < row.ActualHeight * 3 / 4
+                ? RelativeInsertPosition.TargetItemCenter
+                : RelativeInsertPosition.None;
         }
 
         private static void OnDragOver(object sender, DragEventArgs e) => HandleDrag(sender, e, false);

@@ -1,6 +1,7 @@
 // Stand-in for GongSolutions.Wpf.DragDrop's drop-target contract (package not served here), written from the
 // project's callers: 006's DropHandler, ProcedureDetailsVm and TourContainerVm implement IDropTarget, and in
-// DragOver / Drop read IDropInfo.Data and InsertIndex and set Effects and DropTargetAdorner (DropTargetAdorners.Insert).
+// DragOver / Drop read IDropInfo.Data, InsertIndex and InsertPosition and set Effects and DropTargetAdorner
+// (DropTargetAdorners.Insert).
 using System.Windows;
 
 namespace GongSolutions.Wpf.DragDrop
@@ -20,11 +21,23 @@ namespace GongSolutions.Wpf.DragDrop
         /// <summary>Position in the target ItemsControl before which the data would be inserted.</summary>
         int InsertIndex { get; }
 
+        /// <summary>Where on the drop target's own row the mouse is.</summary>
+        RelativeInsertPosition InsertPosition { get; }
+
         /// <summary>What the target allows; None refuses the drop.</summary>
         DragDropEffects Effects { get; set; }
 
         /// <summary>Kind of drop marker asked for; this stand-in draws none.</summary>
         Type DropTargetAdorner { get; set; }
+    }
+
+    [Flags]
+    public enum RelativeInsertPosition
+    {
+        None = 0,
+
+        /// <summary>The middle half of the row.</summary>
+        TargetItemCenter = 1
     }
 
     public static class DropTargetAdorners
@@ -39,15 +52,18 @@ namespace GongSolutions.Wpf.DragDrop
 
     internal sealed class DropInfo : IDropInfo
     {
-        public DropInfo(object data, int insertIndex)
+        public DropInfo(object data, int insertIndex, RelativeInsertPosition insertPosition)
         {
             Data = data;
             InsertIndex = insertIndex;
+            InsertPosition = insertPosition;
         }
 
         public object Data { get; }
 
         public int InsertIndex { get; }
+
+        public RelativeInsertPosition InsertPosition { get; }
 
         public DragDropEffects Effects { get; set; } = DragDropEffects.None;
 

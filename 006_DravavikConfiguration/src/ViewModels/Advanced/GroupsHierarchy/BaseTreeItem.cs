@@ -58,6 +58,9 @@ namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
                 ICommand command = ResourceDropCommand(info.Data, out var resource);
                 if (resource is not null && command.CanExecute(resource))
                 {
+                    // A drop on the middle of a group's row puts the item into that group.
+                    if (info.InsertPosition.HasFlag(RelativeInsertPosition.TargetItemCenter))
+                        resource.MetaInfo = "Self";
                     command.Execute(resource);
                 }
             });
