@@ -58,6 +58,9 @@ namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
                 ICommand command = ResourceDropCommand(info.Data, out var resource);
                 if (resource is not null && command.CanExecute(resource))
                 {
+                    // A drop on the middle of a group's row puts the item into that group.
+                    if (info.InsertPosition.HasFlag(RelativeInsertPosition.TargetItemCenter))
+                        resource.MetaInfo = "Self";
                     command.Execute(resource);
                 }
             });
@@ -177,7 +180,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
                     MonitoringResource = new GroupContainerVm(group) { MetaInfo = group }
                 },
                 HierarchyTreeItem leaf when leaf.ResourceVm is IConfigResource configResource => Dragged(configResource, leaf),
-                ResourceTreeItem treeItem => new DraggableResource { MonitoringResource = treeItem.ResourceVm },
+                ResourceTreeItem { ResourceVm: IConfigResource configResource } => Dragged(configResource, null),
                 IMonitoringResource monitoringResource => new DraggableResource { MonitoringResource = monitoringResource },
                 _ => null
             };
