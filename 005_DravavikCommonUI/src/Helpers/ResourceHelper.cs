@@ -34,7 +34,7 @@ public static class ResourceHelper
         ResourceType.VideoSource or ResourceType.PlaybackVideoSource or ResourceType.CameraRecorder or ResourceType.CameraPartner
             or ResourceType.Camera or ResourceType.AVG or ResourceType.Video or ResourceType.Analytic => typeof(VideoResourceVm),
         ResourceType.AudioSource or ResourceType.PlaybackAudioSource or ResourceType.AudioOutput or ResourceType.PlaybackAudioOutput
-            or ResourceType.Audio or ResourceType.AudioRecorder => typeof(AudioResourceVm),
+            or ResourceType.Audio or ResourceType.AudioRecorder or ResourceType.Microphone => typeof(AudioResourceVm),
         ResourceType.Map => typeof(MapResourceVm),
         ResourceType.Url => typeof(BrowserResourceVm),
         ResourceType.LPRSensorResource => typeof(LPRResourceVm),

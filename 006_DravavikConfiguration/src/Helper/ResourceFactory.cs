@@ -46,8 +46,9 @@ public static class ResourceFactory
 
     private static Type GetResourceVmType(ResourceType resourceType) => resourceType switch
     {
-        ResourceType.VideoSource or ResourceType.PlaybackVideoSource => typeof(ConfigVideoResourceVm),
-        ResourceType.AudioSource or ResourceType.PlaybackAudioSource or ResourceType.AudioOutput or ResourceType.PlaybackAudioOutput => typeof(ConfigAudioResourceVm),
+        ResourceType.VideoSource or ResourceType.PlaybackVideoSource or ResourceType.Camera => typeof(ConfigVideoResourceVm),
+        ResourceType.AudioSource or ResourceType.PlaybackAudioSource or ResourceType.AudioOutput or ResourceType.PlaybackAudioOutput
+            or ResourceType.Audio or ResourceType.Microphone => typeof(ConfigAudioResourceVm),
         ResourceType.Map => typeof(ConfigMapResourceVm),
         ResourceType.Url => typeof(ConfigBrowserResourceVm),
         ResourceType.LPRSensorResource => typeof(ConfigLPRResourceVm),
