@@ -30,6 +30,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.Views
         public void AddResource(DraggableResource resourceVm)
         {
             ExecuteAddAudioCommand(resourceVm.MonitoringResource as ConfigAudioResourceVm);
+            RaisePropertyChanged(string.Empty);
         }
 
         private void ExecuteAddAudioCommand(ConfigAudioResourceVm audioResourceVm)
@@ -39,9 +40,9 @@ namespace Dravavik.Configuration.ViewModels.Resources.Views
 
         private bool CanExecuteAddAudioCommand(DraggableResource parameter)
         {
-            // Runs before the type test below, which reads MonitoringResource; keep this call
-            // first.
-            parameter.ConstructDroppedResource();
+            // A drag from the tree carries only the model: its config tile is built first, as the
+            // type test below reads MonitoringResource.
+            parameter.MonitoringResource ??= ResourceFactory.GetResourceVm(parameter.ResourceModel);
 
             return !BlockResourceMove && parameter.MonitoringResource is ConfigAudioResourceVm;
         }
@@ -114,8 +115,9 @@ namespace Dravavik.Configuration.ViewModels.Resources.Views
                 viewItems.ToList().ForEach(v =>
                 {
                     var model = _resourceService.ResourceStreamModels.FirstOrDefault(r => r.Id == v.ResourceId);
-                    // Items with unknown ids or non-audio types are left out of this grid.
-                    if (model is null || model.ResourceType != ResourceType.Audio)
+                    // Items with unknown ids or without an audio tile (the video grid's) are left out of
+                    // this grid.
+                    if (model is null || ResourceHelper.GetResourceVmType(model) != typeof(AudioResourceVm))
                         return;
 
                     var resourceVm = ResourceFactory.GetResourceVm(model) as IConfigResource;
@@ -131,6 +133,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.Views
             ResourceContainerVmCollection.ForEach(v => v.LoadModel(v.ResourceVm as ResourceVm));
 
             RegisterProp();
+            RaisePropertyChanged(string.Empty);
         }
 
         protected ResourceContainerVm GetNextAvailableContainer(string guidI)
