@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reactive.Linq;
 using System.Threading.Tasks;
+using System.Windows;
 using System.Windows.Input;
 using Prism.Commands;
 using Dravavik.Common.Contracts;
@@ -23,6 +25,7 @@ internal class ViewsConfigVm : ConfigSectionBaseVm
     private ICommand _addNewResourceCommand;
     private DelegateCommand<ConfigViewResourceVm> _removeResourceCommand;
     private DelegateCommand<ConfigViewResourceVm> _selectItemCommand;
+    private ConfigViewResourceVm _selected;
 
     public ViewsConfigVm(IResourceService resourceService, IViewConfigService viewConfigService, ViewContainerVm viewContainerVm)
     {
@@ -35,8 +38,13 @@ internal class ViewsConfigVm : ConfigSectionBaseVm
         viewContainerVm.SaveCommand = SaveCommand;
         viewContainerVm.CancelCommand = CancelCommand;
         viewContainerVm.Build();
+        viewContainerVm.ResourceTreeGroupVm.LoadResources();
         ViewContainerVm = viewContainerVm;
         RegisterObject(ViewContainerVm, false);
+        // The list follows the saved views (a created view comes back through this stream) and
+        // selects again the view shown, which a save left empty; unsaved edits are kept.
+        resourceService.ViewStream.Stream.Where(_ => IsSelected && !IsDirty)
+            .Subscribe(_ => Application.Current?.Dispatcher?.InvokeAsync(() => Load(_selected?.ResourceModel.Id)));
     }
 
     public ViewContainerVm ViewContainerVm { get; }
@@ -80,6 +88,7 @@ internal class ViewsConfigVm : ConfigSectionBaseVm
 
     private void Select(ConfigViewResourceVm vm)
     {
+        _selected = vm;
         if (vm == null)
         {
             ViewContainerVm.Unload();
