@@ -1,5 +1,4 @@
 using Microsoft.Xaml.Behaviors;
-using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using Dravavik.Common.UI.Helpers;
@@ -9,25 +8,18 @@ namespace Dravavik.Configuration.Behaviors;
 
 /// <summary>
 /// The views page's audio strip, over the cells of its AudioGridVm: a resource dropped on it goes to
-/// the grid's AddAudioCommand, as Monitoring's grid container hands it to its audio strip, and the
-/// cells are read again each time the grid reports a change of all its properties.
+/// the grid's AddAudioCommand, as Monitoring's grid container hands it to its audio strip.
 /// </summary>
 public class AudioStripBehavior : Behavior<ItemsControl>
 {
     protected override void OnAttached()
     {
         AssociatedObject.Drop += ItemsControl_Drop;
-        AssociatedObject.DataContextChanged += ItemsControl_DataContextChanged;
-        if (AssociatedObject.DataContext is INotifyPropertyChanged grid)
-            grid.PropertyChanged += Grid_PropertyChanged;
     }
 
     protected override void OnDetaching()
     {
         AssociatedObject.Drop -= ItemsControl_Drop;
-        AssociatedObject.DataContextChanged -= ItemsControl_DataContextChanged;
-        if (AssociatedObject.DataContext is INotifyPropertyChanged grid)
-            grid.PropertyChanged -= Grid_PropertyChanged;
     }
 
     private void ItemsControl_Drop(object sender, DragEventArgs e)
@@ -39,19 +31,5 @@ public class AudioStripBehavior : Behavior<ItemsControl>
             command.Execute(resource);
             e.Handled = true;
         }
-    }
-
-    private void ItemsControl_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
-    {
-        if (e.OldValue is INotifyPropertyChanged oldGrid)
-            oldGrid.PropertyChanged -= Grid_PropertyChanged;
-        if (e.NewValue is INotifyPropertyChanged grid)
-            grid.PropertyChanged += Grid_PropertyChanged;
-    }
-
-    private void Grid_PropertyChanged(object sender, PropertyChangedEventArgs e)
-    {
-        if (string.IsNullOrEmpty(e.PropertyName))
-            AssociatedObject?.Dispatcher.BeginInvoke(() => AssociatedObject?.Items.Refresh());
     }
 }

@@ -1,4 +1,3 @@
-using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -25,26 +24,8 @@ public partial class AudioLayout : UserControl
         InitializeComponent();
         Loaded += AudioLayout_Loaded;
         Unloaded += AudioLayout_Unloaded;
-        DataContextChanged += AudioLayout_DataContextChanged;
     }
 
-    /// <summary>
-    /// The audio grid's cells are a plain list: the strip reads it again each time the grid reports
-    /// a change of all its properties, as adding or removing a cell does.
-    /// </summary>
-    private void AudioLayout_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
-    {
-        if (e.OldValue is INotifyPropertyChanged oldGrid)
-            oldGrid.PropertyChanged -= Grid_PropertyChanged;
-        if (e.NewValue is INotifyPropertyChanged grid)
-            grid.PropertyChanged += Grid_PropertyChanged;
-    }
-
-    private void Grid_PropertyChanged(object sender, PropertyChangedEventArgs e)
-    {
-        if (string.IsNullOrEmpty(e.PropertyName))
-            Dispatcher.BeginInvoke(() => cells.Items.Refresh());
-    }
     private void AudioLayout_PreviewDrop(object sender, DragEventArgs e)
     {
         ShowPreview = false;
