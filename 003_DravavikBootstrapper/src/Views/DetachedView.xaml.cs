@@ -177,6 +177,10 @@ namespace Dravavik.Bootstrapper.Views
         {
             _isClosing = true;
             _plcSubscription?.Dispose();
+            // The hosted module's view model runs its ClosingViewCommand with no argument. A view put
+            // back through Attach has left the window before it closes.
+            var hosted = (this.content.Content as FrameworkElement)?.DataContext;
+            (hosted?.GetType().GetProperty("ClosingViewCommand")?.GetValue(hosted) as ICommand)?.Execute(null);
             (DataContext as DetachedVm)?.CloseViewCommand.Execute(null);
         }
 
