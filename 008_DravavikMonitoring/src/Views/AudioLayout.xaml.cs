@@ -36,6 +36,7 @@ public partial class AudioLayout : UserControl
         this.DragEnter -= AudioLayout_DragEnter;
         this.DragLeave -= AudioLayout_DragLeave;
         this.PreviewDrop -= AudioLayout_PreviewDrop;
+        this.Drop -= AudioLayout_Drop;
     }
 
     private void AudioLayout_Loaded(object sender, RoutedEventArgs e)
@@ -43,6 +44,21 @@ public partial class AudioLayout : UserControl
         this.DragEnter += AudioLayout_DragEnter;
         this.DragLeave += AudioLayout_DragLeave;
         this.PreviewDrop += AudioLayout_PreviewDrop;
+        this.Drop += AudioLayout_Drop;
+    }
+
+    /// <summary>
+    /// A drop that reaches the strip (beside its cells, or refused by one) stays with it: the
+    /// strip's command takes what it accepts, the rest is refused, and the container never sees it.
+    /// </summary>
+    private void AudioLayout_Drop(object sender, DragEventArgs e)
+    {
+        if (e.Data.GetData(typeof(DraggableResource)) is DraggableResource draggableResource
+            && AddAudioCommand is ICommand command && command.CanExecute(draggableResource))
+        {
+            command.Execute(draggableResource);
+        }
+        e.Handled = true;
     }
     /// <summary>
     /// Clears the flag that GridContainerControl's delayed DragLeave reads before hiding the
