@@ -34,7 +34,7 @@ public class ViewsTests
     [Fact]
     public async Task CamerasOnCellsAndAMicOnTheStripAreSavedAndShownAgainWhenTheViewIsOpened()
     {
-        var (yard, alley, hall) = (Resource("Yard", ResourceType.Camera), Resource("Alley", ResourceType.Camera), Resource("Hall mic", ResourceType.Microphone));
+        var (yard, alley, hall, desk) = (Resource("Yard", ResourceType.Camera), Resource("Alley", ResourceType.Camera), Resource("Hall mic", ResourceType.Microphone), Resource("Desk mic", ResourceType.Microphone));
         var layout = new ResourceModel
         {
             Id = Guid.Parse(LayoutTemplateKeys.Basic_Layout_4), ResourceType = ResourceType.Layout,
@@ -45,7 +45,7 @@ public class ViewsTests
         var client = TestServer.Join(server.Address).Client;
         var resourceService = new ResourceService(client, null, Fake<IUserSettingsService>.Create().Service, new LoggerFactory(), null);
         TilePlaybackTests.Register(resourceService, []);
-        resourceService.RefreshResourceModelList([yard, alley, hall, layout], new ResourceGroupModel());
+        resourceService.RefreshResourceModelList([yard, alley, hall, desk, layout], new ResourceGroupModel());
         DraggableResource Drag(ResourceModel model) => new() { ResourceModel = new ResourceTreeItem(model).ResourceModel };
         void Drop(ResourceContainerVm cell, ResourceModel model)
         {
@@ -60,6 +60,7 @@ public class ViewsTests
         var strip = new AudioGridVm(resourceService, null);
         Drop(grid[0], yard);
         Drop(grid[1], alley);
+        Drop(grid[3], desk);
         var mic = Drag(hall);
         Assert.True(strip.AddAudioCommand.CanExecute(mic));
         strip.AddAudioCommand.Execute(mic);
@@ -69,15 +70,15 @@ public class ViewsTests
         Assert.True(((IConfigResource)grid[1].ResourceVm).ShowCustomHeader);
         Assert.Equal(hall.Id, Assert.IsType<ConfigAudioResourceVm>(Assert.Single(strip.ResourceContainerVmCollection).ResourceVm).ResourceModel.Id);
 
-        // Save: the cells go by their layout item, the mic keeps its order.
+        // Save: the cells (the mic on cell 4 too) go by their layout item, the strip's mic keeps its order.
         var cells = grid.GetModel().Select(v => new ViewItem { ResourceId = v.ResourceId, LayoutItemId = layout.LayoutItems[v.Order!.Value - 1].Id });
         await new ViewConfigService(client, null).CreateView(new ViewItemPayload { Name = "Gate", LayoutId = layout.Id, ViewItems = cells.Concat(strip.GetModel()).ToArray() });
         var sent = JsonConvert.DeserializeObject<ViewItemPayload>(server.Requests.Single().Body);
-        Assert.Equal(new[] { (yard.Id, "cell1"), (alley.Id, "cell2"), (hall.Id, null) }, sent.ViewItems.Select(v => (v.ResourceId, v.LayoutItemId)));
+        Assert.Equal(new[] { (yard.Id, "cell1"), (alley.Id, "cell2"), (desk.Id, "cell4"), (hall.Id, null) }, sent.ViewItems.Select(v => (v.ResourceId, v.LayoutItemId)));
 
         // The server's notification brings the view back through the stream the page's list follows.
         var created = new ResourceModel { Id = viewId, Name = sent.Name, ResourceType = ResourceType.View, LayoutId = sent.LayoutId, ViewItems = sent.ViewItems };
-        resourceService.RefreshResourceModelList([yard, alley, hall, layout, created], new ResourceGroupModel());
+        resourceService.RefreshResourceModelList([yard, alley, hall, desk, layout, created], new ResourceGroupModel());
         var view = (ConfigViewResourceVm)ResourceFactory.GetResourceVm((await resourceService.ViewStream.Stream.FirstAsync()).Single());
         var reopened = new GridVm(resourceService, null) { TemplateKey = view.ResourceModel.LayoutId.ToString() };
         reopened.ProcessResource(view);

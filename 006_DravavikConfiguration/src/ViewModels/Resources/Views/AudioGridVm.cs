@@ -115,9 +115,9 @@ namespace Dravavik.Configuration.ViewModels.Resources.Views
                 viewItems.ToList().ForEach(v =>
                 {
                     var model = _resourceService.ResourceStreamModels.FirstOrDefault(r => r.Id == v.ResourceId);
-                    // Items with unknown ids or without an audio tile (the video grid's) are left out of
-                    // this grid.
-                    if (model is null || ResourceHelper.GetResourceVmType(model) != typeof(AudioResourceVm))
+                    // Items with unknown ids, without an audio tile or without an Order (the video
+                    // grid's, a mic on a video cell included) are left out of this grid.
+                    if (model is null || v.Order is null || ResourceHelper.GetResourceVmType(model) != typeof(AudioResourceVm))
                         return;
 
                     var resourceVm = ResourceFactory.GetResourceVm(model) as IConfigResource;

@@ -42,8 +42,9 @@ internal class ViewsConfigVm : ConfigSectionBaseVm
         ViewContainerVm = viewContainerVm;
         RegisterObject(ViewContainerVm, false);
         // The list follows the saved views (a created view comes back through this stream) and
-        // selects again the view shown, which a save left empty; unsaved edits are kept.
-        resourceService.ViewStream.Stream.Where(_ => IsSelected && !IsDirty)
+        // selects again the view shown, which a save left empty; unsaved edits and a new view not
+        // yet saved (no Id) are kept.
+        resourceService.ViewStream.Stream.Where(_ => IsSelected && !IsDirty && _selected?.ResourceModel.Id != Guid.Empty)
             .Subscribe(_ => Application.Current?.Dispatcher?.InvokeAsync(() => Load(_selected?.ResourceModel.Id)));
     }
 
