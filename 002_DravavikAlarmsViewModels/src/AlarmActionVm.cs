@@ -69,7 +69,11 @@ namespace Dravavik.Alarms.ViewModels
         public bool IsAcknowledged
         {
             get => _isAcknowledged;
-            set => SetProperty(ref _isAcknowledged, value);
+            set
+            {
+                SetProperty(ref _isAcknowledged, value);
+                this.RaisePropertyChanged(nameof(AllowCloseAlarm));
+            }
         }
 
         public DelegateCommand<AlarmActionVm> OpenCommentCommand { get; set; }
