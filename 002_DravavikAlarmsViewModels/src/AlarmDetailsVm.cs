@@ -230,6 +230,7 @@ public class AlarmDetailsVm : LocaleVm
         set
         {
             SetProperty(ref _rowsToFetch, value);
+            CurrentPage = 1;
             Task.Run(async () => await ShowAlarmHistory());
         }
     }
@@ -572,6 +573,7 @@ public class AlarmDetailsVm : LocaleVm
                 if (_alarmDetailState != null)
                 {
                     RenderControl(_alarmDetailState.ResourceModelScreen1, FloatingResourceVmScreen1);
+                    isChanged = true;
                 }
                 else
                 {
