@@ -103,7 +103,8 @@ namespace Dravavik.Alarms.ViewModels
                                 sv.PropertyChanged += O_PropertyChanged;
                                 return sv;
                             }).ToList();
-                             AssignToPayLoads = CollectionViewSource.GetDefaultView(_payLoads);
+                             var payLoads = _payLoads;
+                             System.Windows.Application.Current.Dispatcher.Invoke(() => AssignToPayLoads = CollectionViewSource.GetDefaultView(payLoads));
                          }
                          catch (Exception e) when (e is TaskCanceledException or OperationCanceledException)
                          {
@@ -122,11 +123,15 @@ namespace Dravavik.Alarms.ViewModels
             if (e.PropertyName == nameof(SelectableVm<User>.IsSelected))
             {
                 var sv = sender as SelectableVm<User>;
-                // Deselecting does not clear SelectedUserForAssignment, so the last selected user
-                // stays set.
+                // Deselecting moves SelectedUserForAssignment to another selected item if any;
+                // otherwise the last selected user stays set.
                 if (sv?.IsSelected == true)
                 {
                     SelectedUserForAssignment = sv.Item;
+                }
+                else if (sv != null && sv.Item == SelectedUserForAssignment)
+                {
+                    SelectedUserForAssignment = _payLoads?.FirstOrDefault(v => v.IsSelected)?.Item ?? sv.Item;
                 }
                 AssignToUserCommand.RaiseCanExecuteChanged();
             }
