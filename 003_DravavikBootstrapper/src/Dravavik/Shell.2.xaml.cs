@@ -409,10 +409,9 @@ public partial class ShellWindow : MetroWindow, IShellView, IViewContainer, INot
             case WinState.Normal:
             {
                 // Saved bounds are only restored when the window was not maximized before full
-                // screen; a maximized window gets its state back below instead. This dereferences
-                // _layoutInfo, so Normal must not be requested before a layout has been recorded
-                // or applied.
-                if (_prevState != WindowState.Maximized)
+                // screen; a maximized window gets its state back below instead. Bounds are skipped
+                // when no layout has been recorded or applied.
+                if (_prevState != WindowState.Maximized && _layoutInfo != null)
                 {
                     Top    = _layoutInfo.Screen.Y;
                     Left   = _layoutInfo.Screen.X;
@@ -584,7 +583,7 @@ public partial class ShellWindow : MetroWindow, IShellView, IViewContainer, INot
     /// </summary>
     private void HandlePlcCommand(FullScreenCommand command)
     {
-        if (command.MonitorNumber == _monitorId)
+        if (command.MonitorNumber == _monitorId && _resizableScreen != null)
         {
             Resize_Click(this, null);
         }

@@ -133,7 +133,7 @@ public partial class ShellWindow : MetroWindow, IShellView, IFloatingViewContain
     {
         // Only commands for this window's monitor are applied. _monitorId stays 0 until
         // MonitorIdNotify sets it.
-        if (b.MonitorNumber == _monitorId)
+        if (b.MonitorNumber == _monitorId && _resizableScreen != null)
             Resize_Click(this, null);
     }
 
