@@ -16,6 +16,7 @@ namespace Dravavik.Bootstrapper.ViewModels
         private IViewManager _viewManager;
 
         private IDisposable _subscription;
+        private IDisposable _settingsSubscription;
         private ICommand _closeViewCommand;
 
         private bool _isShowNumericIDsOnMonitors;
@@ -41,7 +42,7 @@ namespace Dravavik.Bootstrapper.ViewModels
             _viewManager = viewManager;
 
             // A null settings object or null LocalSettings keeps the previous value.
-            _userSettingsService.UserSettingsStream.Subscribe(v =>
+            _settingsSubscription = _userSettingsService.UserSettingsStream.Subscribe(v =>
             {
                 if (v?.LocalSettings != null)
                 {
@@ -71,6 +72,8 @@ namespace Dravavik.Bootstrapper.ViewModels
             // close) does not dispose it again.
             _subscription?.Dispose();
             _subscription = null;
+            _settingsSubscription?.Dispose();
+            _settingsSubscription = null;
         }
 
         /// <summary>
