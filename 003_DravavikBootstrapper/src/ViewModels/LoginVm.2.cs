@@ -454,7 +454,10 @@ namespace Dravavik.Bootstrapper.ViewModels
                         InvalidateLoginStatus();
                     }
                 }
-                catch (OperationCanceledException) { }
+                catch (OperationCanceledException)
+                {
+                    HideProgressSpinner();
+                }
 
                 //Clear the password
                 if (!ShowPasswordChange)
