@@ -335,6 +335,7 @@ public class LoginVm : ModuleVmBase, INotifyDataErrorInfo
                     }
                     catch (OperationCanceledException)
                     {
+                        HideProgressSpinner();
                     }
                     
                     // Password is kept while the change form is open, because ValidateFields still
@@ -349,6 +350,8 @@ public class LoginVm : ModuleVmBase, INotifyDataErrorInfo
             }
             catch (Exception)
             {
+                HideProgressSpinner();
+                _isLoginClicked = false;
             }
         }
 
