@@ -15,8 +15,8 @@ namespace Dravavik.Bootstrapper.ViewModels.UserSettings;
 public class DateTimeSettingsVm : SettingsVmBase
 {
     /// <summary>
-    /// True only while custom mode is on and the chosen zone differs from the snapshot. At Save it
-    /// decides whether the chosen zone is written.
+    /// True only while custom mode is on and the chosen zone differs from the snapshot. It decides
+    /// whether a custom zone selection counts as a change.
     /// </summary>
     private bool selectedTimeZoneChanged;
 
@@ -141,7 +141,7 @@ public class DateTimeSettingsVm : SettingsVmBase
             if (!string.IsNullOrWhiteSpace(userSettings?.ServerTimeInfo?.TimeZone))
             {
                 var serverTz = userSettings.TimeZonesDetails.FirstOrDefault(r => string.Equals(r.Value, userSettings.ServerTimeInfo.TimeZone));
-                ServerTimeLabel = $"{_localeService.GetLocaleString("userDefineSelectedTimezoneServerLabel")} {serverTz.Name.Split(' ').First()}";
+                ServerTimeLabel = $"{_localeService.GetLocaleString("userDefineSelectedTimezoneServerLabel")} {serverTz?.Name.Split(' ').First()}";
                 RaisePropertyChanged(nameof(ServerTimeLabel));
             }
    
@@ -160,21 +160,21 @@ public class DateTimeSettingsVm : SettingsVmBase
                 if (userSettings.RemoteSettings.Bag.SelectedTimeZone == null || 
                     string.Equals(userSettings.RemoteSettings.Bag.SelectedTimeZone, "server", StringComparison.OrdinalIgnoreCase))
                 {
-                    userSettings.LocalSettings.IsServer = IsServer = true;
-                    userSettings.LocalSettings.IsLocal = IsLocal= false;
-                    userSettings.LocalSettings.IsSpecifyTimeZone = IsSpecifyTimeZone = false;
+                    IsServer = true;
+                    IsLocal= false;
+                    IsSpecifyTimeZone = false;
                 }
                 else if (string.Equals(userSettings.RemoteSettings.Bag.SelectedTimeZone, "local", StringComparison.OrdinalIgnoreCase))
                 {
-                    userSettings.LocalSettings.IsLocal = IsLocal = true;
-                    userSettings.LocalSettings.IsServer = IsServer = false;
-                    userSettings.LocalSettings.IsSpecifyTimeZone = IsSpecifyTimeZone = false;
+                    IsLocal = true;
+                    IsServer = false;
+                    IsSpecifyTimeZone = false;
                 }
                 else
                 {
-                    userSettings.LocalSettings.IsSpecifyTimeZone = IsSpecifyTimeZone = true;
-                    userSettings.LocalSettings.IsLocal = IsLocal = false;
-                    userSettings.LocalSettings.IsServer = IsServer = false;
+                    IsSpecifyTimeZone = true;
+                    IsLocal = false;
+                    IsServer = false;
                     if (SelectedTimeZone == null ||
                         !string.Equals(selectedTimeZone.Value, userSettings.RemoteSettings.Bag.SelectedTimeZone))
                     {
@@ -183,6 +183,12 @@ public class DateTimeSettingsVm : SettingsVmBase
                             string.Equals(x.Value, userSettings.RemoteSettings.Bag.SelectedTimeZone,
                                 StringComparison.OrdinalIgnoreCase));
                     }
+                }
+                if (userSettings.LocalSettings != null)
+                {
+                    userSettings.LocalSettings.IsServer = IsServer;
+                    userSettings.LocalSettings.IsLocal = IsLocal;
+                    userSettings.LocalSettings.IsSpecifyTimeZone = IsSpecifyTimeZone;
                 }
             }
         }
@@ -205,9 +211,12 @@ public class DateTimeSettingsVm : SettingsVmBase
 
     public override void Save(IUserSettingsService userSettingsService)
     {
-        userSettingsService.UserSettings.LocalSettings.IsLocal = IsLocal;
-        userSettingsService.UserSettings.LocalSettings.IsServer = IsServer;
-        userSettingsService.UserSettings.LocalSettings.IsSpecifyTimeZone = IsSpecifyTimeZone;
+        if (userSettingsService?.UserSettings?.LocalSettings != null)
+        {
+            userSettingsService.UserSettings.LocalSettings.IsLocal = IsLocal;
+            userSettingsService.UserSettings.LocalSettings.IsServer = IsServer;
+            userSettingsService.UserSettings.LocalSettings.IsSpecifyTimeZone = IsSpecifyTimeZone;
+        }
         
         // The local flags are already written at this point, so they are saved even without a
         // remote bag.
@@ -225,15 +234,15 @@ public class DateTimeSettingsVm : SettingsVmBase
         {
             userSettingsService.UserSettings.RemoteSettings.Bag.SelectedTimeZone = "local";
         }
-        else if (selectedTimeZoneChanged && SelectedTimeZone != null)
+        else if (SelectedTimeZone != null)
         {
             userSettingsService.UserSettings.RemoteSettings.Bag.SelectedTimeZone =  SelectedTimeZone.Value;
         }
         else
         {
-            var selectedTz = timeZoneDetailsList
-                .FirstOrDefault(r => string.Equals(r.Value, userSettingsService.UserSettings.ServerTimeInfo.TimeZone));
-            userSettingsService.UserSettings.RemoteSettings.Bag.SelectedTimeZone =  selectedTz.Value;
+            var selectedTz = timeZoneDetailsList?
+                .FirstOrDefault(r => string.Equals(r.Value, userSettingsService.UserSettings.ServerTimeInfo?.TimeZone));
+            userSettingsService.UserSettings.RemoteSettings.Bag.SelectedTimeZone =  selectedTz?.Value ?? userSettingsService.UserSettings.RemoteSettings.Bag.SelectedTimeZone;
         }
     }
 
