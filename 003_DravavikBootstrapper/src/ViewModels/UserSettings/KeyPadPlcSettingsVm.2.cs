@@ -504,9 +504,10 @@ namespace Dravavik.Bootstrapper.ViewModels.UserSettings
 
         protected override void UpdateClonedObject()
         {
-            // Deep copy through Json.NET. JsonIgnore members such as IsPLCEnable and IsConnected
-            // keep their defaults in the copy.
+            // Deep copy through Json.NET. JsonIgnore members such as IsConnected keep their
+            // defaults in the copy; the enable state is copied into the backing field.
             Cloned = JsonConvert.DeserializeObject<KeypadPLCSettingsVm>(JsonConvert.SerializeObject(this));
+            ((KeypadPLCSettingsVm)Cloned)._isPLCEnable = IsPLCEnable;
         }
 
         /// <summary>
@@ -566,7 +567,13 @@ namespace Dravavik.Bootstrapper.ViewModels.UserSettings
             Password = serverSettings.Password;
             IsPLCEnable = serverSettings.IsPLCEnable;
             IsSendToAllClient = serverSettings.IsSendToAllClient;
-            PlcContainerVms = serverSettings.PlcContainerVms;
+            PlcContainerVms?.ToList().ForEach(v => v.PropertyChanged -= Vm_PropertyChanged);
+            PlcContainerVms = JsonConvert.DeserializeObject<KeypadPLCSettingsVm>(JsonConvert.SerializeObject(serverSettings)).PlcContainerVms;
+            PlcContainerVms?.ToList().ForEach(v =>
+            {
+                v.PropertyChanged += Vm_PropertyChanged;
+                v.UpdateClonedObject();
+            });
         }
 
         public override bool IsDirty => !Equals(Cloned as KeypadPLCSettingsVm);
