@@ -281,6 +281,10 @@ namespace Dravavik.Bootstrapper.ViewModels.UserSettings
             catch (Exception ex) when (ex is TaskCanceledException || ex is OperationCanceledException)
             {
             }
+            catch (Exception)
+            {
+                // ignored
+            }
             finally
             {
                 HideProgressSpinner();
@@ -411,9 +415,10 @@ namespace Dravavik.Bootstrapper.ViewModels.UserSettings
         {
             // The snapshot is a JSON round trip, so [JsonIgnore] members such as IsConnected,
             // IsPLCEnable and AllowSendToAllMonitors are not carried over. AllowSendToAllMonitors
-            // is copied by hand.
+            // and IsPLCEnable are copied by hand.
             var cloned = JsonConvert.DeserializeObject<KeypadPLCSettingsVm>(JsonConvert.SerializeObject(this));
             cloned.AllowSendToAllMonitors = AllowSendToAllMonitors;
+            cloned._isPlcEnable = IsPLCEnable;
             Cloned = cloned;
             PlcContainerVms?.ToList().ForEach(v => v.UpdateClonedObject());
         }
@@ -454,10 +459,11 @@ namespace Dravavik.Bootstrapper.ViewModels.UserSettings
                     IsConnected = false;
                 }
 
+                var isPlcDataChanged = ValidatePlcSettings(Cloned as KeypadPLCSettingsVm);
                 UpdateClonedObject();
                 _isEnableChanged = false;
                 RaisePropertyChanged(nameof(IsPLCEnable));
-                userSettingsService.UserSettings.LocalSettings.IsPLCDataChanged = ValidatePlcSettings(Cloned as KeypadPLCSettingsVm);
+                userSettingsService.UserSettings.LocalSettings.IsPLCDataChanged = isPlcDataChanged;
                 IsDirty = false;
             }
             catch (Exception)
@@ -474,7 +480,12 @@ namespace Dravavik.Bootstrapper.ViewModels.UserSettings
             Password = cloned.Password;
             IsPLCEnable = cloned.IsPLCEnable;
             IsSendToAllClient = cloned.IsSendToAllClient;
+            PlcContainerVms?.ToList().ForEach(v => v.PropertyChanged -= Vm_PropertyChanged);
             PlcContainerVms = cloned.PlcContainerVms;
+            PlcContainerVms?.ToList().ForEach(v => v.PropertyChanged += Vm_PropertyChanged);
+            // The restored rows are the snapshot's own: a new snapshot gives each row its baseline
+            // and the page a copy of its own, so later edits mark the page dirty.
+            UpdateClonedObject();
         }
 
         public override bool IsDirtyVm()
