@@ -40,11 +40,11 @@ namespace Dravavik.Bootstrapper.ViewModels.UserSettings
             {
                 SetProperty(ref _selectedLocale, value);
 
-                // The indexer throws KeyNotFoundException when the locale is missing from
-                // LocaleList.
+                // A locale missing from LocaleList is described by its own name.
                 if (!string.IsNullOrWhiteSpace(value) && LocaleList != null)
                 {
-                    SelectedLocaleDesc = LocaleList[SelectedLocale];
+                    string desc;
+                    SelectedLocaleDesc = LocaleList.TryGetValue(SelectedLocale, out desc) ? desc : value;
                 }
             }
         }
