@@ -104,10 +104,12 @@ namespace Dravavik.Bootstrapper.ViewModels.UserSettings
                         SelectedLiveStreamProtocol = (userSettings.LocalSettings.LiveStreaming = _defaultLiveStreamProtocol);
                         SelectedPlaybackStreamProtocol = (userSettings.LocalSettings.PlaybackStreaming = _defaultPlaybackStreamProtocol);
                     }
+                    UpdateClonedObject();
                 }
             }));
             // This snapshot is taken right away, possibly before the subscription has set the
-            // selections, and serves as the baseline for IsDirty and Reset.
+            // selections, and serves as the baseline for IsDirty and Reset until the subscription
+            // takes a fresh one.
             UpdateClonedObject();
         }
 
