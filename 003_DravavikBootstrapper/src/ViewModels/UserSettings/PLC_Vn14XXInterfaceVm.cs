@@ -208,9 +208,9 @@ namespace Dravavik.Bootstrapper.ViewModels.UserSettings
 
             if (SelectedBaudRate.Equals(otherPLC_SerialInterface.SelectedBaudRate) &&
                 SelectedDataBit.Equals(otherPLC_SerialInterface.SelectedDataBit) &&
-                SelectedParity.Equals(otherPLC_SerialInterface.SelectedParity) &&
+                string.Equals(SelectedParity, otherPLC_SerialInterface.SelectedParity) &&
                 SelectedPort.Equals(otherPLC_SerialInterface.SelectedPort) &&
-                SelectedStopBit.Equals(otherPLC_SerialInterface.SelectedStopBit))
+                string.Equals(SelectedStopBit, otherPLC_SerialInterface.SelectedStopBit))
             {
 
                 return true;
