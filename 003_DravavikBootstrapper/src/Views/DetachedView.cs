@@ -33,6 +33,7 @@ namespace Dravavik.Bootstrapper.Views
         private IObservable<System.Reactive.EventPattern<System.EventArgs>> _locationUpdates;
         private IObservable<System.Reactive.EventPattern<SizeChangedEventArgs>> _resizeUpdates;
         private IPLCCommandSource _plcCommandSource;
+        private readonly System.Reactive.Disposables.CompositeDisposable _subscriptions = new System.Reactive.Disposables.CompositeDisposable();
         private int _monitorId = 0;
         public IViewManager ViewManager { get; set; }
 
@@ -66,6 +67,7 @@ namespace Dravavik.Bootstrapper.Views
             _eventAggregator = eventAggregator;
             Closing += DetachedView_Closing;
             Loaded += DetachedView_Loaded;
+            Closed += (s, e) => _subscriptions.Dispose();
 
             // Location updates are sampled to at most one per second, so dragging the window does
             // not store the layout on every pixel. Updates are ignored while full screen or
@@ -78,7 +80,7 @@ namespace Dravavik.Bootstrapper.Views
 
             // Sample emits on a timer thread, so the update is marshalled back to the window's
             // dispatcher before it reads window properties.
-            _locationUpdates.Subscribe(h => Dispatcher.BeginInvoke((Action)(() => UpdateLayoutInfo())));
+            _subscriptions.Add(_locationUpdates.Subscribe(h => Dispatcher.BeginInvoke((Action)(() => UpdateLayoutInfo()))));
 
             // Size changes use the same rule: one per second at most, and none while full screen.
             _resizeUpdates = Observable.FromEventPattern<SizeChangedEventHandler, SizeChangedEventArgs>(
@@ -87,11 +89,11 @@ namespace Dravavik.Bootstrapper.Views
                     .Where(_ => ViewManager != null && _isFullScreenRendered == false)
                     .Sample(TimeSpan.FromSeconds(1));
 
-            _resizeUpdates.Subscribe(h => Dispatcher.BeginInvoke((Action)(() => UpdateLayoutInfo())));
+            _subscriptions.Add(_resizeUpdates.Subscribe(h => Dispatcher.BeginInvoke((Action)(() => UpdateLayoutInfo()))));
 
             // Controller commands are observed on the dispatcher of the thread that builds this
             // window, at Render priority, so the state change runs on the UI thread.
-            _plcCommandSource.GetCommandStream<FullScreenCommand>().ObserveOnDispatcher(System.Windows.Threading.DispatcherPriority.Render).Subscribe(HandlePlcCommand);
+            _subscriptions.Add(_plcCommandSource.GetCommandStream<FullScreenCommand>().ObserveOnDispatcher(System.Windows.Threading.DispatcherPriority.Render).Subscribe(HandlePlcCommand));
         }
 
         private void HandlePlcCommand(FullScreenCommand b)
@@ -275,6 +277,10 @@ namespace Dravavik.Bootstrapper.Views
         {
             // Each click advances one step along the view's state chain, for example Maximized to
             // FullScreen to Overlay.
+            if (_resizableScreen == null)
+            {
+                return;
+            }
             var state = _resizableScreen.ResizableStateChain.Find(WinState).NextState.State;
             SetWinState(state);
         }

@@ -307,6 +307,8 @@ namespace Dravavik.Bootstrapper.Views
         /// </summary>
         private void Resize_Click(object sender, RoutedEventArgs e)
         {
+            // A window attached by region name has no state chain to step.
+            if (_resizableScreen == null) return;
             WinState state = _resizableScreen.ResizableStateChain.Find(WinState).NextState.State;
             SetWinState(state);
         }
