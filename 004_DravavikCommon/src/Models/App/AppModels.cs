@@ -205,6 +205,9 @@ namespace Dravavik.Common.Models.App
 
         private static readonly JsonSerializerSettings Settings =
             new JsonSerializerSettings {TypeNameHandling = TypeNameHandling.All};
+
+        private static readonly JsonSerializerSettings ReadSettings =
+            new JsonSerializerSettings {TypeNameHandling = TypeNameHandling.None};
         public string IsDisabled { get; set; }
         public bool IsPrimaryMonitor { get; set; }
 
@@ -232,7 +235,7 @@ namespace Dravavik.Common.Models.App
             try
             {
                 WindowState = !string.IsNullOrWhiteSpace(WindowStateData)
-                    ? JsonConvert.DeserializeObject(WindowStateData, Settings)
+                    ? JsonConvert.DeserializeObject<VMDC.VmdcWindowState>(WindowStateData, ReadSettings)
                     : null;
             }
             catch (Exception)
