@@ -48,8 +48,8 @@ namespace Dravavik.Common.Models.App.UserSettings
         public bool Equals(RemoteSettings other)
         {
             if (other == null)
-                return true;
-            return Bag.Equals(other.Bag);
+                return false;
+            return object.Equals(Bag, other.Bag);
         }
     }
 
@@ -142,7 +142,7 @@ namespace Dravavik.Common.Models.App.UserSettings
         public bool Equals(UserSettingsModel other)
         {
             if (other == null)
-                return true;
+                return false;
             var localMatch = Equals(LocalSettings, other.LocalSettings);
             if (RemoteSettings == null)
                 return localMatch;
