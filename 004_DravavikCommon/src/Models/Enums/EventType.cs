@@ -35,7 +35,7 @@ namespace Dravavik.Common.Models.Enums
     /// The Newtonsoft converter writes member names instead of numbers, so renaming a member
     /// changes the JSON text; System.Text.Json ignores this attribute.
     /// </summary>
-    [JsonConverter(typeof(Newtonsoft.Json.Converters.StringEnumConverter))]
+    [Newtonsoft.Json.JsonConverter(typeof(Newtonsoft.Json.Converters.StringEnumConverter))]
     public enum LastPasswordStatus
     {
         EnforceComplexPassword,
@@ -116,7 +116,7 @@ namespace Dravavik.Common.Models.Enums
     /// Written as names by the Newtonsoft converter, so renaming breaks JSON readers; the numbers
     /// are alphabetical and not stable if members are inserted.
     /// </summary>
-    [JsonConverter(typeof(Newtonsoft.Json.Converters.StringEnumConverter))]
+    [Newtonsoft.Json.JsonConverter(typeof(Newtonsoft.Json.Converters.StringEnumConverter))]
     public enum Status
     {
         AccessListViolation,
