@@ -39,7 +39,7 @@ namespace Dravavik.Common.Models
             {
                 // A bag that parses to null is parsed again on the next read, because null also
                 // means not yet parsed.
-                if (_propertyBagDetails == null)
+                if (_propertyBagDetails == null && PropertyBag != null)
                 {
                     _propertyBagDetails = JsonConvert.DeserializeObject<PropertyBagDetails>(PropertyBag);
                 }
