@@ -16,7 +16,7 @@ namespace Dravavik.Common.Models
         public Iris Iris { get; set; }
         public Pan Pan { get; set; }
         public Tilt Tilt { get; set; }
-        public Zoom Zoom { get; set; }
+        public ZoomOption Zoom { get; set; }
     }
 
     public class Distance
