@@ -75,9 +75,8 @@ namespace Dravavik.Common.Services
 
         private void HandleDeleted(SystemEvent @event)
         {
-            // This runs on the raw list held by the replay subject only when it is empty;
-            // otherwise it gets a copy, so removals reach the cache only in the empty case.
-            CachedAlarms.Take(1).Subscribe(v =>
+            // This runs on the raw list held by the replay subject, so removals reach the cache.
+            _cachedAlarms.Take(1).Subscribe(v =>
             {
                 var toDelete = v.Where(r => r.Id == @event.SourceId.ToString()).ToList();
                 toDelete.ForEach(d => v.Remove(d));
