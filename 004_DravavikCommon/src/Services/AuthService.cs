@@ -358,7 +358,10 @@ public class AuthService : IAuthService
                     }
                     var response = await _webApiClient.PostAsync<KeepAliveResponse>(KeepAliveUrl, CancellationToken.None);
                     _keepAliveResponse = response;
-                    _tokenProvider.Token = _keepAliveResponse?.Token;
+                    if (_keepAliveResponse != null)
+                    {
+                        _tokenProvider.Token = _keepAliveResponse.Token;
+                    }
                     await Task.Delay(delay);
                 }
             }, cancellationToken);
