@@ -95,6 +95,7 @@ public class AuthZService : IAuthZService
                     // false does nothing. Permissions and license are left as they are.
                     case false when _isLoggedIn:
                         _currentUserAccount = null;
+                        _isVmdcPermissionRestricted = null;
                         _allowedMonitors = null;
                         _isLoggedIn = false;
                         break;
@@ -114,6 +115,7 @@ public class AuthZService : IAuthZService
         // The username is matched without regard to case. If no account matches, or accounts are
         // null, the task completes with null.
         _currentUserAccount = _userAccounts?.FirstOrDefault(u => u.Credentials.Username.EqualsIgnoreCase(_authService.Username));
+        _isVmdcPermissionRestricted = null;
         // TrySetResult sets the task only once, so later updates with the same source do not
         // change what awaiters already received.
         _taskCompletionSource.TrySetResult(_currentUserAccount);
@@ -129,13 +131,15 @@ public class AuthZService : IAuthZService
 
         try
         {
-            // A blank value leaves the previous set in place. "ALL" becomes an empty set, which
+            // A blank value clears the set. "ALL" becomes an empty set, which
             // means every monitor. "1,,3" becomes {"1","3"}. Entries are not trimmed, so "1, 3"
             // gives {"1"," 3"}.
             if (!string.IsNullOrWhiteSpace(data))
                 _allowedMonitors = data.EqualsIgnoreCase("ALL") ?
                     new HashSet<string>() :
                     data.Split(",", StringSplitOptions.RemoveEmptyEntries).ToHashSet();
+            else
+                _allowedMonitors = null;
         }
         catch
         {
@@ -230,8 +234,8 @@ public class AuthZService : IAuthZService
     }
 
     /// <summary>
-    /// Computed from the current account on first read and cached until permissions are cleared, so
-    /// later changes to the account's roles are not reflected before then.
+    /// Computed from the current account on first read and cached until the account is next updated
+    /// or cleared, so later changes to the account's roles are not reflected before then.
     /// </summary>
     public bool ApplyVmdcRestrictions => _isVmdcPermissionRestricted ?? (_isVmdcPermissionRestricted = !ValidateAllowedUser()).Value;
     public bool AllowMonitoring => VerifyFeaturePermission("Monitoring");
