@@ -23,6 +23,7 @@ namespace Dravavik.Common.Services
         private readonly string _stateFileLoc;      
         private readonly Subject<object> _saveRequestStream = new();
         private Dictionary<string, AppState> _settings = [];
+        private readonly object _settingsLock = new();
         public CacheService() 
         {
             // The file name comes from the StateFile app setting, so the cache folder plus that
@@ -48,9 +49,12 @@ namespace Dravavik.Common.Services
             // A user-specific key adds the logged-in user and server, so each user and server pair
             // gets its own entry; a missing key returns the default of T.
             string stateKey = userSpecific ? $"{key}_{GlobalState.LoggedInUser}_{GlobalState.LoggedInServer}".ToLowerInvariant() : key.ToLowerInvariant();
-            if(_settings.TryGetValue(stateKey, out var state))
+            lock (_settingsLock)
             {
-                return JsonConvert.DeserializeObject<T>(state.SerializedContent);
+                if(_settings.TryGetValue(stateKey, out var state))
+                {
+                    return JsonConvert.DeserializeObject<T>(state.SerializedContent);
+                }
             }
             return default(T);
         }
@@ -59,15 +63,18 @@ namespace Dravavik.Common.Services
         {
             var saveKey = userSpecific ? $"{key}_{GlobalState.LoggedInUser}_{GlobalState.LoggedInServer}".ToLowerInvariant() : key.ToLowerInvariant();
             string serializedValue = JsonConvert.SerializeObject(value);
-            if (_settings.TryGetValue(saveKey,out var state))
+            lock (_settingsLock)
             {
-                // An existing entry keeps its original LastUpdatedAt; only new entries get a
-                // timestamp.
-                state.SerializedContent = serializedValue;
-            }
-            else
-            {
-                _settings.Add(saveKey, new AppState() { Key = saveKey, Server= GlobalState.LoggedInServer, UserId = GlobalState.LoggedInUser, SerializedContent = serializedValue, LastUpdatedAt = DateTime.Now ,LastUpdatedBy=""});
+                if (_settings.TryGetValue(saveKey,out var state))
+                {
+                    // An existing entry keeps its original LastUpdatedAt; only new entries get a
+                    // timestamp.
+                    state.SerializedContent = serializedValue;
+                }
+                else
+                {
+                    _settings.Add(saveKey, new AppState() { Key = saveKey, Server= GlobalState.LoggedInServer, UserId = GlobalState.LoggedInUser, SerializedContent = serializedValue, LastUpdatedAt = DateTime.Now ,LastUpdatedBy=""});
+                }
             }
             // This only queues a save; the file is written later on a background thread.
             _saveRequestStream.OnNext(null);
@@ -75,9 +82,12 @@ namespace Dravavik.Common.Services
         public void DeleteState<T>(string key, bool userSpecific = false)
         {
             var saveKey = userSpecific ? $"{key}_{GlobalState.LoggedInUser}_{GlobalState.LoggedInServer}".ToLowerInvariant() : key.ToLowerInvariant();
-            if (_settings.ContainsKey(saveKey)) 
+            lock (_settingsLock)
             {
-                _settings.Remove(saveKey);
+                if (_settings.ContainsKey(saveKey)) 
+                {
+                    _settings.Remove(saveKey);
+                }
             }
             // A save is queued even when the key was absent, rewriting the file unchanged.
             _saveRequestStream.OnNext(null);
@@ -108,10 +118,22 @@ namespace Dravavik.Common.Services
         }
         private void PersistToFile()
         {
-            var serializedState = JsonConvert.SerializeObject(_settings.Values.ToList());
-            // Compression comes before protection because protected output does not compress.
-            string fileContent = Encrypt(Compress(serializedState));
-            File.WriteAllText(_stateFileLoc, fileContent);
+            try
+            {
+                string serializedState;
+                lock (_settingsLock)
+                {
+                    serializedState = JsonConvert.SerializeObject(_settings.Values.ToList());
+                }
+                // Compression comes before protection because protected output does not compress.
+                string fileContent = Encrypt(Compress(serializedState));
+                Directory.CreateDirectory(_cacheLoc);
+                File.WriteAllText(_stateFileLoc, fileContent);
+            }
+            catch (Exception)
+            {
+                // A failed write is skipped; the next save request writes the full state again.
+            }
         }
 
         private byte[] Compress(string content)
