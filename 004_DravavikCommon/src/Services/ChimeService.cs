@@ -55,12 +55,12 @@ namespace Dravavik.Common.Services
         {
             Task.Run(() =>
             {
-                // Blocks until a chime is queued. Play is asynchronous, so a chime queued soon
-                // after can replace one still playing.
+                // Blocks until a chime is queued. PlaySync waits for each chime to finish before
+                // the next queued one starts.
                 foreach (var chime in _chimeCommands.GetConsumingEnumerable())
                 {
                     _player.SoundLocation = chime;
-                    _player.Play();
+                    _player.PlaySync();
                 }
             });
         }
