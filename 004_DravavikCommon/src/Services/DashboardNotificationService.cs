@@ -33,6 +33,8 @@ namespace Dravavik.Common.Services
 
         private bool _isLoggedIn;
 
+        private Subject<WarningType> _resetEvents = new Subject<WarningType>();
+
         public IObservable<WarningType> DashboardEvents => _dashboardEvents;
 
         /// <summary>
@@ -52,10 +54,10 @@ namespace Dravavik.Common.Services
                     if (!v && _isLoggedIn)
                     {
                         _dashboardEvents.OnNext(WarningType.None);
-                        // Status is pushed as None before the maps are cleared, but per-type
-                        // streams keep their last value, so the next event can bring older
-                        // warnings back.
+                        // Status is pushed as None, the maps are cleared, and every per-type
+                        // stream is reset to None so older warnings do not come back.
                         _eventSourceMap.ForEach((a) => a.Clear());
+                        _resetEvents.OnNext(WarningType.None);
                     }
 
                     _isLoggedIn = v;
@@ -99,6 +101,7 @@ namespace Dravavik.Common.Services
 
                     return warningType;
                 })
+                .Merge(_resetEvents)
                 .StartWith(WarningType.None); // Initial state is "none"
         }
 
