@@ -86,7 +86,7 @@ public class GenericService : IGenericService
          // Sample keeps at most one configuration event per second, so a burst of user edits
          // triggers a single reload.
          _notificationService.Subscribe(EventType.Configuration, true)
-             .Sample(TimeSpan.FromSeconds(1)).Where(v => v.SourceType == SourceType.User)
+             .Where(v => v.SourceType == SourceType.User).Sample(TimeSpan.FromSeconds(1))
              .Subscribe(v =>
              {
                  // Not awaited; a failure here is not observed.
