@@ -99,11 +99,11 @@ namespace Dravavik.Common.Services
                 StringBuilder shortTimeSb = new StringBuilder(500);
                 StringBuilder longTimeSb = new StringBuilder(500);
 
-                // The format is read from the UI culture's name, not CurrentCulture, so the
-                // published patterns follow the interface language's locale.
-                GetLocaleInfoEx(Thread.CurrentThread.CurrentUICulture.Name, LCTYPE.LOCALE_SSHORTDATE, shortDateSb, 500);
-                GetLocaleInfoEx(Thread.CurrentThread.CurrentUICulture.Name, LCTYPE.LOCALE_SSHORTTIME, shortTimeSb, 500);
-                GetLocaleInfoEx(Thread.CurrentThread.CurrentUICulture.Name, LCTYPE.LOCALE_STIMEFORMAT, longTimeSb, 500);
+                // The format is read from the user default locale (a null locale name), so the
+                // published patterns follow the user's regional settings.
+                GetLocaleInfoEx(null, LCTYPE.LOCALE_SSHORTDATE, shortDateSb, 500);
+                GetLocaleInfoEx(null, LCTYPE.LOCALE_SSHORTTIME, shortTimeSb, 500);
+                GetLocaleInfoEx(null, LCTYPE.LOCALE_STIMEFORMAT, longTimeSb, 500);
 
                 // A custom culture is published only when all three patterns were read; a failed
                 // call leaves its buffer empty and nothing is sent.
