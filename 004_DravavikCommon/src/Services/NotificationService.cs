@@ -56,10 +56,10 @@ namespace Dravavik.Common.Services
                 // Divide the events equally in multiple channels
                 var splitEvents = this._eventsToSubscribe.Chunk(chunkSize).ToList();
 
-                // Chunk can return fewer chunks than totalCount; for example, 70 events over 8
-                // channels gives a chunk size of 9, so only 8 chunks exist and every index stays
-                // valid here.
-                for (int i = 0; i < totalCount; i++)
+                // Chunk can return fewer chunks than totalCount; for example, 70 events over 11
+                // channels gives a chunk size of 7, so only 10 chunks exist. The loop therefore
+                // runs over the chunks that exist.
+                for (int i = 0; i < splitEvents.Count; i++)
                 {
                     // Configure at least one channel containing the critical events
                     if (i == 0)
