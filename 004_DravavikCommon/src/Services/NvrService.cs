@@ -18,6 +18,7 @@ public class NvrService : INvrService
     /// GetRecordingStorage; a later write for the same recorder replaces the earlier one.
     /// </summary>
     private Dictionary<Guid, RecordingStorage> _NvrRecordingStorages = [];
+    private readonly object _NvrRecordingStoragesLock = new();
 
     #region Constructor
     public NvrService(IWebApiClient webApiClient, IResourceService resourceService)
@@ -44,7 +45,8 @@ public class NvrService : INvrService
     private void AddOrUpdateRecordingStorageCache(RecordingStorage storage)
     {
         var sourceId = storage.SourceId!.Value;
-        _NvrRecordingStorages[sourceId] = storage;
+        lock (_NvrRecordingStoragesLock)
+            _NvrRecordingStorages[sourceId] = storage;
     }
 
     #endregion
@@ -56,8 +58,11 @@ public class NvrService : INvrService
     /// </summary>
     public async Task<RecordingStorage?> GetRecordingStorage(Guid id, CancellationToken ct)
     {
-        if (_NvrRecordingStorages.TryGetValue(id, out var storage))
-            return storage;
+        lock (_NvrRecordingStoragesLock)
+        {
+            if (_NvrRecordingStorages.TryGetValue(id, out var storage))
+                return storage;
+        }
 
         string endPoint = $"{HttpEndpointConstants.NVRS}/{id}/recording-storage";
         var recordingStorage = await _webApiClient.GetAsync<RecordingStorage>(endPoint, ct).ConfigureAwait(false);
@@ -79,7 +84,8 @@ public class NvrService : INvrService
     /// </summary>
     public void ClearStoredRecordingStorage()
     {
-        _NvrRecordingStorages.Clear();
+        lock (_NvrRecordingStoragesLock)
+            _NvrRecordingStorages.Clear();
     }
 
     /// <summary>
