@@ -217,23 +217,26 @@ public class PLCService : IPLCService
     /// </summary>
     public void Save(List<PLCInterfaceData> plcInterfaces)
     {
-        plcInterfaces.ForEach(async v =>
+        Task.Run(async () =>
         {
-            if (v.IsDeleted)
+            foreach (var v in plcInterfaces)
             {
-                if (!string.IsNullOrWhiteSpace(v.Id)) await Delete(v);
+                if (v.IsDeleted)
+                {
+                    if (!string.IsNullOrWhiteSpace(v.Id)) await Delete(v);
+                }
+                else if (string.IsNullOrWhiteSpace(v.Id))
+                {
+                    await _webApiClient.RestfulPost<string>(@"http://localhost:8923", $"/KbdServer/api/v1/interfaces", v.GetPayload());
+                }
+                else
+                {
+                    await Delete(v);
+                    v.Id = null;
+                    await _webApiClient.RestfulPost<string>(@"http://localhost:8923", $"/KbdServer/api/v1/interfaces", v.GetPayload());
+                }
             }
-            else if (string.IsNullOrWhiteSpace(v.Id))
-            {
-                await _webApiClient.RestfulPost<string>(@"http://localhost:8923", $"/KbdServer/api/v1/interfaces", v.GetPayload());
-            }
-            else
-            {
-                await Delete(v);
-                v.Id = null;
-                await _webApiClient.RestfulPost<string>(@"http://localhost:8923", $"/KbdServer/api/v1/interfaces", v.GetPayload());
-            }
-        });
+        }).GetAwaiter().GetResult();
     }
 
     /// <summary>
