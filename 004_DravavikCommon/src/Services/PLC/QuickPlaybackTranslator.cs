@@ -30,9 +30,9 @@ public class QuickPlaybackTranslator : IMessageTranslator<QuickPlaybackCommand>
         var speedStr = message.GetParams("Speed")?.Value;
         var originStr = message.GetParams("Origin")?.Value;
 
-        // The request's operation type is overwritten before validation, so it changes even when
+        // The request's operation type stays QuickPlayback, whether or not
         // null is returned.
-        message.PLCRequestData.OperationType = OperationType.SelectLayout;
+        message.PLCRequestData.OperationType = OperationType.QuickPlayback;
 
         // Duration is passed on as the raw string without parsing. Speed and origin must be
         // integers, and the layout item must be positive.
