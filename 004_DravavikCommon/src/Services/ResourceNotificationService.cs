@@ -1562,9 +1562,9 @@ namespace Dravavik.Common.Services
 
         private void AddResourceGroup(ResourceGroupModel v, ResourceGroupModel parentGroup)
         {
-            // The negation applies before the null-coalescing, so a parent whose Children list is
-            // null yields false and nothing is added.
-            if (!parentGroup?.Children?.Any(c => c.Id == v.Id) ?? false)
+            // A parent whose Children list is null counts as having no match, so the list is
+            // created and the group is added.
+            if (!(parentGroup?.Children?.Any(c => c.Id == v.Id) ?? false))
             {
                 parentGroup.Children ??= new List<ResourceGroupModel>();
                 parentGroup.Children.Add(v);
