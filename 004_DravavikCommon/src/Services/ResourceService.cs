@@ -56,6 +56,8 @@ public class ResourceService : IResourceService
                 }
                 catch (Exception e)
                 {
+                    _logger.Error("Error while loading video streams...", e);
+                    _tcs?.TrySetResult();
                 }
             });
     }
