@@ -1,6 +1,7 @@
 using System;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
+using System.Threading;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Models;
 using Dravavik.Common.Models.Enums;
@@ -16,6 +17,7 @@ namespace Dravavik.Common.Services
         private readonly BehaviorSubject<bool> _serverStatus = new(true);
         private readonly IWebApiClient _webApiClient;
         private readonly ReplaySubject<SystemEvent> _serverUpgradeStatus = new(1);
+        private int _statusVersion;
         /// <summary>
         /// Repeated identical states are dropped, so a second "down" after a failed check is not
         /// reported again.
@@ -40,6 +42,7 @@ namespace Dravavik.Common.Services
                 // In case keeplive is working , socket status will be up
                 // If keepalive fails, it means nothing is working
                 bool isSocketUp = e??true;
+                int version = Interlocked.Increment(ref _statusVersion);
 
                 if (!isSocketUp)
                 {
@@ -59,6 +62,7 @@ namespace Dravavik.Common.Services
                         
                     }
 
+                    if (version != Volatile.Read(ref _statusVersion)) return;
                 }
               
                 _serverStatus.OnNext(isSocketUp);
