@@ -242,7 +242,7 @@ public class VmdcService : IVmdcService
             _vmdcParticipants = _allReportedMonitors.Where(x => x.MonitorInfo.GridId != -1).Select(v => v.MonitorInfo)
                 .ToList();
 
-            _allMonitorSubject.OnNext(response);
+            _allMonitorSubject.OnNext(_allReportedMonitors.Select(k => k.MonitorInfo).ToList());
         }
     }
 
