@@ -36,7 +36,7 @@ public class WebApiClient : IWebApiClient
         {
             SerializerSettings = new JsonSerializerSettings
             {
-                TypeNameHandling = TypeNameHandling.Auto
+                TypeNameHandling = TypeNameHandling.None
             }
         };
         _formatters = [jsonFormatter, new TextMediaTypeFormatter()];
@@ -446,6 +446,7 @@ public class WebApiClient : IWebApiClient
             }
 
             _logger.Error($"Failed to run query : {url} ({httpResponse.StatusCode}). Response : {httpResponse}");
+            return (default(T), (int)httpResponse.StatusCode);
         }
         catch (TaskCanceledException)
         {
@@ -511,7 +512,7 @@ public class WebApiClient : IWebApiClient
             {
                 await using var stream = await httpResponse.Content.ReadAsStreamAsync(cancellationToken);
                 var writerFileInfo = new FileInfo(file);
-                await using var writerStream = writerFileInfo.OpenWrite();
+                await using var writerStream = writerFileInfo.Create();
                 await stream.CopyToAsync(writerStream, cancellationToken);
             }
         }
@@ -1164,7 +1165,7 @@ public class WebApiClient : IWebApiClient
 
             _logger.Info("Calling PutAsync for " + url);
 
-            var httpResponse = await client.PutAsJsonAsync(url, cancellationToken, cancellationToken);
+            var httpResponse = await client.PutAsync(url, null, cancellationToken);
 
             DebugLog(url, httpResponse);
 
