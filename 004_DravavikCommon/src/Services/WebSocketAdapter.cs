@@ -218,11 +218,15 @@ namespace Dravavik.Common.Services
                     new Parameters(eventType.ToString())
                 };
 
-                await _webApiClient.PostAsync(service, list);
+                var isSubscribed = await _webApiClient.PostAsync(service, list);
+                if (!isSubscribed)
+                {
+                    _logger.Error("Subscription unsuccessful..." + eventType);
+                }
             }
             catch (Exception ex)
             {
-                Debug.WriteLine("WebSocketAdapter : SubscribeServerEvent  error {0}", ex);
+                _logger.Error("WebSocketAdapter : SubscribeServerEvent error", ex);
             }
         }
 
@@ -236,7 +240,7 @@ namespace Dravavik.Common.Services
                     new Parameters(eventType.ToString())
                 };
 
-                await _webApiClient.PutAsync(service, list);
+                await _webApiClient.PutAsync(service, new EventsSubscriptionModel { Remove = list });
             }
             catch (Exception ex)
             {
