@@ -122,6 +122,7 @@ namespace Dravavik.Common.Services
             // The heartbeat starts before the first open, so a failed initial connect is retried
             // on the next tick.
             RunHeartBeat();
+            DisposeSocketClient();
             return await Task.Run(async () =>
             {
                 try
