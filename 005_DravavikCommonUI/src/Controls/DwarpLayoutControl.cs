@@ -101,6 +101,10 @@ namespace Dravavik.Common.UI.Controls
         /// </summary>
         private void DwarpLayoutControl_Loaded(object sender, RoutedEventArgs e)
         {
+            MouseDown -= DwarpLayoutControl_MouseDown;
+            MouseMove -= DwarpLayoutControl_MouseMove;
+            MouseUp -= DwarpLayoutControl_MouseUp;
+            MouseWheel -= DwarpLayoutControl_MouseWheel;
             MouseDown += DwarpLayoutControl_MouseDown;
             MouseMove += DwarpLayoutControl_MouseMove;
             MouseUp += DwarpLayoutControl_MouseUp;
