@@ -395,7 +395,7 @@ public partial class MapControl : IDisposable, IFloatingViewContainer, IPlayerVi
 
     /// <summary>
     /// A drag counts as intended for the map when it carries a non-blank string that deserializes
-    /// into a non-null MapDragModel; invalid JSON throws here.
+    /// into a non-null MapDragModel; text that is not valid JSON does not count.
     /// </summary>
     private bool IsIntendedForMap(DragEventArgs e)
     {
@@ -403,7 +403,14 @@ public partial class MapControl : IDisposable, IFloatingViewContainer, IPlayerVi
         {
             if (string.IsNullOrWhiteSpace(dataString) == false)
             {
-                return JsonConvert.DeserializeObject<MapDragModel>(dataString) != null;
+                try
+                {
+                    return JsonConvert.DeserializeObject<MapDragModel>(dataString) != null;
+                }
+                catch (JsonException)
+                {
+                    return false;
+                }
             }
         }
 
