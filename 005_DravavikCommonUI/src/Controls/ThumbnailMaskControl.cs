@@ -21,9 +21,17 @@ public class ThumbnailMaskControl : Grid
 
     /// <summary>
     /// The registered name "MaskData" differs from the field name; changing this property later
-    /// does not redraw.
+    /// redraws the mask when it is enabled.
     /// </summary>
-    public static readonly DependencyProperty MaskInfoProperty = DependencyProperty.Register("MaskData", typeof(IList<MaskData>), typeof(ThumbnailMaskControl), new PropertyMetadata(null));
+    public static readonly DependencyProperty MaskInfoProperty = DependencyProperty.Register("MaskData", typeof(IList<MaskData>), typeof(ThumbnailMaskControl), new PropertyMetadata(null, (o, e) =>
+    {
+        var info = o as ThumbnailMaskControl;
+        if (info == null || !info._loaded || !info.MaskEnable)
+            return;
+        info.ResetMaskRect();
+        if (info.MaskData?.Any() == true)
+            info.AddMaskLayout(info.MaskData.ToList());
+    }));
 
     public static readonly DependencyProperty MaskEnableProperty = DependencyProperty.Register("MaskEnable", typeof(bool), typeof(ThumbnailMaskControl), new PropertyMetadata(false, (o, e) =>
     {
