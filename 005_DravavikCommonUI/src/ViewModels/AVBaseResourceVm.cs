@@ -720,9 +720,10 @@ namespace Dravavik.Common.UI.ViewModels
 
         protected void ProcessMinorUpdate(AVSyncModel syncModel)
         {
-            if (syncModel.MinorUpdate != null)
+            if (syncModel.MinorUpdate != null && syncModel.MinorUpdate.LoopInfo == null &&
+                syncModel.MinorUpdate.DragInfo == null && !syncModel.MinorUpdate.IsCurrent)
             {
-                // Applied whenever a minor update is present, whatever else it carries.
+                // Applied only when the minor update carries no loop, drag or current-time change.
                 TimeLineZoomFactor = syncModel.MinorUpdate.TimeLineZoomFactor;
             }
 
