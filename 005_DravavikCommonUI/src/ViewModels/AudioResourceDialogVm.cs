@@ -13,7 +13,7 @@ using Dravavik.Common.UI.Services;
 namespace Dravavik.Common.UI.ViewModels;
 
 /// <summary>
-/// Dialog variant that offers only camera resources, with none of the visibility or playback
+/// Dialog variant that offers only audio resources, with none of the visibility or playback
 /// filtering applied elsewhere.
 /// </summary>
 public class AudioResourceDialogVm : BaseResourceDialogVm
@@ -27,7 +27,7 @@ public class AudioResourceDialogVm : BaseResourceDialogVm
     {
         // Each emission of the stream rebuilds the whole list; earlier item handlers are detached
         // by ClearResourceCollection before the new items are wired up.
-        _disposable = _resourceService.ResourceStream.Select(s => s.Where(r => r.ResourceType == ResourceType.Camera)).Subscribe(v =>
+        _disposable = _resourceService.ResourceStream.Select(s => s.Where(r => r.ResourceType == ResourceType.Audio)).Subscribe(v =>
         {
             var res = v;
             _resourceList = res.Select(k => _resourceVmFactory.GetCachedVm<ResourceVm>(k)).ToList();
