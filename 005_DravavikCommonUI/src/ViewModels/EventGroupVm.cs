@@ -50,7 +50,7 @@ public class EventGroupVM : EventVm
     }
     public override EventModel GetItem()
     {
-        return EventList.FirstOrDefault(v => v.IsSelected)?.Item;
+        return EventList.FirstOrDefault(v => v.IsSelected)?.GetItem();
     }
 
     /// <summary>
