@@ -67,7 +67,7 @@ namespace Dravavik.Configuration.Constants
             public const string AlarmA_PTZDomeImageName = "03A_PTZDomeAlarm.png";
             public const string AlarmDigitalInputImageName = "04_DigitalInputAlarm.png";
             public const string Alarm4BPTZDomeImageName = "04B_PTZDomeAlarm.png";
-            public const string AlarmViewImageName = "05_ViewActive.png";
+            public const string AlarmViewImageName = "05_ViewAlarm.png";
             public const string AlarmA_360CameraImageName = "05A_360CameraAlarm.png";
             public const string AlarmTourImageName = "06_TourAlarm.png";
             public const string AlarmA_MultiheadCameraImageName = "06A_MultiheadCameraAlarm.png";
