@@ -16,6 +16,8 @@ namespace Dravavik.Configuration.Helper
         private readonly ConcurrentDictionary<ChangeNotifier, object> _objects = new ConcurrentDictionary<ChangeNotifier, object>();
         //unique id is hash code of collection.
         private readonly Dictionary<int, string> _colMap = new Dictionary<int, string>();
+        private readonly Dictionary<int, object> _colRefs = new Dictionary<int, object>();
+        private readonly Dictionary<int, List<ChangeNotifier>> _colItems = new Dictionary<int, List<ChangeNotifier>>();
 
         private bool _isChanged = false;
         /// <summary>
@@ -191,12 +193,18 @@ namespace Dravavik.Configuration.Helper
             {
                 obj.CollectionChanged -= Obj_CollectionChanged;
                 _colMap.Remove(key);    // Destroys collection represention.
+                _colRefs.Remove(key);
+                _colItems.Remove(key);
             }
             else
             {
                 var collStr = JsonConvert.SerializeObject(obj);
                 if (_colMap.TryAdd(key, collStr))
+                {
                     obj.CollectionChanged += Obj_CollectionChanged;
+                    _colRefs[key] = obj;
+                    _colItems[key] = obj.Cast<ChangeNotifier>().ToList();
+                }
             }
         }
 
@@ -211,26 +219,41 @@ namespace Dravavik.Configuration.Helper
             {
                 obj.CollectionChanged -= Obj_CollectionChanged;
                 _colMap.Remove(key);    // Destroys collection represention.
+                _colRefs.Remove(key);
             }
             else
             {
                 var collStr = JsonConvert.SerializeObject(obj);
                 if (_colMap.TryAdd(key, collStr))
+                {
                     obj.CollectionChanged += Obj_CollectionChanged;
+                    _colRefs[key] = obj;
+                }
             }
         }
 
         private void Obj_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            if (e.Action == NotifyCollectionChangedAction.Add)
+            var key = sender.GetHashCode();
+            if (_colItems.TryGetValue(key, out var oldItems))
             {
-                // Only the first item of a multi-item Add or Remove event is registered or
-                // unregistered; Reset and Replace change no child registration.
-                RegisterObject(e.NewItems[0] as ChangeNotifier);
+                // Registered collections are compared with their last known items, which covers
+                // every action including Reset and Replace.
+                var newItems = ((System.Collections.IEnumerable)sender).OfType<ChangeNotifier>().ToList();
+                foreach (var v in oldItems.Except(newItems))
+                    RegisterObject(v, true);  // delete item from watch list.
+                foreach (var v in newItems)
+                    RegisterObject(v);
+                _colItems[key] = newItems;
             }
-            else if (e.Action == NotifyCollectionChangedAction.Remove)
+            else
             {
-                RegisterObject(e.OldItems[0] as ChangeNotifier, true);  // delete item from watch list.
+                if (e.OldItems != null)
+                    foreach (var v in e.OldItems)
+                        RegisterObject(v as ChangeNotifier, true);  // delete item from watch list.
+                if (e.NewItems != null)
+                    foreach (var v in e.NewItems)
+                        RegisterObject(v as ChangeNotifier);
             }
 
             // Validate if collection has been changed.
@@ -254,6 +277,8 @@ namespace Dravavik.Configuration.Helper
         public virtual void ResetChangeStatus()
         {
             _isChanged = false;
+            foreach (var v in _colRefs)
+                _colMap[v.Key] = JsonConvert.SerializeObject(v.Value);
             IsDirty = false;
         }
 
