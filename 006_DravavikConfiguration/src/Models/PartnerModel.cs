@@ -17,8 +17,8 @@ namespace Dravavik.Configuration.Models
         public string ResourceName { get; set; }
         public Guid ResourceID { get; set; }
         /// <summary>
-        /// The converter is named in full because the file imports the System.Text.Json attribute
-        /// namespace; it only affects Newtonsoft serialisation.
+        /// The attribute is System.Text.Json's (the file imports its namespace), which no caller
+        /// serialises with; Newtonsoft ignores it, so the server gets the operation's number.
         /// </summary>
         [JsonConverter(typeof(Newtonsoft.Json.Converters.StringEnumConverter))]
         public ResourceOperationType ResourceOperationType { get; set; }
