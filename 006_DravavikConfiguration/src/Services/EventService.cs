@@ -100,7 +100,7 @@ namespace Dravavik.Configuration.Services
             UpdateEventStatus(eventList, "External Events", isRuleSetting || ExternalEventList.Count == 0);
 
             //Update No Mask Alarm in its group Thermal Camera Events
-            if (eventList.FirstOrDefault(v => v.EventDisplayText == "Thermal Camera Events") is ConfigEventGroupVm tGroup)
+            if (eventList.FirstOrDefault(v => v.EventDisplayText == _localeService.GetLocaleStringByDisplayText("Thermal Camera Events")) is ConfigEventGroupVm tGroup)
             {
                 // ToList copies the group's list but not its items, so setting IsEnabled still
                 // reaches the group's own entries.
@@ -108,7 +108,7 @@ namespace Dravavik.Configuration.Services
             }
 
             //Update Communication Events in its group System Events
-            if (eventList.FirstOrDefault(v => v.EventDisplayText == "System Events") is ConfigEventGroupVm sysEvent)
+            if (eventList.FirstOrDefault(v => v.EventDisplayText == _localeService.GetLocaleStringByDisplayText("System Events")) is ConfigEventGroupVm sysEvent)
             {
                 UpdateEventStatus(sysEvent.EventList.ToList(), "Archiving Communication Failure", isRuleSetting);
                 UpdateEventStatus(sysEvent.EventList.ToList(), "Camera Communication Failure", isRuleSetting);
@@ -125,7 +125,7 @@ namespace Dravavik.Configuration.Services
                 "Bookmark",
                 "Facial Recognition Event",
                 "UPP Date Expiration"
-            });
+            }.Select(n => _localeService.GetLocaleStringByDisplayText(n)).ToList());
         }
 
         /// <summary>
@@ -133,7 +133,8 @@ namespace Dravavik.Configuration.Services
         /// </summary>
         private void UpdateEventStatus(IEnumerable<IEventItem> eventList, string eventName, bool status)
         {
-            var eventObj = eventList.FirstOrDefault(v => v.EventDisplayText == eventName);
+            var localizedName = _localeService.GetLocaleStringByDisplayText(eventName);
+            var eventObj = eventList.FirstOrDefault(v => v.EventDisplayText == localizedName);
             if (eventObj != null)
             {
                 eventObj.IsEnabled = status;
