@@ -54,14 +54,14 @@ namespace Dravavik.Configuration.Services.Resources
         }
 
         /// <summary>
-        /// The upload result is discarded and the method always returns null, so callers cannot see
+        /// Uploads the map file and returns the upload result, so callers can see
         /// upload errors from this return value.
         /// </summary>
         public async Task<ResponseModel<byte[], ErrorModel>> UploadMapFile(Guid mapId, string fileName)
         {
             var url = $"/AppServer/api/v1/map-files/{mapId}";
-            await _webApiClient.UploadDataAsync<byte[], ErrorModel>(url, fileName).ConfigureAwait(false);
-            return null;
+            var result = await _webApiClient.UploadDataAsync<byte[], ErrorModel>(url, fileName).ConfigureAwait(false);
+            return result;
         }
 
         public async Task<ChangeIcon[]> UploadResourceIcon(MapIconUpdateModel[] payload)
