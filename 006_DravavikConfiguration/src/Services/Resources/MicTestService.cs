@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Runtime.InteropServices;
 using System.Windows.Media;
 
@@ -18,7 +19,7 @@ namespace Dravavik.Configuration.Services.Resources
         /// <summary>
         /// The recording is saved to and replayed from this fixed path.
         /// </summary>
-        private readonly string _location = @"D:\temp\result.wav";
+        private readonly string _location = Path.Combine(Path.GetTempPath(), "result.wav");
 
         public MicTestService()
         {
@@ -66,7 +67,7 @@ namespace Dravavik.Configuration.Services.Resources
         public void StopRecording()
         {
             //saving the audio file which was recording
-            mciSendString("save recsound " + _location, "", 0, 0);
+            mciSendString("save recsound \"" + _location + "\"", "", 0, 0);
 
             //close the recording
             mciSendString("close recsound ", "", 0, 0);
