@@ -46,14 +46,13 @@ namespace Dravavik.Configuration.Services.Resources
         }
 
         /// <summary>
-        /// Always returns null, discarding the upload result; the procedure id goes in the query
+        /// Returns the upload result; the procedure id goes in the query
         /// and the file id in the path.
         /// </summary>
         public async Task<ResponseModel<byte[], ErrorModel>> UploadProcedureFile(Guid procedureId,string fileId,string fileName)
         {
             var url = $"/AppServer/api/v1/procedure-files/{fileId}?id={procedureId}";
-            await _webApiClient.UploadDataAsync<byte[], ErrorModel>(url, fileName).ConfigureAwait(false);
-            return null;
+            return await _webApiClient.UploadDataAsync<byte[], ErrorModel>(url, fileName).ConfigureAwait(false);
         }
 
         public async Task<byte[]> DownloadProcedureFile(Guid fileId)
