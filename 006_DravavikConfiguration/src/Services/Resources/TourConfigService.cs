@@ -54,9 +54,9 @@ namespace Dravavik.Configuration.Services.Resources
         public void DeleteViewFromTour(Guid viewId)
         {
             // Picks only tours whose items include the deleted view; tours without it are never
-            // touched. A tour whose TourItems is null would throw inside Any here.
+            // touched. A tour whose TourItems is null is skipped here.
             var toureResources = this._resourceService.ResourceStreamModels
-                .Where(v => v.ResourceType == ResourceType.Tour && v.TourItems.Any(t => t.ViewId == viewId)).ToList();
+                .Where(v => v.ResourceType == ResourceType.Tour && v.TourItems != null && v.TourItems.Any(t => t.ViewId == viewId)).ToList();
             List<ResourceModel> toursToDelete = new();
             List<ResourceModel> toursToUpdate = new();
             toureResources.ForEach(t =>
