@@ -122,11 +122,13 @@ public class Aux : ActionItemBase
                 // A null model or null Commands gives an empty list, never a null one, so the
                 // lookups in OnCommandListChanged can run safely.
                 CommandList = model?.Commands?.Select(v => new KeyValuePair<string, string>(ProcessDisplayText(v), v))?.ToList() ?? new List<KeyValuePair<string, string>>();
-                // This is skipped when the call throws, so IsLoading stays true after a failure.
+                // This is skipped when the call throws; the catch below clears it instead.
                 IsLoading = false;
             }
             catch (Exception)
             {
+                IsLoading = false;
+                SetError(true, true);
             }
         }
     }
@@ -204,7 +206,6 @@ public class Aux : ActionItemBase
 
     public override void Reset()
     {
-        _isResetting = true;
         // _isActive only decides whether OnCommandListChanged flags a missing command.
         _isActive = _action != null;
         if (IsDirty && _action != null)
@@ -214,6 +215,7 @@ public class Aux : ActionItemBase
             // same resource only needs the command picked again from the current list.
             if (matchingResource.Value != (SelectedResourceModel.Value))
             {
+                _isResetting = true;
                 SelectedResourceModel = matchingResource;
             }
             else
