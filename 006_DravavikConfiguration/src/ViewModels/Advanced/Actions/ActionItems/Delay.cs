@@ -47,10 +47,10 @@ public class Delay : ActionItemBase
 
         if (!string.IsNullOrWhiteSpace(action.Data.Seconds))
         {
-            // Parses an xs:duration; only its minutes and seconds parts are kept, e.g. "PT1H2M3S"
-            // gives 2 and 3.
+            // Parses an xs:duration; hours and larger parts carry into minutes, e.g. "PT1H2M3S"
+            // gives 62 and 3.
             var ts = XmlConvert.ToTimeSpan(action.Data.Seconds);
-            Minutes = ts.Minutes;
+            Minutes = (int)ts.TotalMinutes;
             Seconds = ts.Seconds;
         }
 
