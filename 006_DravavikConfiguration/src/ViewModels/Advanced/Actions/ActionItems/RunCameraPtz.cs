@@ -194,15 +194,18 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Actions.ActionItems
 
         public override void Reset()
         {
-            // Tells OnPtzListChanged to finish the reset once the camera's list reloads.
-            _isResetting = true;
+            _isResetting = false;
             _isActive = _action != null;
             if (IsDirty && _action != null)
             {
                 var resource = ResourceModelList.FirstOrDefault(v => v.Value == _action.Data.SourceId);
                 // Same camera: no refetch, so the saved tour is re-selected from the current list.
                 if (resource.Value != SelectedResourceModel.Value)
+                {
+                    // Tells OnPtzListChanged to finish the reset once the camera's list reloads.
+                    _isResetting = true;
                     SelectedResourceModel = resource;
+                }
                 else
                     SelectedPtz = PtzList?.FirstOrDefault(v => v.Token == _action.Data?.TourToken?.ToString());
             }
