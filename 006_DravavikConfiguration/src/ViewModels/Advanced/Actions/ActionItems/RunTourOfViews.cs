@@ -61,8 +61,8 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Actions.ActionItems
             ClearRegistries();
 
             _action = action;
-            _priority = action.Data.Priotiry;
-            _targets = action.Data.Targets;
+            _priority = action?.Data.Priotiry ?? default;
+            _targets = action?.Data.Targets;
 
             SelectedResourceModel = _action == null
                 ? ResourceModelList.FirstOrDefault()
@@ -86,7 +86,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Actions.ActionItems
                 Data = new TourActionModel
                 {
                     SourceId = SelectedResourceModel.Value.ToString(),
-                    MonitorId = SelectedMonitorId.Value,
+                    MonitorId = SelectedMonitorId?.Value ?? default,
                     Priotiry = _priority,
                     Targets = _targets,
                     TileNumber = 0
