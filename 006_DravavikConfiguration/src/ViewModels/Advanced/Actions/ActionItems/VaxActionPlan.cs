@@ -131,8 +131,9 @@ public class VaxActionPlan : ActionItemBase
         // has its one entry.
         SetError(SelectedCommand.Key == null, false);
         // Re-selecting the item restores the saved resource; with an unmatched SourceId this
-        // yields the default pair, not the first entry.
-        SelectedResourceModel = _action == null ? ResourceModelList.FirstOrDefault() : ResourceModelList.FirstOrDefault(v => v.Value.Item1 == _action.Data?.SourceId);
+        // falls back to the first entry.
+        var selected = _action == null ? ResourceModelList.FirstOrDefault() : ResourceModelList.FirstOrDefault(v => v.Value.Item1 == _action.Data?.SourceId);
+        SelectedResourceModel = selected.Key == null ? ResourceModelList.FirstOrDefault() : selected;
         base.OnItemSelected();
     }
 
@@ -144,6 +145,8 @@ public class VaxActionPlan : ActionItemBase
         if (IsDirty && _action != null)
         {
             var model = ResourceModelList.FirstOrDefault(v => v.Value.Item1 == _action.Data?.SourceId);
+            // As in LoadModel, an unmatched SourceId falls back to the first entry.
+            if (model.Key == null) model = ResourceModelList.FirstOrDefault();
             if (model.Value.Item1 != SelectedResourceModel.Value.Item1)
             {
                 SelectedResourceModel = model;
