@@ -103,7 +103,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Actions
             // selection behaviour.
             if (_isLoaded)
             {
-                _selectedActionItem.OnItemSelected();
+                _selectedActionItem?.OnItemSelected();
             }
         }
 
@@ -186,7 +186,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Actions
         {
             ResetChangeStatus();
             //Reset to current action data.
-            if (_action != null && _selectedActionItem.Type != _action.Type)
+            if (_action != null && _selectedActionItem?.Type != _action.Type)
             {
                 SelectedActionItem = ActionItemList.FirstOrDefault(v => v.Type == _action.Type);
                 SelectedActionItem?.LoadModel(_action);
