@@ -188,10 +188,10 @@ namespace Dravavik.Search.ViewModels
         internal override void Reset()
         {
             base.Reset();
-            // The fields are cleared directly. Clearing the flags below fires the handler for each
-            // selected item, which resets the summary through the setters.
-            _selectedText = ResourceKeys.Name;
-            _selectedVaxPartnerUser = null;
+            // The texts are reset through their setters first. Clearing the flags below fires the
+            // handler for each selected item, which resets the summary through the setters.
+            SelectedText = ResourceKeys.Name;
+            SelectedVaxPartnerUser = null;
 
             if (VaxPartnerUserCollection?.Count > 0)
             {

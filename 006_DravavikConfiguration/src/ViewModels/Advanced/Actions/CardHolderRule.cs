@@ -199,9 +199,9 @@ public class CardHolderRule : BaseRule
     internal override void Reset()
     {
         base.Reset();
-        _selectedText = ResourceKeys.Name;
-        _selectedVaxPartnerUser = null;
-        // Fields are reset without notification first. Clearing each entry then goes through
+        SelectedText = ResourceKeys.Name;
+        SelectedVaxPartnerUser = null;
+        // Texts are reset through their setters first. Clearing each entry then goes through
         // V_PropertyChanged, which sets both texts through their setters.
         if (VaxPartnerUserCollection?.Count > 0)
             foreach (var vm in VaxPartnerUserCollection)
