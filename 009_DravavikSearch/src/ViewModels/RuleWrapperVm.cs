@@ -191,11 +191,12 @@ public class RuleWrapperVm : LocaleVm
 		// MemberwiseClone shares the event handlers and commands; the setter below gives the clone
 		// its own collection, view and rule hooks.
 		var clone = (RuleWrapperVm)this.MemberwiseClone();
-		clone.RuleCollection = new ObservableCollection<BaseRule>();
+		var clonedRules = new ObservableCollection<BaseRule>();
 		for (var i = 0; i < RuleCollection.Count; i++)
 		{
-			clone.RuleCollection.Add(RuleCollection[i].Clone());
+			clonedRules.Add(RuleCollection[i].Clone());
 		}
+		clone.RuleCollection = clonedRules;
 
 		if (SelectedRule != null)
 		{

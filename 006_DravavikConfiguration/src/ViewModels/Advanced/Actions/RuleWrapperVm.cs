@@ -129,11 +129,12 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Actions
             // MemberwiseClone copies FilterText, DefaultRuleOperations and the ValidationChanged
             // delegate by reference.
             RuleWrapperVm result = (RuleWrapperVm)MemberwiseClone();
-            result.RuleCollection = new ObservableCollection<BaseRule>();
+            var clonedRules = new ObservableCollection<BaseRule>();
             for (int i = 0; i < RuleCollection.Count; i++)
             {
-                result.RuleCollection.Add(RuleCollection[i].Clone());
+                clonedRules.Add(RuleCollection[i].Clone());
             }
+            result.RuleCollection = clonedRules;
             if (SelectedRule != null)
             {
                 // The selection is matched by DisplayText; with no match the clone has no selected
