@@ -13,9 +13,8 @@ namespace Dravavik.Search.ViewModels
 
 		public int GetHashCode(RuleWrapperVm ruleWrapperVm)
 		{
-			// This hash does not match Equals, so equal wrappers can land in different buckets of
-			// hashed collections.
-			return ruleWrapperVm.GetHashCode();
+			// Hashes the selection's type, which equal wrappers share, so they land in one bucket.
+			return ruleWrapperVm.SelectedRule?.GetType().GetHashCode() ?? 0;
 		}
 	}
 }

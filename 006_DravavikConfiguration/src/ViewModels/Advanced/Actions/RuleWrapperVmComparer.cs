@@ -15,7 +15,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Actions
 
         public int GetHashCode(RuleWrapperVm ruleWrapperVm)
         {
-            return ruleWrapperVm.GetHashCode();
+            return ruleWrapperVm.SelectedRule?.GetType().GetHashCode() ?? 0;
         }
     }
 }
