@@ -131,7 +131,20 @@ namespace Dravavik.Search.ViewModels
         {
             // The cast throws if cloned is not an EventRule.
             SelectedRule = ((EventRule)cloned).SelectedRule;
-            SelectedEventValue = ((EventRule)cloned).SelectedEventValue;
+            var value = ((EventRule)cloned).SelectedEventValue;
+            if (value == null)
+            {
+                // The setter ignores null, so an empty choice is restored on the fields directly.
+                EventValueCollection?.ForEach(d => d.IsSelected = false);
+                _selectedEventValue = null;
+                _selectedEventVm = null;
+                RaisePropertyChanged(nameof(SelectedEventVm));
+                RaisePropertyChanged(nameof(SelectedEventValue));
+            }
+            else
+            {
+                SelectedEventValue = value;
+            }
         }
         internal override void Reset()
         {

@@ -106,7 +106,19 @@ public class EventRule : BaseRule
     internal override void Restore(BaseRule cloned)
     {
         SelectedRule = ((EventRule)cloned).SelectedRule;
-        SelectedEventValue = ((EventRule)cloned).SelectedEventValue;
+        var value = ((EventRule)cloned).SelectedEventValue;
+        if (value == null)
+        {
+            EventValueCollection?.ForEach(d => d.IsSelected = false);
+            _selectedEventValue = null;
+            _selectedEventVm = null;
+            RaisePropertyChanged(nameof(SelectedEventVm));
+            RaisePropertyChanged(nameof(SelectedEventValue));
+        }
+        else
+        {
+            SelectedEventValue = value;
+        }
     }
 
     internal override void Reset()
