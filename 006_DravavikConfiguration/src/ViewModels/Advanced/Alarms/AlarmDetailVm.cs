@@ -1811,9 +1811,9 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Alarms
             {
                 // The event conditions are wrapped in an Or group when all events are selected,
                 // when database and resource conditions are mixed, or when there is more than one
-                // resource condition. A single condition is instead added beside the schedule
+                // condition. A single condition is instead added beside the schedule
                 // condition, so both must hold.
-                if (IsAllEvent || (databaseConditions.Any() && resourceConditions.Any()) || resourceConditions.Count > 1)
+                if (IsAllEvent || (databaseConditions.Any() && resourceConditions.Any()) || conditions.Count > 1)
                 {
                     RuleCondition logic = new RuleCondition
                     {
