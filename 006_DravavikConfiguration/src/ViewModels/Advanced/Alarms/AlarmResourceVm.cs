@@ -74,10 +74,8 @@ public class AlarmResourceVm : ChangeNotifier {
         SelectedResources.ToList().ForEach(v => {
             v.IsSelected = true;
             RegisterObject(v, true);
-            // Every SerialState event's extra data is loaded into each selected resource, not only
-            // into the event with the matching source; when there are several such events, the
-            // last one loaded applies.
-            ruleEventList?.Where(s => s.EventType == EventType.SerialState).ToList().ForEach(r => {
+            // Only SerialState events whose source is this resource load their extra data into it.
+            ruleEventList?.Where(s => s.EventType == EventType.SerialState && s.SourceId == v.ResourceId).ToList().ForEach(r => {
                 v.LoadModel(r.ExtraDataXml);
             });
             // Bracketing the load between the two RegisterObject calls makes the loaded data the
