@@ -153,7 +153,7 @@ public class ExternalEventsConfigVm : NavigationBaseVm<EventItemVm>
         }
         else if (ItemsCollection.Count(v => v.IsSelected) == 1)
         {
-            SelectedItem = vm;
+            SelectedItem = ItemsCollection.First(v => v.IsSelected);
         }
         else
         {
@@ -193,6 +193,7 @@ public class ExternalEventsConfigVm : NavigationBaseVm<EventItemVm>
                         {
                             Reset(true);
                         }
+                        ExecuteSelectItemCommand(eventItemVm);
                     }
                     else
                     {
@@ -372,6 +373,8 @@ public class ExternalEventsConfigVm : NavigationBaseVm<EventItemVm>
         };
 
         eventItemVm.RemoveItemCommand = RemoveItemCommand;
+        eventItemVm.SelectItemCommand = SelectItemCommand;
+        eventItemVm.MultiSelectCommand = MultiSelectCommand;
         eventItemVm.Load(externalEventListener);
         ItemsCollection.Add(eventItemVm);
         SelectedItem = eventItemVm;
@@ -384,7 +387,7 @@ public class ExternalEventsConfigVm : NavigationBaseVm<EventItemVm>
     #region Save
 
     /// <summary>
-    /// DoSave sets the _alertVm text only when the server returns an error code.
+    /// DoSave sets the _alertVm text when the server returns an error code or the call throws.
     /// </summary>
     public override async Task<bool> Save(bool suppressSpinner)
     {
@@ -435,8 +438,10 @@ public class ExternalEventsConfigVm : NavigationBaseVm<EventItemVm>
 
             return true;
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            ShowGlobalSpinner = false;
+            _alertVm.Content = ex.Message;
             return false;
         }
     }
@@ -564,8 +569,11 @@ public class ExternalEventsConfigVm : NavigationBaseVm<EventItemVm>
                 await AuditOnSave();
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            ShowGlobalSpinner = false;
+            _alertVm.Content = ex.Message;
+            ShowDialog(_errorDialogVm);
         }
     }
 
