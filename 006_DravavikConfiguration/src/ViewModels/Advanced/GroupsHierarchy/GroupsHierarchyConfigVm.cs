@@ -245,6 +245,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
             }
             catch (Exception exp)
             {
+                ShowGlobalSpinner = false;
                 _logger.Error($"Error saving Group Hierarchy...", exp);
             }
             // Reached when the model was empty from the start, so nothing was saved, or when an
