@@ -111,10 +111,11 @@ public class GroupsHierarchyVm : ChangeNotifier
 
         _resourceGroupsFlat = await _groupHierarchyConfigService.GetResourceGroupsFlatTree();
 
-        // If the service returns null, the previous tree stays as it is and the spinner is not
+        // If the service returns null, the previous tree stays as it is and the spinner is
         // cleared.
         if (_resourceGroupsFlat == null)
         {
+            ShowGlobalSpinner = false;
             return;
         }
 
@@ -126,6 +127,7 @@ public class GroupsHierarchyVm : ChangeNotifier
         if (_resourceModels == null)
         {
             _loadRequested = true;
+            ShowGlobalSpinner = false;
             return;
         }
 
