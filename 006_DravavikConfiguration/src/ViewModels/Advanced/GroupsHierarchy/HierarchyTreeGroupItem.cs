@@ -151,7 +151,9 @@ namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
                         // had before is put back. If it had none, the Delete mark stays on the
                         // item until its Parent and Order change are picked up.
                         var opType = treeItem.OperationType;
+                        var oldParent = treeItem.Parent;
                         treeItem.Detach();
+                        oldParent?._deletedItems?.Remove(treeItem);
                         if (opType is not null)
                         {
                             treeItem.OperationType = opType;
