@@ -154,7 +154,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
 
             // Refuses dropping a group onto a leaf inside that group or any of its subgroups,
             // which would put the group inside itself.
-            if (draggableResource.MonitoringResource is IConfigResource configResource &&
+            if (draggableResource?.MonitoringResource is IConfigResource configResource &&
                 configResource.MetaInfo is HierarchyTreeGroupItem targetGroup)
             {
                 HierarchyTreeGroupItem current = Parent;
