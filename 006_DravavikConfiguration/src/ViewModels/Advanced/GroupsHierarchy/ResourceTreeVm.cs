@@ -60,6 +60,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
                 .Subscribe(v =>
                 {
                     IsShowRemovedChannels = v?.RemoteSettings?.Bag?.ShowPlaybackChannels ?? false;
+                    _disposable1?.Dispose();
                     LoadResources();
                 });
         }
@@ -306,7 +307,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
                 var re = r.Where(FilterResources).ToList();
 
                 if (_r.Count == re.Count &&
-                    !_r.Any(r1 => !re.Any(r2 => r2.Id == r1.Id && r2.Visible != r1.Visible)))
+                    !_r.Any(r1 => !re.Any(r2 => r2.Id == r1.Id && r2.Visible == r1.Visible)))
                 {
                     return;
                 }
