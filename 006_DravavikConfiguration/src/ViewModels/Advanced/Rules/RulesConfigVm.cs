@@ -243,6 +243,8 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Rules
             vm.Load(model);
             ItemsCollection.Add(vm);
             vm.RemoveItemCommand = RemoveItemCommand;
+            vm.SelectItemCommand = SelectItemCommand;
+            vm.MultiSelectCommand = MultiSelectCommand;
             ExecuteSelectItemCommand(vm);
             SelectedRuleItemVm = vm;
             // The new draft starts in an error state until its details are valid.
@@ -349,7 +351,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Rules
                 }
                 else if (ItemsCollection.Count(v => v.IsSelected) == 1)
                 {
-                    SelectedRuleItemVm = vm;
+                    SelectedRuleItemVm = ItemsCollection.First(v => v.IsSelected);
                 }
                 else
                 {
@@ -401,9 +403,14 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Rules
                     }
                     else
                     {
+                        var draft = SelectedRuleItemVm?.Id == Guid.Empty ? SelectedRuleItemVm : null;
                         await LoadModel();
 
-                        if (!RuleDetailsVm.AreMultipleSelected)
+                        if (draft != null)
+                        {
+                            ItemsCollection.Add(draft);
+                        }
+                        else if (!RuleDetailsVm.AreMultipleSelected)
                         {
                             if (SelectedRuleItemVm != null)
                             {
@@ -459,6 +466,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Rules
                             {
                                 Reset(true);
                             }
+                            ExecuteSelectItemCommand(ruleVm);
                         }
                         else
                         {
