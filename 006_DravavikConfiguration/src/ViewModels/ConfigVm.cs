@@ -114,16 +114,18 @@ namespace Dravavik.Configuration.ViewModels
             // On every non-null authorization update, the section lists are rebuilt from the full
             // list. Sections the user can no longer open disappear from both the home and details
             // views.
+            var authSectionSubscription = new SerialDisposable();
+            _disposables.Add(authSectionSubscription);
             _disposables.Add(_authZService.AuthUpdateStream.Subscribe(v =>
             {
                 if (v != null)
                 {
-                    _disposables.Add(GetAuthZStream().Subscribe(s =>
+                    authSectionSubscription.Disposable = GetAuthZStream().Subscribe(s =>
                     {                        
                         var filteredSectionVm = _configSectionVmList.Where(x => ValidateAuth(x.SectionCategory)).ToList();
                         ConfigDetailsVm.Load(filteredSectionVm);
                         ConfigHomeVm.Load(filteredSectionVm);
-                    }));
+                    });
                 }
             }));
             
