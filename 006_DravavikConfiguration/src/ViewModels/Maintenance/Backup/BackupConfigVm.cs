@@ -130,6 +130,8 @@ internal class BackupConfigVm : ConfigSectionBaseVm
         }
         catch (Exception)
         {
+            _isLoading = false;
+            ShowGlobalSpinner = false;
         }
     }
 
@@ -273,6 +275,7 @@ internal class BackupConfigVm : ConfigSectionBaseVm
         else
         {
             BackupLocation = _backupDialogVm.DisplaySelectedFolder ?? _backupDialogVm.SelectedDrive.Name;
+            _exportNetworkDriveInfo = new();
         }
 
         callback.Invoke(null);
@@ -287,7 +290,7 @@ internal class BackupConfigVm : ConfigSectionBaseVm
 
     private void ExecuteSetBackupLocationCommand()
     {
-        if (_isLoading) return;
+        if (_isLoading || _backupSettings == null) return;
         _backupDialogVm.Load(GetDefaultBackupPath(), _backupSettings.DriveType, false);
         ShowDialog(_dialogVm);
     }
@@ -316,6 +319,7 @@ internal class BackupConfigVm : ConfigSectionBaseVm
         }
         catch (Exception)
         {
+            BackupInProgress = false;
         }
     }
 
