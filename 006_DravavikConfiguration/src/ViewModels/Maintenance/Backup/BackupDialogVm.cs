@@ -311,6 +311,10 @@ namespace Dravavik.Configuration.ViewModels.Maintenance.Backup
             }
             catch (Exception)
             {
+                HideProgressSpinner();
+                SelectedFolderList.Remove(folderInfoVm);
+                ShowTestConnectionErrorMsg = true;
+                ErrorMessage = "Could not open the selected folder";
             }
         }
 
@@ -324,6 +328,8 @@ namespace Dravavik.Configuration.ViewModels.Maintenance.Backup
 
         private async void ExecuteBackCommand()
         {
+            var previousFolders = SelectedFolderList.ToList();
+            var previousDisplayFolder = DisplaySelectedFolder;
             try
             {
                 // With one entry or none there is no parent to go back to, so the browser returns
@@ -348,6 +354,12 @@ namespace Dravavik.Configuration.ViewModels.Maintenance.Backup
             }
             catch (Exception)
             {
+                HideProgressSpinner();
+                SelectedFolderList.Clear();
+                previousFolders.ForEach(v => SelectedFolderList.Add(v));
+                DisplaySelectedFolder = previousDisplayFolder;
+                ShowTestConnectionErrorMsg = true;
+                ErrorMessage = "Could not open the selected folder";
             }
         }
 
@@ -585,6 +597,7 @@ namespace Dravavik.Configuration.ViewModels.Maintenance.Backup
                    .ObservesProperty(() => SelectedDrive)
                    .ObservesProperty(() => DisplaySelectedFolder)
                    .ObservesProperty(() => IsNetworkDriveSelected)
+                   .ObservesProperty(() => IsDriveSelected)
                    .ObservesProperty(() => NasFolderPath)
                    .ObservesProperty(() => UserName)
                    .ObservesProperty(() => Password)
@@ -689,8 +702,8 @@ namespace Dravavik.Configuration.ViewModels.Maintenance.Backup
                     NasPath = NasFolderPath,
                     Credentials = new global::Dravavik.Common.Models.Credentials { Username = UserName, Password = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(UserName + ":" + Password)) }
                 };
-                // If TestConnection throws, the exception is swallowed and HideProgressSpinner is
-                // never reached.
+                // If TestConnection throws, the spinner is hidden and the connection error is
+                // shown.
                 ShowProgressSpinner();
                 var response = await _backupService.TestConnection(payload);
                 HideProgressSpinner();
@@ -709,6 +722,10 @@ namespace Dravavik.Configuration.ViewModels.Maintenance.Backup
             }
             catch (Exception)
             {
+                HideProgressSpinner();
+                ShowTestConnectionSuccessMsg = false;
+                ShowTestConnectionErrorMsg = true;
+                ErrorMessage = "Could not connect to remote machine";
             }
         }
 
