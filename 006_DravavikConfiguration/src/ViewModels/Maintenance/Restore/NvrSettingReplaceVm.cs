@@ -228,8 +228,8 @@ public class NvrSettingReplaceVm : BaseRestoreVm
             if (openFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 ShowProgressSpinner();
-                // If the upload throws, the exception is caught below and the spinner stays
-                // visible.
+                // If the upload throws, the exception is caught below, the spinner is hidden
+                // and the error is shown.
                 var responseModel = await _backupService.UploadBackupFile(openFileDialog.FileName);
                 HideProgressSpinner();
                 if (responseModel?.Error != null)
@@ -278,8 +278,15 @@ public class NvrSettingReplaceVm : BaseRestoreVm
                 RefreshBackupListForSelectedNvr(SelectedNvr, null);
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            HideProgressSpinner();
+            _confirmationDialogVm.Content = new AlertVm()
+            {
+                Content = ex.Message,
+                IsCancelVisible = false
+            };
+            ShowDialog(_confirmationDialogVm);
         }
     }
 
@@ -287,7 +294,7 @@ public class NvrSettingReplaceVm : BaseRestoreVm
     {
         base.ExecuteClearUploadedFileCommand();
         // Rebuilds everything from the stored lists. The load is not awaited.
-        LoadModel(_nvrListWithStatus, _backupsInfoList);
+        LoadModel(_nvrListWithStatus, _backupsInfoList?.ToList());
     }
 
     public bool IsValidSelectedBackupFile()
