@@ -243,14 +243,17 @@ namespace Dravavik.Configuration.ViewModels.Maintenance.Restore
                     RefreshBackupListForSelectedNvr(SelectedNvr, null);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                HideProgressSpinner();
+                _confirmationDialogVm.Content = new AlertVm { Content = ex.Message, IsCancelVisible = false };
+                ShowDialog(_confirmationDialogVm);
             }
         }
         protected override void ExecuteClearUploadedFileCommand()
         {
             base.ExecuteClearUploadedFileCommand();
-            LoadModel(_nvrListWithStatus, _backupsInfoList);
+            LoadModel(_nvrListWithStatus, _backupsInfoList?.ToList());
         }
         public ObservableCollection<ServerVm> NvrList
         {
