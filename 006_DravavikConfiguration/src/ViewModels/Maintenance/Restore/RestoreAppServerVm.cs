@@ -110,7 +110,7 @@ namespace Dravavik.Configuration.ViewModels.Maintenance.Restore
             base.ExecuteClearUploadedFileCommand();
             // Rebuilds the list from the cached backups, so the selection returns to the
             // placeholder.
-            LoadModel(_backupsInfoList);
+            LoadModel(_backupsInfoList?.ToList());
         }
 
         protected override async void BrowseFileDialog()
@@ -164,11 +164,16 @@ namespace Dravavik.Configuration.ViewModels.Maintenance.Restore
                 else
                 {
                     // Cancelling rebuilds the list so the selection returns to the placeholder.
-                    LoadModel(_backupsInfoList);
+                    LoadModel(_backupsInfoList?.ToList());
                 }
 
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                ShowSpinner = false;
+                _confirmationDialogVm.Content = new AlertVm() { Content = ex.Message, IsCancelVisible = false };
+                ShowDialog(_confirmationDialogVm);
+            }
         }
     }
 }
