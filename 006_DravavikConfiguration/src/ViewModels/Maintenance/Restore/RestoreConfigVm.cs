@@ -237,7 +237,7 @@ internal class RestoreConfigVm : ConfigSectionBaseVm
 
                     // Uses the id of the application-server entry in the chosen backup file. new
                     // Guid requires that id to be in Guid format, otherwise it throws and the
-                    // catch below swallows it.
+                    // catch below reports it.
                     var id = RestoreAppServerVm
                         .SelectedBackupFile.Servers
                         .FirstOrDefault(s =>
@@ -321,8 +321,11 @@ internal class RestoreConfigVm : ConfigSectionBaseVm
                 }
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            ShowGlobalSpinner = false;
+            HideDialog(SaveDialogVm);
+            ShowAppServerMessageAndReload(ex.Message, "Error");
         }
     }
 
@@ -418,8 +421,11 @@ internal class RestoreConfigVm : ConfigSectionBaseVm
             // exception is thrown before this point.
             await AuditOnSave();
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            ShowGlobalSpinner = false;
+            HideDialog(SaveDialogVm);
+            ShowMessageAndReload(ex.Message, "Error");
         }
     }
 
@@ -536,8 +542,11 @@ internal class RestoreConfigVm : ConfigSectionBaseVm
             }
         }
 
-        catch (Exception)
+        catch (Exception ex)
         {
+            ShowGlobalSpinner = false;
+            HideDialog(SaveDialogVm);
+            ShowMessageAndReload(ex.Message, "Error", false);
         }
 }
 
