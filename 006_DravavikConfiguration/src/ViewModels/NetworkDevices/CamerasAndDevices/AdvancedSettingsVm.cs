@@ -101,6 +101,11 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices
                 SelectedBaseVm.Reset ();
                 SelectedBaseVm.Unload ();
                 SelectedBaseVm = _settingVm;
+                SelectedBaseVm.Load ( new UpdateDeivceReqModel
+                {
+                    Id = this.DeviceInfoVm.Id,
+                    Credentials = new Credentials { Username = this.DeviceInfoVm.UserName }
+                } );
             }
 
             // Marks the section actually shown as selected, so the list matches it whether or not
@@ -120,6 +125,11 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices
             ResetChangeStatus ();
             SetDirty ( false );
             SelectedBaseVm = _settingVm;
+            SelectedBaseVm.Load ( new UpdateDeivceReqModel
+            {
+                Id = this.DeviceInfoVm.Id,
+                Credentials = new Credentials { Username = this.DeviceInfoVm.UserName }
+            } );
             SelectedBaseVm.IsSelected = true;
             HideDialog ( _saveDialogVm );
         }
