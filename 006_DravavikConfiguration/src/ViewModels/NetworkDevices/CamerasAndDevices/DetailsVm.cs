@@ -159,21 +159,29 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices
                 var DeviceModelCol = GetDeviceModel(_deviceInfoCol.ToList(), SelectedDeviceInfo);
                 foreach (var item in DeviceModelCol)
                 {
-                    var saveDevices = await _cameraAndDeviceService.SaveDevices(item);
-                    if (saveDevices?.Error != null)
+                    try
                     {
-                        (_alertIconDialogVm.Content as AlertVm).Content = saveDevices.Error?.Message ?? _localeService.GetLocaleString("4972");
-                        ShowDialog(_alertIconDialogVm);
-                    }
-                    else
-                    {
-                        // Runs after every successful device. It clears the typed password and
-                        // takes the current values as the new unchanged state.
-                        RefreshRegistry();
-                        if (SelectedDeviceInfo.DeviceType == "GenericRTSP")
+                        var saveDevices = await _cameraAndDeviceService.SaveDevices(item);
+                        if (saveDevices?.Error != null)
                         {
-                            SaveGenericStreams();
+                            (_alertIconDialogVm.Content as AlertVm).Content = saveDevices.Error?.Message ?? _localeService.GetLocaleString("4972");
+                            ShowDialog(_alertIconDialogVm);
                         }
+                        else
+                        {
+                            // Runs after every successful device. It clears the typed password and
+                            // takes the current values as the new unchanged state.
+                            RefreshRegistry();
+                            if (SelectedDeviceInfo.DeviceType == "GenericRTSP")
+                            {
+                                SaveGenericStreams();
+                            }
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        (_alertIconDialogVm.Content as AlertVm).Content = ex.Message ?? _localeService.GetLocaleString("4972");
+                        ShowDialog(_alertIconDialogVm);
                     }
                 }
             }
@@ -226,10 +234,19 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices
                         Uri = v.DefaultString + v.Profile,
                     }));
                 }
-                await _cameraAndDeviceService.SaveGenericStreams(models);
+                // The service reports a failed call as false rather than throwing.
+                if (!await _cameraAndDeviceService.SaveGenericStreams(models))
+                {
+                    (_alertIconDialogVm.Content as AlertVm).Content = _localeService.GetLocaleString("4972");
+                    ShowDialog(_alertIconDialogVm);
+                    SetDirty(true);
+                }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                (_alertIconDialogVm.Content as AlertVm).Content = ex.Message ?? _localeService.GetLocaleString("4972");
+                ShowDialog(_alertIconDialogVm);
+                SetDirty(true);
             }
         }
 
