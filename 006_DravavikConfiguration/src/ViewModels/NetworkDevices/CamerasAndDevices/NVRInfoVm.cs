@@ -151,10 +151,6 @@ public class NVRInfoVm : DeviceInfoVm
 
     public void UpdateStatus(Guid deviceId, string status, bool isConnected)
     {
-        DeviceInfos.ToList().ForEach(item =>
-        {
-            item.IsSelected = false;
-        });
         DeviceInfoVm selectedVm = DeviceInfos.FirstOrDefault(v => v.Id == deviceId);
         if (selectedVm != null)
         {
@@ -184,6 +180,7 @@ public class NVRInfoVm : DeviceInfoVm
     /// </summary>
     internal void SearchCommand(string filterText) {
         _filterText = filterText;
+        CreateCollectionView();
         CollectionView.Refresh();
     }
 
