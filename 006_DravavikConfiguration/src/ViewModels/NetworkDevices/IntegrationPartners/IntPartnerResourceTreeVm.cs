@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
@@ -380,6 +381,8 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
                 RaisePropertyChanged(nameof(FilterText));
             }
 
+            var source = _showInGroup ? _resourceTreeRoot2 : _resourceTreeRoot1;
+
             ShowInGroup = toggle;
 
             await Task.Run(() =>
@@ -388,8 +391,6 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
                 _resourceTreeRoot2.MarkAndApply(_filterText);
 
                 AssignView();
-
-                var source = _showInGroup ? _resourceTreeRoot2 : _resourceTreeRoot1;
 
                 var ids = source.GetSelectedItemList();
                 SelectItems(ids);
@@ -444,6 +445,7 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
 
     private async void ProcessResources(IReadOnlyList<ResourceModel>? ree, ResourceGroupModel rgp)
     {
+        await _processResourcesGate.WaitAsync();
         try
         {
             // An empty resource list or a group tree without children leaves the current tree as
@@ -487,6 +489,10 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
         catch (Exception e)
         {
             _logger.Error("Error processing resources", e);
+        }
+        finally
+        {
+            _processResourcesGate.Release();
         }
     }
 
@@ -559,6 +565,7 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
     #region Private Member
 
     private readonly CompositeDisposable _disposables = new();
+    private readonly SemaphoreSlim _processResourcesGate = new(1, 1);
     private readonly ResourceTreeRoot _resourceTreeRoot1 = new();
     private readonly ResourceTreeRoot _resourceTreeRoot2 = new();
 
