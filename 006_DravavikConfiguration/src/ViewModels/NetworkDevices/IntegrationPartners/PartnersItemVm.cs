@@ -374,6 +374,8 @@ internal class PartnersItemVm : ChangeNotifier, INavigationalItem
     public ICommand NevigateToExernalEventCommand => _nevigateToExernalEventCommand ?? (_nevigateToExernalEventCommand = new DelegateCommand(ExecuteNevigateToExernalEventCommand));
     private void ExecuteNevigateToExernalEventCommand()
     {
+        if (_externalPartner?.ExternalEventListener?.Id == null)
+            return;
         var paramiters = new NavigationParameters()
         {
             { "id", new Guid(_externalPartner?.ExternalEventListener?.Id)  },
@@ -404,8 +406,12 @@ internal class PartnersItemVm : ChangeNotifier, INavigationalItem
     {
         try
         {
-            // _externalPartner is changed before the update call. If the call fails, Cancel
-            // reloads the entered values, not the earlier ones.
+            var oldEndPoint = _externalPartner.PartnerDevice.EndPoint;
+            var oldCredentials = _externalPartner.PartnerDevice.Credentials;
+            var oldName = _externalPartner.Name;
+            var oldEventPort = _externalPartner.EventPort;
+            // _externalPartner is changed before the update call. If the call reports an error,
+            // the earlier values are put back.
             _externalPartner.PartnerDevice.EndPoint = new EndPoint() { Host = Address, Port = Port, Secured  = Secured }; ;
             // With ChangeCredentials set, the password is sent as a Basic header value. For
             // example, user "a" and password "b" give "a:b", which encodes to "Basic YTpi".
@@ -420,15 +426,21 @@ internal class PartnersItemVm : ChangeNotifier, INavigationalItem
             // message falls back to a localized text when the response has none.
             if(resp  == null || !string.IsNullOrWhiteSpace(resp.Error?.Message))
             {
+                _externalPartner.PartnerDevice.EndPoint = oldEndPoint;
+                _externalPartner.PartnerDevice.Credentials = oldCredentials;
+                _externalPartner.Name = oldName;
+                _externalPartner.EventPort = oldEventPort;
                 ((AlertVm)_errorMsgDialog.Content).Content = resp?.Error?.Message ?? _localeService.GetLocaleString("4972");
                 ShowDialog(_errorMsgDialog);
+                return;
             } 
-            // This runs after failures too, so the entered values become the new clean baseline
-            // either way.
+            // Only a successful save makes the entered values the new clean baseline.
             RefreshRegistry();
         }
         catch (Exception)
         {
+            ((AlertVm)_errorMsgDialog.Content).Content = _localeService.GetLocaleString("4972");
+            ShowDialog(_errorMsgDialog);
         }
       }
 
