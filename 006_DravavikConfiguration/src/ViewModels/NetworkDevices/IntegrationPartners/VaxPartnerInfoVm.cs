@@ -95,9 +95,8 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.IntegrationPartners
         {
             if ( VaxResourceTree != null )
             {
-                // Only the first node is searched. That is the whole list when ungrouped and the
-                // Door group when grouped.
-                return VaxResourceTree[0]?.Items.Where ( ( ResourceItem item ) => item.SourceType == sourceType ).ToList ();
+                // Every node is searched, so the grouped and ungrouped views give the same matches.
+                return VaxResourceTree.SelectMany ( ( VaxTreeItem node ) => node.Items ).Where ( ( ResourceItem item ) => item.SourceType == sourceType ).ToList ();
             }
             return null;
         }
@@ -143,11 +142,11 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.IntegrationPartners
                     }
                 };
             }
-            // Each call adds a handler to every item, and handlers from earlier calls stay
-            // attached. After reloading the same list, one selection change runs
-            // SelectionChangeCommand once per load.
+            // Each call removes this handler from every item before adding it, so reloading the
+            // same list leaves one handler per item.
             foreach ( ResourceItem item in _resourceList )
             {
+                item.PropertyChanged -= Item_PropertyChanged;
                 item.PropertyChanged += Item_PropertyChanged;
             }
         }
