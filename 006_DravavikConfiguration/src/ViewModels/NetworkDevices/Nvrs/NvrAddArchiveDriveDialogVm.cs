@@ -424,8 +424,7 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.Nvrs
         }
 
         /// <summary>
-        /// Any exception is swallowed, so a failure shows neither the success message nor the error
-        /// message.
+        /// Any exception hides the spinner and shows the generic error message.
         /// </summary>
         private async void TestConnection()
         {
@@ -470,7 +469,7 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.Nvrs
                         CloudConnectionData = JsonConvert.SerializeObject(s3ConnectionData),
                     };
 
-                    // _nvr must be loaded. A null _nvr throws here and the exception is swallowed
+                    // _nvr must be loaded. A null _nvr throws here and the exception is handled
                     // by the catch.
                     response = await _nvrService.TestConnection(payload, _nvr.Id);
                 }
@@ -507,6 +506,10 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.Nvrs
             }
             catch (Exception)
             {
+                HideProgressSpinner();
+                ShowTestConnectionSuccessMsg = false;
+                ShowTestConnectionErrorMsg = true;
+                ErrorMessage = "Error Executing test connection";
             }
         }
         /// <summary>
