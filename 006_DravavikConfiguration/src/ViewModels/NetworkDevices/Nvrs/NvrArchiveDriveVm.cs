@@ -154,8 +154,12 @@ public class NvrArchiveDriveVm : ChangeNotifier
 				AddArchiveDriveDialogVm.ErrorMessage = res.Message;
 			}
 		}
-		catch (Exception)
+		catch (Exception ex)
 		{
+			AddArchiveDriveDialogVm.HideProgressSpinner();
+			AddArchiveDriveDialogVm.ShowTestConnectionErrorMsg = true;
+			AddArchiveDriveDialogVm.ShowTestConnectionSuccessMsg = false;
+			AddArchiveDriveDialogVm.ErrorMessage = ex.Message;
 		}
 	}
 
@@ -353,6 +357,9 @@ public class NvrArchiveDriveVm : ChangeNotifier
 		// An empty or null selection leaves the view unloaded with no volumes.
 		if (nvrItemVms == null || !nvrItemVms.Any())
 		{
+			_disposable?.Dispose();
+			_disposable = null;
+			_nvrItemVms = null;
 			IsMultipleSelected = false;
 			return;
 		}
