@@ -248,9 +248,12 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.Nvrs
                     ErrorMessage = result.Message;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                HideProgressSpinner();
+                ShowTestConnectionErrorMsg = true;
+                ShowTestConnectionSuccessMsg = false;
+                ErrorMessage = ex.Message;
             }
         }
 
@@ -310,6 +313,10 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.Nvrs
             }
             catch (Exception)
             {
+                HideProgressSpinner();
+                ShowTestConnectionSuccessMsg = false;
+                ShowTestConnectionErrorMsg = true;
+                ErrorMessage = "Error Executing test connection";
             }
         }
 
