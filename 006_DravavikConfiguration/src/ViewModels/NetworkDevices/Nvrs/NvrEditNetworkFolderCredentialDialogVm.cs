@@ -86,6 +86,7 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.Nvrs
             get => _UserName;
             set
             {
+                if (_UserName != value) ShowTestConnectionSuccessMsg = false;
                 SetProperty(ref _UserName, value);
             }
         }
@@ -95,6 +96,7 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.Nvrs
             get => _Password;
             set
             {
+                if (_Password != value) ShowTestConnectionSuccessMsg = false;
                 SetProperty(ref _Password, value);
             }
         }
@@ -182,9 +184,12 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.Nvrs
                     ShowTestConnectionErrorMsg = false;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                HideProgressSpinner();
+                ShowTestConnectionSuccessMsg = false;
+                ShowTestConnectionErrorMsg = true;
+                ErrorMessage = ex.Message;
             }
         }
         private bool CanExecuteTestConnection()
@@ -220,9 +225,12 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.Nvrs
                     ErrorMessage = error.Message;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                HideProgressSpinner();
+                ShowTestConnectionErrorMsg = true;
+                ShowTestConnectionSuccessMsg = false;
+                ErrorMessage = ex.Message;
             }
 
         }
