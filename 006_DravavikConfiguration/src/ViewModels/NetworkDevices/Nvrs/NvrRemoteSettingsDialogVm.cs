@@ -190,6 +190,13 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.Nvrs
             {
                 var item = new ct.NetworkInterfaceVm();
                 item.LoadModel(v);
+                // Each edit is judged against the values just loaded, so IsDirty marks a changed
+                // interface.
+                var (dhcp, ipAddress, subnetBits, gateway) = (item.Dhcp, item.IpAddress, item.SubnetBits, item.Gateway);
+                item.RegisterProp(nameof(item.Dhcp), () => dhcp != item.Dhcp);
+                item.RegisterProp(nameof(item.IpAddress), () => ipAddress != item.IpAddress);
+                item.RegisterProp(nameof(item.SubnetBits), () => subnetBits != item.SubnetBits);
+                item.RegisterProp(nameof(item.Gateway), () => gateway != item.Gateway);
 
                 RegisterObject(item, false);
                 return item;
@@ -200,7 +207,7 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.Nvrs
         /// <summary>
         /// Saving needs at least one of two things. Either the password change is on with non-blank
         /// matching entries, or interface editing is on with an interface selected that has no
-        /// errors and is not dirty.
+        /// errors and has changes.
         /// </summary>
         private bool CanSaveNvrRemoteSetting()
         {
@@ -208,7 +215,7 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.Nvrs
                 && !string.IsNullOrWhiteSpace(CnfPassword)
                 && Password == CnfPassword) || (IsEnabled == true
                 && SelectedNWInterfaceVm != null
-                && !SelectedNWInterfaceVm.IsDirty && !SelectedNWInterfaceVm.HasError);
+                && SelectedNWInterfaceVm.IsDirty && !SelectedNWInterfaceVm.HasError);
         }
 
 
@@ -219,6 +226,7 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.Nvrs
                 ShowProgressSpinner();
 
                 // Credentials are patched before the interface settings are sent.
+                var saved = true;
                 if (EnablePasswords)
                 {
                     // The password field carries "Basic " plus Base64 of UTF-8 "user:password".
@@ -232,14 +240,18 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.Nvrs
                         }
                     };
 
-                    await _nvrService.NvrPatchCredentials(change, _nvrItem.Id);
+                    saved = await _nvrService.NvrPatchCredentials(change, _nvrItem.Id);
                 }
 
-                if (IsEnabled == true)
+                if (IsEnabled == true && SelectedNWInterfaceVm != null && !SelectedNWInterfaceVm.HasError)
                 {
                     var model = SelectedNWInterfaceVm.GetModelNWI();
-                    await _nvrService.UpdateNvrRemoteSetting(model, _nvrItem.Id);
+                    saved &= await _nvrService.UpdateNvrRemoteSetting(model, _nvrItem.Id);
                 }
+
+                // The dialog closes only when the calls succeeded.
+                if (saved)
+                    CancelCommand.Execute(null);
             }
             catch (Exception)
             {
@@ -247,8 +259,6 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.Nvrs
             finally
             {
                 HideProgressSpinner();
-                // The dialog closes whether or not the calls succeeded.
-                CancelCommand.Execute(null);
             }
         }
 
