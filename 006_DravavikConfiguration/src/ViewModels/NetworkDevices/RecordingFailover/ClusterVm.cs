@@ -316,9 +316,11 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.RecordingFailover
                 }
 
                 RNVRInfoCol?.Remove(nVRInfoVm);
+                TotalRNVR = RNVRInfoCol?.Count ?? 0;
                 return;
             }
             NVRInfoCol?.Remove(nVRInfoVm);
+            TotalNVR = NVRInfoCol?.Count ?? 0;
         }
 
         public void ShowPrimaryRNVRError(string nvrIp)
@@ -338,6 +340,7 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.RecordingFailover
         private void ExecuteRemoveNVRSCommand()
         {
             NVRInfoCol.RemoveMany(NVRInfoCol.Where(item => item.IsSelected));
+            TotalNVR = NVRInfoCol.Count;
         }
 
         public ICommand _removeRNVRSCommand;
@@ -359,6 +362,7 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.RecordingFailover
                 return;
             }
             RNVRInfoCol.RemoveMany(list);
+            TotalRNVR = RNVRInfoCol.Count;
         }
 
         public void AddNVRS(string redudantType, List<NVRInfoVm> nVRInfoVms)
