@@ -63,6 +63,7 @@ internal class GatewayConfigVm : NavigationBaseVm<GatewayItemVm>
     private ICommand _remoteSettingCommand;
     private ICommand _selectRowCheckCommand;
     private readonly Dictionary<Guid, string> _statusValues = new();
+    private readonly SerialDisposable _devicesSubscription = new();
 
     #endregion
 
@@ -94,9 +95,9 @@ internal class GatewayConfigVm : NavigationBaseVm<GatewayItemVm>
         DetailsVm = new GatewayDetailVm
         {
             CancelCommand = CancelCommand,
-            SaveCommand = SaveCommand,
-            RemoteSettingCommand = RemoteSettingCommand
+            SaveCommand = SaveCommand
         };
+        DetailsVm.RemoteSettingCommand = RemoteSettingCommand;
 
         _dialogVm = new DialogVm
         {
@@ -181,6 +182,7 @@ internal class GatewayConfigVm : NavigationBaseVm<GatewayItemVm>
     {
         base.Dispose();
         _compositeDisposable?.Dispose();
+        _devicesSubscription.Dispose();
     }
 
     /// <summary>
@@ -417,13 +419,13 @@ internal class GatewayConfigVm : NavigationBaseVm<GatewayItemVm>
         if (itemVm is not null)
         {
             itemVm.NucleusStatus = GetStatus(@event);
-            DetailsVm.NucleusStatus = itemVm.NucleusStatus;
+            if (itemVm.IsSelected) DetailsVm.NucleusStatus = itemVm.NucleusStatus;
 
             // Any status text marks the gateway itself as reachable.
             if (itemVm.NucleusStatus is not null)
             {
                 itemVm.Status = "Online";
-                DetailsVm.Status = "Online";
+                if (itemVm.IsSelected) DetailsVm.Status = "Online";
             }
         }
         else
@@ -441,7 +443,7 @@ internal class GatewayConfigVm : NavigationBaseVm<GatewayItemVm>
         if (itemVm is not null)
         {
             itemVm.Status = GetStatus(@event);
-            DetailsVm.Status = itemVm.Status;
+            if (itemVm.IsSelected) DetailsVm.Status = itemVm.Status;
             _manualDialogVm?.UpdateGatewayStatus(@event, itemVm.Status);
             _discoveredDialogVm?.UpdateGatewayStatus(@event, itemVm.Status);
         }
@@ -488,11 +490,11 @@ internal class GatewayConfigVm : NavigationBaseVm<GatewayItemVm>
 
     private void InitializeData()
     {
-        // Each NvrStream value opens a new DevicesStream subscription, and every devices value is
+        // Each NvrStream value replaces the DevicesStream subscription, and every devices value is
         // paired with the latest recorder list held in v.
         _resourceService.NvrStream.Subscribe(v =>
         {
-            _resourceService.DevicesStream.Select(k => k.Where(j => j is not null)
+            _devicesSubscription.Disposable = _resourceService.DevicesStream.Select(k => k.Where(j => j is not null)
                     .ToList())
                 .Subscribe(d =>
                 {
@@ -507,9 +509,10 @@ internal class GatewayConfigVm : NavigationBaseVm<GatewayItemVm>
                     // no Application, the update is dropped.
                     Application.Current?.Dispatcher?.BeginInvoke(new Action(() =>
                     {
-                        var selectedItem = SelectedItem;
+                        var selectedId = (SelectedItem as GatewayItemVm)?.Id;
                         Load(nvrs, devices);
-                        SelectedItem = selectedItem;
+                        var reloadedItem = ItemsCollection.FirstOrDefault(i => selectedId is not null && i.Id == selectedId);
+                        if (reloadedItem is not null) SelectedItem = reloadedItem;
                     }));
                 });
         });
@@ -522,7 +525,7 @@ internal class GatewayConfigVm : NavigationBaseVm<GatewayItemVm>
 
         if (e.PropertyName == nameof(GatewayItemVm.IsSelected))
         {
-            if (selectedItem.IsSelected)
+            if (selectedItem.IsSelected || ItemsCollection.Any(v => v.IsSelected))
             {
                 ResetChangeStatus();
 
