@@ -205,23 +205,31 @@ public class ManualGatewayVm : LocaleVm
             }
         };
 
-       var response =  await _gatewayService.CreateGateway(req);
+        try
+        {
+            var response = await _gatewayService.CreateGateway(req);
 
-        // Success needs a response with a non-empty Id. A null response shows the alert with null
-        // text.
-        if (response is not null && response.Id != Guid.Empty)
-        {
-            ServerId = response.Id;
-            ShowStep1 = false;
-            ShowStep2 = true;
-            _resourceService.LoadNvrs();
-            // Activate must follow the ServerId assignment, because the subscription is keyed on
-            // ServerId.
-            Activate();
+            // Success needs a response with a non-empty Id. A null response shows the alert with null
+            // text.
+            if (response is not null && response.Id != Guid.Empty)
+            {
+                ServerId = response.Id;
+                ShowStep1 = false;
+                ShowStep2 = true;
+                _resourceService.LoadNvrs();
+                // Activate must follow the ServerId assignment, because the subscription is keyed on
+                // ServerId.
+                Activate();
+            }
+            else
+            {
+                ((AlertVm)_alertDialogVm.Content).Content = response?.Message;
+                ShowDialog(_alertDialogVm);
+            }
         }
-        else
+        catch (Exception ex)
         {
-            ((AlertVm)_alertDialogVm.Content).Content = response?.Message;
+            ((AlertVm)_alertDialogVm.Content).Content = ex.Message;
             ShowDialog(_alertDialogVm);
         }
 
@@ -369,8 +377,11 @@ public class ManualGatewayVm : LocaleVm
             }
             HideProgressSpinner();
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            HideProgressSpinner();
+            ((AlertVm)_alertDialogVm.Content).Content = ex.Message;
+            ShowDialog(_alertDialogVm);
         }
     }
 
