@@ -112,14 +112,14 @@ public class RemoteSettingVm : LocaleVm
     #region Internal methods
 
     /// <summary>
-    /// Reset must run first, because it blanks UserName. The name is then written to the field
-    /// directly.
+    /// Reset must run first, because it blanks UserName. The name is then set through the
+    /// property.
     /// </summary>
     public void Init(Guid serverId, string username)
     {
         Reset();
         _gatewayId = serverId;
-        _userName = username;
+        UserName = username;
     }
     public void Reset()
     {
