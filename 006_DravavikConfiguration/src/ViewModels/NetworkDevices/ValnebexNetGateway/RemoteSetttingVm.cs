@@ -97,7 +97,15 @@ public class RemoteSetttingVm : BindableBase
             Password = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(UserName + ":" + Password))
         };
 
-        var output = await _gatewayService.UpdateGatewayCredential(_gatewayId, new Models.GatewayDeviceCred { Credentials = credentials });
+        bool output;
+        try
+        {
+            output = await _gatewayService.UpdateGatewayCredential(_gatewayId, new Models.GatewayDeviceCred { Credentials = credentials });
+        }
+        catch (Exception)
+        {
+            output = false;
+        }
 
         // The dialog closes only on success, through CancelCommand; on failure it stays open.
         if (output)
