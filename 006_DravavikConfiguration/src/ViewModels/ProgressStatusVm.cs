@@ -81,7 +81,7 @@ namespace Dravavik.Configuration.ViewModels
             Progress = 0;
             ShowFailureReport = false;
             ShowProgressStatus = false;
-            FailureStatusVms?.Clear();
+            FailureStatusVms = new List<FailureStatusVm>();
         }
 
         private void ProcessBulkOperation(SystemEvent v)
@@ -138,11 +138,13 @@ namespace Dravavik.Configuration.ViewModels
                     break;
             }
 
-            FailureStatusVms.Add(new FailureStatusVm()
+            var failureStatusVms = new List<FailureStatusVm>(FailureStatusVms ?? new List<FailureStatusVm>());
+            failureStatusVms.Add(new FailureStatusVm()
             {
                 DeviceName = $"{currentDeviceInfo?.Vendor} : {currentDeviceInfo?.IpAddress}",
                 FailureReason = GetErrorMsg(errorCode),
             });
+            FailureStatusVms = failureStatusVms;
         }
         /// <summary>
         /// One error code gets a fixed message; every other code uses the event's own description.
