@@ -311,9 +311,9 @@ internal class DigitalInputConfigVm : ConfigSectionBaseVm
             await AuditOnSave();
             if (DetailsVm.AreMultipleSelected)
             {
-                // ForEach with an async lambda does not await the patches, so the spinner turns
-                // off and the method returns before they finish; failures are swallowed per item.
-                DetailsVm.SelectedItems.ForEach(async v =>
+                // All patches are awaited before the spinner turns off and the method returns;
+                // failures are swallowed per item.
+                await Task.WhenAll(DetailsVm.SelectedItems.Select(async v =>
                 {
                     try
                     {
@@ -332,7 +332,7 @@ internal class DigitalInputConfigVm : ConfigSectionBaseVm
                     {
                         // ignored
                     }
-                });
+                }));
             }
             else
             {
