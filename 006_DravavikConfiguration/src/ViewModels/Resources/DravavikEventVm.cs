@@ -213,8 +213,8 @@ namespace Dravavik.Configuration.ViewModels.Resources
         /// <summary>
         /// Reverses TransformEventType so stored rule conditions show under the event the user
         /// picked. DigitalInputPresence is split on source type: an Alarm source maps back to
-        /// AlarmEvent and any other source to AlarmSeverityChange. Keep both methods in step when
-        /// adding a pair.
+        /// AlarmEvent, an AlarmSeverity source to AlarmSeverityChange, and any other source stays
+        /// DigitalInputPresence. Keep both methods in step when adding a pair.
         /// </summary>
         private EventType DetransformEventType(EventType eventType, SourceType sourceType)
         {
@@ -225,9 +225,13 @@ namespace Dravavik.Configuration.ViewModels.Resources
                     {
                         return EventType.AlarmEvent;
                     }
-                    else
+                    else if (sourceType == SourceType.AlarmSeverity)
                     {
                         return EventType.AlarmSeverityChange;
+                    }
+                    else
+                    {
+                        return eventType;
                     }
                 case EventType.ValWatchdogEvent:
                     return EventType.EquipmentLost;
@@ -579,7 +583,7 @@ namespace Dravavik.Configuration.ViewModels.Resources
             // The related-resources text is trimmed and then matched exactly against the case
             // labels below. An unmatched or null value falls to the default case, which caches an
             // empty list.
-            string relatedResources = SelectedEvent?.GetItem()?.RelatedResources.Trim();
+            string relatedResources = SelectedEvent?.GetItem()?.RelatedResources?.Trim();
             switch (relatedResources)
             {
                 case nameof(DravavikResourceType.NVRs):
