@@ -2,6 +2,7 @@ using Prism.Commands;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Collections.ObjectModel;
@@ -792,7 +793,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.Maps
                         SelectedShape = ShapeList.FirstOrDefault(k => k.Key == payload.Shape);
                         // Opacity comes as a fraction string and is shown as a whole percentage,
                         // truncated: "0.45" gives 45 and "0.457" also gives 45.
-                        FillSize = (int)(double.Parse(payload.Opacity) * 100);
+                        FillSize = (int)(double.Parse(payload.Opacity, CultureInfo.InvariantCulture) * 100);
                         SelectedColor = payload.Color;
                         LinkItemSelected = true;
                         break;
