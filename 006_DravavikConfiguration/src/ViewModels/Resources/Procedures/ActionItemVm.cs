@@ -72,7 +72,8 @@ internal class ActionItemVm : ChangeNotifier
 
         var docs = action.Documents.Select(k =>
         {
-            var doc = new DocVm(_procedureService) { RemoveCommand = RemoveCommand };
+            var doc = new DocVm(_procedureService);
+            doc.RemoveCommand = CreateRemoveCommand(doc);
             doc.Load(k);
             return doc;
         }).ToList();
@@ -99,6 +100,15 @@ internal class ActionItemVm : ChangeNotifier
     {
         DocVms.Clear();
         IsFileAttached = false;
+    }
+
+    private ICommand CreateRemoveCommand(DocVm doc)
+    {
+        return new DelegateCommand(() =>
+        {
+            DocVms.Remove(doc);
+            IsFileAttached = DocVms.Any();
+        });
     }
 
     public string Name
@@ -183,13 +193,14 @@ internal class ActionItemVm : ChangeNotifier
                     return;
                 }
 
-                DocVms.Add(new DocVm(_procedureService)
+                var doc = new DocVm(_procedureService)
                 {
                     FileName = openFileDialog.SafeFileName, 
                     FilePath = openFileDialog.FileName,
-                    Size = $"{len} KB",
-                    RemoveCommand = RemoveCommand
-                });
+                    Size = $"{len} KB"
+                };
+                doc.RemoveCommand = CreateRemoveCommand(doc);
+                DocVms.Add(doc);
                 IsFileAttached = true;
             }
         }
