@@ -170,7 +170,12 @@ internal class RelayDetailsVm : ChangeNotifier {
 
             // An empty delay leaves Delay unchanged. A value that does not parse sets Delay to 0.
             if (!string.IsNullOrEmpty(settings?.Delay)) {
-                int.TryParse(settings.Delay, out var delay);
+                int delay;
+                try {
+                    delay = XmlConvert.ToTimeSpan(settings.Delay).Seconds;
+                } catch (FormatException) {
+                    delay = 0;
+                }
                 Delay = delay;
             }
         }
@@ -297,6 +302,7 @@ internal class RelayDetailsVm : ChangeNotifier {
     }
 
     public void Unload() {
+        SelectedItems.ForEach(v => v.ResourceModel.OnStatusChange -= ResourceModel_OnStatusChange);
         SelectedItems.Clear();
         ClearRegistries();
         ResetChangeStatus();
