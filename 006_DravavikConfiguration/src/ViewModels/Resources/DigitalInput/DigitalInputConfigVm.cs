@@ -111,7 +111,9 @@ internal class DigitalInputConfigVm : ConfigSectionBaseVm
                 DigitalInputItemVm itemVm = ItemsCollection.FirstOrDefault(item => item.ResourceModel!.Id == id);
                 if (itemVm is not null)
                 {
+                    _suppressChange = true;
                     ItemsCollection.ToList().ForEach(vm => vm.IsSelected = false);
+                    _suppressChange = false;
                     itemVm.IsSelected = true;
                 }
             }
@@ -291,7 +293,7 @@ internal class DigitalInputConfigVm : ConfigSectionBaseVm
         }
         catch (Exception exception)
         {
-            // ignored
+            _suppressChange = false;
         }
     }
 

@@ -123,7 +123,9 @@ namespace Dravavik.Configuration.ViewModels.Resources.RelayOutput
                     var itemToScroll = ItemsCollection.FirstOrDefault(item => item.ResourceModel.Id == scrollId);
                     if (itemToScroll is not null)
                     {
+                        _suppressChange = true;
                         ItemsCollection.ToList().ForEach(vm => vm.IsSelected = false);
+                        _suppressChange = false;
                         itemToScroll.IsSelected = true;
                     }
                 }
@@ -288,7 +290,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.RelayOutput
                 // and per-item failures are swallowed.
                 if (DetailsVm.AreMultipleSelected)
                 {
-                    DetailsVm.SelectedItems.ForEach(async v =>
+                    await Task.WhenAll(DetailsVm.SelectedItems.Select(async v =>
                     {
                         try
                         {
@@ -306,7 +308,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.RelayOutput
                         catch (Exception)
                         {
                         }
-                    });
+                    }));
                     ResetChangeStatus();
                     DetailsVm.ResetChangeStatus();
                 }
@@ -430,7 +432,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.RelayOutput
             }
             catch (Exception)
             {
-                // ignored
+                _suppressChange = false;
             }
         }
 
