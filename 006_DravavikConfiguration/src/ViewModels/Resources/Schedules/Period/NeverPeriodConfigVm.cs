@@ -40,7 +40,7 @@ public class NeverPeriodConfigVm : PeriodConfigVm
         // Keeps the load itself from counting as user edits.
         _suppressChanges = true;
         var durationTimeSpan = period.Duration.ConvertToTimeSpanFromIsoTime();
-        DurationInHour = durationTimeSpan.Hours;
+        DurationInHour = (int)durationTimeSpan.TotalHours;
         DurationInMin = durationTimeSpan.Minutes;
         // Parses only the layout GetModel writes: seconds, minutes, hours, day and month before
         // "?", the year after.
