@@ -292,14 +292,14 @@ public abstract class PeriodConfigVm : ChangeNotifier
     public TimeSpan Duration => TimeSpan.FromHours(DurationInHour).Add(TimeSpan.FromMinutes(DurationInMin));
 
     /// <summary>
-    /// Only the hour and minute components are taken, so seconds are dropped: 1:45:30 gives 1 and
-    /// 45. The hour setter runs UpdateToTime with the old minutes before the minute setter runs it
-    /// again.
+    /// Only the whole hours (days included) and the minute component are taken, so seconds are
+    /// dropped: 1:45:30 gives 1 and 45. The hour setter runs UpdateToTime with the old minutes
+    /// before the minute setter runs it again.
     /// </summary>
     public void CalculateDuration()
     {
         var duration = DateRangeQueryVm.Duration;
-        this.DurationInHour = duration.Hours;
+        this.DurationInHour = (int)duration.TotalHours;
         this.DurationInMin = duration.Minutes;
     }
 
