@@ -113,6 +113,10 @@ public class YearlyPeriodConfigVm : PeriodConfigVm
             // Uses the current year, so February gives 28 or 29 depending on that year. The cast
             // must give 1–12, or DaysInMonth throws.
             MaxDayLimit = DateTime.DaysInMonth(DateTime.Now.Year, (int)_selectedMonthOfYear);
+            if (Day > MaxDayLimit)
+            {
+                Day = MaxDayLimit;
+            }
         }
     }
 
