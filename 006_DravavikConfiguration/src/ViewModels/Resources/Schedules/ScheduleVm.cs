@@ -324,8 +324,8 @@ public class ScheduleVm : ChangeNotifier
     {
         return v?.Select(s =>
         {
-            // Every loaded period gets id 1, so deleting by id removes only the first of them.
-            var periodConfigVm = PeriodConfigFactory.GetPeriodConfigVm(scheduleRepeatMode,1, s);
+            // Each loaded period gets the next id, so deleting by id removes the chosen one.
+            var periodConfigVm = PeriodConfigFactory.GetPeriodConfigVm(scheduleRepeatMode, ++_periodId, s);
             periodConfigVm.LoadModel(s);
             periodConfigVm.DeleteSchedulePeriod = _deleteSchedulePeriod;
             return periodConfigVm;
@@ -353,8 +353,24 @@ public class ScheduleVm : ChangeNotifier
         Remark = v.Description;
         ScheduleId = Guid.Parse(v.Id);
         // Setting the mode also rebuilds the period list, which must happen before the snapshot so
-        // the new list is the baseline.
-        SelectedScheduleMode = ScheduleRepeatMode.Never;
+        // the new list is the baseline. A new schedule (empty Id, as the schedule dialogs pass)
+        // starts as a one-time schedule.
+        SelectedScheduleMode = v.Type == ScheduleType.SpecificDate || v.Id == Guid.Empty.ToString()
+            ? ScheduleRepeatMode.Never
+            : Enum.Parse<ScheduleRepeatMode>(v.Type.ToString());
+        var loadedPeriods = GetPeriods(v.Periods, SelectedScheduleMode);
+        if (loadedPeriods.Count > 0)
+        {
+            foreach (var p in SchedulePeriodConfigList)
+            {
+                p?.Dispose();
+            }
+            SchedulePeriodConfigList.Clear();
+            foreach (var p in loadedPeriods)
+            {
+                SchedulePeriodConfigList.Add(p);
+            }
+        }
         RegisterProps();
         // Marks the screen dirty right after loading, even though no field has been edited yet.
         SetDirty(true);
