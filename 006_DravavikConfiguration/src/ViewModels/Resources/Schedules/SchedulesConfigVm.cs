@@ -251,6 +251,12 @@ public class SchedulesConfigVm : NavigationBaseVm<ScheduleItemVm>
 						{
 							Reset(suppressSpinner: true);
 						}
+						base.ItemsCollection.ToList().ForEach(delegate(ScheduleItemVm v)
+						{
+							v.IsSelected = v == scheduleItemVm;
+						});
+						SelectedItem = scheduleItemVm;
+						ScheduleDetailsVm.LoadModel(new ScheduleItemVm[] { SelectedItem });
 					}
 					else
 					{
@@ -307,7 +313,9 @@ public class SchedulesConfigVm : NavigationBaseVm<ScheduleItemVm>
 	{
 		ScheduleItemVm scheduleItemVm = new ScheduleItemVm
 		{
-			RemoveItemCommand = RemoveResourceCommand
+			RemoveItemCommand = RemoveResourceCommand,
+			SelectItemCommand = SelectItemCommand,
+			MultiSelectCommand = MultiSelectCommand
 		};
 		// An empty Guid Id marks the item as not yet saved on the server; other methods test for
 		// it.
@@ -478,7 +486,7 @@ public class SchedulesConfigVm : NavigationBaseVm<ScheduleItemVm>
 		}
 		else if (base.ItemsCollection.Count((ScheduleItemVm v) => v.IsSelected) == 1)
 		{
-			SelectedItem = vm;
+			SelectedItem = base.ItemsCollection.First((ScheduleItemVm v) => v.IsSelected);
 		}
 		else
 		{
