@@ -44,7 +44,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.Tours
             _resourceService = resourceService;
             _tourConfigService = tourConfigService;
             _logger = loggerFactory.GetSystemLogger(Modules.ConfigModule);
-            _auditLogger = _loggerFactory.GetAuditLogger(LoggerCategory.ConfigLogger);
+            _auditLogger = loggerFactory.GetAuditLogger(LoggerCategory.ConfigLogger);
             // The preview is read-only and is built before this view model exposes it.
             viewContainerVm.IsReadOnly = true;
             viewContainerVm.Build();
@@ -131,10 +131,12 @@ namespace Dravavik.Configuration.ViewModels.Resources.Tours
             }
             else if (dropInfo.Data is TourItemVm i)
             {
+                StopTour();
+                var oldIndex = TourItemVms.IndexOf(i);
                 TourItemVms.Remove(i);
-                // Moves the item one slot before the drop position. The index is clamped to 0 so
-                // that dropping at the top stays in range.
-                var index = dropInfo.InsertIndex - 1;
+                // Moves the item to the drop position, shifted by one when it came from above. The
+                // index is clamped to 0 so that dropping at the top stays in range.
+                var index = oldIndex >= 0 && oldIndex < dropInfo.InsertIndex ? dropInfo.InsertIndex - 1 : dropInfo.InsertIndex;
                 TourItemVms.Insert(index < 0 ? 0 : index, i);
                 SetDirty(true);
             }
@@ -428,6 +430,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.Tours
         {
             // The tour is stopped so the preview shows the picked item rather than the next tour
             // step.
+            var wasRunning = _cancellationTokenSource is not null;
             StopTour();
             foreach (var item in TourItemVms)
             {
@@ -437,8 +440,8 @@ namespace Dravavik.Configuration.ViewModels.Resources.Tours
             {
                 vm.IsSelected = true;
 
-                // Skips reloading the preview when the same item is picked again.
-                if (!ReferenceEquals(SelectedTourItemVm, vm))
+                // Skips reloading the preview when the same item is picked again and no tour was running.
+                if (wasRunning || !ReferenceEquals(SelectedTourItemVm, vm))
                 {
                     SelectedTourItemVm = vm;
                     ViewContainerVm.LoadModel(vm.ConfigViewResourceVm);
@@ -501,7 +504,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.Tours
             var visible = !_configTourResourceVms!.Any(v => !v!.IsVisible);
             if (IsMultiVisible == visible)
             {
-                IsMultiVisible = !visible;
+                IsMultiVisible = visible;
             }
             else
             {

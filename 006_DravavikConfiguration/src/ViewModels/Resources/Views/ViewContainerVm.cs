@@ -497,7 +497,7 @@ public class ViewContainerVm : ChangeNotifier
     {
         var allVisible = !_configViewResourceVms.Any(v => !v.IsVisible);
         if (IsMultiVisible == allVisible)
-            IsMultiVisible = !allVisible;
+            IsMultiVisible = allVisible;
         else
             IsMultiVisible = allVisible;
         RegisterProp();
