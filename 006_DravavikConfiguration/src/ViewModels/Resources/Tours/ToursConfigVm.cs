@@ -179,9 +179,8 @@ internal class ToursConfigVm : ConfigSectionBaseVm
 
     private void ValidateAuthZ()
     {
-        // Users with resource configuration rights, or users reported as Active Directory users,
-        // may edit.
-        TourContainerVm.AllowConfiguration = _authZService.AllowConfigResourceAccess || _isAdUser;
+        // Only users with resource configuration rights may edit.
+        TourContainerVm.AllowConfiguration = _authZService.AllowConfigResourceAccess;
         SetError(!TourContainerVm.AllowConfiguration);
     }
 
@@ -430,7 +429,6 @@ internal class ToursConfigVm : ConfigSectionBaseVm
         // clear all selections
         TourResourceVms.ForEach(v => v.IsSelected = false);
         vm.IsSelected = true;
-        SelectedTourResourceVm = vm;
         HandleSingleSelection(vm);
     }
 
@@ -467,7 +465,18 @@ internal class ToursConfigVm : ConfigSectionBaseVm
                 {
                     if ((bool)result)
                     {
-                        await Save(true);
+                        // Once the edits are saved, the clicked tour is shown; a failed save keeps
+                        // the edited tour checked and shown.
+                        if (await Save(true))
+                        {
+                            SelectedTourResourceVm = view;
+                            LoadSelection(view);
+                        }
+                        else
+                        {
+                            view.IsSelected = false;
+                            SelectedTourResourceVm.IsSelected = true;
+                        }
                     }
                     else
                     {
@@ -581,8 +590,6 @@ internal class ToursConfigVm : ConfigSectionBaseVm
 
         // Selections are cleared before the new item is added, so it becomes the only checked
         // tour.
-        IsDirty = true;
-
         foreach (var t in TourResourceVms)
         {
             t.IsSelected = false;
@@ -597,6 +604,7 @@ internal class ToursConfigVm : ConfigSectionBaseVm
         // This runs while the previous tour is still current, then EvaluateSelection settles on
         // the single checked new tour.
         ExecuteSelectItemCommand(vm);
+        IsDirty = true;
         EvaluateSelection();
         SetDirty(true);
     }
@@ -747,7 +755,7 @@ internal class ToursConfigVm : ConfigSectionBaseVm
         }
         catch (Exception)
         {
-            // ignore
+            ShowGlobalSpinner = false;
         }
     }
 
