@@ -189,7 +189,19 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels
                             {
                                 if (saveDialogResult.Value)
                                 {
-                                    await Save(true);
+                                    await base.Save(true);
+
+                                    // If the channel save fails, the current channel stays loaded
+                                    // with its edits and the previous tree item is reselected.
+                                    if (!await VideoResourceTypeVm.Save(true))
+                                    {
+                                        if (_prevSelectedItem != null)
+                                            _prevSelectedItem.IsSelected = true;
+
+                                        return;
+                                    }
+
+                                    ResetChangeStatus();
                                 }
                                 else
                                 {
