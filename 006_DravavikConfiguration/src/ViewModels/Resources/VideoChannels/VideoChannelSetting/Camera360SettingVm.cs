@@ -408,15 +408,14 @@ public class Camera360SettingVm : SettingBaseVm
 
     public override void Load(ConfigVideoResourceVm configVideoResourceVm)
     {
-        // Cleared before the early returns, so a skipped load leaves _isLoaded false and
-        // SetDisplayView will not redraw.
-        _isLoaded = false;
-
         // Loading the same channel view model again is a no-op.
         if (configVideoResourceVm is null || configVideoResourceVm == _configVideoResourceVm)
         {
             return;
         }
+
+        // Cleared while a new channel loads, so SetDisplayView will not redraw until it finishes.
+        _isLoaded = false;
 
         base.Load(configVideoResourceVm);
 
@@ -461,7 +460,7 @@ public class Camera360SettingVm : SettingBaseVm
         return lens + DefaultString;
     }
 
-    private async void LoadDewarpSetting()
+    private async Task LoadDewarpSetting()
     {
         try
         {
@@ -608,7 +607,7 @@ public class Camera360SettingVm : SettingBaseVm
         SetDirty(false);
     }
 
-    public override void Reset()
+    public override async void Reset()
     {
         ShowGlobalSpinner = true;
 
@@ -617,7 +616,7 @@ public class Camera360SettingVm : SettingBaseVm
 
         ClearRegistries();
 
-        LoadDewarpSetting();
+        await LoadDewarpSetting();
 
         Refresh360Control();
 
@@ -686,7 +685,7 @@ public class Camera360SettingVm : SettingBaseVm
         var dewarpSettingsModel = new DewarpSettingsModel
         {
             Provider = Provider, LensType = LensType?.Replace(DefaultString, ""),
-            Presets = Get360PresetsModel([SelectedPreset]),
+            Presets = SelectedPreset is null ? new List<DewarpPresets>() : Get360PresetsModel([SelectedPreset]),
             Mounting = Mounting,
             HomePreset = Presets.FirstOrDefault(item => item.IsHomePreset)?.Id
         };
