@@ -383,29 +383,34 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
         public override async Task<bool> Save(bool suppressSpinner)
         {
             ShowGlobalSpinner = !suppressSpinner;
-
-            // The list is copied before the await, so edits made during the service calls are not
-            // part of this save.
-            var col = MaskDataVmCollection.ToList();
-
-            // Fresh channel properties are fetched and only Masks is replaced. The rest of the
-            // update is whatever the service just returned.
-            var vrModel = await _videoChannelService.GetVideoChannelProperties(_resourceModel.Id);
-            vrModel.Masks = col.Select(v => v.GetModel()).ToArray();
-            ConfigVideoResourceVm.ShowMaskContainer = false;
-
-            var result = await _videoChannelService.UpdateVideoChannelProperties(vrModel);
-            // The change status reset and the audit entry happen only after a successful update.
-            // On failure the change status is left as it was.
-            if (result)
+            try
             {
-                ResetChangeStatus();
-                _resetRequested = true;
-                await _auditLogger.Log("ConfigVideoChannel", "Modification", "Update", $"Mask settings changed for {_resourceModel?.Name}");
-            }
+                // The list is copied before the await, so edits made during the service calls are not
+                // part of this save.
+                var col = MaskDataVmCollection.ToList();
 
-            ShowGlobalSpinner = false;
-            return result;
+                // Fresh channel properties are fetched and only Masks is replaced. The rest of the
+                // update is whatever the service just returned.
+                var vrModel = await _videoChannelService.GetVideoChannelProperties(_resourceModel.Id);
+                vrModel.Masks = col.Select(v => v.GetModel()).ToArray();
+                ConfigVideoResourceVm.ShowMaskContainer = false;
+
+                var result = await _videoChannelService.UpdateVideoChannelProperties(vrModel);
+                // The change status reset and the audit entry happen only after a successful update.
+                // On failure the change status is left as it was.
+                if (result)
+                {
+                    ResetChangeStatus();
+                    _resetRequested = true;
+                    await _auditLogger.Log("ConfigVideoChannel", "Modification", "Update", $"Mask settings changed for {_resourceModel?.Name}");
+                }
+
+                return result;
+            }
+            finally
+            {
+                ShowGlobalSpinner = false;
+            }
         }
 
         /// <summary>
