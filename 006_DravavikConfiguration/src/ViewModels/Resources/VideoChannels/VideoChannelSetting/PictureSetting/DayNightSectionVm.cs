@@ -160,7 +160,7 @@ public class DayNightSectionVm : PictureSettingSectionVm
     {
         // ResetValue raises ValueChanged, and the flag stops each restored value from saving.
         _suppressNotification = true;
-        _irCutFilterModeVm?.ResetValue(_pictureSettingValue.DayNight.IRCutFilterMode);
+        _irCutFilterModeVm?.ResetValue(_pictureSettingValue?.DayNight?.IRCutFilterMode);
         _boundaryTypeVm?.ResetValue(_pictureSettingValue?.DayNight?.IRCutFilterAutoAdjustment?.FirstOrDefault()
             ?.BoundaryType);
         // With no stored offset, it resets to 0.
@@ -172,7 +172,10 @@ public class DayNightSectionVm : PictureSettingSectionVm
     public override void ResetChangeStatus()
     {
         // Copies the current values into the loaded model so that a later Reset returns to them.
-        _pictureSettingValue.DayNight.IRCutFilterMode = IRCutFilterMode;
+        if (_pictureSettingValue?.DayNight is DayNight dayNight)
+        {
+            dayNight.IRCutFilterMode = IRCutFilterMode;
+        }
 
         var autoAdjustment = _pictureSettingValue?.DayNight?.IRCutFilterAutoAdjustment?.FirstOrDefault();
 
@@ -192,7 +195,8 @@ public class DayNightSectionVm : PictureSettingSectionVm
             switch (vm.TitleKey)
             {
                 case "ir_cut_filter_mode":
-                    IRCutFilterMode = value.ToString();
+                    // Reset restores null when the loaded settings have no day/night value.
+                    IRCutFilterMode = value?.ToString();
                     Items.Where(v => v != _irCutFilterModeVm).ToList()
                         .ForEach(v => v.IsEnabled = IRCutFilterMode == "ON" && v.CanEnable);
                     // Raised so the boundary change checks, which depend on the mode, are
@@ -201,7 +205,7 @@ public class DayNightSectionVm : PictureSettingSectionVm
                     RaisePropertyChanged(nameof(BoundaryOffset));
                     break;
                 case "ir_Cut_Filter_Auto_Adjustment_BoundaryType":
-                    BoundaryType = value.ToString();
+                    BoundaryType = value?.ToString();
                     break;
                 case "ir_Cut_Filter_Auto_Adjustment_BoundaryOffset":
                     // The offset control must report a boxed double, or this cast throws.
