@@ -360,6 +360,8 @@ using Dravavik.Common.Extensions;
             }
             catch (Exception)
             {
+                HideProgressSpinner();
+                ShowErrorDialog();
             }
         }
 
@@ -653,6 +655,8 @@ using Dravavik.Common.Extensions;
             }
             catch (Exception)
             {
+                HideProgressSpinner();
+                ShowErrorDialog();
             }
         }
 
@@ -779,6 +783,7 @@ using Dravavik.Common.Extensions;
 
                     if (await _videoChannelService.UpdateVideoChannelProperties(video))
                     {
+                        _resourceModel.SourceProperties = video.SourceProperties.ToArray();
                         PTZEnabled = !PTZEnabled;
                     }
                 }
@@ -875,6 +880,8 @@ using Dravavik.Common.Extensions;
             }
             catch (Exception)
             {
+                HideProgressSpinner();
+                ShowErrorDialog();
             }
         }
 
