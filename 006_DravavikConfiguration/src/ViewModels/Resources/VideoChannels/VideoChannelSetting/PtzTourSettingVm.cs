@@ -120,7 +120,8 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
         {
             TourName = v.Name;
             ShortcutNumber = v.ShortcutNumber?.ToString() ?? string.Empty;
-            // Auto start and recurring time are not loaded here and keep their previous values.
+            AutoStart = v.AutoStart == true;
+            RecurringTime = v.RecurringTime;
             Token = v.Token;
             Presets = new ObservableCollection<PtzPresetSettingVm>(presetVm ?? new List<PtzPresetSettingVm>());
             RegisterChanges();
