@@ -225,7 +225,8 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
             // Set first so that a lock update raised by Unlock returns early in LoadScheduleList.
             // Clearing ScheduleInfo below then skips SelectedSchedule.
             _skipLoad = true;
-            _scheduleManager.Unlock(ScheduleInfo.Id, _id);
+            if (ScheduleInfo != null)
+                _scheduleManager.Unlock(ScheduleInfo.Id, _id);
             _scheduleManager.OnLockUpdate -= ScheduleManager_OnLockUpdate;
             RecordingConditions.CollectionChanged -= RecordingConditions_CollectionChanged;
             ScheduleInfo = null;
@@ -345,7 +346,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
                 ? _postAlarmDuration
                 : (int)v.Settings.Data.PostAlarm.ConvertToTimeSpanFromIsoTime().TotalSeconds;
             PreAlarmDuration = (int)v.Settings.Data.PreAlarm.ConvertToTimeSpanFromIsoTime().TotalSeconds;
-            var recordingConditions = v.EventRecordingConditions?.Select((k) => new RecordingCondition
+            var recordingConditions = v.EventRecordingConditions?.Where((k) => k.EventType != EventType.ScheduleStart).Select((k) => new RecordingCondition
             {
                 EventRecordingCondition = k,
                 DeleteEventConditionCommand = DeleteEventConditionCommand,
@@ -565,19 +566,18 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
         }
 
         /// <summary>
-        /// Keeps IsMotion in step with the list after every change. It flags an error whenever the
-        /// list is empty.
+        /// Keeps IsMotion in step with the list after every change, then revalidates the errors.
         /// </summary>
         private void RecordingConditions_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
             IsMotion = RecordingConditions.Any(v => v.EventRecordingCondition.EventType == EventType.MotionDetection && _resourceModel?.Id.ToString() == v.EventRecordingCondition.SourceId);
-            SetError(RecordingConditions.Count == 0, false);
+            ValidateError();
         }
 
         /// <summary>
         /// Snapshots the current values; each lambda reports a change against its snapshot.
-        /// Pre-alarm, post-alarm and motion changes count only if the mode at snapshot time was
-        /// Event.
+        /// Pre-alarm and motion changes count only if the mode at snapshot time was Event;
+        /// post-alarm changes count if it was not Continuous.
         /// </summary>
         private void RegisterProp()
         {
@@ -597,7 +597,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
             RegisterProp(nameof(PreAlarmDuration), () => isStreamTypeEvent && preAlarmDuration != PreAlarmDuration);
 
             var postAlarmDuration = PostAlarmDuration;
-            RegisterProp(nameof(PostAlarmDuration), () => isStreamTypeEvent && postAlarmDuration != PostAlarmDuration);
+            RegisterProp(nameof(PostAlarmDuration), () => !string.Equals(recordingMode, "Continuous") && postAlarmDuration != PostAlarmDuration);
 
             var isMotion = IsMotion;
             RegisterProp(nameof(IsMotion), () => isStreamTypeEvent && isMotion != IsMotion);
