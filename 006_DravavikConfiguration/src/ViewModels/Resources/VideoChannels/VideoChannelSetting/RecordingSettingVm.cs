@@ -320,6 +320,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
                 AvStrategyVisitor.AcceptHost(this, resourceModel);
                 ShowProgressSpinner();
                 await LoadServerSetting(resourceModel);
+                HideProgressSpinner();
                 var resourceModels = metaInfo as List<ResourceModel>;
                 if (resourceModels != null)
                 {
@@ -342,6 +343,10 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
             // and collections. If there is no application or dispatcher, nothing is reloaded.
             Application.Current?.Dispatcher?.Invoke(async () =>
             {
+                foreach (var item in RecordingSettingList)
+                    item.Dispose();
+                RecordingSettingList.Clear();
+                _scheduleManager.Unlock("00000000-0000-0000-0000-000000000001", _id);
                 await LoadServerSetting(_resourceModel);
             });
         }
