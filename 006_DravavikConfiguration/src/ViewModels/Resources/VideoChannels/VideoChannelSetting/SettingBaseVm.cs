@@ -260,12 +260,31 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
         /// </summary>
         private async void ExecuteApplyCommand(ApplyToRequestModel applyToRequestModel)
         {
+            var copied = false;
             try
             {
-                await _configService.UpdateVideosCopySettings(applyToRequestModel);
+                copied = await _configService.UpdateVideosCopySettings(applyToRequestModel);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                _loggerFactory.GetSystemLogger(Modules.ConfigModule).Error("Copying video channel settings failed", ex);
+            }
+
+            // A refused or failed copy is reported in place of the copy dialog, so it is not taken
+            // for done.
+            if (!copied)
+            {
+                ShowDialog(new DialogVm
+                {
+                    Margin = new Thickness(0, 150, 0, 0),
+                    Width = 300,
+                    Height = 200,
+                    ShowHeader = true,
+                    Header = "errorTxt",
+                    Content = new AlertVm { Content = _localeService.GetLocaleString("1"), IsCancelVisible = false },
+                    CancelCommand = CloseDialogCommand,
+                    OkCommand = CloseDialogCommand
+                });
             }
         }
         protected virtual void ExecuteNavigationRequestCommand(string parameter)
