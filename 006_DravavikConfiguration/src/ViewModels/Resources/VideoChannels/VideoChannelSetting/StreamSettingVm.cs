@@ -231,6 +231,10 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
 			catch (Exception)
 			{
 			}
+			finally
+			{
+				HideProgressSpinner();
+			}
 		}
 		//Reload
 		void Reload()
@@ -343,8 +347,8 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
 		}
 
 		/// <summary>
-		/// Always returns true, even when a stream, protocol or network update fails; a failure
-		/// only skips ResetChangeStatus and the audit entry, so the page stays dirty.
+		/// Returns false when a stream, protocol or network update fails; a failure also
+		/// skips ResetChangeStatus and the audit entry, so the page stays dirty.
 		/// </summary>
 		public override async Task<bool> Save(bool suppressSpinner)
 		{
@@ -381,9 +385,11 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
 				ResetChangeStatus();
 
 				await _auditLogger.Log("ConfigVideoChannel", "Modification", "Update", $"{"Stream settings"} changed for {_resourceModel?.Name}");
+
+				return true;
 			}
 
-			return true;
+			return false;
 		}
 
 		private async void ExecuteOpenStreamConfigCommand()
@@ -485,6 +491,8 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
 			}
 			catch (Exception)
 			{
+				StreamConfigDialogVm.HideProgressSpinner();
+				_operationInProgress = false;
 			}
 		}
 
