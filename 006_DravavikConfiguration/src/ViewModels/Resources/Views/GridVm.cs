@@ -293,9 +293,9 @@ namespace Dravavik.Configuration.ViewModels.Resources.Views
                         configResource.ShowCustomHeader = true;
                     }
                     ResourceContainerVmCollection[i].ResourceVm = resourceVm;
-                    // Both sides are read after resourceVm was set, so a null result from the
-                    // factory fails here.
-                    c.ResourceVm.IsHidden = IsHidden;
+                    // Both sides are read after resourceVm was set, and a null result from the
+                    // factory is skipped here.
+                    if (c.ResourceVm != null) c.ResourceVm.IsHidden = IsHidden;
                     await Task.Delay(300);
                 }
             }
@@ -352,7 +352,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.Views
 
                                 c.LoadModel(rvm);
                                 // Only video resources are hidden.
-                                c.ResourceVm.IsHidden = IsHidden && rvm is ConfigVideoResourceVm;
+                                if (c.ResourceVm != null) c.ResourceVm.IsHidden = IsHidden && rvm is ConfigVideoResourceVm;
 
                                 if (rvm is not null) rvm.RunningInContainer = true;
 
