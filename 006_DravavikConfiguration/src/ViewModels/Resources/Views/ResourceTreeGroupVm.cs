@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reactive;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using DynamicData;
@@ -41,6 +42,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.Views
         private readonly IUserSettingsService _userSettingsService;
 
         private readonly CompositeDisposable _disposables;
+        private readonly SemaphoreSlim _processLock = new SemaphoreSlim(1, 1);
         private List<ICollectionObject> _specialGroups;
         private List<ICollectionObject> _allCollectionObjects;
         private List<ICollectionObject> _collection;
@@ -82,6 +84,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.Views
         /// </summary>
         private async void ProcessResources((List<ResourceModel> r, ResourceGroupModel rg) v)
         {
+            await _processLock.WaitAsync();
             try
             {
                 // Setting SkipTreeReload suppresses exactly one sampled update and then resets
@@ -142,6 +145,10 @@ namespace Dravavik.Configuration.ViewModels.Resources.Views
             catch (Exception ex)
             {
                 _logger.Error("Exception in ResourceTreeGroupVm", ex);
+            }
+            finally
+            {
+                _processLock.Release();
             }
         }
 
