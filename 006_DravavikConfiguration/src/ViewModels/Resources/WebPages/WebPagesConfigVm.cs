@@ -390,8 +390,10 @@ internal class WebPagesConfigVm: NavigationBaseVm<WebPageItemVm>
             _itemsToBeDeletedList = null;
             ShowGlobalSpinner = false;
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            _logger?.Error("Error deleting Webpage...", ex);
+            ShowGlobalSpinner = false;
         }
     }
 
@@ -406,7 +408,8 @@ internal class WebPagesConfigVm: NavigationBaseVm<WebPageItemVm>
                 {
                     // For a multiple selection, only Visible comes from the shared details panel.
                     // Every other field is taken from each item's own resource model.
-                    DetailsVm.SelectedItems.ForEach(async v =>
+                    var allSaved = true;
+                    foreach (var v in DetailsVm.SelectedItems)
                     {
                         try
                         {
@@ -423,21 +426,28 @@ internal class WebPagesConfigVm: NavigationBaseVm<WebPageItemVm>
                             };
                             // An empty Id marks an item never stored, so it is created rather than
                             // updated.
+                            // A refused create or update counts as a failure, as for a single page.
                             if (webPage.Id == Guid.Empty)
                             {
-                                await _webPagesService.CreateWebPage(webPage);
+                                var response = await _webPagesService.CreateWebPage(webPage);
+                                allSaved &= response != null && response.Id != Guid.Empty;
                             }
                             else
                             {
-                                await _webPagesService.UpdatedWebPage(webPage);
+                                allSaved &= await _webPagesService.UpdatedWebPage(webPage);
                             }
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            _logger?.Error("Error saving Webpage...", ex);
+                            allSaved = false;
                         }
-                    });
-                    ResetChangeStatus();
-                    await AuditOnSave(false);
+                    }
+                    if (allSaved)
+                    {
+                        ResetChangeStatus();
+                        await AuditOnSave(false);
+                    }
                 }
                 else
                 {
@@ -446,6 +456,7 @@ internal class WebPagesConfigVm: NavigationBaseVm<WebPageItemVm>
                     // audit log are left untouched.
                     if (webPage.UrlLink == "http://")
                     {
+                        ShowGlobalSpinner = false;
                         return;
                     }
 
