@@ -407,8 +407,11 @@ public class AccessListConfigVm : NavigationBaseVm<AccessControlItemVm>
             await Task.WhenAll(_itemsToDelete.Select(v => _accessControlService.DeleteAccessControlItem(v.Id)));
 
             SelectedItem = ItemsCollection?.LastOrDefault();
-            SelectedItem.IsSelected = true;
-            LoadSelectedItems(new AccessControlItemVm[] { SelectedItem });
+            if (SelectedItem is not null)
+            {
+                SelectedItem.IsSelected = true;
+            }
+            LoadSelectedItems(SelectedItem is null ? [] : new AccessControlItemVm[] { SelectedItem });
 
             ShowGlobalSpinner = false;
             // The audit entry is written only after all delete calls have completed.
@@ -416,6 +419,7 @@ public class AccessListConfigVm : NavigationBaseVm<AccessControlItemVm>
         }
         catch (Exception ex)
         {
+            ShowGlobalSpinner = false;
         }
     }
 
