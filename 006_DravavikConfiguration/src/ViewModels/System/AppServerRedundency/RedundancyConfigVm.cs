@@ -331,13 +331,14 @@ internal class RedundancyConfigVm : ConfigSectionBaseVm
                 }
                 catch (OperationCanceledException)
                 {
+                    ShowSpinner = false;
                     _logger?.Debug("Cancel clear Redundancy setting");
                 }
             }
         }
         catch (Exception)
         {
-            // ignored
+            ShowSpinner = false;
         }
     }
 
@@ -387,6 +388,7 @@ internal class RedundancyConfigVm : ConfigSectionBaseVm
         }
         catch (Exception)
         {
+            ShowSpinner = false;
         }
     }
 
