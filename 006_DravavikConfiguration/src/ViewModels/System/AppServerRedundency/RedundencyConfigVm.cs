@@ -253,6 +253,7 @@ internal class RedundencyConfigVm : ConfigSectionBaseVm
             }
             catch (OperationCanceledException)
             {
+                ShowSpinner = false;
                 _logger?.Debug("Cancel clear Redundancy setting");
             }
         }
