@@ -379,8 +379,7 @@ internal class RedundancyConfigVm : ConfigSectionBaseVm
                 var shared = _setting.Shared;
                 SharedIpAddress = shared.IPAddress;
                 ShareGatewayName = shared.DefaultGateway;
-                // The subnet mask is a fixed value, not read from `Shared`.
-                SubNetMask = "255.255.252.0";
+                SubNetMask = Services.NetworkDevices.QuickConfigService.GetSubNetMask(shared.SubnetBits);
                 ServerNodeItems = new ObservableCollection<ServerNodeItemVm>(nodeItems);
                 IsConfigured = true;
             }

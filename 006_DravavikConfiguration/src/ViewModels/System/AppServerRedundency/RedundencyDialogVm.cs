@@ -171,7 +171,7 @@ public class RedundencyDialogVm : LocaleVm
             _networkInfo = list;
             // Addresses from every adapter are flattened into one list. The first one becomes the
             // default primary IP.
-            var ipList = list.SelectMany(v => v.IPv4.Addresses.Select(s => s.IPAddress)).ToList();
+            var ipList = list.SelectMany(v => v.IPv4?.Addresses?.Select(s => s.IPAddress) ?? Enumerable.Empty<string>()).ToList();
              if (ipList != null && ipList.Any())
             {
                 IPAddressList = new ObservableCollection<string>(ipList);
@@ -222,7 +222,7 @@ public class RedundencyDialogVm : LocaleVm
                 // when that adapter has no IPv4 data.
                 var subnetMask = this._backServerInfo.FirstOrDefault().IPv4?.Addresses[0]?.SubnetBits ?? 0;
                 this.SubnetMask = Services.NetworkDevices.QuickConfigService.GetSubNetMask(subnetMask);
-                this.Gateway = this._backServerInfo.FirstOrDefault().IPv4.DefaultGateways.FirstOrDefault();
+                this.Gateway = this._backServerInfo.FirstOrDefault().IPv4?.DefaultGateways?.FirstOrDefault();
 
                 // Active adapters come from the local list cached by Load. Both adapter selections
                 // default to the first entry.
@@ -294,7 +294,7 @@ public class RedundencyDialogVm : LocaleVm
             {
                 DefaultGateway = this.Gateway,
                 IPAddress = this.SharedIPAddress,
-                SubnetBits = 22
+                SubnetBits = this._backServerInfo?.FirstOrDefault()?.IPv4?.Addresses[0]?.SubnetBits ?? 22
             }
         };
         var err = await _quickConfigService.SaveRedundancySetting(redunancyModel);
