@@ -156,6 +156,7 @@ public class ChangeDbVm : ChangeNotifier
             // silently ignored and the previous selection stays.
             if (_isInitInProgress || value != EventDatabaseList.First())
             {
+                if (_selectedEventDatabase != value) TestConnectionStatus = false;
                 SetProperty(ref _selectedEventDatabase, value);
                 ValidateSettings();
             }
@@ -179,6 +180,7 @@ public class ChangeDbVm : ChangeNotifier
         {
             if (_isInitInProgress || value != AuthenticationList.First())
             {
+                if (_selectedAuthentication != value) TestConnectionStatus = false;
                 SetProperty(ref _selectedAuthentication, value);
                 ValidateSettings();
             }
@@ -197,6 +199,7 @@ public class ChangeDbVm : ChangeNotifier
         get => _serverName;
         set
         {
+            if (_serverName != value) TestConnectionStatus = false;
             SetProperty(ref _serverName, value);
             ValidateSettings();
         }
@@ -209,6 +212,7 @@ public class ChangeDbVm : ChangeNotifier
         get => _databaseName;
         set
         {
+            if (_databaseName != value) TestConnectionStatus = false;
             SetProperty(ref _databaseName, value);
             ValidateSettings();
         }
@@ -233,6 +237,7 @@ public class ChangeDbVm : ChangeNotifier
         get => _currentUserName;
         set
         {
+            if (_currentUserName != value) TestConnectionStatus = false;
             SetProperty(ref _currentUserName, value);
             ValidateSettings();
         }
@@ -245,6 +250,7 @@ public class ChangeDbVm : ChangeNotifier
         get => _currentPassword;
         set
         {
+            if (_currentPassword != value) TestConnectionStatus = false;
             SetProperty(ref _currentPassword, value);
             ValidateSettings();
         }
@@ -415,7 +421,7 @@ public class ChangeDbVm : ChangeNotifier
         }
         else if (SelectedAuthentication == _localeService.GetLocaleString(WindowsAuthenticationText))
         {
-            AuthenticationMode = AuthenticationType.SqlServerAuthentication.ToString();
+            AuthenticationMode = AuthenticationType.WindowsAuthentication.ToString();
         }
 
         return AuthenticationMode;
@@ -441,12 +447,12 @@ public class ChangeDbVm : ChangeNotifier
 
     /// <summary>
     /// Flags an error while any selection is still the placeholder, any text field is blank, or the
-    /// last connection test did not pass. Credentials are required here regardless of sign-in mode.
+    /// last connection test did not pass. Credentials are required only while they are shown.
     /// </summary>
     private void ValidateSettings()
     {
         SetError(SelectedEventDatabase == EventDatabaseList.First() || SelectedAuthentication == AuthenticationList.First() ||
                     string.IsNullOrWhiteSpace(ServerName) || string.IsNullOrWhiteSpace(DatabaseName) ||
-                    string.IsNullOrWhiteSpace(CurrentUserName) || string.IsNullOrWhiteSpace(CurrentPassword) || !TestConnectionStatus);
+                    (IsCredentailsVisible && (string.IsNullOrWhiteSpace(CurrentUserName) || string.IsNullOrWhiteSpace(CurrentPassword))) || !TestConnectionStatus);
     }
 }
