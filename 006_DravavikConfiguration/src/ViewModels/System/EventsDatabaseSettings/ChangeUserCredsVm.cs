@@ -122,6 +122,7 @@ public class ChangeUserCredsVm : ChangeNotifier
         set
         {
             SetProperty(ref _currentUserName, value);
+            TestConnectionStatus = false;
             ValidateSettings();
         }
     }
@@ -134,6 +135,7 @@ public class ChangeUserCredsVm : ChangeNotifier
         set
         {
             SetProperty(ref _currentPassword, value);
+            TestConnectionStatus = false;
             ValidateSettings();
         }
     }
@@ -146,6 +148,7 @@ public class ChangeUserCredsVm : ChangeNotifier
         set
         {
             SetProperty(ref _newUserName, value);
+            TestConnectionStatus = false;
             ValidateSettings();
         }
     }
@@ -158,6 +161,7 @@ public class ChangeUserCredsVm : ChangeNotifier
         set
         {
             SetProperty(ref _newPassword, value);
+            TestConnectionStatus = false;
             // Invalid when blank, under 8 characters or different from the confirmation, e.g.
             // "abc12345" is accepted only if typed the same in both fields.
             IsInvalidPassword = _newPassword == null || string.IsNullOrWhiteSpace(_newPassword) || _newPassword.Length < 8 || _newPassword != _cnfNewPassword;
@@ -173,6 +177,7 @@ public class ChangeUserCredsVm : ChangeNotifier
         set
         {
             SetProperty(ref _cnfNewPassword, value);
+            TestConnectionStatus = false;
             // Recomputed here too, so the result does not depend on which of the two fields is
             // edited last.
             IsInvalidPassword = _newPassword == null || string.IsNullOrWhiteSpace(_newPassword) || _newPassword.Length < 8 || _newPassword != _cnfNewPassword;
