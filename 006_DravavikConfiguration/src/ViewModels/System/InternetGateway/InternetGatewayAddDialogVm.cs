@@ -183,6 +183,26 @@ namespace Dravavik.Configuration.ViewModels.SystemSettings.InternetGateway
 			}
 			catch (Exception)
 			{
+				HideProgressSpinner();
+				DialogVm failureDialog = null;
+				failureDialog = new DialogVm
+				{
+					Margin = new Thickness(0, 200, 0, 0),
+					Width = 400,
+					Height = 200,
+					Content = new AlertVm()
+					{
+						Content = "The Internet Gateway could not be added",
+						OkContent = "Ok",
+						IsAddonButtonVisible = false,
+						IsCancelVisible = false
+					},
+					ShowHeader = true,
+					Header = "Error on Internet Gateway",
+					CancelCommand = new DelegateCommand(() => HideDialog(failureDialog)),
+					OkCommand = new DelegateCommand(() => HideDialog(failureDialog))
+				};
+				ShowDialog(failureDialog);
 			}
 		}
 
