@@ -200,7 +200,7 @@ namespace Dravavik.Configuration.ViewModels.SystemSettings.InternetGateway
                     Host = IpAddress,
                     Port = Port,
                     Secured = Secured,
-                    Version = GatewayItemVm.GatewayModel.EndPoint.Version
+                    Version = GatewayItemVm.GatewayModel.EndPoint?.Version ?? default
                 },
                 Name = Name
             };
