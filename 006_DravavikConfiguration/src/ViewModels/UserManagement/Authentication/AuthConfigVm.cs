@@ -201,8 +201,14 @@ namespace Dravavik.Configuration.ViewModels.UserManagement.Authentication
             if (IsSelected)
             {
                 ShowProgressSpinner();
-                await GetAuthSetting();
-                HideProgressSpinner();
+                try
+                {
+                    await GetAuthSetting();
+                }
+                finally
+                {
+                    HideProgressSpinner();
+                }
             }
 
             await _auditLogger.Log(nameof(UiComponent.ConfigAuthentication), nameof(AuditType.Navigation),
