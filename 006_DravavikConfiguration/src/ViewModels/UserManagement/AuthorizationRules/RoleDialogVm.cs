@@ -156,6 +156,10 @@ public class RoleDialogVm : LocaleVm
 
     private void ExecuteSortCommand()
     {
+        if (RoleCollectionView == null)
+        {
+            return;
+        }
         // Clearing before re-adding keeps a single Name sort. Each call toggles between ascending
         // and descending.
         RoleCollectionView.SortDescriptions.Clear();
