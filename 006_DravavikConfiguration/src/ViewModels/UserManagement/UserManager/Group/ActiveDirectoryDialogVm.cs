@@ -81,9 +81,9 @@ public class ActiveDirectoryDialogVm : LocaleVm
         set
         {
             SetProperty(ref _filterText, value);
-            // RuleCollectionView is only assigned by LoadActiveDirectories, so the filter must not
-            // be set before the first load.
-            RuleCollectionView.Refresh();
+            // RuleCollectionView is only assigned by LoadActiveDirectories, so it may still be null
+            // before the first load.
+            RuleCollectionView?.Refresh();
         }
     }
 
@@ -93,6 +93,7 @@ public class ActiveDirectoryDialogVm : LocaleVm
         set
         {
             SetProperty(ref _isAllSelected, value);
+            if (ActiveDirGroupInfos == null) return;
 
             // The flag is cleared for the whole bulk update and restored only after the count is
             // taken. ActiveDirUserGroupVm.IsSelected reads it.
