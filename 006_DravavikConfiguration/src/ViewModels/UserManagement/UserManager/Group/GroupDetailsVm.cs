@@ -101,6 +101,7 @@ public class GroupDetailsVm : ChangeNotifier
             .ToList();
 
         AssignedAuthRoleList = new ObservableCollection<AuthRole>(authRoleVms);
+        SelectedAuthorizationRole = null;
         RegisterProps();
     }
 
@@ -126,6 +127,7 @@ public class GroupDetailsVm : ChangeNotifier
     private void ExecuteDeleteRoleCommand(AuthRole auth)
     {
         AssignedAuthRoleList?.Remove(auth);
+        SelectedAuthorizationRole = null;
     }
 
     public ActiveDirUserGroup GetActiveDirUserGroup()
