@@ -157,8 +157,8 @@ public class UserGroupManagerVm : ConfigSectionBaseVm, IUserManager, IChangeNoti
         set
         {
             SetProperty(ref _filterText, value);
-            // RuleCollectionView must already exist. It is assigned only by LoadUserGroups.
-            RuleCollectionView.Refresh();
+            // RuleCollectionView may still be null. It is assigned only by LoadUserGroups.
+            RuleCollectionView?.Refresh();
         }
     }
 
