@@ -115,7 +115,7 @@ namespace Dravavik.Configuration.Views
 
         public string LicenseUrl => _configService.ServerUrl + @"/#/configuration/system/license_definition?client=thick_client&isHideConfigNav=True";
         public string HomeUrl => _configService.ServerUrl + @"/#/configuration/home/landing?client=thick_client&isHideConfigNav=True";
-        public string addrLogin => _configService.ServerUrl + @"/login.html&isHideConfigNav=True";
+        public string addrLogin => _configService.ServerUrl + @"/login.html?isHideConfigNav=True";
 
         public bool ShowHeader
         {
