@@ -229,8 +229,8 @@ namespace Dravavik.Dashboard.Services
             // Each call creates its own EventLoopScheduler thread. Events from one stream are
             // handled in order, but different streams run at the same time. That is why the maps
             // and sets shared between them are concurrent dictionaries.
-            eventStream
-                .ObserveOn(new EventLoopScheduler(ts => new Thread(ts)))
+            _disposables.Add(eventStream
+                .ObserveOn(new EventLoopScheduler(ts => new Thread(ts) { IsBackground = true }))
                 .Select(v => Transformer(v, warningType))
                 .Where(k => k != null)
                 .Subscribe(v =>
@@ -250,7 +250,7 @@ namespace Dravavik.Dashboard.Services
                         subject.OnNext(notificationPayload);
                     }
                     _notif.OnNext(v);
-                });
+                }));
         }
         private NotificationModel Transformer(SystemEvent v, WarningType warningType)
         {
@@ -331,10 +331,10 @@ namespace Dravavik.Dashboard.Services
             }
 
             // When there is more than one ExtraData entry, the second one holds the recorder id.
-            // new Guid throws if that value is not a GUID string.
-            if (v.ExtraData?.Count() > 1)
+            // A value that is not a GUID string is skipped.
+            if (v.ExtraData?.Count() > 1 && Guid.TryParse(v.ExtraData[1].Value, out var extraNvrId))
             {
-                return new Guid(v.ExtraData[1].Value);
+                return extraNvrId;
             }
 
             if (v.EventType == EventType.ArchiveProgress)
@@ -346,11 +346,11 @@ namespace Dravavik.Dashboard.Services
                     var archiveJob = JsonConvert.DeserializeObject<ArchiveJob>(data);
                     if (archiveJob?.Name == "ArchiveJob" && archiveJob.Data != null)
                     {
-                        // An archive job with no ServerId maps to Guid.Empty, which Transformer
-                        // treats as an unknown recorder.
-                        return archiveJob.Data.ServerId == null 
-                            ? Guid.Empty 
-                            : new Guid(archiveJob.Data.ServerId);
+                        // An archive job with no ServerId, or one that is not a GUID string, maps
+                        // to Guid.Empty, which Transformer treats as an unknown recorder.
+                        return Guid.TryParse(archiveJob.Data.ServerId, out var serverId)
+                            ? serverId
+                            : Guid.Empty;
                     }
                 }
             }
