@@ -20,6 +20,7 @@ namespace Dravavik.Dashboard.ViewModels.ActivityMapping
         private List<string> _weekHeader;
         private readonly IActivityMappingService _activityMappingService;
         private IDisposable _disposable;
+        private int _calendarRequestVersion;
         /// <summary>
         /// While false, every day's activities show, filtered only by category. The first
         /// SelectedDate assignment sets it; OnLoad clears it again.
@@ -158,6 +159,7 @@ namespace Dravavik.Dashboard.ViewModels.ActivityMapping
 
         private async void UpdateCalendarDays()
         {
+            var requestVersion = ++_calendarRequestVersion;
             var newCalendarDays = new List<CalendarDay>();
             var displayedMonth = DisplayedDate.Month;
             var firstDay = new DateTime(DisplayedDate.Year, DisplayedDate.Month, 1);
@@ -174,6 +176,9 @@ namespace Dravavik.Dashboard.ViewModels.ActivityMapping
                 ToDate = startDate.AddDays(42).ToString("yyyy-MM-dd HH:mm:ss")
             };
             ActivityModel response = await _activityMappingService.GetActivitiesAsync(requestData);
+            // A newer request has started meanwhile; its result is the one to show.
+            if (requestVersion != _calendarRequestVersion)
+                return;
 
             for (int i = 0; i < 42; i++)
             {
