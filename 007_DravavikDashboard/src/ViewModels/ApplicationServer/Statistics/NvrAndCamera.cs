@@ -147,12 +147,11 @@ namespace Dravavik.Dashboard.ViewModels.ApplicationServer.Statistics
                     allWorksheet.RangeUsed().SetAutoFilter(true);
                     AddExcelContent(allWorksheet, NvrAndCameraDistributions.ToList(), All);
 
-                    // The sheet name is the upper-cased label, so labels that differ only by case
-                    // share one sheet. Two labels that reduce to the same sheet name, or a name
-                    // that Excel does not accept, make Worksheets.Add throw. Only cancellation
+                    // The sheet name is the upper-cased label made valid for Excel, so labels that
+                    // reduce to the same sheet name share one sheet. Only cancellation
                     // exceptions are caught below, so any other error leaves this method.
                     var perCategoryList = NvrAndCameraDistributions
-                    .GroupBy(a => a.ModelName.ToUpperInvariant())
+                    .GroupBy(a => ToSheetName(a.ModelName.ToUpperInvariant()))
                     .Select(group => new
                     {
                         SheetName = group.Key,
@@ -177,6 +176,17 @@ namespace Dravavik.Dashboard.ViewModels.ApplicationServer.Statistics
                 }
             }
             catch (Exception ex) when (ex is TaskCanceledException || ex is OperationCanceledException) { }
+        }
+
+        private static string ToSheetName(string label)
+        {
+            var name = new string(label.Select(c => ":\\/?*[]".IndexOf(c) >= 0 ? '_' : c).ToArray());
+            if (name.Length > 31)
+            {
+                name = name.Substring(0, 31);
+            }
+            name = name.Trim('\'');
+            return string.IsNullOrEmpty(name) ? "NVR" : name;
         }
 
         void AddExcelHeader(IXLWorksheet worksheet, string param = "")
