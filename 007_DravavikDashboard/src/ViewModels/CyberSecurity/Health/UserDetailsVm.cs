@@ -213,12 +213,8 @@ internal class UserDetailsVm : BaseVm
 
             });
 
-            // An empty result returns before the dispatcher call, so the previously shown list and
-            // Status stay as they were.
-            if (!securityUsers.Any())
-            {
-                return;
-            }
+            // An empty result still reaches the dispatcher call, so the shown list and Status are
+            // cleared.
             // Captured locally because the field is replaced by the next payload; the dispatcher
             // callback must test the token that belonged to this payload.
             CancellationTokenSource cts = _cts;
@@ -563,8 +559,9 @@ internal class UserDetailsVm : BaseVm
         try
         {
             // Sessions are matched on user name and on the role text shown in the row, both
-            // case-insensitive. For access-violation rows that text is the comma-joined role list.
-            var usersList = (await _dashboardService.GetLoggedInUser()).Where(v => v.UserName.Equals(vm.User, StringComparison.OrdinalIgnoreCase) && v.UserRoles.Equals(vm.AssingedRole, StringComparison.OrdinalIgnoreCase)).ToList();
+            // case-insensitive. For access-violation rows that text is the comma-joined role list;
+            // the "N.A." placeholder matches any role.
+            var usersList = (await _dashboardService.GetLoggedInUser()).Where(v => v.UserName.Equals(vm.User, StringComparison.OrdinalIgnoreCase) && (vm.AssingedRole == "N.A." || v.UserRoles.Equals(vm.AssingedRole, StringComparison.OrdinalIgnoreCase))).ToList();
             // Each session row routes its sign-out button back to this view model so the
             // confirmation dialog is shown first.
             usersList.ForEach(v => v.SignoutCommand = SignoutCommand);
