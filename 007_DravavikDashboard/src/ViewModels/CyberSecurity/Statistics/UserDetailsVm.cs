@@ -236,7 +236,8 @@ namespace Dravavik.Dashboard.ViewModels.CyberSecurity.Statistics
 
         /// <summary>
         /// Writes one "All" sheet, then one sheet per user name ignoring case, ordered by that
-        /// name. Sheet names come from the upper-cased name with ":" replaced by "_".
+        /// name. Sheet names come from the upper-cased name with characters a sheet name cannot hold
+        /// replaced by "_", cut to 31 characters and made unique.
         /// </summary>
         private void ExportExcel()
         {
@@ -252,7 +253,7 @@ namespace Dravavik.Dashboard.ViewModels.CyberSecurity.Statistics
 
                 foreach (var settings in LoggedInUsers.GroupBy(a => a.UserName.ToUpperInvariant()).Select(group => new { SheetName = group.Key, Data = group.OrderBy(x => x.UserName) }).OrderBy(grouping => grouping.Data.First().UserName.ToUpperInvariant()))
                 {
-                    sizingWorksheet = wb.Worksheets.Add(settings.SheetName.Replace(":", "_"));
+                    sizingWorksheet = wb.Worksheets.Add(GetSheetName(wb, settings.SheetName));
                     AddExcelHeader(sizingWorksheet);
                     sizingWorksheet.RangeUsed().SetAutoFilter();
                     // Within a group the rows are ordered by name with default comparison, which
@@ -269,6 +270,20 @@ namespace Dravavik.Dashboard.ViewModels.CyberSecurity.Statistics
                 return;
             }
 
+        }
+
+        private static string GetSheetName(IXLWorkbook wb, string name)
+        {
+            foreach (var c in new[] { ':', '\\', '/', '?', '*', '[', ']' })
+                name = name.Replace(c, '_');
+            var baseName = name.Length > 31 ? name.Substring(0, 31) : name;
+            name = baseName;
+            for (int i = 1; wb.Worksheets.Contains(name); i++)
+            {
+                var suffix = $"_{i}";
+                name = baseName.Substring(0, Math.Min(baseName.Length, 31 - suffix.Length)) + suffix;
+            }
+            return name;
         }
 
         private void AddExcelHeader(IXLWorksheet worksheet, string param="")
