@@ -57,9 +57,9 @@ namespace Dravavik.Dashboard.ViewModels.Home
                     }
                 });
                 _tempErrorCount = dic.Count + deviceIds.Count;
-                // Subtracts distinct notification Ids among non-error entries. Example: total 10,
-                // entries with Ids X, X, Y give 10 - 2 = 8.
-                var okCount = TotalNumber - _notificationModelList.Where(l => l.WarningType != WarningType.Error).GroupBy(g => g.Id).Count();
+                // Subtracts affected devices from the total. Example: total 10,
+                // 2 affected devices give 10 - 2 = 8.
+                var okCount = TotalNumber - _tempErrorCount;
                 var modelItem = new HealthInfo()
                 {
                     ErrorCount = _errorCount,
@@ -69,6 +69,7 @@ namespace Dravavik.Dashboard.ViewModels.Home
                 };
                 Application.Current?.Dispatcher.InvokeAsync(() =>
                   {
+                      HealthyCount = okCount;
                       AddHealthStatus(modelItem, _notificationModelList, ContentType);
                   });
             }));
