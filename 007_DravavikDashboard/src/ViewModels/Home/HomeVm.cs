@@ -52,7 +52,7 @@ namespace Dravavik.Dashboard.ViewModels.Home
                     _tileVms.Add(new SecurityTileVm(ContentType.Security, dashboardService, dashboardService.SecurityHealthStream, navigationService, dashboardNotificationService, resourceService));
                 }
 
-                TileVms = _tileVms;
+                TileVms = new List<TileVm>(_tileVms);
                 // Every tile in the list receives the page's RunContext, including tiles from
                 // earlier emissions.
                 TileVms.ForEach(v => v.RunContext = RunContext);
