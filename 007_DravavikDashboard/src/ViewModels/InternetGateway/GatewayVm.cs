@@ -62,18 +62,26 @@ namespace Dravavik.Dashboard.ViewModels.InternetGateway
         private async void LoadModel()
         {
 
-            var list = await _internetGatewayHealthService.GetInternetGatewayHealth();
-            if (list != null && list.Any())
+            try
             {
-                InternetGatewayHealths = new ObservableCollection<InternetGatewayModel>(list);
-                foreach (var item in InternetGatewayHealths)
+                var list = await _internetGatewayHealthService.GetInternetGatewayHealth();
+                if (list != null && list.Any())
                 {
-                    // Keeps the first label when Ids repeat; Add would throw on a duplicate key.
-                    if (!GateWayResouceDictionary.ContainsKey(item.Id))
+                    InternetGatewayHealths = new ObservableCollection<InternetGatewayModel>(list);
+                    foreach (var item in InternetGatewayHealths)
                     {
-                        GateWayResouceDictionary.Add(item.Id, item.EndPoint.Host + "-" + item.Name);
+                        // Keeps the first label when Ids repeat; Add would throw on a duplicate key.
+                        if (!GateWayResouceDictionary.ContainsKey(item.Id))
+                        {
+                            GateWayResouceDictionary.Add(item.Id, item.EndPoint.Host + "-" + item.Name);
+                        }
                     }
                 }
+            }
+            catch (Exception)
+            {
+                // Without the initial list the label map starts empty; the subscriptions below
+                // are still set up.
             }
 
             _subscriptions.Add(_dashboardNotificationService.InternetGatewayUpdateStream.Subscribe(v =>
