@@ -120,9 +120,8 @@ public class HealthMonitoringVm : BaseVm
                                     if (HealthMonitors.TryAdd(newNotificationItem.EventSourceKey,
                                             string.Empty))
                                     {
-                                        // GetRemark throws for ArchiveJobFailure events without an
-                                        // ErrorCode, and the surrounding catch then skips the row,
-                                        // although the key stays in HealthMonitors.
+                                        // GetRemark uses the generic event text for ArchiveJobFailure
+                                        // events without an ErrorCode.
                                         var remark = GetRemark(newNotificationItem.SystemEvent);
                                         NvrStatsCollection.Add(new HealthItemVm()
                                         {
@@ -186,7 +185,7 @@ public class HealthMonitoringVm : BaseVm
 
         if (systemEvent.EventType == EventType.ArchiveJobFailure)
         {
-            throw new InvalidDataException();
+            return _errorDescriptionProvider.GetError(systemEvent.EventType.ToString()) ?? "";
         }
 
         if (systemEvent.EventType == EventType.CameraAccessFailure &&
