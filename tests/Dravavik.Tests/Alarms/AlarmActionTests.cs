@@ -52,4 +52,11 @@ public class AlarmActionTests
 
         Assert.True(new AlarmActionVm(new Action { Id = "a2" }).AllowCloseAlarm);
     }
+
+    [Fact]
+    public void AcknowledgingTellsTheCloseButtonThatClosingIsAllowed()
+    {
+        var action = new AlarmActionVm(new Action { Id = "a1", Steps = [new Step { Id = "ac5b419f-5822-458f-a200-37d5d19cfbc9" }] });
+        Assert.PropertyChanged(action, nameof(AlarmActionVm.AllowCloseAlarm), () => action.IsAcknowledged = true);
+    }
 }
