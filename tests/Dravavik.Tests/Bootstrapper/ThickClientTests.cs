@@ -6,6 +6,7 @@ using Dravavik.Bootstrapper.ViewModels.UserSettings;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Models.App;
 using Dravavik.Common.Models.App.UserSettings;
+using Dravavik.Common.Models.PLC;
 using Dravavik.Common.Services;
 using Dravavik.Tests.Common;
 using Newtonsoft.Json;
@@ -154,5 +155,16 @@ public class ThickClientTests
 
         settings.Fake.On("get_UseLocalTime", _ => true);
         Assert.InRange(clock.GetCurrentTime() - DateTime.Now, TimeSpan.FromSeconds(-1), TimeSpan.FromSeconds(1));
+    }
+
+    [Fact]
+    public void SerialRowsWhoseParityAndStopBitListsAreEmptyCompareWithoutThrowing()
+    {
+        var serial = new SerialOptions { Port = [1], BaudRate = [9600], DataBits = [8], Parity = [], StopBits = [] };
+        PLC_SerialInterfaceVm Plc() => new() { PLCInterface = new PLCInterfaceData { Type = "PLC_Serial" }, ReferenceType = new PLCSerial { Serial = serial } };
+        PLC_Vn14XXInterfaceVm Vn() => new() { PLCInterface = new PLCInterfaceData { Type = "Vn_14XX" }, ReferenceType = new Vn14XX { Serial = serial } };
+
+        Assert.True(Plc().Equals(Plc()));
+        Assert.True(Vn().Equals(Vn()));
     }
 }
