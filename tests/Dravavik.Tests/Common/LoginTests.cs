@@ -60,6 +60,30 @@ public class LoginTests
     }
 
     [Fact]
+    public async Task AFailedKeepAliveKeepsTheToken()
+    {
+        using var server = new TestServer((request, _) => request.Url.AbsolutePath switch
+        {
+            "/AppServer/api/v1/login" => (200, """{"Status":"Authorized","Token":"token-1","TokenTimeout":"00:30:00","SessionId":"s"}"""),
+            "/AppServer/api/v1/sessions/keep-alive" => (500, ""),
+            _ => (404, "")
+        });
+        var (auth, tokens, _) = Join(server.Address);
+
+        Assert.True(await auth.Login("admin", "secret"));
+
+        var deadline = DateTime.Now.AddSeconds(10);
+        while (!server.Requests.Any(r => r.Path == "/AppServer/api/v1/sessions/keep-alive") && DateTime.Now < deadline)
+            await Task.Delay(50);
+        // The keep-alive's answer is handled at once; give it a second to (wrongly) drop the token.
+        deadline = DateTime.Now.AddSeconds(1);
+        while (tokens.Token != null && DateTime.Now < deadline)
+            await Task.Delay(50);
+        Assert.Contains(server.Requests, r => r.Path == "/AppServer/api/v1/sessions/keep-alive");
+        Assert.Equal("token-1", tokens.Token);
+    }
+
+    [Fact]
     public async Task FailedLoginsExplainThemselves()
     {
         using (var server = new TestServer((_, _) => (401,
