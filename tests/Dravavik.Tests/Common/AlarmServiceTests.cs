@@ -1,0 +1,35 @@
+using System.Reactive.Linq;
+using System.Reactive.Subjects;
+using Dravavik.Common.Contracts;
+using Dravavik.Common.Models.Alarms;
+using Dravavik.Common.Models.Enums;
+using Dravavik.Common.Models.Notifications;
+using Dravavik.Common.Services;
+using Dravavik.Tests.Bootstrapper;
+using Xunit;
+
+namespace Dravavik.Tests.Common;
+
+/// <summary>
+/// The alarm list AlarmService keeps: loaded from the server, and an alarm deleted on the server
+/// taken out of it.
+/// </summary>
+public class AlarmServiceTests
+{
+    [Fact]
+    public async Task ADeletedAlarmLeavesTheCachedList()
+    {
+        var kept = Guid.NewGuid();
+        var deleted = Guid.NewGuid();
+        var configuration = new Subject<SystemEvent>();
+        var service = new AlarmService(
+            Fake<IWebApiClient>.With(new() { [nameof(IWebApiClient.GetAsync)] = _ => new List<AlarmSearchModel> { new() { Id = kept.ToString() }, new() { Id = deleted.ToString() } } }),
+            Fake<INotificationService>.With(new() { [nameof(INotificationService.Subscribe)] = args => (EventType)args[0] == EventType.Configuration ? configuration : Observable.Never<SystemEvent>() }));
+        await service.LoadResources();
+
+        configuration.OnNext(new SystemEvent { SourceType = SourceType.Alarm, Operation = EventOperation.Deleted, SourceId = deleted });
+
+        var alarms = await service.CachedAlarms.FirstAsync();
+        Assert.Equal([kept.ToString()], alarms.Select(a => a.Id));
+    }
+}
