@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 using Dravavik.Common.UI.Helpers;
 using Xunit;
 
@@ -17,6 +18,10 @@ public class ChangeNotifierTests
         }
 
         public void Fail(bool value) => SetError(value);
+
+        public ObservableCollection<string> Rows { get; } = new();
+
+        public void TrackRows() => RegisterPassiveItemCollection(Rows);
     }
 
     private class Field : ChangeNotifier
@@ -78,5 +83,22 @@ public class ChangeNotifierTests
 
         second.Fail(false);
         Assert.False(page.HasError);
+    }
+
+    [Fact]
+    public void ASavedListIsTheBaselineForLaterEdits()
+    {
+        var page = new Page();
+        page.Rows.Add("a");
+        page.TrackRows();
+
+        page.Rows.Add("b");
+        Assert.True(page.IsDirty);
+        // Saved: the list with both rows is the new baseline.
+        page.ResetChangeStatus();
+        Assert.False(page.IsDirty);
+
+        page.Rows.RemoveAt(1);
+        Assert.True(page.IsDirty);
     }
 }

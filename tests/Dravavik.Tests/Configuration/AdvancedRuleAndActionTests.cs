@@ -44,6 +44,17 @@ public class AdvancedRuleAndActionTests
         Assert.Equal("PT3M5S", ((PauseActionModel)delay.GetModel().Data).Seconds);
     }
 
+    [Fact]
+    public void ADelayOfOverAnHourKeepsItsHours()
+    {
+        var delay = new Delay();
+        delay.LoadModel(new Action { Type = "PauseAction", Data = new ActionData { Seconds = "PT1H2M3S" } });
+
+        Assert.Equal(62, delay.Minutes);
+        Assert.Equal(3, delay.Seconds);
+        Assert.Equal("PT1H2M3S", ((PauseActionModel)delay.GetModel().Data).Seconds);
+    }
+
     /// <summary>
     /// The details pane of a new rule named <paramref name="name"/>; the service puts each rule it adds in
     /// <paramref name="posted"/> and answers with a new id.

@@ -43,4 +43,23 @@ public class TourConfigServiceTests
         var body = (TourUpdateModel)update.Body;
         Assert.Equal(kept, Assert.Single(body.TourItems).ViewId);
     }
+
+    [Fact]
+    public void ATourWithoutItemsDoesNotStopTheOthersFromLosingTheView()
+    {
+        var removed = Guid.NewGuid();
+        var empty = Tour();
+        empty.TourItems = null;
+        var mixed = Tour(removed, Guid.NewGuid());
+
+        var urls = new List<string>();
+        var (web, webFake) = Fake<IWebApiClient>.Create();
+        foreach (var method in typeof(IWebApiClient).GetMethods().Select(m => m.Name).Distinct())
+            webFake.On(method, args => { urls.Add(args.OfType<string>().First()); return true; });
+        var resources = Fake<IResourceService>.With(new() { ["get_" + nameof(IResourceService.ResourceStreamModels)] = _ => new[] { empty, mixed } });
+
+        new TourConfigService(web, resources).DeleteViewFromTour(removed);
+
+        Assert.Equal([$"/AppServer/api/v1/tours/{mixed.Id}"], urls);
+    }
 }
