@@ -1,6 +1,8 @@
 using Dravavik.Common.Models;
+using Dravavik.Common.UI.Helpers;
 using Dravavik.Configuration.Models;
 using Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy;
+using Dravavik.Configuration.ViewModels.Common;
 using Xunit;
 
 namespace Dravavik.Tests.Configuration;
@@ -36,6 +38,22 @@ public class AdvancedHierarchyTests
         Assert.Equal(GroupOperationType.AddAndMove, moved.OperationType);
         Assert.Equal(other.GroupHierarchyModel.Id, moved.ParentId);
         Assert.Equal(2, moved.Order);
+    }
+
+    [Fact]
+    public void NodeDroppedOnAnotherGroupIsSavedAsAMoveNotADeletion()
+    {
+        var from = Group("from");
+        var to = Group("to");
+        var leaf = Leaf(from, 0);
+        leaf.Load();
+
+        to.ExecuteResourceDrop(new DraggableResource { MonitoringResource = new ConfigRelayResourceVm { MetaInfo = leaf } }, null);
+
+        Assert.DoesNotContain(from.GetModel() ?? [], m => m.OperationType == GroupOperationType.Delete);
+        var moved = Assert.Single(to.GetModel());
+        Assert.Equal(GroupOperationType.AddAndMove, moved.OperationType);
+        Assert.Equal(to.GroupHierarchyModel.Id, moved.ParentId);
     }
 
     [Fact]
