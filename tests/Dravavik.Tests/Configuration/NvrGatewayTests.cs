@@ -1,8 +1,11 @@
+using Dravavik.Common.Contracts;
 using Dravavik.Common.Models;
+using Dravavik.Common.Models.Configuration;
 using Dravavik.Common.Models.NVR;
 using Dravavik.Common.Models.Resources;
 using Dravavik.Configuration.ViewModels.NetworkDevices.Nvrs;
 using Dravavik.Configuration.ViewModels.NetworkDevices.RecordingFailover;
+using Dravavik.Tests.Bootstrapper;
 using Xunit;
 
 namespace Dravavik.Tests.Configuration;
@@ -39,5 +42,44 @@ public class NvrGatewayTests
         volume.Allocated = false;
 
         Assert.True(volume.IsDirty);
+    }
+
+    [Fact]
+    public void FolderCredentialsEditedAfterAPassedTestMustBeTestedAgainBeforeApply()
+    {
+        var dialog = new NvrEditNetworkFolderCredentialDialogVm(null);
+        dialog.LoadModel(new Nvr(), new Volume());
+        dialog.UserName = "admin";
+        dialog.Password = "right";
+        dialog.ShowTestConnectionSuccessMsg = true;
+        Assert.True(dialog.ApplyCommand.CanExecute(null));
+
+        dialog.Password = "untested";
+
+        Assert.False(dialog.ApplyCommand.CanExecute(null));
+    }
+
+    [Fact]
+    public void NvrRemoteSettingsSaveAnEditedInterfaceAndStayOpenWhenTheServerRefuses()
+    {
+        var nvrService = Fake<INvrService>.With(new()
+        {
+            [nameof(INvrService.NvrPhysicalNetworkInterfaces)] = _ => new List<NetworkInterface>
+            {
+                new() { Name = "eth0", IPv4 = new IpConfigV4 { Addresses = [new IP { IPAddress = "10.0.0.5", SubnetBits = 24 }] } }
+            },
+            [nameof(INvrService.UpdateNvrRemoteSetting)] = _ => false,
+        });
+        var closed = false;
+        var dialog = new NvrRemoteSettingsDialogVm(nvrService) { CancelCommand = new Prism.Commands.DelegateCommand(() => closed = true) };
+        dialog.LoadModel(new NvrItem(new Nvr { Credentials = new Credentials { Username = "admin" } }));
+        dialog.IsEnabled = true;
+        Assert.False(dialog.SaveNvrRemoteSettingCommand.CanExecute());
+
+        dialog.SelectedNWInterfaceVm.IpAddress = "10.0.0.6";
+        Assert.True(dialog.SaveNvrRemoteSettingCommand.CanExecute());
+
+        dialog.SaveNvrRemoteSettingCommand.Execute();
+        Assert.False(closed);
     }
 }
