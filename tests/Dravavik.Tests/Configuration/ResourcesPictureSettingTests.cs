@@ -1,4 +1,5 @@
 using Dravavik.Common.Models.Configuration;
+using Prism.Commands;
 using Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannelSetting.PictureSetting;
 using Xunit;
 
@@ -53,5 +54,25 @@ public class ResourcesPictureSettingTests
         Assert.Equal("OFF", section.IRCutFilterMode);
         Assert.Equal(0.5, section.BoundaryOffset);
         Assert.False(section.IsDirty);
+    }
+
+    [Fact]
+    public void ADayNightSectionWithoutAStoredValueResetsAndKeepsSavingEdits()
+    {
+        var saves = 0;
+        var section = new DayNightSectionVm { SaveCommand = new DelegateCommand(() => saves++) };
+        var options = new PictureSettingOptionsModel
+        {
+            DayNight = new DayNightOption { IRCutFilterModes = ["ON", "OFF"], BoundaryType = ["Common"], BoundaryOffset = new MinMaxModel { Min = 0, Max = 1 } }
+        };
+        section.LoadModel(options, new PictureSettingModel());
+
+        // cancel, then the change status reset that follows it and every save
+        section.Reset();
+        section.ResetChangeStatus();
+        Assert.Null(section.IRCutFilterMode);
+
+        ((ListValueVm)section.Items[0]).Value = "ON";
+        Assert.Equal(1, saves);
     }
 }
