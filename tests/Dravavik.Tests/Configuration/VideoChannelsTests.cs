@@ -74,4 +74,13 @@ public class VideoChannelsTests
         server.Status.OnNext(true);
         Assert.False(tab.IsNvrDisconnected);
     }
+
+    [Fact]
+    public void APlanWithoutAScheduleCanBeDisposed()
+    {
+        // a plan whose schedule is not among the manager's schedules has none selected
+        var plan = new RecordingConfigVm(new ScheduleManager(new Schedules(new Schedule { Id = "s1" })), null);
+
+        Assert.Null(Record.Exception(plan.Dispose));
+    }
 }
