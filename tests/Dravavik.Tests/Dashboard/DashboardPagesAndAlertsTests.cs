@@ -4,6 +4,7 @@ using System.Reactive.Threading.Tasks;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Models.Enums;
 using Dravavik.Common.Models.Notifications;
+using Dravavik.Common.Models.Resources;
 using Dravavik.Dashboard.Contracts;
 using Dravavik.Dashboard.Models;
 using Dravavik.Dashboard.ViewModels;
@@ -74,5 +75,27 @@ public class DashboardPagesAndAlertsTests
         var alert = (await payload).NotificationModelList().Single();
         Assert.Equal((EventType.DefaultUserPasswordAlert, ResourceCategory.Security, "Warning"),
             (alert.SystemEvent.EventType, alert.ResourceCategory, alert.WarningType.ToString()));
+    }
+
+    [Fact]
+    public async Task RecorderAlertsStillArriveAfterOneWhoseRecorderIdIsNoGuid()
+    {
+        var nvr = new Nvr { Id = Guid.NewGuid(), ServerSubType = ServerSubType.Remote };
+        var errors = new Subject<SystemEvent>();
+        var notifications = Fake<INotificationService>.With(new()
+        {
+            [nameof(INotificationService.Subscribe)] = args => (EventType)args[0] == EventType.RecordingError ? errors : Observable.Never<SystemEvent>()
+        });
+        var resources = Fake<IResourceService>.With(new() { ["get_" + nameof(IResourceService.NvrStream)] = _ => Observable.Return(new List<Nvr> { nvr }) });
+        var service = new DashboardNotificationService(notifications, Fake<IAuthService>.Create().Service, resources, Fake<IAppVersionHandler>.Create().Service);
+        var payload = service.SubscribeHealthStatus(ResourceCategory.NVR).FirstAsync().Timeout(TimeSpan.FromSeconds(10)).ToTask();
+
+        // A recorder-category source other than the recorder names its recorder in the second
+        // extra value; this one holds no id, so the event belongs to no listed recorder.
+        errors.OnNext(new SystemEvent { EventType = EventType.RecordingError, EventState = EventState.Warning, SourceType = SourceType.ServerLicense, SourceId = Guid.NewGuid(),
+            ExtraData = [new KeyValue { Key = "Server", Value = "main" }, new KeyValue { Key = "NvrId", Value = "main" }] });
+        errors.OnNext(new SystemEvent { EventType = EventType.RecordingError, EventState = EventState.Warning, SourceType = SourceType.NVR, SourceId = nvr.Id });
+
+        Assert.Equal(nvr.Id, (await payload).NotificationModel.SystemEvent.SourceId);
     }
 }
