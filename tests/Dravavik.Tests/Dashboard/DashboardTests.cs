@@ -4,8 +4,10 @@ using ClosedXML.Excel;
 using Dravavik.Common.Contracts;
 using IDashboardNotificationService = Dravavik.Dashboard.Contracts.IDashboardNotificationService;
 using Dravavik.Common.Models;
+using Dravavik.Common.Models.Resources;
 using Dravavik.Dashboard.Models;
 using Dravavik.Dashboard.Services;
+using Dravavik.Dashboard.ViewModels.ApplicationServer.Statistics;
 using Dravavik.Dashboard.ViewModels.RecordingServer.Statistics;
 using Dravavik.Tests.Bootstrapper;
 using Dravavik.Tests.Common;
@@ -105,5 +107,29 @@ public class DashboardTests
         // Models that differ only in letter case share one sheet, named by the upper-cased model.
         Assert.Equal("WD: Model|Serial|Type|Status", sheets[2][0]);
         Assert.Equal(new[] { "WD: WD|3|SATA|OK", "WD: wd|1|SATA|OK" }, sheets[2].Skip(1).Order(StringComparer.Ordinal));
+    }
+
+    [Fact]
+    public void RecorderCameraCountsExportASheetPerRecorderWhoseLabelIsLong()
+    {
+        var nvr = new Nvr { Id = Guid.NewGuid(), Name = "Recording Server East Wing", ServerSubType = ServerSubType.NVR, EndPoint = new() { Host = "192.168.10.20" } };
+        var resources = Fake<IResourceService>.With(new()
+        {
+            ["get_" + nameof(IResourceService.NvrStream)] = _ => Observable.Return(new List<Nvr> { nvr }),
+            ["get_" + nameof(IResourceService.DevicesStream)] = _ => Observable.Return(new List<Device> { new() { ParentId = nvr.Id, Model = "P1" } })
+        });
+        var sheets = new List<string>();
+        var (files, fileFake) = Fake<IFileService>.Create();
+        fileFake.On(nameof(IFileService.SaveWorkbookAs), args =>
+        {
+            sheets.AddRange(((XLWorkbook)args[1]).Worksheets.Select(sheet => $"{sheet.Name}: {sheet.Cell("A2").GetString()}"));
+            return null;
+        });
+        var widget = new NvrAndCamera(resources, files);
+
+        widget.ExecuteExportCommand("XLS");
+
+        // A sheet name holds at most 31 characters: the recorder's sheet takes the label's start.
+        Assert.Equal(["All: 192.168.10.20 - Recording Server East Wing", "192.168.10.20 - RECORDING SERVE: 192.168.10.20 - Recording Server East Wing"], sheets);
     }
 }
