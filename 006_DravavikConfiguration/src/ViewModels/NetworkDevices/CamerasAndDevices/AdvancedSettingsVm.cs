@@ -101,11 +101,7 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices
                 SelectedBaseVm.Reset ();
                 SelectedBaseVm.Unload ();
                 SelectedBaseVm = _settingVm;
-                SelectedBaseVm.Load ( new UpdateDeivceReqModel
-                {
-                    Id = this.DeviceInfoVm.Id,
-                    Credentials = new Credentials { Username = this.DeviceInfoVm.UserName }
-                } );
+                LoadSelectedSection ();
             }
 
             // Marks the section actually shown as selected, so the list matches it whether or not
@@ -125,11 +121,7 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices
             ResetChangeStatus ();
             SetDirty ( false );
             SelectedBaseVm = _settingVm;
-            SelectedBaseVm.Load ( new UpdateDeivceReqModel
-            {
-                Id = this.DeviceInfoVm.Id,
-                Credentials = new Credentials { Username = this.DeviceInfoVm.UserName }
-            } );
+            LoadSelectedSection ();
             SelectedBaseVm.IsSelected = true;
             HideDialog ( _saveDialogVm );
         }
@@ -147,12 +139,20 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices
                 // The device's Id and user name are passed to the section when it loads.
                 SelectedBaseVm.Unload ();
                 SelectedBaseVm = settingVm;
-                SelectedBaseVm.Load ( new UpdateDeivceReqModel
-                {
-                    Id = this.DeviceInfoVm.Id,
-                    Credentials = new Credentials { Username = this.DeviceInfoVm.UserName }
-                } );
+                LoadSelectedSection ();
             }
+        }
+
+        /// <summary>
+        /// The shown section loads with the device's Id and user name.
+        /// </summary>
+        private void LoadSelectedSection ()
+        {
+            SelectedBaseVm.Load ( new UpdateDeivceReqModel
+            {
+                Id = this.DeviceInfoVm.Id,
+                Credentials = new Credentials { Username = this.DeviceInfoVm.UserName }
+            } );
         }
     }
 }

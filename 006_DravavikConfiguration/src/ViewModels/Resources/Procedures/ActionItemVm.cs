@@ -72,8 +72,7 @@ internal class ActionItemVm : ChangeNotifier
 
         var docs = action.Documents.Select(k =>
         {
-            var doc = new DocVm(_procedureService);
-            doc.RemoveCommand = CreateRemoveCommand(doc);
+            var doc = new DocVm(_procedureService) { RemoveCommand = RemoveCommand };
             doc.Load(k);
             return doc;
         }).ToList();
@@ -91,24 +90,18 @@ internal class ActionItemVm : ChangeNotifier
 
     public ICommand RemoveCommand
     {
-        get => _removeCommand ??= new DelegateCommand(ExecuteRemoveCommand);
+        get => _removeCommand ??= new DelegateCommand<DocVm>(ExecuteRemoveCommand);
     }
     public Guid Id { get; set; }
     public ICommand RemoveActionCommand { get; set; }
 
-    protected void ExecuteRemoveCommand()
+    /// <summary>
+    /// Each document's "x" button passes its document, which alone is removed.
+    /// </summary>
+    protected void ExecuteRemoveCommand(DocVm doc)
     {
-        DocVms.Clear();
-        IsFileAttached = false;
-    }
-
-    private ICommand CreateRemoveCommand(DocVm doc)
-    {
-        return new DelegateCommand(() =>
-        {
-            DocVms.Remove(doc);
-            IsFileAttached = DocVms.Any();
-        });
+        DocVms.Remove(doc);
+        IsFileAttached = DocVms.Any();
     }
 
     public string Name
@@ -193,14 +186,13 @@ internal class ActionItemVm : ChangeNotifier
                     return;
                 }
 
-                var doc = new DocVm(_procedureService)
+                DocVms.Add(new DocVm(_procedureService)
                 {
                     FileName = openFileDialog.SafeFileName, 
                     FilePath = openFileDialog.FileName,
-                    Size = $"{len} KB"
-                };
-                doc.RemoveCommand = CreateRemoveCommand(doc);
-                DocVms.Add(doc);
+                    Size = $"{len} KB",
+                    RemoveCommand = RemoveCommand
+                });
                 IsFileAttached = true;
             }
         }

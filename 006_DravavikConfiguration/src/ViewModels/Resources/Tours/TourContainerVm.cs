@@ -502,14 +502,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.Tours
         private void HandleMultiSelection()
         {
             var visible = !_configTourResourceVms!.Any(v => !v!.IsVisible);
-            if (IsMultiVisible == visible)
-            {
-                IsMultiVisible = visible;
-            }
-            else
-            {
-                IsMultiVisible = visible;
-            }
+            IsMultiVisible = visible;
             RegisterProp();
         }
 

@@ -496,10 +496,7 @@ public class ViewContainerVm : ChangeNotifier
     private void HandleMultiSelection()
     {
         var allVisible = !_configViewResourceVms.Any(v => !v.IsVisible);
-        if (IsMultiVisible == allVisible)
-            IsMultiVisible = allVisible;
-        else
-            IsMultiVisible = allVisible;
+        IsMultiVisible = allVisible;
         RegisterProp();
     }
 

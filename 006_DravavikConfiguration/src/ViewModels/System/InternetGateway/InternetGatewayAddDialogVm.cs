@@ -168,7 +168,7 @@ namespace Dravavik.Configuration.ViewModels.SystemSettings.InternetGateway
 				// differently is not treated as a duplicate.
 				if (_existingIpAddresses.Contains(IpAddress))
 				{
-					ShowDialog(_errorDialog);
+					ShowError("IP Address already exists in the system");
 					return;
 				}
 
@@ -184,26 +184,17 @@ namespace Dravavik.Configuration.ViewModels.SystemSettings.InternetGateway
 			catch (Exception)
 			{
 				HideProgressSpinner();
-				DialogVm failureDialog = null;
-				failureDialog = new DialogVm
-				{
-					Margin = new Thickness(0, 200, 0, 0),
-					Width = 400,
-					Height = 200,
-					Content = new AlertVm()
-					{
-						Content = "The Internet Gateway could not be added",
-						OkContent = "Ok",
-						IsAddonButtonVisible = false,
-						IsCancelVisible = false
-					},
-					ShowHeader = true,
-					Header = "Error on Internet Gateway",
-					CancelCommand = new DelegateCommand(() => HideDialog(failureDialog)),
-					OkCommand = new DelegateCommand(() => HideDialog(failureDialog))
-				};
-				ShowDialog(failureDialog);
+				ShowError("The Internet Gateway could not be added");
 			}
+		}
+
+		/// <summary>
+		/// The one error dialog shows the given text.
+		/// </summary>
+		private void ShowError(string text)
+		{
+			((AlertVm)_errorDialog.Content).Content = text;
+			ShowDialog(_errorDialog);
 		}
 
 	}
