@@ -9,6 +9,7 @@ using Dravavik.Dashboard.Constants;
 using Dravavik.Dashboard.Models;
 using Dravavik.Dashboard.ViewModels.RecordingServer.Statistics;
 using Dravavik.Common.Helpers;
+using Dravavik.Dashboard.Helper;
 
 namespace Dravavik.Dashboard.ViewModels.ApplicationServer.Statistics;
 
@@ -150,7 +151,7 @@ public class CameraDistribution : WidgetVm
             // by ascending count.
             foreach (var group in CameraDistributions.GroupBy(a => a.ModelName.ToUpperInvariant()).Select(group => new { SheetName = group.Key, Data = group.OrderBy(x => x.ModelCount) }).OrderBy(group => group.Data.First().ModelName.ToUpperInvariant()))
             {
-                worksheet1 = wb.Worksheets.Add(ToSheetName(wb, group.SheetName));
+                worksheet1 = wb.Worksheets.Add(ExcelSheetName.Unique(wb, group.SheetName));
                 AddExcelHeader(worksheet1);
                 worksheet1.RangeUsed().SetAutoFilter();
                 AddExcelContent(worksheet1, group.Data.ToList());
@@ -164,19 +165,6 @@ public class CameraDistribution : WidgetVm
         catch (Exception e) when (e is TaskCanceledException or OperationCanceledException)
         {
         }
-    }
-
-    private static string ToSheetName(XLWorkbook wb, string name)
-    {
-        var baseName = new string(name.Select(c => ":\\/?*[]".Contains(c) ? '_' : c).ToArray()).Trim('\'');
-        if (baseName.Length == 0) baseName = "_";
-        var sheetName = baseName.Length > 31 ? baseName[..31].TrimEnd('\'') : baseName;
-        for (int n = 1; wb.Worksheets.Contains(sheetName); n++)
-        {
-            var suffix = $"_{n}";
-            sheetName = (baseName.Length > 31 - suffix.Length ? baseName[..(31 - suffix.Length)] : baseName) + suffix;
-        }
-        return sheetName;
     }
 
     /// <summary>

@@ -21,6 +21,7 @@ using Dravavik.Common.Utilities;
 using Dravavik.Dashboard.Constants;
 using Dravavik.Dashboard.Models;
 using Dravavik.Dashboard.ViewModels.RecordingServer.Statistics;
+using Dravavik.Dashboard.Helper;
 
 namespace Dravavik.Dashboard.ViewModels.ApplicationServer.Statistics
 {
@@ -151,7 +152,7 @@ namespace Dravavik.Dashboard.ViewModels.ApplicationServer.Statistics
                     // reduce to the same sheet name share one sheet. Only cancellation
                     // exceptions are caught below, so any other error leaves this method.
                     var perCategoryList = NvrAndCameraDistributions
-                    .GroupBy(a => ToSheetName(a.ModelName.ToUpperInvariant()))
+                    .GroupBy(a => ExcelSheetName.Valid(a.ModelName.ToUpperInvariant()))
                     .Select(group => new
                     {
                         SheetName = group.Key,
@@ -176,17 +177,6 @@ namespace Dravavik.Dashboard.ViewModels.ApplicationServer.Statistics
                 }
             }
             catch (Exception ex) when (ex is TaskCanceledException || ex is OperationCanceledException) { }
-        }
-
-        private static string ToSheetName(string label)
-        {
-            var name = new string(label.Select(c => ":\\/?*[]".IndexOf(c) >= 0 ? '_' : c).ToArray());
-            if (name.Length > 31)
-            {
-                name = name.Substring(0, 31);
-            }
-            name = name.Trim('\'');
-            return string.IsNullOrEmpty(name) ? "NVR" : name;
         }
 
         void AddExcelHeader(IXLWorksheet worksheet, string param = "")

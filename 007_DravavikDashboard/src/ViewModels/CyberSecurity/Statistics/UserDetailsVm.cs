@@ -15,6 +15,7 @@ using Dravavik.Common.UI.Services;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Dashboard.Contracts;
 using Dravavik.Dashboard.Models;
+using Dravavik.Dashboard.Helper;
 
 namespace Dravavik.Dashboard.ViewModels.CyberSecurity.Statistics
 {
@@ -253,7 +254,7 @@ namespace Dravavik.Dashboard.ViewModels.CyberSecurity.Statistics
 
                 foreach (var settings in LoggedInUsers.GroupBy(a => a.UserName.ToUpperInvariant()).Select(group => new { SheetName = group.Key, Data = group.OrderBy(x => x.UserName) }).OrderBy(grouping => grouping.Data.First().UserName.ToUpperInvariant()))
                 {
-                    sizingWorksheet = wb.Worksheets.Add(GetSheetName(wb, settings.SheetName));
+                    sizingWorksheet = wb.Worksheets.Add(ExcelSheetName.Unique(wb, settings.SheetName));
                     AddExcelHeader(sizingWorksheet);
                     sizingWorksheet.RangeUsed().SetAutoFilter();
                     // Within a group the rows are ordered by name with default comparison, which
@@ -270,20 +271,6 @@ namespace Dravavik.Dashboard.ViewModels.CyberSecurity.Statistics
                 return;
             }
 
-        }
-
-        private static string GetSheetName(IXLWorkbook wb, string name)
-        {
-            foreach (var c in new[] { ':', '\\', '/', '?', '*', '[', ']' })
-                name = name.Replace(c, '_');
-            var baseName = name.Length > 31 ? name.Substring(0, 31) : name;
-            name = baseName;
-            for (int i = 1; wb.Worksheets.Contains(name); i++)
-            {
-                var suffix = $"_{i}";
-                name = baseName.Substring(0, Math.Min(baseName.Length, 31 - suffix.Length)) + suffix;
-            }
-            return name;
         }
 
         private void AddExcelHeader(IXLWorksheet worksheet, string param="")
