@@ -15,6 +15,7 @@ using Dravavik.Common.UI.ViewModels;
 using Dravavik.Dashboard.Constants;
 using Dravavik.Dashboard.Models;
 using Dravavik.Common.Helpers;
+using Dravavik.Dashboard.Helper;
 
 namespace Dravavik.Dashboard.ViewModels.RecordingServer.Statistics;
 
@@ -157,7 +158,7 @@ public class AssignedDevices : WidgetVm
 				orderby sheet.Data.First().ModelName.ToUpperInvariant()
 				select sheet)
 			{
-				iXLWorksheet = workbook.Worksheets.Add(item.SheetName);
+				iXLWorksheet = workbook.Worksheets.Add(ExcelSheetName.Unique(workbook, item.SheetName));
 				AddExcelHeader(iXLWorksheet);
 				iXLWorksheet.RangeUsed().SetAutoFilter();
 				AddExcelContent(iXLWorksheet, item.Data.ToList());
