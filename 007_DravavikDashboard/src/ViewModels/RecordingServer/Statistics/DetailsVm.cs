@@ -158,7 +158,15 @@ public class DetailsVm : BaseVm
 		Guid? nvrId = _contentVm?.NvrId;
 		if (nvrId.HasValue)
 		{
-			List<DashboardSampling> result = await _dashboardService.GetDashboardSampling(1, nvrId.ToString(), 10000);
+			List<DashboardSampling> result;
+			try
+			{
+				result = await _dashboardService.GetDashboardSampling(1, nvrId.ToString(), 10000);
+			}
+			catch (Exception)
+			{
+				return;
+			}
 			((DispatcherObject)Application.Current)?.Dispatcher?.InvokeAsync(delegate
 			{
 				WidgetVms.ForEach(delegate(WidgetVm v)
