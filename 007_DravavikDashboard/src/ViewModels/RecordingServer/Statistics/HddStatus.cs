@@ -180,8 +180,7 @@ public class HddStatus : WidgetVm
     {
         if (string.IsNullOrEmpty(param))
         {
-            // Only the per-group path resets the row counter to 2; the All path starts from the
-            // counter's current value.
+            // Each path resets the row counter to 2 before writing rows.
             count = 2;
 
             for (int j = 0; j < deviceinfo.Count; j++)
@@ -197,6 +196,8 @@ public class HddStatus : WidgetVm
         }
         else
         {
+            count = 2;
+
             for (int j = 0; j < deviceinfo.Count; j++)
             {
                 var hdd = deviceinfo[j];
