@@ -19,6 +19,7 @@ using Dravavik.Dashboard.Constants;
 using Dravavik.Dashboard.Contracts;
 using Dravavik.Dashboard.Models;
 using Dravavik.Common.Helpers;
+using Dravavik.Dashboard.Helper;
 using Colors = Dravavik.Dashboard.Constants.ColorConstants;
 
 namespace Dravavik.Dashboard.ViewModels.RecordingServer.Statistics
@@ -319,7 +320,7 @@ namespace Dravavik.Dashboard.ViewModels.RecordingServer.Statistics
                        {
                            double duration = resource.Average / 8 / 1024; // MB/s
                            double usedSpace =
-                               resource.Limit * duration;
+                               resource.Limit * 60 * 60 * 24 * duration;
                            totalRecordingSecNvr = (nvrStorageMb - usedSpace) / (nvrMbPerSec - duration);
                        }
                        else
@@ -416,9 +417,7 @@ namespace Dravavik.Dashboard.ViewModels.RecordingServer.Statistics
                 {
                     // Excel sheet names are limited to 31 characters, so longer channel names are
                     // truncated.
-                    int sheetLength = group.GroupName.Length > 31 ? 31 : group.GroupName.Length;
-                    worksheet = wb.Worksheets.Add(
-                        group.GroupName.Substring(0, sheetLength));
+                    worksheet = wb.Worksheets.Add(ExcelSheetName.Unique(wb, group.GroupName));
 
                     AddExcelHeader(worksheet);
                     worksheet.RangeUsed().SetAutoFilter();
