@@ -34,6 +34,7 @@ public class SummaryVm : LocaleVm
     private readonly IRecordingFailoverService _recordingFailoverService;
     private readonly IResourceNotificationService _resourceNotificationService;
     private List<Nvr> _nvrList = new();
+    private List<Nvr> _allNvrList = new();
     private ObservableCollection<StatisticsItemVm> _nvrStaticsData = new();
     private readonly Subject<object> _temp = new();
 
@@ -69,6 +70,8 @@ public class SummaryVm : LocaleVm
             {
                 _nvrList = n.ToList();
             }));
+
+        _disposable.Add(_resourceService.NvrStream.Subscribe(s => _allNvrList = s.ToList()));
 
         // Failover events can arrive before Load has filled the rows; those with no matching row
         // are dropped here and replayed later by ProcessCachedEvent.
@@ -178,7 +181,7 @@ public class SummaryVm : LocaleVm
                     return;
                 }
 
-                var rNvr = _nvrList.FirstOrDefault(item => item.Id.ToString() == nvrId.Value);
+                var rNvr = _allNvrList.FirstOrDefault(item => item.Id.ToString() == nvrId.Value);
                 if (rNvr is not null)
                 {
                     // If the backed-up server is not in the list, the status is left as it was.
