@@ -76,7 +76,7 @@ namespace Dravavik.Monitoring.Behaviors {
                     // stays selected.
                     children.ForEach(v => v.IsSelected = false);
 
-                    if (pivotIndex != -1 && currIndex != -1) {
+                    if (pivotIndex != -1 && pivotIndex < children.Count && currIndex != -1) {
                         // Example: anchor 5 and click 2 give range 4 and start 2, so items 2 to 5
                         // end up selected. Shift-click never moves the anchor.
                         int range = Math.Abs(currIndex - pivotIndex) + 1;
