@@ -151,8 +151,8 @@ public class MonitoringViewManager : IViewManager
                 _vmdcMonitoringService.AllMachineSpecificMonitors.Any(m =>
                     m.MonitorInfo.Id == v.MonitoringVmState.MonitorInfoResponse?.Id)
                 && moduleStates.All(m =>
-                    m.MonitoringVmState.MonitorInfoResponse.Id !=
-                    v.MonitoringVmState.MonitorInfoResponse.Id)).ToList();
+                    m.MonitoringVmState?.MonitorInfoResponse?.Id !=
+                    v.MonitoringVmState.MonitorInfoResponse?.Id)).ToList();
             moduleStates.AddRange(validState);
             // Any failure while building or writing the list is swallowed, so a bad entry leaves
             // the previous saved state in place.

@@ -369,13 +369,13 @@ namespace Dravavik.Monitoring.ViewModels
             
             var monitoringStates = _cacheService.GetState<List<ModuleState>>("MonitoringState", true) ?? new List<ModuleState>();
 
-            var modSt = monitoringStates.FirstOrDefault(v => targetMonitorId.EqualsIgnoreCase(v.MonitoringVmState.MonitorInfoResponse.Id));
+            var modSt = monitoringStates.FirstOrDefault(v => targetMonitorId.EqualsIgnoreCase(v.MonitoringVmState.MonitorInfoResponse?.Id));
 
             if (modSt == null)
             {
                 var state = _cacheService.GetState<MonitoringVmState>("MonitoringMainState", true);
 
-                if (state != null && targetMonitorId.EqualsIgnoreCase(state.MonitorInfoResponse.Id))
+                if (state != null && targetMonitorId.EqualsIgnoreCase(state.MonitorInfoResponse?.Id))
                 {
                     var shellState = _cacheService.GetState<ShellVmState>("ShellVmState", true);
                     modSt = new ModuleState()
