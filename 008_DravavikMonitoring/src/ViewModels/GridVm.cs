@@ -938,7 +938,7 @@ public class GridVm : ModuleVmBase, IPersistenceAware<GridVmState>, IControlUser
 
                 // When a saved state exists, a cell takes the view's item only if the saved state
                 // recorded the same resource for that cell.
-                if (InitialState?.CellStates != null && InitialState.CellStates.Count > index)
+                if (index >= 0 && InitialState?.CellStates != null && InitialState.CellStates.Count > index)
                 {
                     grantAccess = InitialState.CellStates[index].Id == v.ResourceId;
                 }
