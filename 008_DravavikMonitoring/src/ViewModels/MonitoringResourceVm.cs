@@ -44,6 +44,9 @@ public class MonitoringResourceVm : ModuleVmBase {
 	/// <summary>System logger.</summary>
 	private readonly ISystemLogger _logger;
 
+	/// <summary>Lets only one resource rebuild run at a time.</summary>
+	private readonly System.Threading.SemaphoreSlim _processResourcesGate = new System.Threading.SemaphoreSlim(1, 1);
+
 	/// <summary>Internal lifetime of property resourceService</summary>
 	private readonly IResourceService _resourceService;
 	private readonly IResourceVmFactory _resourceVmFactory;
@@ -569,6 +572,7 @@ public class MonitoringResourceVm : ModuleVmBase {
 	/// <param name="v">The (List<ResourceModel> models, ResourceGroupModel resourceGroupModel) v.</param>
 	private async void ProcessResources(
 		ValueTuple<List<ResourceModel>, ResourceGroupModel> v) {
+		await _processResourcesGate.WaitAsync();
 		try {
 			IReadOnlyList<ResourceModel> models = _resourceService.ResourceStreamModels;
 			ResourceGroupModel rModel = _resourceService.ResourceGroupModel;
@@ -609,6 +613,9 @@ public class MonitoringResourceVm : ModuleVmBase {
 		}
 		catch (Exception exception) {
 			_logger.Error("Error in ProcessResources", exception);
+		}
+		finally {
+			_processResourcesGate.Release();
 		}
 	}
 
