@@ -275,7 +275,7 @@ namespace Dravavik.Monitoring.ViewModels
                 {
                     if (_isWebSocketDown)
                     {
-                        if (TabVm.IsRegisteredOnServer)
+                        if (TabVm?.IsRegisteredOnServer == true)
                         {
                             if (_isActive)
                                 TabVm.NotifyVmdcState(false);
