@@ -216,13 +216,18 @@ public class ResourceContainerVm : ModuleVmBase, IPersistenceAware<ResourceState
             // Captured locally so this timer checks its own token, not one replaced later by a
             // newer timer.
             var thisCts = _cts;
+            var context = SynchronizationContext.Current;
             _ = Task.Run(async () =>
             {
                 await Task.Delay(state.LifeSpan);
-                if (!thisCts.IsCancellationRequested)
+                if (context != null)
                 {
-                    // Runs on a pool thread, so the resource is disposed and the property changes
-                    // are raised off the UI thread.
+                    // Posted back to the loading thread, so the resource is disposed and the
+                    // property changes are raised there.
+                    context.Post(_ => { if (!thisCts.IsCancellationRequested) DisposeResource(); }, null);
+                }
+                else if (!thisCts.IsCancellationRequested)
+                {
                     DisposeResource();
                 }
             });
@@ -305,13 +310,12 @@ public class ResourceContainerVm : ModuleVmBase, IPersistenceAware<ResourceState
     {
         // Builds the dropped resource before its type can be checked, so this runs on every
         // can-execute query.
-        parameter.ConstructDroppedResource();
+        parameter?.ConstructDroppedResource();
         // Local drops allow audio, but wall-driven drops do not. Views and tours are accepted only
         // as wall resources.
-        var isLocalResource = parameter.MonitoringResource is not IConfigResource and { IsVmdcResource: false } and (BrowserResourceVm or VideoResourceVm or AudioResourceVm or MapResourceVm or LPRResourceVm or FRResourceVm or VAXDoorResourceVm);
-        var isGroupResource = parameter.MonitoringResource is { IsVmdcResource: true } and (BrowserResourceVm or VideoResourceVm or MapResourceVm or LPRResourceVm or VAXDoorResourceVm or ViewResourceVm or TourResourceVm);
-        // The null check on parameter comes after parameter has already been dereferenced above
-        // it.
+        var isLocalResource = parameter?.MonitoringResource is not IConfigResource and { IsVmdcResource: false } and (BrowserResourceVm or VideoResourceVm or AudioResourceVm or MapResourceVm or LPRResourceVm or FRResourceVm or VAXDoorResourceVm);
+        var isGroupResource = parameter?.MonitoringResource is { IsVmdcResource: true } and (BrowserResourceVm or VideoResourceVm or MapResourceVm or LPRResourceVm or VAXDoorResourceVm or ViewResourceVm or TourResourceVm);
+        // A null parameter yields false.
         return BlockResourceMove == false && parameter?.MonitoringResource != null && (isLocalResource || isGroupResource) && ValidateAudio(parameter.MonitoringResource);
     }
 
@@ -349,6 +353,7 @@ public class ResourceContainerVm : ModuleVmBase, IPersistenceAware<ResourceState
 
         // The old resource is disposed before it is replaced, because the setter does not dispose
         // it.
+        _cts?.Cancel();
         ResourceVm?.Dispose();
         ResourceVm = monitoringResource;
 
@@ -387,6 +392,8 @@ public class ResourceContainerVm : ModuleVmBase, IPersistenceAware<ResourceState
     {
         // Suppression is set on both cells because the tuple assignment calls both ResourceVm
         // setters.
+        _cts?.Cancel();
+        parameter._cts?.Cancel();
         parameter._suppressVmdcNotif = _suppressVmdcNotif = true;
         (ResourceVm, parameter.ResourceVm) = (parameter.ResourceVm, ResourceVm);
         parameter._suppressVmdcNotif = _suppressVmdcNotif = false;
