@@ -524,7 +524,7 @@ namespace Dravavik.Monitoring.ViewModels
                 // 9-tile layout is chosen.
                 return GetAccommodatingLayout(lastConfigured >= toHave ? lastConfigured : toHave);
             }
-            var toHaveCapacity = tileCount;
+            var toHaveCapacity = tileCount + GridVm.ResourceContainerVmCollection.Count(v => v.ResourceVm is not null);
             var lastIndex = 0;
             for (var index = 0; index < GridVm.ResourceContainerVmCollection.Count; index++)
                 if (GridVm.ResourceContainerVmCollection[index].ResourceVm is not null)
