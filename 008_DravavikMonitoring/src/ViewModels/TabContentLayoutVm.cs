@@ -1304,10 +1304,10 @@ namespace Dravavik.Monitoring.ViewModels
 
         private void ProcessRemovedResources(List<ResourceModel> v)
         {
-            // A container-backed tab asks to be disposed when an emitted batch doesn't hold an
-            // Alarms resource with its container id.
+            // A container-backed tab asks to be disposed when an emitted batch doesn't hold a
+            // resource with its container id.
             if (GridVm?.ContainerId is not null && 
-                !v.Any((r) => r.ResourceType == ResourceType.Alarms && GridVm.ContainerId == r.Id))
+                !v.Any((r) => GridVm.ContainerId == r.Id))
             {
                 RaiseRequestDisposal();
             }
