@@ -680,7 +680,9 @@ public class TabVm : ModuleVmBase, IPersistenceAware<TabState>, IPLCCommandHandl
                 else
                 {
                     tabTabContentLayoutVm.RunContext = RunContext;
+                    tabTabContentLayoutVm.RequestDisposal -= Item_RequestDisposal;
                     tabTabContentLayoutVm.RequestDisposal += Item_RequestDisposal;
+                    tabTabContentLayoutVm.NotifyTourLayout -= TabContentVm_NotifyTourLayout;
                     tabTabContentLayoutVm.NotifyTourLayout += TabContentVm_NotifyTourLayout;
                 }
             });
@@ -889,6 +891,8 @@ public class TabVm : ModuleVmBase, IPersistenceAware<TabState>, IPLCCommandHandl
         foreach (var v in Items)
             v.Dispose();
         Items.Clear();
+        TabAlarmContentVm = null;
+        TabContentAdminVm = null;
 
         LoadTabFromState(state);
     }
