@@ -198,6 +198,7 @@ namespace Dravavik.Monitoring.Views
             // grid.
             if (_evaluateCellResize)
             {
+                _evaluateCellResize = false;
                 ProcessResize();
             }
 
