@@ -91,7 +91,7 @@ namespace Dravavik.Search.Services
                     if (detectOnlyPage)
                     {
                         detectOnlyPage = false;
-                        isLastPage = searchReport.AlarmQueryReportList.Count == 0;
+                        isLastPage = searchReport == null || searchReport.AlarmQueryReportList.Count == 0;
                     }
 
                     // The returned task is discarded, so page files are produced alongside further
@@ -456,7 +456,7 @@ namespace Dravavik.Search.Services
                     if (detectOnlyPage)
                     {
                         detectOnlyPage = false;
-                        isLastPage = searchReport.AlarmQueryReportList.Count == 0;
+                        isLastPage = searchReport == null || searchReport.AlarmQueryReportList.Count == 0;
                     }
 
                     _ = ExportAlarmExcelAsync(alarmList.ToList(), resources, cachedAlarms, eventModels, location, fileName, pageNumber, isLastPage);
@@ -493,7 +493,7 @@ namespace Dravavik.Search.Services
                     {
                         // Excel limits sheet names to 31 characters. Two names that still collide
                         // after trimming would make Add throw.
-                        worksheet = workbook.Worksheets.Add(Trim(group.SheetName, 31));
+                        worksheet = workbook.Worksheets.Add(Trim(group.SheetName ?? "N-A", 31));
                         AddAlarmExcelHeader(worksheet);
                         worksheet.RangeUsed().SetAutoFilter();
                         await AddAlarmExcelContentAsync(worksheet, group.Data.ToList(), resources, cachedAlarms);
@@ -665,7 +665,7 @@ namespace Dravavik.Search.Services
                     if (detectOnlyPage)
                     {
                         detectOnlyPage = false;
-                        isLastPage = eventSearchResults.Length == 0;
+                        isLastPage = eventSearchResults == null || eventSearchResults.Length == 0;
                     }
 
                     _ = ExportEventHtmlAsync(eventList.ToList(), location, fileName, pageNumber, isLastPage);
@@ -874,7 +874,7 @@ namespace Dravavik.Search.Services
                     if (detectOnlyPage)
                     {
                         detectOnlyPage = false;
-                        isLastPage = eventSearchResults.Length == 0;
+                        isLastPage = eventSearchResults == null || eventSearchResults.Length == 0;
                     }
 
                     _ = ExportEventExcelAsync(eventList.ToList(), location, fileName, pageNumber, isLastPage);
@@ -907,7 +907,7 @@ namespace Dravavik.Search.Services
 
                     foreach (var group in alarmGroups)
                     {
-                        worksheet = workbook.Worksheets.Add(Trim(group.SheetName, 31));
+                        worksheet = workbook.Worksheets.Add(Trim(group.SheetName ?? "N-A", 31));
                         AddEventExcelHeader(worksheet, eventType);
                         worksheet.RangeUsed().SetAutoFilter();
                         await AddEventExcelContentAsync(worksheet, group.Data.ToList(), eventType);
