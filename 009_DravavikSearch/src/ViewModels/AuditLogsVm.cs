@@ -802,7 +802,7 @@ internal class AuditLogsVm : SearchVm
                 }).OrderBy(group => group.Data.First().UserName.ToUpperInvariant());
             foreach (var sheet in flattend)
             {
-                var worksheet = workbook.Worksheets.Add(sheet.SheetName);
+                var worksheet = workbook.Worksheets.Add(GetSheetName(workbook, sheet.SheetName));
                 AddExcelHeader(worksheet);
                 worksheet.RangeUsed().SetAutoFilter(true);
                 AddExcelContent(worksheet, sheet.Data.ToList());
@@ -820,6 +820,22 @@ internal class AuditLogsVm : SearchVm
         {
             //ignore
         }
+    }
+
+    private static string GetSheetName(XLWorkbook workbook, string name)
+    {
+        var baseName = new string(name.Select(c => ":\\/?*[]".Contains(c) ? '_' : c).ToArray()).Trim('\'');
+        if (baseName.Length == 0)
+            baseName = "_";
+        if (baseName.Length > 31)
+            baseName = baseName[..31].TrimEnd('\'');
+        var sheetName = baseName;
+        for (var i = 1; workbook.Worksheets.Any(w => w.Name.Equals(sheetName, StringComparison.OrdinalIgnoreCase)); i++)
+        {
+            var suffix = $" ({i})";
+            sheetName = baseName[..Math.Min(baseName.Length, 31 - suffix.Length)] + suffix;
+        }
+        return sheetName;
     }
 
     private static void AddExcelHeader(IXLWorksheet worksheet)
