@@ -124,7 +124,7 @@ namespace Dravavik.Search.ViewModels
             // The field is cleared directly so the SelectedRule setter looks the operation up
             // again. With no sub-rules the null assignment is ignored.
             _selectedRuleOperation = null;
-            SelectedRule = SubRules?.First();
+            SelectedRule = SubRules?.FirstOrDefault();
             IsRuleSelected = false;
         }
     }

@@ -122,7 +122,7 @@ public class BaseRule: LocaleVm
     internal virtual void Reset()
     {
         _selectedRuleOperation = null;
-        SelectedRule = SubRules?.First();
+        SelectedRule = SubRules?.FirstOrDefault();
         IsRuleSelected = false;
     }
 }
