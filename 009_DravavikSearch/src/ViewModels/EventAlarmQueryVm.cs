@@ -667,6 +667,8 @@ public class EventAlarmQueryVm : LocaleVm
         _selectedTimeRangeItem = CloneAlarmQueryVm._selectedTimeRangeItem;
         _selectedText = CloneAlarmQueryVm.SelectedText;
         _selectedDays = CloneAlarmQueryVm.SelectedDays;
+        From = CloneAlarmQueryVm.From;
+        To = CloneAlarmQueryVm.To;
         _isEvent = CloneAlarmQueryVm.IsEvent;
         _isPublic = CloneAlarmQueryVm.IsPublic;
         _includeOpenAlarm = CloneAlarmQueryVm.IncludeOpenAlarm;
@@ -687,6 +689,21 @@ public class EventAlarmQueryVm : LocaleVm
                 else
                 {
                     _searchCriteriaCollection.RemoveAt(CloneAlarmQueryVm.SearchCriteriaCollection.Count);
+                }
+            }
+        }
+        else if (_searchCriteriaCollection != null && CloneAlarmQueryVm.SearchCriteriaCollection != null)
+        {
+            // Criteria removed since the snapshot are rebuilt from the saved ones.
+            for (var index = 0; index < CloneAlarmQueryVm.SearchCriteriaCollection.Count; index++)
+            {
+                if (index < _searchCriteriaCollection.Count)
+                {
+                    _searchCriteriaCollection[index].Restore(CloneAlarmQueryVm.SearchCriteriaCollection[index]);
+                }
+                else
+                {
+                    _searchCriteriaCollection.Add(GetCriteria(CloneAlarmQueryVm.SearchCriteriaCollection[index].GetState()));
                 }
             }
         }
@@ -844,8 +861,11 @@ public class EventAlarmQueryVm : LocaleVm
         // notifications once the dates are in place.
         _selectedTimeRangeItem = timeFrameRangeItem;
         _eumDateRangeKey = timeFrameRangeItem.Key;
-        To = DateTime.Now;
-        From = GetFromDateRange(_eumDateRangeKey);
+        if (_eumDateRangeKey != EnumDateRangeKey.CustomRange)
+        {
+            To = DateTime.Now;
+            From = GetFromDateRange(_eumDateRangeKey);
+        }
 
         if (_eumDateRangeKey == EnumDateRangeKey.CustomRange)
         {
