@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
@@ -47,6 +48,7 @@ public class EventAlarmSearchResultVm : ModuleVmBase
     private AlarmAdditionalInfo? _alarmAdditionalInfo;
     private AlarmEvent? _alarmEvent;
     private int _alarmResultPage = 1;
+    private bool _isFetchingAlarms;
     private List<AlarmModel>? _alarmModels;
     private DelegateCommand? _alarmSearchCommand;
     private AlarmSearchResultVm? _alarmSearchResults;
@@ -212,14 +214,17 @@ public class EventAlarmSearchResultVm : ModuleVmBase
                 }
                 catch (Exception)
                 {
-                    // ignored
+                    HideProgressSpinner();
+                }
+                finally
+                {
+                    _isFetchingAlarms = false;
                 }
             });
-        // These subscriptions are never stored, so Dispose does not end them; only _disposable is
-        // released.
-        _alarmService.CachedAlarms.Subscribe(v => { _cachedAlarms = v; });
-        _eventAlarmService.AlarmStream.Subscribe(x => _alarmModels = x);
-        resourceService.ResourceStream.Subscribe(v =>
+        // These subscriptions are combined into _disposable, so Dispose ends them as well.
+        IDisposable cachedAlarmsSubscription = _alarmService.CachedAlarms.Subscribe(v => { _cachedAlarms = v; });
+        IDisposable alarmStreamSubscription = _eventAlarmService.AlarmStream.Subscribe(x => _alarmModels = x);
+        IDisposable resourceSubscription = resourceService.ResourceStream.Subscribe(v =>
         {
             // Icon matching scans every resource for every row, so it runs off the UI thread.
             Task.Run(() =>
@@ -227,6 +232,7 @@ public class EventAlarmSearchResultVm : ModuleVmBase
                 UpdateAlarmResultsResourceIcons(alarmSearchResultVm);
             });
         });
+        _disposable = new CompositeDisposable(_disposable!, cachedAlarmsSubscription, alarmStreamSubscription, resourceSubscription);
     }
 
     public List<EventAlarmActionVm>? AlarmActionCollection
@@ -296,6 +302,11 @@ public class EventAlarmSearchResultVm : ModuleVmBase
             try
             {
                 SetTotalPage();
+                if (_currentPage > TotalPages)
+                {
+                    _currentPage = TotalPages;
+                    RaisePropertyChanged(nameof(CurrentPage));
+                }
                 await RefreshPage();
             }
             catch (Exception)
@@ -550,6 +561,10 @@ public class EventAlarmSearchResultVm : ModuleVmBase
         }
         catch (Exception e) when (e is TaskCanceledException or OperationCanceledException)
         {
+        }
+        catch (Exception)
+        {
+            // ignored
         }
         finally
         {
@@ -878,8 +893,10 @@ public class EventAlarmSearchResultVm : ModuleVmBase
     private void ExecuteNextAlarmPageCommand()
     {
         AlarmSearchResultDetails? last = AlarmSearchResults?.AlarmQuerySearchResult.LastOrDefault();
-        // Stops once the server marked the results final or nothing has been loaded yet.
-        if (last == null || AlarmSearchResults!.IsFinalResult) return;
+        // Stops once the server marked the results final, nothing has been loaded yet, or a fetch
+        // is still pending.
+        if (last == null || AlarmSearchResults!.IsFinalResult || _isFetchingAlarms) return;
+        _isFetchingAlarms = true;
         if (_disposable != null) ShowProgressSpinner();
         // The fetch offset is page times rows per page. With 50 rows per page, the second call
         // (_alarmResultPage 1) fetches from row 50. The page counter advances only after a
