@@ -303,6 +303,7 @@ internal class EventAlarmVm : SearchVm
         }
         catch (Exception)
         {
+            HideProgressSpinner();
         }
     }
 
@@ -558,6 +559,7 @@ internal class EventAlarmVm : SearchVm
                 // Nothing waits for the save prompt here. The toggle below runs whatever the user
                 // later answers.
                 _currentSelectedEventAlarmQueryVm = SelectedEventAlarmQueryVm;
+                _eventAlarmQueryVm = null;
                 if (!SelectedEventAlarmQueryVm.CompareClone())
                     if (SelectedEventAlarmQueryVm.Validate())
                         _dialogService?.ShowDialog(_saveDialogVm);
@@ -893,6 +895,7 @@ internal class EventAlarmVm : SearchVm
         }
         finally
         {
+            EventAlarmQueryCollection ??= CollectionViewSource.GetDefaultView(_eventAlarmQueryCollection);
             HideProgressSpinner();
         }
     }
