@@ -49,6 +49,7 @@ namespace Dravavik.Search.ViewModels
         internal override void Restore(BaseRule cloned)
         {
             SelectedRule = ((LPRRule)cloned).SelectedRule;
+            SetProperty(ref _selectedValue, ((LPRRule)cloned).SelectedValue, nameof(SelectedValue));
         }
 
         internal override void Reset()

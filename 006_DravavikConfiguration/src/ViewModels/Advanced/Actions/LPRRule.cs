@@ -41,6 +41,7 @@ public class LPRRule : BaseRule
     {
         var otherRule = (LPRRule)cloned;
         SelectedRule = otherRule.SelectedRule;
+        SelectedValue = otherRule.SelectedValue;
     }
 
     internal override void Reset()
