@@ -33,7 +33,7 @@ public sealed class MuseumSearchCanvasVm: ModuleVmBase
 
         // Without server support, the AI query view model stays null and EnableAIFilter stays
         // false. Callers must use null-conditional access, as ResetAIFilter does.
-        if (serverFeatures.MuseumSearchAIFiltersSupported)
+        if (serverFeatures?.MuseumSearchAIFiltersSupported == true)
         {
             _museumSearchAIQueryVm = new MuseumSearchAIQueryVm();
             _museumSearchSettingsVm.EnableAIFilter = true;

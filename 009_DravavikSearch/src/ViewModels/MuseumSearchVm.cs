@@ -622,12 +622,12 @@ public class MuseumSearchVm : SearchVm
                 Sensitivity = MuseumSearchCanvasVm.MuseumSearchSettingsVm.SelectedObjectSizeInBlocks,
                 StartTime = From.ToUniversalTime().ToString(DateFormat),
                 SearchWindowSize =
-                    $"PT{MuseumSearchCanvasVm.MuseumSearchSettingsVm.SelectedEpisodeTimeInSec:0.0}00S",
+                    FormattableString.Invariant($"PT{MuseumSearchCanvasVm.MuseumSearchSettingsVm.SelectedEpisodeTimeInSec:0.0}00S"),
                 Timeout = System.Xml.XmlConvert.ToString(TimeSpan.FromSeconds(40)),
                 RegionOfInterest = region.ToArray()
             };
 
-            if (_serverFeatures.MuseumSearchAIFiltersSupported)
+            if (_serverFeatures?.MuseumSearchAIFiltersSupported == true)
             {
                 request.ObjectTypeSearch = MuseumSearchCanvasVm.MuseumSearchAIQueryVm.ObjectTypeSearch;
                 request.SelectedObjectTypes = MuseumSearchCanvasVm.MuseumSearchAIQueryVm.SelectedObjectTypes;
