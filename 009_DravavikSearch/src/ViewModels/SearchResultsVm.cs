@@ -186,12 +186,14 @@ namespace Dravavik.Search.ViewModels
             // GetVideoClip.
             base.Dispose();
             FloatingResourceVmScreen?.Dispose();
+            foreach (var thumbnail in Thumbnails) thumbnail.Dispose();
         }
 
         public void Reset()
         {
             // Swaps in a fresh collection instead of clearing the old one. Playback stays blocked
             // until IsMediaPlaybackAllowed is set again.
+            foreach (var thumbnail in Thumbnails) thumbnail.Dispose();
             Thumbnails = [];
             IsMediaPlaybackAllowed = false;
         }
@@ -274,6 +276,12 @@ namespace Dravavik.Search.ViewModels
                     // turned masking on. An empty mask array counts as no masks.
                     var maskFlag = videoResourceVM.ResourceModel?.Masks?.Any() == true && MaskOn;
                     UIModel uiArg = await videoResourceVM.ConfigureModelForRecording(thumbnailDetails.Time);
+                    // A newer selection took the player meanwhile: this clip's player is dropped.
+                    if (thumbnailDetails != SelectedThumbnail)
+                    {
+                        videoResourceVM.Dispose();
+                        return;
+                    }
                     if (uiArg?.MasksInfo != null)
                     {
                         uiArg.MasksInfo.MaskFlag = maskFlag;
@@ -346,13 +354,14 @@ namespace Dravavik.Search.ViewModels
         private bool _isStartTime;
         private Helpers.Junction _left;
         private Helpers.Junction _right;
+        private IDisposable _cultureSubscription;
 
         public ThumbnailDetailsModel()
         {
             // Refreshes the time format strings after a culture change. The 300 ms delay gives the
             // locale service time to update its system formats, and the try/catch keeps errors
             // from escaping the async lambda.
-            _localeService.CultureInfoStream.Subscribe(async _ =>
+            _cultureSubscription = _localeService.CultureInfoStream.Subscribe(async _ =>
             {
                 try
                 {
@@ -365,6 +374,12 @@ namespace Dravavik.Search.ViewModels
                     // ignored;
                 }
             });
+        }
+
+        public override void Dispose()
+        {
+            _cultureSubscription?.Dispose();
+            base.Dispose();
         }
 
         public bool CanShowEpisodeDuration { get; set; }
