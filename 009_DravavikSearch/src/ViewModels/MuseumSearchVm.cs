@@ -399,7 +399,7 @@ public class MuseumSearchVm : SearchVm
             if (MuseumSearchCanvasVm != null) MuseumSearchCanvasVm.ImageUrl = null;
 
             // Held locally because _cts may be replaced by another search while the await is
-            // pending; only this search's source is disposed afterwards.
+            // pending; only this search's source is cleared and disposed afterwards.
             var tokenSource =
                 _cts;
 
@@ -407,7 +407,7 @@ public class MuseumSearchVm : SearchVm
                 .GetMuseumSearchPlaybackImage(ResourceModel.Id.ToString(), From, To, _cts.Token, 880, 756);
             try
             {
-                _cts = null;
+                if (_cts == tokenSource) _cts = null;
 
                 tokenSource?.Dispose();
 

@@ -542,7 +542,7 @@ public class ThumbnailSearchVm : SearchVm
         // First throws if no entry has this key. Keys join the resource name, grid caption and
         // time range, so identical searches give duplicate keys, and the first match wins.
         this._selectedQueryHistory = this.SearchQueryHistory.First<SearchHistory>(historyQuery => historyQuery.Key == key);
-        this.ThumbnailSearchResultsVm.Reset();
+        this.ThumbnailSearchResultsVm?.Reset();
         this.SearchControlVm.SetSelectedItem(this._selectedQueryHistory.ResourceId);
         this.ResourceModel = this.SearchControlVm.SelectedItem.ResourceModel;
         this.From = this._selectedQueryHistory.Query.StartTime;
@@ -558,7 +558,13 @@ public class ThumbnailSearchVm : SearchVm
     {
         this.ThumbnailSearchResultsVm.Reset();
         this.CurrentLayout = layout;
-        ThumbnailSearchQuery query = this.CloneQuery(this.SearchQuery);
+        ThumbnailSearchQuery query = this.SearchQuery != null ? this.CloneQuery(this.SearchQuery) : new ThumbnailSearchQuery
+        {
+            SourceId = this.ResourceModel.Id.ToString(),
+            StartTime = this.From,
+            EndTime = this.To,
+            Timeout = XmlConvert.ToString(TimeSpan.FromMinutes(1))
+        };
         query.ImageCount = this.CurrentLayout.RequestCount;
         if (this.ShowSearchQueryWindow)
         {
@@ -687,10 +693,12 @@ public class ThumbnailSearchVm : SearchVm
                             };
                         }
 
-                        // The field is cleared even if a newer search has already replaced it, so
-                        // after an older stream completes late, the newer search's source is no
-                        // longer reachable through _cts.
-                        this._cts = null;
+                        // The field is cleared only if it still holds this search's source, so a
+                        // newer search's source stays reachable through _cts.
+                        if (this._cts == localCts)
+                        {
+                            this._cts = null;
+                        }
 
                         // A source that was cancelled has already been disposed by the path that
                         // cancelled it, so only an uncancelled one is disposed here.
@@ -747,7 +755,8 @@ public class ThumbnailSearchVm : SearchVm
             }
         }
         // SearchQuery holds the last query that produced results, and ExecuteChangeLayoutCommand
-        // clones it. A layout change before any successful search passes null to CloneQuery.
+        // clones it. A layout change before any successful search builds a query from the current
+        // resource and time range instead.
         this.SearchQuery = query;
         // The resource is recorded with the query, so the next history entry is labelled with the
         // resource that produced the query, not with whatever resource is selected later.
