@@ -8,9 +8,10 @@ namespace Dravavik.Search.Views;
 public partial class ThumbnailSearchResultView : UserControl
 {
     /// <summary>
-    /// InitializeComponent is never called here, so the named elements in the XAML stay null.
+    /// InitializeComponent loads the XAML content and wires up its named elements.
     /// </summary>
     public ThumbnailSearchResultView()
     {
+        InitializeComponent();
     }
 }
