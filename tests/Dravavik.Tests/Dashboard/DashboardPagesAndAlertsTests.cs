@@ -9,6 +9,7 @@ using Dravavik.Dashboard.Contracts;
 using Dravavik.Dashboard.Models;
 using Dravavik.Dashboard.ViewModels;
 using Dravavik.Dashboard.ViewModels.ActivityMapping;
+using Dravavik.Dashboard.ViewModels.RecordingServer.Statistics;
 using Dravavik.Tests.Bootstrapper;
 using Prism.Ioc;
 using Prism.Unity;
@@ -97,5 +98,25 @@ public class DashboardPagesAndAlertsTests
         errors.OnNext(new SystemEvent { EventType = EventType.RecordingError, EventState = EventState.Warning, SourceType = SourceType.NVR, SourceId = nvr.Id });
 
         Assert.Equal(nvr.Id, (await payload).NotificationModel.SystemEvent.SourceId);
+    }
+
+    [Fact]
+    public void WarmStandbyShowsTheRecorderItBacksUp()
+    {
+        var primary = new Nvr { Id = Guid.NewGuid(), ServerSubType = ServerSubType.NVR, EndPoint = new() { Host = "10.0.0.5" } };
+        var standby = new Nvr { Id = Guid.NewGuid(), ServerSubType = ServerSubType.RedundancyNvr };
+        var failovers = new Subject<SystemEvent>();
+        var summary = new SummaryVm(Fake<IResourceService>.With(new() { ["get_" + nameof(IResourceService.NvrStream)] = _ => Observable.Return(new List<Nvr> { primary, standby }) }),
+            Fake<INvrService>.Create().Service, Fake<IAuthZService>.Create().Service,
+            Fake<IRecordingFailoverService>.With(new() { ["get_" + nameof(IRecordingFailoverService.RecordingFailoverStream)] = _ => failovers }),
+            Fake<IResourceNotificationService>.Create().Service);
+        var row = new StatisticsItemVm { NvrId = standby.Id, RedundantType = RedundantType.WarmStandby, AllocatedSize = 1 };
+        summary.NvrStatsCollectionData.Add(row);
+
+        // The standby's open event names the primary recorder it now records for.
+        failovers.OnNext(new SystemEvent { SourceId = standby.Id, EventState = EventState.Open, Time = DateTime.Now,
+            ExtraData = [new KeyValue { Key = "NvrId", Value = primary.Id.ToString() }] });
+
+        Assert.Equal("Recording  (Actively backing up NVR: 10.0.0.5)", row.Status);
     }
 }

@@ -92,7 +92,7 @@ public class DashboardTests
         {
             foreach (var sheet in ((XLWorkbook)args[1]).Worksheets)
             {
-                sheets.Add(sheet.RowsUsed().Select(r => $"{sheet.Name}: {string.Join("|", r.CellsUsed().Select(c => c.GetString()))}").ToList());
+                sheets.Add(sheet.Rows(1, sheet.LastRowUsed().RowNumber()).Select(r => $"{sheet.Name}: {string.Join("|", r.CellsUsed().Select(c => c.GetString()))}").ToList());
             }
             return null;
         });
@@ -107,6 +107,12 @@ public class DashboardTests
         // Models that differ only in letter case share one sheet, named by the upper-cased model.
         Assert.Equal("WD: Model|Serial|Type|Status", sheets[2][0]);
         Assert.Equal(new[] { "WD: WD|3|SATA|OK", "WD: wd|1|SATA|OK" }, sheets[2].Skip(1).Order(StringComparer.Ordinal));
+
+        // A second export writes the All sheet from row 2 again, with no blank rows.
+        var first = sheets.ToList();
+        sheets.Clear();
+        widget.ExecuteExportCommand("XLS");
+        Assert.Equal(first, sheets);
     }
 
     [Fact]
