@@ -112,4 +112,22 @@ public class SearchExportTests
         Assert.Equal(["Intrusion", "03/05/2024 14:07:09", "N/A", "N/A", "7", "OPEN", "N/A", "Door B, Camera A", "Call guard, Check, plan.pdf(2 KB)"],
             all.Row(2).Cells(1, 9).Select(c => c.GetString()));
     }
+
+    [Fact]
+    public async Task AlarmExportEndsOnAMissingNextPageAndGivesAnUnnamedAlarmItsOwnSheet()
+    {
+        var reports = new Queue<AlarmQueryReportResult?>([
+            new AlarmQueryReportResult { AlarmQueryReportList = [new AlarmQueryReportObject { AlarmID = 7, AlarmName = "Intrusion" }, new AlarmQueryReportObject { AlarmID = 8 }] },
+            null
+        ]);
+        var service = CreateService(Fake<IEventAlarmService>.With(new() { ["GetAlarmSearchReport"] = _ => Task.FromResult(reports.Dequeue()) }));
+
+        await service.ExportExcelAsync(new AlarmSearchRequest(), [], [], []);
+        await _firstSave.Task.WaitAsync(TimeSpan.FromSeconds(10));
+
+        var (file, workbook) = Assert.Single(_saved);
+        Assert.Matches(@"^Alarm Report\.\d{4}\.\d{2}\.\d{2}_\d{2}\.\d{2}\.xlsx$", file.Name);
+        Assert.Equal(["All", "N-A", "Intrusion"], workbook.Worksheets.Select(w => w.Name));
+        Assert.Equal("8", workbook.Worksheet("N-A").Cell("E2").GetString());
+    }
 }
