@@ -10,6 +10,8 @@ using Dravavik.Tests.Bootstrapper;
 using Prism.Events;
 using Prism.Ioc;
 using Prism.Unity;
+using System.Globalization;
+using System.Reactive.Subjects;
 using Unity;
 using Xunit;
 
@@ -76,5 +78,19 @@ public class SearchTabsAndPlayersTests
         var vm = model.GetResourceVm(null, false);
 
         Assert.IsType(tile, vm);
+    }
+
+    [Fact]
+    public void ADisposedResultTileStopsFollowingTheCulture()
+    {
+        // Each search builds its tiles anew; the results view disposes the ones it drops.
+        var culture = new Subject<CultureInfo>();
+        ((UnityContainerExtension)ContainerLocator.Container).Instance.RegisterInstance(Fake<ILocaleService>.With(new() { ["get_CultureInfoStream"] = _ => culture }));
+        var tile = new ThumbnailDetailsModel();
+        Assert.True(culture.HasObservers);
+
+        tile.Dispose();
+
+        Assert.False(culture.HasObservers);
     }
 }
