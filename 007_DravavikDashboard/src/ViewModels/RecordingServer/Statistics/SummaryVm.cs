@@ -62,16 +62,14 @@ public class SummaryVm : LocaleVm
 
 
         // Keeps only redundancy servers; Load reads this list, so it stays empty until the stream
-        // has emitted at least once.
-        _disposable.Add(_resourceService.NvrStream.Select(s => s.Where(v =>
+        // has emitted at least once. The full list is kept too, for the servers a standby backs up.
+        _disposable.Add(_resourceService.NvrStream.Do(s => _allNvrList = s.ToList()).Select(s => s.Where(v =>
                     v.ServerSubType == ServerSubType.RedundancyNvr)
                 .ToList())
             .Subscribe(n =>
             {
                 _nvrList = n.ToList();
             }));
-
-        _disposable.Add(_resourceService.NvrStream.Subscribe(s => _allNvrList = s.ToList()));
 
         // Failover events can arrive before Load has filled the rows; those with no matching row
         // are dropped here and replayed later by ProcessCachedEvent.
