@@ -10,7 +10,7 @@ public enum GroupOperationType
     GroupRename,
     OrderChange,    
     ParentChange,
-    // Appended for the Configuration module (006), which names these.
+    // The Configuration module (006) uses these.
     Move,
     AddAndMove,
     Update,

@@ -12,6 +12,6 @@ public enum ResourcePermission
     PTZ,
     ViewResource,
     Masking,
-    // Appended for the Configuration module (006), which names these.
+    // The Configuration module (006) uses these.
     OPERATE
 }

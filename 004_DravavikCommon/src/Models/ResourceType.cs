@@ -56,7 +56,7 @@ public enum ResourceType
     VmdcPlayer,
     WheelDrive,
     MapPinned,
-    // Appended for the Configuration module (006), which names these.
+    // The Configuration module (006) uses these.
     Door,
     Encoder,
     Input,
@@ -66,7 +66,7 @@ public enum ResourceType
     Relay,
     RelayPanel,
     Sensor,
-    // Appended for Search (009), the alarm view models (002) and Configuration (006), which name these.
+    // Search (009), the alarm view models (002) and Configuration (006) use these.
     AVG,
     Analytic,
     AudioChannel,
@@ -76,7 +76,7 @@ public enum ResourceType
     DomeCamera,
     ExternalCamera,
     FixedAudioOutputDevice,
-    // Appended for the Configuration module (006), which names these.
+    // The Configuration module (006) uses these.
     IPCamera,
     IPStation,
     AccessControlPanel,
@@ -84,7 +84,7 @@ public enum ResourceType
     ResourceConnection,
     RemovedAudioChannel,
     RemovedVideoChannel,
-    // Appended for 006's groups hierarchy (ResourceTreeVm lists speaker channels beside the audio ones).
+    // Used by 006's groups hierarchy (ResourceTreeVm lists speaker channels beside the audio ones).
     SpeakerChannel,
     RemovedSpeakerChannel,
     MapContainer,
@@ -124,10 +124,10 @@ public enum ResourceType
     Sequence,
     DataFeed,
     PresetTour,
-    // Appended for 006's alarms page (AlarmDetailVm.IsValidResource: the related resources an alarm offers).
+    // Used by 006's alarms page (AlarmDetailVm.IsValidResource: the related resources an alarm offers).
     DIFood,
     VStream,
     VirtualCamera,
-    // Appended for 006's integration partners page (PartnersItemVm: a VAX partner's users).
+    // Used by 006's integration partners page (PartnersItemVm: a VAX partner's users).
     VaxUser
 }

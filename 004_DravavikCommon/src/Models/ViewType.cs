@@ -11,6 +11,6 @@ public enum ViewType
     Perimeter,
     CustomPerimeter = 4,
     SelfieVertical,
-    // Appended for the Configuration module (006); it takes the unnamed value 3.
+    // The Configuration module (006) uses this; it takes the unnamed value 3.
     PanoramaView = 3
 }

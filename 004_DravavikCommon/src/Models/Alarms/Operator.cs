@@ -19,7 +19,7 @@ public enum Operator
     OrElse = 10,
     Regex = 11,
     XPath = 12,
-    // Appended for the Configuration module (006), which names these.
+    // The Configuration module (006) uses these.
     CompoundLogic = 13,
     Contains = 14,
     DoesNotContain = 15

@@ -8,7 +8,7 @@ public enum Scope
     None,
     SingleEvent,
     MultipleEvents,
-    // Appended for the Configuration module (006), which names these.
+    // The Configuration module (006) uses these.
     Event,
     EventCondition,
     CompoundLogic

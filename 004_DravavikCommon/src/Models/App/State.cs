@@ -12,7 +12,7 @@ public enum State
     Free,
     Trial,
     Valid,
-    // Appended for the Configuration module (006), which names these.
+    // The Configuration module (006) uses these.
     Licensed,
     Evaluation
 }

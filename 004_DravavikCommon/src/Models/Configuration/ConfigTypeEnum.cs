@@ -35,7 +35,7 @@ public enum ConfigTypeEnum
     ResourceDetails,
     Network,
     NvrRecordingHealth,
-    // Appended for the Configuration module (006), which names these.
+    // The Configuration module (006) uses these.
     Channels,
     Resource,
     Cameras

@@ -16,7 +16,7 @@ namespace Dravavik.Common.Models.Enums
         Ignore,
         Start,
         Stop,
-        // Appended for the Configuration module (006), which names these.
+        // The Configuration module (006) uses these.
         Added,
         Update
     }

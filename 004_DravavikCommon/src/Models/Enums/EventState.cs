@@ -43,13 +43,13 @@ namespace Dravavik.Common.Models.Enums
         ActionRequired = 1 << 16,
         Down = 1 << 17,
         Error = 1 << 18,
-        // Appended for the Configuration module (006), which names these.
+        // The Configuration module (006) uses these.
         Active = 1 << 19,
         Available = 1 << 20,
         NotAvailable = 1 << 21,
         Start = 1 << 22,
         Connected = 1 << 23,
-        // Appended for 006 as well; past 1 << 23 they take plain consecutive values (no bit flags).
+        // Also used by 006; past 1 << 23 these take plain consecutive values (no bit flags).
         Stop,
         Running,
         Enabled,

@@ -579,7 +579,7 @@ namespace Dravavik.Common.Models.Enums
         VideoAIJobStopped = 20061,
         Dashboard = 20062,
         NotifyVax = 20065,
-        // Appended for the Configuration module (006), which names these.
+        // The Configuration module (006) uses these.
         ArchivingCommunicationFailure,
         AudioAbnormalDetection,
         AudioLevelDetection,
@@ -630,7 +630,7 @@ namespace Dravavik.Common.Models.Enums
         Temperature,
         TemperatureAdvanceAlarm,
         UpgradeCompleteInfo,
-        // Appended for Search (009) and the alarm view models (002), which name these.
+        // Search (009) and the alarm view models (002) use these.
         VMDDetected,
         VehiclePlateDetectionEvent,
         MotionDetected,
@@ -657,7 +657,7 @@ namespace Dravavik.Common.Models.Enums
         AI_EVENT_VEHICLE_DETECTION,
         VIDEO_LOSS,
         GeneralDataChanged,
-        // Appended for 006's advanced view models (DravavikEventHelper, PartnerEventHelper), which name these.
+        // 006's advanced view models (DravavikEventHelper, PartnerEventHelper) use these.
         CMSAlarm,
         ExternalAlarmIsActivated,
         CameraGoesOnline,
@@ -686,7 +686,7 @@ namespace Dravavik.Common.Models.Enums
         RestorePasswordReset,
         RestoreNvrSuccess,
         Connection,
-        // Appended for 006's alarms page (Advanced/Alarms/AlarmDetailVm), which names these.
+        // 006's alarms page (Advanced/Alarms/AlarmDetailVm) uses these.
         AnyEvent,
         AllGroupEvents,
         DatabaseStatusChangedEvent,
@@ -702,7 +702,7 @@ namespace Dravavik.Common.Models.Enums
         LprTestEvent,
         VehiclePlateNotDetectedEvent,
         StorageUsageThresholdEvent,
-        // Appended for 006 DravavikEventVm (the event picker of rules and recording plans): the
+        // Used by 006 DravavikEventVm (the event picker of rules and recording plans): the
         // events it offers and the stored rule types they map to (TransformEventType).
         DigitalInputPresence,
         AlarmEvent,
@@ -723,9 +723,9 @@ namespace Dravavik.Common.Models.Enums
         TimelapseRecordingStarted,
         BasicCmsMappingReceived,
         UpdateStatusDatabase,
-        // Appended for 006's alarms page (AlarmResourceVm: a serial-state condition's extra data).
+        // Used by 006's alarms page (AlarmResourceVm: a serial-state condition's extra data).
         SerialState,
-        // Appended for 006's recording plans (RecordingConfigVm: the condition that the plan's schedule starts).
+        // Used by 006's recording plans (RecordingConfigVm: the condition that the plan's schedule starts).
         ScheduleStart
     }
 }

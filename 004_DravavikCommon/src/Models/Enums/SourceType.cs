@@ -148,7 +148,7 @@ namespace Dravavik.Common.Models.Enums
         V700Camera = SqlDatabase + 1,
         Vax = V700Camera + 1,
         RecordingArea,
-        // Appended for the Configuration module (006), which names these.
+        // The Configuration module (006) uses these.
         Analog,
         Audio,
         Digital,
@@ -158,7 +158,7 @@ namespace Dravavik.Common.Models.Enums
         SystemEvent,
         VaxEvent,
         Video,
-        // Appended for the Configuration module (006), which names these.
+        // The Configuration module (006) uses these.
         IpAddress,
         Default,
         EventListenerOutcome,

@@ -8,7 +8,7 @@ namespace Dravavik.Common.Models.NVR
         Archiving,
         Recording,
         Unknown,
-        // Appended for the Configuration module (006), which names these.
+        // The Configuration module (006) uses these.
         VMS
     }
 

@@ -12,7 +12,7 @@ namespace Dravavik.Common.Models.NVR
         Ram,
         Removable,
         Unknown,
-        // Appended for the Configuration module (006), which names these.
+        // The Configuration module (006) uses these.
         Cloud,
         Getlocal,
         NAS

@@ -8,6 +8,6 @@ public enum RedundantType
     None,
     Redundant,
     WarmStandby,
-    // Appended for the Configuration module (006), which names these.
+    // The Configuration module (006) uses these.
     Slave
 }

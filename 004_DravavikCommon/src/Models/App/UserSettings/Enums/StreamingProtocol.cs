@@ -10,6 +10,6 @@ public enum StreamingProtocol
     TCP,
     HTTP,
     HTTPS,
-    // Appended for the Configuration module (006), which names these.
+    // The Configuration module (006) uses these.
     WebSocket
 }
