@@ -30,10 +30,10 @@ namespace Dravavik.Alarms.ViewModels
             {
                 // Each flag is set only when a step with that fixed id is present; step order and
                 // duplicates make no difference.
-                IsAckMandatory = _action.Steps.Any(v => v.Id == "ac5b419f-5822-458f-a200-37d5d19cfbc9");
-                IsCommentMandatory = _action.Steps.Any(v => v.Id == "3a8646a0-fd78-4501-99c5-bac2b745fbef");
-                CanShowNextAction = _action.Steps.Any(v => v.Id == "0bea9fa3-0204-4691-9952-31ffa9058bf1");
-                IsAttachmentAllowed = _action.Steps.Any(v => v.Id == "f4c58ae7-c8c0-415e-87ed-5355a9c6b095");
+                IsAckMandatory = _action.Steps.Any(v => v.Id == Dravavik.Common.Models.Alarms.AlarmConstants.AckMandatoryId);
+                IsCommentMandatory = _action.Steps.Any(v => v.Id == Dravavik.Common.Models.Alarms.AlarmConstants.CommentMandatoryId);
+                CanShowNextAction = _action.Steps.Any(v => v.Id == Dravavik.Common.Models.Alarms.AlarmConstants.CanShowNextActionId);
+                IsAttachmentAllowed = _action.Steps.Any(v => v.Id == Dravavik.Common.Models.Alarms.AlarmConstants.AttachmentAllowedId);
             }
             // Only the first attached document is shown; with none, the file fields stay null.
             var file = _action.Documents?.FirstOrDefault();
