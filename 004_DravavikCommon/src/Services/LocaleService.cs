@@ -55,7 +55,7 @@ namespace Dravavik.Common.Services
             SubscribeCultureChange();
 
             _cacheService = cacheService;
-            NotificationChannel = (IObservable<bool>)_notificationStream;
+            NotificationChannel = _notificationStream;
             // Must run before CurrentLocale is resolved, because ProcessNewLocale only accepts
             // keys found in LocaleList.
             LoadLocaleFiles();
