@@ -1380,7 +1380,7 @@ public class AlarmDetailsVm : LocaleVm
                     _localeService?.GetLocaleString(_alarmAdditionalInfo.EventDetailObject.LPRType.ToString());
                 var sourceVm =
                     _resourceService.ResourceStreamModels.FirstOrDefault(r => r.Id.ToString() == AlarmHistory.SourceID);
-                if (sourceVm != null && sourceVm as ResourceModel is { VideoSensor: not null })
+                if (sourceVm != null && sourceVm is { VideoSensor: not null })
                 {
                     var camResource = _resourceService.ResourceStreamModels.FirstOrDefault(v =>
                         (v.ResourceType == ResourceType.ExternalCamera ||
