@@ -490,8 +490,7 @@ public class ResourceService : IResourceService
     public async Task<Device> GetDeviceById(Guid id)
     {
         var url = $"/AppServer/api/v1/devices/{id}";
-        var res = await _webApiClient.GetAsync<Device>(url, CancellationToken.None).ConfigureAwait(false);
-        return res;
+        return await _webApiClient.GetAsync<Device>(url, CancellationToken.None).ConfigureAwait(false);
     }
 
     /// <summary>
@@ -636,18 +635,16 @@ public class ResourceService : IResourceService
     {
         var url =
             "/AppServer/api/v1/videos/" + sourceId + "/ptz/preset-tours";
-        var presetTourDetails = await _webApiClient.GetAsync<List<PTZPresetTourDetails>>(
+        return await _webApiClient.GetAsync<List<PTZPresetTourDetails>>(
             url,
             ct).ConfigureAwait(false);
-        return presetTourDetails;
     }
 
     public async Task<PTZOption?> GetPTZOption(Guid sourceId)
     {
         var url = $"/AppServer/api/v1/videos/{sourceId}/ptz/options";
-        var option = await _webApiClient.GetAsync<PTZOption>(url,
+        return await _webApiClient.GetAsync<PTZOption>(url,
             CancellationToken.None).ConfigureAwait(false);
-        return option;
     }
 
     /// <summary>
@@ -779,10 +776,9 @@ public class ResourceService : IResourceService
     public async Task<List<RecordingStream>> GetRecordingStreamList(Guid sourceId)
     {
         var url = "/AppServer/api/v1/videos/" + sourceId.ToString() + "/playbacks";
-        var recordingInfo = await _webApiClient.GetAsync<List<RecordingStream>>(
+        return await _webApiClient.GetAsync<List<RecordingStream>>(
             url,
             CancellationToken.None).ConfigureAwait(false);
-        return recordingInfo;
     }
 
     /// <summary>
@@ -795,8 +791,7 @@ public class ResourceService : IResourceService
         var recordingInfo = await _webApiClient.GetAsync<List<RecordingStream>>(
             url,
             CancellationToken.None).ConfigureAwait(false);
-        var recordingStreams = recordingInfo;
-        var recording = recordingStreams?.FirstOrDefault();
+        var recording = recordingInfo?.FirstOrDefault();
         var streams = GetVideoStream(sourceId);
 
         var nvrStreamingInfo = streams?.FirstOrDefault()?.NvrStreamingInfo;
@@ -1341,14 +1336,13 @@ public class ResourceService : IResourceService
                 var stream = nvrModels.FirstOrDefault(s => s.Id == r.Id);
                 if (stream is not null)
                 {
-                    var nvr = r;
-                    if (nvr is not null)
+                    if (r is not null)
                     {
                         nvrModels.Remove(stream);
-                        nvrModels.Add(nvr);
+                        nvrModels.Add(r);
                         canUpdateCachedNvrs = true;
                         _nvrUpdates.OnNext(new NotificationPayload<Nvr>
-                            { NotificationType = NotificationType.Modified, Item = nvr });
+                            { NotificationType = NotificationType.Modified, Item = r });
                     }
                 }
             }
@@ -2038,8 +2032,7 @@ public class ResourceService : IResourceService
         else
         {
             var url = "/AppServer/api/v1/resource-groups/tree";
-            var resources = await _webApiClient.GetAsync<ResourceGroupModel>(url, CancellationToken.None).ConfigureAwait(false);
-            group = resources;
+            group = await _webApiClient.GetAsync<ResourceGroupModel>(url, CancellationToken.None).ConfigureAwait(false);
         }
 
         if (group is not null)
