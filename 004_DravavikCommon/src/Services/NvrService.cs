@@ -94,8 +94,7 @@ public class NvrService : INvrService
     public async Task<NvrStatistics> LoadNvrsStatistics(string? id = null)
     {
         string endpoint = id == null ? $"{HttpEndpointConstants.NVRS}/statistics" : $"{HttpEndpointConstants.NVRS}/{id}/statistics";
-        var res = await _webApiClient.GetAsync<NvrStatistics>(endpoint, CancellationToken.None).ConfigureAwait(false);
-        return res;
+        return await _webApiClient.GetAsync<NvrStatistics>(endpoint, CancellationToken.None).ConfigureAwait(false);
     }
 
     public async Task<bool> SaveNvrData(NvrSaveModel model)
@@ -113,9 +112,7 @@ public class NvrService : INvrService
     public async Task<ResponseModel<AddResponseModel, ErrorModel>?> AddNvr(AddDiscoveredNvrModel model)
     {
         var endpoint = $"{HttpEndpointConstants.NVRS}";
-        var response = await _webApiClient.PostAsyncWithErrorResponse<AddResponseModel, ErrorModel, AddDiscoveredNvrModel>(endpoint, model, CancellationToken.None).ConfigureAwait(false);
-
-        return response;
+        return await _webApiClient.PostAsyncWithErrorResponse<AddResponseModel, ErrorModel, AddDiscoveredNvrModel>(endpoint, model, CancellationToken.None).ConfigureAwait(false);
     }
 
     public async Task<bool> UpdateNvrRemoteSetting(List<NetworkInterface> model, Guid id)
@@ -175,17 +172,13 @@ public class NvrService : INvrService
     public async Task<ResponseModel<string, ErrorModel>?> TestConnection(NetworkDriveTestConnectionPayload model, Guid nvrId)
     {
         string endpoint = $"{HttpEndpointConstants.NVRS}/{nvrId}/network-mapping/test";
-        var response = await _webApiClient.PostAsyncWithErrorResponse<string, ErrorModel, NetworkDriveTestConnectionPayload>(endpoint, model, CancellationToken.None).ConfigureAwait(false);
-
-        return response;
+        return await _webApiClient.PostAsyncWithErrorResponse<string, ErrorModel, NetworkDriveTestConnectionPayload>(endpoint, model, CancellationToken.None).ConfigureAwait(false);
     }
 
     public async Task<ResponseModel<string, ErrorModel>?> TestConnection(NetworkCloudDriveTestConnectionPayload model, Guid nvrId)
     {
         string endpoint = $"{HttpEndpointConstants.NVRS}/{nvrId}/network-mapping/test";
-        var response = await _webApiClient.PostAsyncWithErrorResponse<string, ErrorModel, NetworkCloudDriveTestConnectionPayload>(endpoint, model, CancellationToken.None).ConfigureAwait(false);
-
-        return response;
+        return await _webApiClient.PostAsyncWithErrorResponse<string, ErrorModel, NetworkCloudDriveTestConnectionPayload>(endpoint, model, CancellationToken.None).ConfigureAwait(false);
     }
 
     public async Task<ErrorModel?> AddNetworkDrive(AddArchiveDrivePayload model, Guid nvrId)
