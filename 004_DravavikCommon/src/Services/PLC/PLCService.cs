@@ -194,9 +194,7 @@ public class PLCService : IPLCService
         var res = await _webApiClient.GetAsync<string>(CancellationToken.None, uri).ConfigureAwait(false);
         if (string.IsNullOrWhiteSpace(res)) return null;
 
-        var options = JsonConvert.DeserializeObject<DeviceOptions>(res);
-
-        return options;
+        return JsonConvert.DeserializeObject<DeviceOptions>(res);
     }
 
     public async Task<List<PLCInterfaceData>> GetInterfaceData()
@@ -205,9 +203,7 @@ public class PLCService : IPLCService
         var res = await _webApiClient.GetAsync<string>(CancellationToken.None, uri).ConfigureAwait(false);
         if (string.IsNullOrWhiteSpace(res)) return null;
 
-        var interfaces = JsonConvert.DeserializeObject<List<PLCInterfaceData>>(res);
-
-        return interfaces;
+        return JsonConvert.DeserializeObject<List<PLCInterfaceData>>(res);
     }
 
     /// <summary>
