@@ -356,8 +356,7 @@ public class AuthService : IAuthService
                     {
                         break;
                     }
-                    var response = await _webApiClient.PostAsync<KeepAliveResponse>(KeepAliveUrl, CancellationToken.None);
-                    _keepAliveResponse = response;
+                    _keepAliveResponse = await _webApiClient.PostAsync<KeepAliveResponse>(KeepAliveUrl, CancellationToken.None);
                     if (_keepAliveResponse != null)
                     {
                         _tokenProvider.Token = _keepAliveResponse.Token;
