@@ -36,8 +36,7 @@ namespace Dravavik.Common.Models.Notifications
                     return null;
                 }
 
-                string xmlContend = "<root>" + "<xml>" + Message + "</xml>" + "</root>";
-                return xmlContend;
+                return "<root>" + "<xml>" + Message + "</xml>" + "</root>";
             }
         }
     }
