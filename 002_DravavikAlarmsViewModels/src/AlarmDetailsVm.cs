@@ -769,11 +769,10 @@ public class AlarmDetailsVm : LocaleVm
 
             if (uiModel != null)
             {
-                var bimodalModel = uiModel;
                 vidResVm.IsOnSlowSpeed = false;
                 vidResVm.PlayerSpeed = 1;
-                vidResVm.UIModel = bimodalModel;
-                await vidResVm.ApplyBookmark(bimodalModel);
+                vidResVm.UIModel = uiModel;
+                await vidResVm.ApplyBookmark(uiModel);
             }
         }
         catch (Exception ex) when (ex is TaskCanceledException or OperationCanceledException)
@@ -823,10 +822,9 @@ public class AlarmDetailsVm : LocaleVm
             var uiModel = await audResVm.ConfigureModelForRecordingLive();
 
 
-            var bimodalModel = uiModel;
             audResVm.IsOnSlowSpeed = false;
             audResVm.PlayerSpeed = 1;
-            audResVm.UIModel = bimodalModel;
+            audResVm.UIModel = uiModel;
         }
         catch (Exception ex) when (ex is TaskCanceledException or OperationCanceledException)
         {
