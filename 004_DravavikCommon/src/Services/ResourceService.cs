@@ -2056,7 +2056,7 @@ public class ResourceService : IResourceService
         return resources;
     }
 
-    private async Task<List<ResourceModel>> LoadResourceModels1()
+    private async Task<List<ResourceModel>> LoadVideoResourceModels()
     {
         var url = "/AppServer/api/v1/videos";
         return await _webApiClient.GetAsync<List<ResourceModel>>(url,
