@@ -543,7 +543,7 @@ public class WebApiClient : IWebApiClient
         return string.Format(format, _configService.ServerUrl, token);
     }
 
-    public async Task<IObservable<double>> GetWebDownloadAsync1(string file, string urlPart,
+    public async Task<IObservable<double>> GetWebClientDownloadAsync(string file, string urlPart,
         CancellationToken cancellationToken)
     {
         if (cancellationToken.Equals(CancellationToken.None))
