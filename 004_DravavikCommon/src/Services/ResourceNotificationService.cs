@@ -1101,10 +1101,10 @@ namespace Dravavik.Common.Services
 
         private void HandleAddedDevice(List<SystemEvent> @event)
         {
-            var deleted = @event.Where(v => v.SourceType == SourceType.Device).ToList();
-            if (deleted.Any())
+            var devices = @event.Where(v => v.SourceType == SourceType.Device).ToList();
+            if (devices.Any())
             {
-                var added = deleted.Select(v =>
+                var added = devices.Select(v =>
                 {
                     var json = v.GetObject()?.Value;
                     if (json == null) return null;
