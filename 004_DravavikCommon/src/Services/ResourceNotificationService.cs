@@ -700,26 +700,26 @@ namespace Dravavik.Common.Services
         /// </summary>
         private void HandleAddedResources(List<SystemEvent> @event)
         {
-            var canHandleAddedResources = @event.Select(v =>
+            var addedResources = @event.Select(v =>
             {
                 var json0 = v.GetObject()?.Value;
                 if (json0 == null) return null;
                 return JsonConvert.DeserializeObject<ResourceData>(json0);
             }).Where(r => r != null && r.Data != null && r.Name == nameof(Resource)).ToList();
-            if (canHandleAddedResources.Any())
+            if (addedResources.Any())
             {
-                HandleAddedResourceModels(canHandleAddedResources);
+                HandleAddedResourceModels(addedResources);
                 HandleAddedActionPlan(@event);
             }
             else
             {
-                var canHandleAddedPartnerDetail = @event.Select(v =>
+                var addedPartnerDetails = @event.Select(v =>
                 {
                     var json0 = v.GetObject()?.Value;
                     if (json0 == null) return null;
                     return JsonConvert.DeserializeObject<ResourceData>(json0);
                 }).Where(r => r != null && r.Data != null && r.Name == nameof(SourceType.PartnerDetails)).ToList();
-                if (canHandleAddedPartnerDetail.Any()) HandleAddedActionPlan(@event);
+                if (addedPartnerDetails.Any()) HandleAddedActionPlan(@event);
             }
         }
 
