@@ -702,9 +702,9 @@ namespace Dravavik.Common.Services
         {
             var addedResources = @event.Select(v =>
             {
-                var json0 = v.GetObject()?.Value;
-                if (json0 == null) return null;
-                return JsonConvert.DeserializeObject<ResourceData>(json0);
+                var json = v.GetObject()?.Value;
+                if (json == null) return null;
+                return JsonConvert.DeserializeObject<ResourceData>(json);
             }).Where(r => r != null && r.Data != null && r.Name == nameof(Resource)).ToList();
             if (addedResources.Any())
             {
@@ -715,9 +715,9 @@ namespace Dravavik.Common.Services
             {
                 var addedPartnerDetails = @event.Select(v =>
                 {
-                    var json0 = v.GetObject()?.Value;
-                    if (json0 == null) return null;
-                    return JsonConvert.DeserializeObject<ResourceData>(json0);
+                    var json = v.GetObject()?.Value;
+                    if (json == null) return null;
+                    return JsonConvert.DeserializeObject<ResourceData>(json);
                 }).Where(r => r != null && r.Data != null && r.Name == nameof(SourceType.PartnerDetails)).ToList();
                 if (addedPartnerDetails.Any()) HandleAddedActionPlan(@event);
             }
@@ -732,9 +732,9 @@ namespace Dravavik.Common.Services
                 {
                     try
                     {
-                        var json0 = v.GetObject()?.Value;
-                        return json0 != null
-                            ? JsonConvert.DeserializeObject<ExternalPartnerData>(json0!)?.Data
+                        var json = v.GetObject()?.Value;
+                        return json != null
+                            ? JsonConvert.DeserializeObject<ExternalPartnerData>(json!)?.Data
                             : null;
                     }
                     catch (Exception e)
@@ -864,10 +864,10 @@ namespace Dravavik.Common.Services
         {
             return streams.Select(v =>
             {
-                var json0 = v.GetObject()?.Value;
+                var json = v.GetObject()?.Value;
                 try
                 {
-                    var jObj = JObject.Parse(json0!);
+                    var jObj = JObject.Parse(json!);
                     var data = (JObject)jObj["Data"];
                     return data.SelectToken(nameof(BaseStream.SourceType)).ToObject<SourceType>() switch
                     {
@@ -1192,10 +1192,10 @@ namespace Dravavik.Common.Services
             {
                 var res = streams.Select(v =>
                 {
-                    var json0 = v.GetObject()?.Value;
+                    var json = v.GetObject()?.Value;
                     try
                     {
-                        var jObj = JObject.Parse(json0!);
+                        var jObj = JObject.Parse(json!);
                         var data = (JObject)jObj["Data"];
                         return data.SelectToken(nameof(BaseStream.SourceType)).ToObject<SourceType>() switch
                         {
