@@ -517,38 +517,38 @@ public class VmdcService : IVmdcService
     /// number, name (ignoring case) or grid replaces those fields. A change notification goes out
     /// only when something changed.
     /// </summary>
-    private void UpdateParticipantChange(MonitorInfoResponse monitorInfoResponses)
+    private void UpdateParticipantChange(MonitorInfoResponse monitorInfoResponse)
     {
         var entryUpdated = false;
-        var resp = _vmdcParticipants;
+        var participants = _vmdcParticipants;
 
-        var info = resp.FirstOrDefault(d => d.Id == monitorInfoResponses.Id);
+        var info = participants.FirstOrDefault(d => d.Id == monitorInfoResponse.Id);
 
         if (info != null)
         {
-            if (monitorInfoResponses.GridId == -1)
+            if (monitorInfoResponse.GridId == -1)
             {
-                resp.Remove(info);
+                participants.Remove(info);
                 entryUpdated = true;
             }
             else
             {
-                if (info.MonitorId != monitorInfoResponses.MonitorId ||
-                    !info.MonitorName.EqualsIgnoreCase(monitorInfoResponses.MonitorName) ||
-                    info.GridId != monitorInfoResponses.GridId)
+                if (info.MonitorId != monitorInfoResponse.MonitorId ||
+                    !info.MonitorName.EqualsIgnoreCase(monitorInfoResponse.MonitorName) ||
+                    info.GridId != monitorInfoResponse.GridId)
                 {
-                    info.MonitorId = monitorInfoResponses.MonitorId;
-                    info.MonitorName = monitorInfoResponses.MonitorName;
-                    info.GridId = monitorInfoResponses.GridId;
+                    info.MonitorId = monitorInfoResponse.MonitorId;
+                    info.MonitorName = monitorInfoResponse.MonitorName;
+                    info.GridId = monitorInfoResponse.GridId;
                     entryUpdated = true;
                 }
             }
         }
         else
         {
-            if (monitorInfoResponses.GridId != -1)
+            if (monitorInfoResponse.GridId != -1)
             {
-                resp.Add(monitorInfoResponses);
+                participants.Add(monitorInfoResponse);
                 entryUpdated = true;
             }
         }
