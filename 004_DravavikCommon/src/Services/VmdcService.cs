@@ -452,7 +452,7 @@ public class VmdcService : IVmdcService
 
     private void UpdateParticipantChange()
     {
-        var me = new VmdcMessage
+        var message = new VmdcMessage
         {
             VmdcCommand = VmdcCommands.ParticipantsUpdated,
             CommandType = CommandType.Notification,
@@ -462,7 +462,7 @@ public class VmdcService : IVmdcService
             }
         };
 
-        _messageSubject.OnNext(me);
+        _messageSubject.OnNext(message);
     }
 
     /// <summary>
