@@ -29,12 +29,12 @@ namespace Dravavik.Common.Services
         public ServerStatusNotification(INotificationService notificationService, IWebApiClient webApiClient)
         {
             _webApiClient = webApiClient;
-            notificationService.SocketStatus.Subscribe(_webSocketClient_ConnectionStatus);
+            notificationService.SocketStatus.Subscribe(OnSocketStatusChanged);
             ServerUpgradeStatus = notificationService.Subscribe(EventType.Upgrade, true);
         }
 
         // Handle connection errors.
-        private async void _webSocketClient_ConnectionStatus(bool? e)
+        private async void OnSocketStatusChanged(bool? e)
         {
             try
             {
