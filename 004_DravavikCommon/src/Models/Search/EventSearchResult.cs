@@ -80,8 +80,8 @@ namespace Dravavik.Common.Models.Search
 
         public string ImagePath { get; set; }
 
-        private DateTime? _e;
-        private DateTime? _s;
+        private DateTime? _endDateTime;
+        private DateTime? _startDateTime;
 
         [JsonIgnore]
         public DateTime? EndDateTime
@@ -90,9 +90,9 @@ namespace Dravavik.Common.Models.Search
             {
                 // A default (unset) DateTime is mapped to null, so callers see "no time" rather
                 // than the zero date. Once null, the parse runs again on the next read.
-                _e ??= GetDateTimeObject(EndTime);
-                _e = _e != default(DateTime) ? _e : null;
-                return _e;
+                _endDateTime ??= GetDateTimeObject(EndTime);
+                _endDateTime = _endDateTime != default(DateTime) ? _endDateTime : null;
+                return _endDateTime;
             }
         }
 
@@ -103,9 +103,9 @@ namespace Dravavik.Common.Models.Search
             {
                 // Same rule as EndDateTime: the parsed value is cached, and a default DateTime
                 // becomes null.
-                _s ??= GetDateTimeObject(StartTime);
-                _s = _s != default(DateTime) ? _s : null;
-                return _s;
+                _startDateTime ??= GetDateTimeObject(StartTime);
+                _startDateTime = _startDateTime != default(DateTime) ? _startDateTime : null;
+                return _startDateTime;
             }
         }
 
