@@ -16,7 +16,7 @@ namespace Dravavik.Common.Models.App.UserSettings
 
     public class RemoteSettings : ICloneable, IEquatable<RemoteSettings>
     {
-        private SettingsBag _e;
+        private SettingsBag _bag;
         [JsonProperty("Bag")] public string BagString { get; set; }
         public string EntityId { get; set; }
         public string EntityType { get; set; }
@@ -26,17 +26,17 @@ namespace Dravavik.Common.Models.App.UserSettings
         {
             get
             {
-                if (_e == null && BagString != null)
+                if (_bag == null && BagString != null)
                 {
-                    _e = JsonConvert.DeserializeObject<SettingsBag>(BagString);
+                    _bag = JsonConvert.DeserializeObject<SettingsBag>(BagString);
                 }
 
-                return _e;
+                return _bag;
             }
             set
             {
-                _e = value;
-                BagString = JsonConvert.SerializeObject(_e);
+                _bag = value;
+                BagString = JsonConvert.SerializeObject(_bag);
             }
         }
 
