@@ -155,8 +155,8 @@ namespace Dravavik.Alarms.ViewModels
                 SetProperty(ref _filterText, value);
                 // Matches names case-insensitively, with the filter text trimmed; a blank filter
                 // shows the full list. A new view replaces the old one on each change.
-                var ss = string.IsNullOrWhiteSpace(FilterText) ? _payLoads : _payLoads.Where(v => v.Item.Name.ToString().Contains(FilterText.Trim(), StringComparison.OrdinalIgnoreCase)).ToList();
-                AssignToPayLoads = CollectionViewSource.GetDefaultView(ss);
+                var filteredPayLoads = string.IsNullOrWhiteSpace(FilterText) ? _payLoads : _payLoads.Where(v => v.Item.Name.ToString().Contains(FilterText.Trim(), StringComparison.OrdinalIgnoreCase)).ToList();
+                AssignToPayLoads = CollectionViewSource.GetDefaultView(filteredPayLoads);
             }
         }
 
