@@ -137,12 +137,12 @@ namespace Dravavik.Alarms.ViewModels
             }
         }
 
-        private ICollectionView _resourceCollectionView;
+        private ICollectionView _assignToPayLoads;
         
         public ICollectionView AssignToPayLoads
         {
-            get => _resourceCollectionView;
-            set => SetProperty(ref _resourceCollectionView, value);
+            get => _assignToPayLoads;
+            set => SetProperty(ref _assignToPayLoads, value);
         }
 
         private string _filterText;
