@@ -100,7 +100,7 @@ namespace Dravavik.Alarms.ViewModels
                              _payLoads = pagedUsers.Select(v =>
                                                            {
                                 var sv = new SelectableVm<User>(v);
-                                sv.PropertyChanged += O_PropertyChanged;
+                                sv.PropertyChanged += SelectableUser_PropertyChanged;
                                 return sv;
                             }).ToList();
                              var payLoads = _payLoads;
@@ -118,7 +118,7 @@ namespace Dravavik.Alarms.ViewModels
                      });
         }
 
-        private void O_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void SelectableUser_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == nameof(SelectableVm<User>.IsSelected))
             {
