@@ -11,7 +11,7 @@ namespace Dravavik.Alarms.ViewModels
     public class CloseAlarmVm : LocaleVm
     {
         private DelegateCommand<string> _closeAlarmCommand;
-        public DelegateCommand<string> CloseAlarmCommand => _closeAlarmCommand ??= new DelegateCommand<string>(ExecuteAcknowledgeProcCommand, _ => CanCloseExecute());
+        public DelegateCommand<string> CloseAlarmCommand => _closeAlarmCommand ??= new DelegateCommand<string>(ExecuteCloseAlarmCommand, _ => CanCloseExecute());
         private DelegateCommand<string> _reasonSelectionCommand;
         public DelegateCommand<string> ReasonSelectionCommand => _reasonSelectionCommand ??= new DelegateCommand<string>(ExecuteReasonSelectionCommand);
         /// <summary>
@@ -37,7 +37,7 @@ namespace Dravavik.Alarms.ViewModels
 
         public event EventHandler<string> OnAck;
         
-        void ExecuteAcknowledgeProcCommand(string comment)
+        void ExecuteCloseAlarmCommand(string comment)
         {
             // Reasons 1 and 2 send fixed text; any other reason sends the command parameter, not
             // Comment.
