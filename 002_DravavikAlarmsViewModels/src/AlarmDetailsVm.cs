@@ -656,9 +656,9 @@ public class AlarmDetailsVm : LocaleVm
 
     private void ChangeFloatingPlayerState(FloatingResourceVm floatingResourceVm, bool isActivated)
     {
-        if (floatingResourceVm?.ResourceVm is VideoResourceVm vmVm)
+        if (floatingResourceVm?.ResourceVm is VideoResourceVm videoResourceVm)
         {
-            vmVm.ChangePlayerState(isActivated);
+            videoResourceVm.ChangePlayerState(isActivated);
         }
     }
 
