@@ -739,12 +739,12 @@ public class AlarmDetailsVm : LocaleVm
                 var preAlarmPlayback = AlarmHistory?.AlarmExtraData[0]?.PreAlarmPlayback ?? 0;
                 // Playback starts PreAlarmPlayback seconds before the alarm start; for example, an
                 // alarm at 10:00:30 with 30 gives 10:00:00.
-                var monoModel =
+                var playbackModel =
                     await vidResVm.ConfigureModelForRecording(startDateTime.AddSeconds(-preAlarmPlayback), true);
-                if (monoModel != null)
+                if (playbackModel != null)
                 {
                     vidResVm.SuppressVisitor = true;
-                    vidResVm.UIModel = monoModel;
+                    vidResVm.UIModel = playbackModel;
                     vidResVm.AllowSearch = false;
                     vidResVm.ShowSearchButtonsCommand = null;
                     vidResVm.ShowMask = resModel.Masks?.Any() ?? false;
@@ -753,7 +753,7 @@ public class AlarmDetailsVm : LocaleVm
 
                     vidResVm.CanShowCameraOptions = false;
 
-                    await vidResVm.ApplyBookmark(monoModel);
+                    await vidResVm.ApplyBookmark(playbackModel);
 
                     return true;
                 }
@@ -800,14 +800,14 @@ public class AlarmDetailsVm : LocaleVm
             {
                 var startDateTime = AlarmHistory.AlarmStartDate;
                 var preAlarmPlayback = AlarmHistory?.AlarmExtraData[0]?.PreAlarmPlayback ?? 0;
-                var monoModel =
+                var playbackModel =
                     await audResVm.ConfigureModelForRecording(startDateTime.AddSeconds(-preAlarmPlayback), true);
-                if (monoModel != null)
+                if (playbackModel != null)
                 {
                     audResVm.PlayerSpeed = 1;
                     audResVm.IsLive = false;
 
-                    audResVm.UIModel = monoModel;
+                    audResVm.UIModel = playbackModel;
                     return true;
                 }
             }
