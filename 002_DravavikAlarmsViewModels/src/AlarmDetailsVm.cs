@@ -1309,9 +1309,9 @@ public class AlarmDetailsVm : LocaleVm
         var canActionSelectedCanCloseAlarm = AlarmActionCollection.All(d => d.AllowCloseAlarm);
         var closeAlarmWoHandling = AlarmHistory?.AlarmExtraData != null &&
                                    AlarmHistory.AlarmExtraData.Any(v => v.AllowClosingwoHandling);
-        var eventActualsPopulated = !string.IsNullOrWhiteSpace(AlarmHistory?.AssignToUserID);
+        var hasAssignee = !string.IsNullOrWhiteSpace(AlarmHistory?.AssignToUserID);
         var result = closeAlarmWoHandling ||
-                     ((CanCloseAlarm && IsAssigneeCurrentUser && eventActualsPopulated) || (IsAssigneeCurrentUser &&
+                     ((CanCloseAlarm && IsAssigneeCurrentUser && hasAssignee) || (IsAssigneeCurrentUser &&
                           (AlarmHistory?.AlarmExtraData != null &&
                            AlarmHistory.AlarmExtraData.Any(v => v.EscalateAlarm))));
         result = result && canActionSelectedCanCloseAlarm;
