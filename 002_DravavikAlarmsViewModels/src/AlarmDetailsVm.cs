@@ -1306,7 +1306,7 @@ public class AlarmDetailsVm : LocaleVm
     /// </summary>
     private bool CanExecuteShowCloseAlarmVm()
     {
-        var canActionSelectedCanCloseAlarm = AlarmActionCollection.All(d => d.AllowCloseAlarm);
+        var allActionsAllowClose = AlarmActionCollection.All(d => d.AllowCloseAlarm);
         var closeAlarmWoHandling = AlarmHistory?.AlarmExtraData != null &&
                                    AlarmHistory.AlarmExtraData.Any(v => v.AllowClosingwoHandling);
         var hasAssignee = !string.IsNullOrWhiteSpace(AlarmHistory?.AssignToUserID);
@@ -1314,7 +1314,7 @@ public class AlarmDetailsVm : LocaleVm
                      ((CanCloseAlarm && IsAssigneeCurrentUser && hasAssignee) || (IsAssigneeCurrentUser &&
                           (AlarmHistory?.AlarmExtraData != null &&
                            AlarmHistory.AlarmExtraData.Any(v => v.EscalateAlarm))));
-        result = result && canActionSelectedCanCloseAlarm;
+        result = result && allActionsAllowClose;
         return result;
     }
 
