@@ -368,9 +368,9 @@ public class AlarmDetailsVm : LocaleVm
             if (res is ResourceVm
                 {
                     ResourceModel: not null
-                } resourceSample)
+                } resourceVm)
             {
-                var resType = resourceSample.ResourceModel.ResourceType;
+                var resType = resourceVm.ResourceModel.ResourceType;
                 if (resType
                     is ResourceType.DomeCamera
                     or ResourceType.FixedAudioOutputDevice
