@@ -5,10 +5,10 @@ namespace Dravavik.Common.Services;
 /// </summary>
 public class AuditNode
 {
-    public AuditNode(string? key, string? id = null)
+    public AuditNode(string? parentKey, string? id = null)
     {
         Id = id;
-        ParentKey = key;
+        ParentKey = parentKey;
     }
 
     public string? Id { get; set; }
