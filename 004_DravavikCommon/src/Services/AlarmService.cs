@@ -188,8 +188,8 @@ namespace Dravavik.Common.Services
         public string GetImageUrl(string userProfileImagePath)
         {
             // Doubled braces keep {0} and {1} as placeholders for GetUrl to fill in.
-            var converter = $"{{0}}/AppServer/api/v1/partner-files?{{1}}&filename={userProfileImagePath}";
-            return _webApiClient.GetUrl(converter);
+            var format = $"{{0}}/AppServer/api/v1/partner-files?{{1}}&filename={userProfileImagePath}";
+            return _webApiClient.GetUrl(format);
         }
     }
 }
