@@ -73,8 +73,8 @@ namespace Dravavik.Common.Services
         {
             // LOGPATH must be set: with a null value the DirectoryInfo constructor throws, and so
             // does every constructor call.
-            var variable = Environment.GetEnvironmentVariable("LOGPATH");
-            _info = new DirectoryInfo(variable);
+            var logPath = Environment.GetEnvironmentVariable("LOGPATH");
+            _info = new DirectoryInfo(logPath);
             _archiveFolderPath = _info.FullName + $@"\Archive";
         }
 
