@@ -121,8 +121,8 @@ namespace Dravavik.Common.UI.Controls
         {
             // Fade-out and height-out both start after the delay, so with AutoHide the banner
             // stays fully shown for 7 s, then closes in 0.3 s.
-            _autoHideStoryBoard.Children.Add(AddFadeOutAnimation((double) TimeDelayForFadeOut));
-            _autoHideStoryBoard.Children.Add(GetTransformOutAnimation((double) TimeDelayForFadeOut));
+            _autoHideStoryBoard.Children.Add(AddFadeOutAnimation(TimeDelayForFadeOut));
+            _autoHideStoryBoard.Children.Add(GetTransformOutAnimation(TimeDelayForFadeOut));
             _autoHideStoryBoard.Completed += _autoHideStoryBoard_Completed;             
         }
 
