@@ -176,13 +176,13 @@ namespace Dravavik.Common.UI.Controls
         /// Runs for SlideInTime, not SlideOutTime; both are 0.3 s now, so the durations only differ
         /// if one constant changes.
         /// </summary>
-        private AnimationTimeline AddFadeOutAnimation(double bt = 0.1)
+        private AnimationTimeline AddFadeOutAnimation(double beginTime = 0.1)
         {
             DoubleAnimation fadeOutAnimation = new DoubleAnimation(1, 0, new Duration(TimeSpan.FromSeconds(SlideInTime)))
             {
                 // The default 0.1 s start delay makes a close click take 0.1 + 0.3 = 0.4 s to
                 // finish.
-                BeginTime = TimeSpan.FromSeconds(bt)
+                BeginTime = TimeSpan.FromSeconds(beginTime)
             };
 
             Storyboard.SetTarget(fadeOutAnimation, this);
@@ -202,12 +202,12 @@ namespace Dravavik.Common.UI.Controls
             return scaleXAnimation;
         }
 
-        private AnimationTimeline GetTransformOutAnimation(double bt = 0.1)
+        private AnimationTimeline GetTransformOutAnimation(double beginTime = 0.1)
         {
             DoubleAnimation scaleXAnimation =
                 new DoubleAnimation(GetBannerHeight(), 0, new Duration(TimeSpan.FromSeconds(SlideOutTime)))
                 {
-                    BeginTime = TimeSpan.FromSeconds(bt)
+                    BeginTime = TimeSpan.FromSeconds(beginTime)
                 };
 
             Storyboard.SetTarget(scaleXAnimation, this);
