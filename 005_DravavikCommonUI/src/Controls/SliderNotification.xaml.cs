@@ -194,25 +194,25 @@ namespace Dravavik.Common.UI.Controls
         {
             // Reads BannerHeight once when the timeline is built in Loaded; later changes to
             // BannerHeight do not affect the animation.
-            DoubleAnimation scaleXAnimation =
+            DoubleAnimation heightAnimation =
                 new DoubleAnimation(0, GetBannerHeight(), new Duration(TimeSpan.FromSeconds(SlideInTime)));
 
-            Storyboard.SetTarget(scaleXAnimation, this);
-            Storyboard.SetTargetProperty(scaleXAnimation, new PropertyPath(HeightProperty));
-            return scaleXAnimation;
+            Storyboard.SetTarget(heightAnimation, this);
+            Storyboard.SetTargetProperty(heightAnimation, new PropertyPath(HeightProperty));
+            return heightAnimation;
         }
 
         private AnimationTimeline GetTransformOutAnimation(double beginTime = 0.1)
         {
-            DoubleAnimation scaleXAnimation =
+            DoubleAnimation heightAnimation =
                 new DoubleAnimation(GetBannerHeight(), 0, new Duration(TimeSpan.FromSeconds(SlideOutTime)))
                 {
                     BeginTime = TimeSpan.FromSeconds(beginTime)
                 };
 
-            Storyboard.SetTarget(scaleXAnimation, this);
-            Storyboard.SetTargetProperty(scaleXAnimation, new PropertyPath(HeightProperty));
-            return scaleXAnimation;
+            Storyboard.SetTarget(heightAnimation, this);
+            Storyboard.SetTargetProperty(heightAnimation, new PropertyPath(HeightProperty));
+            return heightAnimation;
         }
 
         private AnimationTimeline AddFadeInAnimation()
