@@ -33,7 +33,7 @@ public partial class MapControl : IDisposable, IFloatingViewContainer, IPlayerVi
     /// </summary>
     private readonly IFloatingViewService _floatingViewService;
     private CompositeDisposable _compositeDisposable;
-    private ChromiumWebBrowser _associatedObject;
+    private ChromiumWebBrowser _browser;
     private bool _isLoaded;
 
     /// <summary>
@@ -125,7 +125,7 @@ public partial class MapControl : IDisposable, IFloatingViewContainer, IPlayerVi
     /// </summary>
     private void MapControl_SizeChanged(object sender, SizeChangedEventArgs e)
     {
-        if ((_associatedObject?.IsBrowserInitialized ?? false) && !_associatedObject.IsDisposed)
+        if ((_browser?.IsBrowserInitialized ?? false) && !_browser.IsDisposed)
         {
             if (ReloadOnResize)
             {
@@ -210,8 +210,8 @@ public partial class MapControl : IDisposable, IFloatingViewContainer, IPlayerVi
         }
         _compositeDisposable?.Dispose();
 
-        _associatedObject = CreateBrowser();
-        this.BrowserContainer.Children.Add(_associatedObject);
+        _browser = CreateBrowser();
+        this.BrowserContainer.Children.Add(_browser);
         RegisterCallback();
     }
 
@@ -244,9 +244,9 @@ public partial class MapControl : IDisposable, IFloatingViewContainer, IPlayerVi
     /// </summary>
     private void Browser_FrameLoadEnd(object sender, FrameLoadEndEventArgs e)
     {
-        if (e.Frame.IsMain && !_associatedObject.IsDisposed)
+        if (e.Frame.IsMain && !_browser.IsDisposed)
         {
-            _associatedObject.ExecuteScriptAsync(@"
+            _browser.ExecuteScriptAsync(@"
                     document.addEventListener('click', function(e) {
                         var parent = e.target.parentElement;
                         CefSharp.PostMessage(parent.outerHTML);
@@ -276,21 +276,21 @@ public partial class MapControl : IDisposable, IFloatingViewContainer, IPlayerVi
 
     private void DisposeBrowser()
     {
-        if (_associatedObject != null)
+        if (_browser != null)
         {
-            _associatedObject.DragEnter -= Browser_DragEnter;
-            _associatedObject.DragLeave -= Browser_DragLeave;
-            _associatedObject.IsBrowserInitializedChanged -= AssociatedObject_IsBrowserInitializedChanged;
-            _associatedObject.LifeSpanHandler = null;
+            _browser.DragEnter -= Browser_DragEnter;
+            _browser.DragLeave -= Browser_DragLeave;
+            _browser.IsBrowserInitializedChanged -= AssociatedObject_IsBrowserInitializedChanged;
+            _browser.LifeSpanHandler = null;
             // Must match the condition used in CreateBrowser so the same handlers are removed.
             if (NotifyHtmlClick)
             {
-                _associatedObject.JavascriptMessageReceived -= Browser_JavascriptMessageReceived;
-                _associatedObject.FrameLoadEnd -= Browser_FrameLoadEnd;
+                _browser.JavascriptMessageReceived -= Browser_JavascriptMessageReceived;
+                _browser.FrameLoadEnd -= Browser_FrameLoadEnd;
             }
 
-            _associatedObject.JavascriptObjectRepository?.UnRegisterAll();
-            _associatedObject.Dispose();
+            _browser.JavascriptObjectRepository?.UnRegisterAll();
+            _browser.Dispose();
             this.BrowserContainer.Children.Clear();
         }
     }
@@ -301,12 +301,12 @@ public partial class MapControl : IDisposable, IFloatingViewContainer, IPlayerVi
     /// </summary>
     private void AssociatedObject_IsBrowserInitializedChanged(object sender, DependencyPropertyChangedEventArgs e)
     {
-        if (_associatedObject.IsDisposed == false && _associatedObject.IsBrowserInitialized)
+        if (_browser.IsDisposed == false && _browser.IsBrowserInitialized)
         {
             SubscribeChannels();
             if (string.IsNullOrWhiteSpace(Url) == false)
             {
-                _associatedObject.Load(Url);
+                _browser.Load(Url);
             }
         }
     }
@@ -317,10 +317,10 @@ public partial class MapControl : IDisposable, IFloatingViewContainer, IPlayerVi
     /// </summary>
     private void RegisterCallback()
     {
-        var dataContext = _associatedObject.DataContext;
+        var dataContext = _browser.DataContext;
         if (dataContext != null)
         {
-            _associatedObject.JavascriptObjectRepository.Register(dataContext.ToString(), dataContext,
+            _browser.JavascriptObjectRepository.Register(dataContext.ToString(), dataContext,
                 BindingOptions.DefaultBinder);
         }
     }
@@ -344,9 +344,9 @@ public partial class MapControl : IDisposable, IFloatingViewContainer, IPlayerVi
                     }
                     else
                     {
-                        if (_associatedObject.IsDisposed == false)
+                        if (_browser.IsDisposed == false)
                         {
-                            _associatedObject.ExecuteScriptAsync(v.Item1, v.Item2);
+                            _browser.ExecuteScriptAsync(v.Item1, v.Item2);
                         }
                     }
                 }
@@ -500,15 +500,15 @@ public partial class MapControl : IDisposable, IFloatingViewContainer, IPlayerVi
         IFloatingViewService = null;
         DataContextChanged -= MapControl_DataContextChanged;
         DataContext = null;
-        _associatedObject?.Dispose();
+        _browser?.Dispose();
         _compositeDisposable?.Dispose();
         BrowserContainer.Children.Clear();
         OnDispose?.Invoke();
-        if (_associatedObject != null)
+        if (_browser != null)
         {
-            _associatedObject.DataContext = null;
+            _browser.DataContext = null;
         }
-        _associatedObject = null;
+        _browser = null;
         FloatingViewContainer.Dispose();
     }
 
