@@ -226,7 +226,7 @@ public partial class MapControl : IDisposable, IFloatingViewContainer, IPlayerVi
         // Legacy binding lets page script reach the registered object without first asking for it
         // by name.
         browser.JavascriptObjectRepository.Settings.LegacyBindingEnabled = true;
-        browser.IsBrowserInitializedChanged += AssociatedObject_IsBrowserInitializedChanged;
+        browser.IsBrowserInitializedChanged += Browser_IsBrowserInitializedChanged;
         // NotifyHtmlClick is read when the browser is created and again when it is disposed, so
         // changing it in between leaves these handlers attached.
         if (NotifyHtmlClick)
@@ -280,7 +280,7 @@ public partial class MapControl : IDisposable, IFloatingViewContainer, IPlayerVi
         {
             _browser.DragEnter -= Browser_DragEnter;
             _browser.DragLeave -= Browser_DragLeave;
-            _browser.IsBrowserInitializedChanged -= AssociatedObject_IsBrowserInitializedChanged;
+            _browser.IsBrowserInitializedChanged -= Browser_IsBrowserInitializedChanged;
             _browser.LifeSpanHandler = null;
             // Must match the condition used in CreateBrowser so the same handlers are removed.
             if (NotifyHtmlClick)
@@ -299,7 +299,7 @@ public partial class MapControl : IDisposable, IFloatingViewContainer, IPlayerVi
     /// Channels are subscribed and the page loaded only once the browser exists; scripts pushed
     /// before this point are not run.
     /// </summary>
-    private void AssociatedObject_IsBrowserInitializedChanged(object sender, DependencyPropertyChangedEventArgs e)
+    private void Browser_IsBrowserInitializedChanged(object sender, DependencyPropertyChangedEventArgs e)
     {
         if (_browser.IsDisposed == false && _browser.IsBrowserInitialized)
         {
