@@ -214,8 +214,7 @@ public class ExtendedTreeView : TreeView
     {
         foreach (object item in _unprocessed)
         {
-            var obj = item;
-            DependencyObject container = ItemContainerGenerator.ContainerFromItem(obj);
+            DependencyObject container = ItemContainerGenerator.ContainerFromItem(item);
 
             // if this is a treeviewitem then it needs to be expanded
             if (container is TreeViewItem treeItem)
