@@ -40,7 +40,7 @@ namespace Dravavik.Common.UI.Helpers.ResourceVmVisitor
         /// Only dispatches to the host. The logger argument is not used, and the strategy is not
         /// reset, so a strategy already set blocks this visit.
         /// </summary>
-        public void AcceptHost(AVBaseResourceVm videoResourceVm, ISystemLogger? contract)
+        public void AcceptHost(AVBaseResourceVm videoResourceVm, ISystemLogger? logger)
         {
             videoResourceVm.Accept(this);
         }
