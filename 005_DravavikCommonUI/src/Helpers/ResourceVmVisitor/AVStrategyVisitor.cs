@@ -41,7 +41,7 @@ namespace Dravavik.Common.UI.Helpers.ResourceVmVisitor
         /// The sender is not used: the choice always comes from the current state of all
         /// strategies. A lower Priority value wins.
         /// </summary>
-        private void V_CanExecuteChanged(Strategy sender, bool isActive)
+        private void Strategy_CanExecuteChanged(Strategy sender, bool isActive)
         {            
             if(isActive)
             {
@@ -115,7 +115,7 @@ namespace Dravavik.Common.UI.Helpers.ResourceVmVisitor
                                     // here.
                                     try
                                     {
-                                        V_CanExecuteChanged(v.Item1, v.Item2);
+                                        Strategy_CanExecuteChanged(v.Item1, v.Item2);
                                     }
                                     catch (Exception e)
                                     {
