@@ -22,7 +22,7 @@ namespace Dravavik.Common.UI.Helpers.ResourceVmVisitor
         private readonly Subject<Tuple<Strategy,bool>> _executeChangeStream= new Subject<Tuple<Strategy, bool>>();
         private AVBaseResourceVm _resourceVm;
         private readonly IResourceNotificationService _resourceNotificationService;
-        private readonly IServerStatusNotifier _notificationService;
+        private readonly IServerStatusNotifier _serverStatusNotifier;
         private readonly INetworkBeater _pingService;
         private List<Strategy> _strategies;
         private Strategy _currentStrategy;
@@ -30,10 +30,10 @@ namespace Dravavik.Common.UI.Helpers.ResourceVmVisitor
         public ResourceModel ResourceModel{ get; set; }
 
         public AVStrategyVisitor(IResourceNotificationService resourceNotificationService,
-                IServerStatusNotifier notificationService, INetworkBeater pingService)
+                IServerStatusNotifier serverStatusNotifier, INetworkBeater pingService)
         {
             _resourceNotificationService = resourceNotificationService;
-            _notificationService = notificationService;
+            _serverStatusNotifier = serverStatusNotifier;
             _pingService = pingService;
         }
 
@@ -125,7 +125,7 @@ namespace Dravavik.Common.UI.Helpers.ResourceVmVisitor
 
             _strategies = new List<Strategy>()
             {
-                new NvrStrategy(_resourceNotificationService, _notificationService, _pingService, _resourceVm.ResourceModel)
+                new NvrStrategy(_resourceNotificationService, _serverStatusNotifier, _pingService, _resourceVm.ResourceModel)
                 {
                     Priority = 1,
                     StrategyModel = new StrategyModel()
@@ -133,7 +133,7 @@ namespace Dravavik.Common.UI.Helpers.ResourceVmVisitor
                         StrategyType = StrategyType.NVR
                     },
                 },
-                new RnvrStrategy(_resourceNotificationService, _notificationService, _pingService , _resourceVm.ResourceModel)
+                new RnvrStrategy(_resourceNotificationService, _serverStatusNotifier, _pingService , _resourceVm.ResourceModel)
                 {
                     Priority = 2,
                     StrategyModel = new StrategyModel
@@ -141,7 +141,7 @@ namespace Dravavik.Common.UI.Helpers.ResourceVmVisitor
                         StrategyType = StrategyType.RNVR
                     }
                 },
-                new CameraStrategy(_resourceNotificationService, _notificationService, _pingService, _resourceVm.ResourceModel)
+                new CameraStrategy(_resourceNotificationService, _serverStatusNotifier, _pingService, _resourceVm.ResourceModel)
                 {
                     Priority = 3,
                     StrategyModel = new StrategyModel
