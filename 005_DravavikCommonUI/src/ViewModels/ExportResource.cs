@@ -64,11 +64,11 @@ public class ExportResourceVm : LocaleVm
     public DelegateCommand<ExportResourceVm> ShowRangeDialogCommand { get; set; }
     public DelegateCommand<ExportResourceVm> DeleteCommand { get; set; }
     public bool AllowPlayBackMode { get; set; }
-    private bool _selectable;
+    private bool _isSelected;
     public bool IsSelected
     {
-        get { return _selectable; }
-        set { SetProperty(ref _selectable, value); }
+        get { return _isSelected; }
+        set { SetProperty(ref _isSelected, value); }
     }
 
     private ICommand _toggleMaskStateCommand;
