@@ -29,8 +29,7 @@ public class AudioResourceDialogVm : BaseResourceDialogVm
         // by ClearResourceCollection before the new items are wired up.
         _disposable = _resourceService.ResourceStream.Select(s => s.Where(r => r.ResourceType == ResourceType.Audio)).Subscribe(v =>
         {
-            var res = v;
-            _resourceList = res.Select(k => _resourceVmFactory.GetCachedVm<ResourceVm>(k)).ToList();
+            _resourceList = v.Select(k => _resourceVmFactory.GetCachedVm<ResourceVm>(k)).ToList();
             List<SelectableVm<ResourceVm>> itemSource = new();
             itemSource.AddRange(_resourceList.Select(k => new SelectableVm<ResourceVm>(k)).ToList());
             ClearResourceCollection();
