@@ -26,10 +26,9 @@ public class ResourceDialogVm : BaseResourceDialogVm
     {
         _disposable = _resourceService.ResourceStream.Subscribe(v =>
         {
-            var res = v;
             // Visibility and playback are checked for each resource before its view model is
             // fetched from the factory cache.
-            _resourceList = new List<ResourceVm>(res.Where(r =>
+            _resourceList = new List<ResourceVm>(v.Where(r =>
             {
                 return CanExportResource(r.Visible, r.AllowPlayBackMode, r.ResourceType);
             }).Select(k => _resourceVmFactory.GetCachedVm<ResourceVm>(k)).ToList());
