@@ -7,9 +7,9 @@ namespace Dravavik.Common.UI.Controls
     {
         /// <summary>
         /// Registered under the name "Volume", matching the CLR property, so bindings and templates
-        /// use "Volume" even though the field is named Volume1Property.
+        /// use "Volume".
         /// </summary>
-        public static readonly DependencyProperty Volume1Property = DependencyProperty.Register(
+        public static readonly DependencyProperty VolumeProperty = DependencyProperty.Register(
             "Volume",
             typeof(double),
             typeof(PlayerPanelControl),
@@ -17,8 +17,8 @@ namespace Dravavik.Common.UI.Controls
 
         public double Volume
         {
-            get { return (double)GetValue(Volume1Property); }
-            set { SetValue(Volume1Property, value); }
+            get { return (double)GetValue(VolumeProperty); }
+            set { SetValue(VolumeProperty, value); }
         }
 
         /// <summary>
