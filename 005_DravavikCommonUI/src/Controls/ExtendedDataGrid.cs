@@ -35,13 +35,13 @@ namespace Dravavik.Common.UI.Controls
             var sortDescriptionCollection = view?.SortDescriptions;
             if (sortDescriptionCollection != null)
             { 
-                control.items = sortDescriptionCollection.Distinct().ToArray();
+                control._sortDescriptions = sortDescriptionCollection.Distinct().ToArray();
             }
 
             return baseValue;
         }
 
-        private SortDescription[] items;
+        private SortDescription[] _sortDescriptions;
 
         /// <summary>
         /// Each kept sort sets the direction arrow on the first column whose SortMemberPath matches
@@ -52,9 +52,9 @@ namespace Dravavik.Common.UI.Controls
             base.OnItemsSourceChanged(oldValue, newValue);
             if (newValue is ListCollectionView)
             {
-                if (items != null)
+                if (_sortDescriptions != null)
                 {
-                    foreach (var sort in this.items)
+                    foreach (var sort in this._sortDescriptions)
                     {
                         var column = this.Columns.FirstOrDefault(v => v.SortMemberPath == sort.PropertyName);
                         if (column != null)
