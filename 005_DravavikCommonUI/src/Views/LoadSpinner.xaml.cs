@@ -21,7 +21,7 @@ public partial class LoadSpinner : UserControl
     {
         InitializeComponent();
         StartStoryBoard();
-        IsVisibleChanged += MainWindowIsVisibleChanged;
+        IsVisibleChanged += LoadSpinner_IsVisibleChanged;
     }
     public SolidColorBrush BackgroundBrush
     {
@@ -37,7 +37,7 @@ public partial class LoadSpinner : UserControl
     /// Restarts the animation whenever the spinner becomes visible and stops it when hidden, so a
     /// hidden spinner does not keep animating.
     /// </summary>
-    private void MainWindowIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+    private void LoadSpinner_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
     {
         if (_sb == null)
             return;
