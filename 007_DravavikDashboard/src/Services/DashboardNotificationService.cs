@@ -44,7 +44,7 @@ namespace Dravavik.Dashboard.Services
         /// </summary>
         private readonly ReplaySubject<List<WarningType>> _dashboardHealthInfo = new ReplaySubject<List<WarningType>>(1);
         private readonly Dictionary<SourceType, ResourceCategory> _sourceTypeMap = new Dictionary<SourceType, ResourceCategory>();
-        private readonly Dictionary<EventType, ResourceCategory> _sourceTypeMap2 = new Dictionary<EventType, ResourceCategory>();
+        private readonly Dictionary<EventType, ResourceCategory> _eventTypeMap = new Dictionary<EventType, ResourceCategory>();
         private readonly ConcurrentDictionary<Guid, RecordingHDD> _recordingHDDData = new ConcurrentDictionary<Guid, RecordingHDD>();
         private readonly ConcurrentDictionary<string, object> _warningSet = new ConcurrentDictionary<string, object>();
         private readonly ConcurrentDictionary<string, object> _errorSet = new ConcurrentDictionary<string, object>();
@@ -208,20 +208,20 @@ namespace Dravavik.Dashboard.Services
 
             // Security group events are mapped by event type, because their category does not
             // follow from the source type.
-            _sourceTypeMap2[EventType.SecurityGroupIsOffline] = ResourceCategory.Security;
-            _sourceTypeMap2[EventType.SecurityGroupLostEssentialResource] = ResourceCategory.Security;
-            _sourceTypeMap2[EventType.SecurityGroupHasBeenDisarmed] = ResourceCategory.Security;
-            _sourceTypeMap2[EventType.SecurityGroupHasBeenDisarmedTo] = ResourceCategory.Security;
-            _sourceTypeMap2[EventType.SecurityGroupIsOnline] = ResourceCategory.Security;
-            _sourceTypeMap2[EventType.SecurityGroupHasBeenArmed] = ResourceCategory.Security;
-            _sourceTypeMap2[EventType.SecurityGroupEssentialResourcesAreOnline] = ResourceCategory.Security;
+            _eventTypeMap[EventType.SecurityGroupIsOffline] = ResourceCategory.Security;
+            _eventTypeMap[EventType.SecurityGroupLostEssentialResource] = ResourceCategory.Security;
+            _eventTypeMap[EventType.SecurityGroupHasBeenDisarmed] = ResourceCategory.Security;
+            _eventTypeMap[EventType.SecurityGroupHasBeenDisarmedTo] = ResourceCategory.Security;
+            _eventTypeMap[EventType.SecurityGroupIsOnline] = ResourceCategory.Security;
+            _eventTypeMap[EventType.SecurityGroupHasBeenArmed] = ResourceCategory.Security;
+            _eventTypeMap[EventType.SecurityGroupEssentialResourcesAreOnline] = ResourceCategory.Security;
             // The user and device alerts that the cyber-security health tabs list.
-            _sourceTypeMap2[EventType.DefaultUserPasswordAlert] = ResourceCategory.Security;
-            _sourceTypeMap2[EventType.DuplicateLoginAlert] = ResourceCategory.Security;
-            _sourceTypeMap2[EventType.LoginFailAlert] = ResourceCategory.Security;
-            _sourceTypeMap2[EventType.AccessViolationAlert] = ResourceCategory.Security;
-            _sourceTypeMap2[EventType.DefaultDevicePasswordAlert] = ResourceCategory.Security;
-            _sourceTypeMap2[EventType.DefaultDevicePasswordRemove] = ResourceCategory.Security;
+            _eventTypeMap[EventType.DefaultUserPasswordAlert] = ResourceCategory.Security;
+            _eventTypeMap[EventType.DuplicateLoginAlert] = ResourceCategory.Security;
+            _eventTypeMap[EventType.LoginFailAlert] = ResourceCategory.Security;
+            _eventTypeMap[EventType.AccessViolationAlert] = ResourceCategory.Security;
+            _eventTypeMap[EventType.DefaultDevicePasswordAlert] = ResourceCategory.Security;
+            _eventTypeMap[EventType.DefaultDevicePasswordRemove] = ResourceCategory.Security;
         }
 
         private void ConfigureEventSubscription(IObservable<SystemEvent> eventStream, WarningType warningType = WarningType.Warning)
@@ -270,7 +270,7 @@ namespace Dravavik.Dashboard.Services
             }
             // The event type mapping overrides the source type mapping for every source except
             // performance counters.
-            if (v.SourceType != SourceType.ServerPerformanceCounter && _sourceTypeMap2.TryGetValue(v.EventType, out var resourceCategory))
+            if (v.SourceType != SourceType.ServerPerformanceCounter && _eventTypeMap.TryGetValue(v.EventType, out var resourceCategory))
             {
                 resourceType = resourceCategory;
             }
