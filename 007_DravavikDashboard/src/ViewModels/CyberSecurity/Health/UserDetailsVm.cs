@@ -178,14 +178,14 @@ internal class UserDetailsVm : BaseVm
                  // Tracking lists are cleared before each payload, so duplicate suppression
                  // applies only within one payload and every payload rebuilds the full list.
                  CleanUp();
-                 ProcessNotification1(_notificationPayload);
+                 ProcessNotification(_notificationPayload);
              });
         // Reapplies the filter to whatever the view already holds before the first payload
         // arrives.
         MarkAndApply();
     }
 
-    private void ProcessNotification1(NotificationPayload v)
+    private void ProcessNotification(NotificationPayload v)
     {
         try
         {
@@ -264,7 +264,7 @@ internal class UserDetailsVm : BaseVm
         }
 
         // The alert payload is read from the first extra-data entry as JSON; an event without
-        // extra data throws, and the catch in ProcessNotification1 drops the whole payload.
+        // extra data throws, and the catch in ProcessNotification drops the whole payload.
         return JsonConvert.DeserializeObject<PasswordAlertInfo>(val.SystemEvent.ExtraData[0].Value).Data
                                    .Select(v =>
                                    {
