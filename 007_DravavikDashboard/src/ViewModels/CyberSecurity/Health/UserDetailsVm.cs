@@ -36,7 +36,7 @@ internal class UserDetailsVm : BaseVm
         set => SetProperty(ref _securityUsersNotificationCollectionView, value);
     }
 
-    private readonly List<string> _datumId = new();
+    private readonly List<string> _defaultPasswordUsers = new();
     private readonly List<string> _duplicateUsers = new();
     private readonly List<string> _loginFailedUsers = new();
     private readonly List<string> _accessViolationUsers = new();
@@ -272,9 +272,9 @@ internal class UserDetailsVm : BaseVm
                                        // compared in the Guid's string form.
                                        var _ = Guid.TryParse(v.Id, out var id);
 
-                                       if (_datumId.All(d => d != id.ToString()) && _removedIdList.All(r => r != id.ToString()))
+                                       if (_defaultPasswordUsers.All(d => d != id.ToString()) && _removedIdList.All(r => r != id.ToString()))
                                        {
-                                           _datumId.Add(v.Id);
+                                           _defaultPasswordUsers.Add(v.Id);
                                            return new SecurityUsersNotificationVm
                                            {
                                                NavigateToDeviceCommand = NavigateToUserCommand,
@@ -636,7 +636,7 @@ internal class UserDetailsVm : BaseVm
     public override void CleanUp()
     {
         base.CleanUp();
-        _datumId.Clear();
+        _defaultPasswordUsers.Clear();
         _duplicateUsers.Clear();
         _removedIdList.Clear();
         _loginFailedUsers.Clear();
