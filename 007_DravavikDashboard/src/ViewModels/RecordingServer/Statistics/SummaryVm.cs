@@ -30,7 +30,7 @@ public class SummaryVm : LocaleVm
     private readonly IResourceService _resourceService;
     private readonly INvrService _nvrService;
     private readonly CompositeDisposable _disposable = new();
-    private CompositeDisposable _disposable1 = new();
+    private CompositeDisposable _nvrEventSubscriptions = new();
     private readonly IRecordingFailoverService _recordingFailoverService;
     private readonly IResourceNotificationService _resourceNotificationService;
     private List<Nvr> _nvrList = new();
@@ -86,7 +86,7 @@ public class SummaryVm : LocaleVm
     public override void Dispose()
     {
         _disposable.Dispose();
-        _disposable1.Dispose();
+        _nvrEventSubscriptions.Dispose();
         base.Dispose();
     }
 
@@ -127,9 +127,9 @@ public class SummaryVm : LocaleVm
                     NvrStatsCollectionData = new ObservableCollection<StatisticsItemVm>(data);
                     // Drops the per-server subscriptions from the previous load before new ones
                     // are made, so a server never has two subscriptions.
-                    _disposable1.Dispose();
-                    _disposable1 = new CompositeDisposable();
-                    data.ForEach(k => _disposable1.Add(_resourceNotificationService.SubscribeResourceEvents(k.NvrId)
+                    _nvrEventSubscriptions.Dispose();
+                    _nvrEventSubscriptions = new CompositeDisposable();
+                    data.ForEach(k => _nvrEventSubscriptions.Add(_resourceNotificationService.SubscribeResourceEvents(k.NvrId)
                         .Where(t => t.SourceType == SourceType.NVR)
                         .Sample(TimeSpan.FromMilliseconds(800))
                         .ObserveOn(RxApp.MainThreadScheduler)
