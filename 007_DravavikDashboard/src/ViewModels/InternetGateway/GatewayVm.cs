@@ -47,11 +47,11 @@ namespace Dravavik.Dashboard.ViewModels.InternetGateway
         }
         public Dictionary<Guid, string> GateWayResouceDictionary = new Dictionary<Guid, string>();
         readonly CompositeDisposable _subscriptions = new CompositeDisposable();
-        private ObservableCollection<HealthMonitoringVm> _nVRStatics = new ObservableCollection<HealthMonitoringVm>();
+        private ObservableCollection<HealthMonitoringVm> _internetGatewayHealthStatsCollection = new ObservableCollection<HealthMonitoringVm>();
         public ObservableCollection<HealthMonitoringVm> InternetGatewayHealthStatsCollection
         {
-            get { return _nVRStatics; }
-            set { SetProperty(ref _nVRStatics, value); }
+            get { return _internetGatewayHealthStatsCollection; }
+            set { SetProperty(ref _internetGatewayHealthStatsCollection, value); }
         }
 
 
