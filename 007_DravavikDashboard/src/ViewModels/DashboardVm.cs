@@ -19,7 +19,7 @@ public class DashboardVm : BrowserVm
 {
     public DashboardVm(ILicenseService licenseService,
         IDashboardNotificationService dashboardNotificationService,
-        IDashboardModuleService dashboard1Service, 
+        IDashboardModuleService dashboardModuleService, 
         IActivityMappingService activityMappingService) : base(dashboardNotificationService)
     {
         // A null value leaves the current warning as it is. Days are rounded up: an expiry 2.1
