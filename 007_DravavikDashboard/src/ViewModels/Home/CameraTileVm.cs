@@ -56,10 +56,10 @@ namespace Dravavik.Dashboard.ViewModels.Home
                         }
                     }
                 });
-                _tempErrorCount = dic.Count + deviceIds.Count;
+                _affectedSourceCount = dic.Count + deviceIds.Count;
                 // Subtracts affected devices from the total. Example: total 10,
                 // 2 affected devices give 10 - 2 = 8.
-                var okCount = TotalNumber - _tempErrorCount;
+                var okCount = TotalNumber - _affectedSourceCount;
                 var modelItem = new HealthInfo()
                 {
                     ErrorCount = _errorCount,
@@ -87,7 +87,7 @@ namespace Dravavik.Dashboard.ViewModels.Home
             {
                 d.WarningCount = _warningCount;
                 d.ErrorCount = _errorCount;
-                HealthyCount = TotalNumber - _tempErrorCount;
+                HealthyCount = TotalNumber - _affectedSourceCount;
             }
             AddHealthStatus(d, _notificationModelList, ContentType);
         }

@@ -28,7 +28,7 @@ namespace Dravavik.Dashboard.ViewModels.Home
         /// <summary>
         /// Sources with at least one active warning or error.
         /// </summary>
-        protected int _tempErrorCount;
+        protected int _affectedSourceCount;
         protected List<NotificationModel> _notificationModelList = new List<NotificationModel>();
 
         public TileVm(ContentType contentType, IDashboardService dashboardService, IObservable<HealthInfo> observable,
@@ -109,17 +109,17 @@ namespace Dravavik.Dashboard.ViewModels.Home
                     var active = _notificationModelList.Where(k => k.WarningType != WarningType.None).ToList();
                     _warningCount = active.Count(k => k.WarningType == WarningType.Warning);
                     _errorCount = active.Count(k => k.WarningType == WarningType.Error);
-                    _tempErrorCount = active.GroupBy(k => k.Id).Count();
+                    _affectedSourceCount = active.GroupBy(k => k.Id).Count();
                     var modelItem = new HealthInfo
                     {
                         ErrorCount = _errorCount,
                         TotalCount = TotalNumber,
                         WarningCount = _warningCount,
-                        OkCount = TotalNumber - _tempErrorCount,
+                        OkCount = TotalNumber - _affectedSourceCount,
                     };
                     Application.Current?.Dispatcher.InvokeAsync(() =>
                     {
-                        HealthyCount = TotalNumber - _tempErrorCount;
+                        HealthyCount = TotalNumber - _affectedSourceCount;
                         AddHealthStatus(modelItem, _notificationModelList, ContentType);
                     });
                 }));
@@ -133,7 +133,7 @@ namespace Dravavik.Dashboard.ViewModels.Home
             TotalNumber = v.TotalCount;
             v.WarningCount = _warningCount;
             v.ErrorCount = _errorCount;
-            HealthyCount = TotalNumber - _tempErrorCount;
+            HealthyCount = TotalNumber - _affectedSourceCount;
             AddHealthStatus(v, _notificationModelList, ContentType);
         }
 
@@ -156,7 +156,7 @@ namespace Dravavik.Dashboard.ViewModels.Home
         {
             base.CleanUp();
             _notificationModelList = new List<NotificationModel>();
-            _tempErrorCount = 0;
+            _affectedSourceCount = 0;
             TotalNumber = 0;
             HealthyCount = 0;
             AddHealthStatus(new HealthInfo(), _notificationModelList, ContentType);
