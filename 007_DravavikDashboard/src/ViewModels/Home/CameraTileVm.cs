@@ -29,11 +29,12 @@ namespace Dravavik.Dashboard.ViewModels.Home
                 _warningCount = 0;
                 _errorCount = 0;
                 _notificationModelList = v.NotificationModelList();
-                // dic holds devices with only warnings, deviceIds those with any error. An error
-                // moves a device out of dic, and later warnings for it are skipped. Example: A
-                // warns then errs, B warns: dic {B}, deviceIds {A}, 2 affected devices.
-                var dic = new Dictionary<Guid, Models.NotificationModel>(1);
-                var deviceIds = new Dictionary<Guid, Models.NotificationModel>(1);
+                // warningDevices holds devices with only warnings, errorDevices those with any
+                // error. An error moves a device out of warningDevices, and later warnings for it
+                // are skipped. Example: A warns then errs, B warns: warningDevices {B},
+                // errorDevices {A}, 2 affected devices.
+                var warningDevices = new Dictionary<Guid, Models.NotificationModel>(1);
+                var errorDevices = new Dictionary<Guid, Models.NotificationModel>(1);
                 _notificationModelList.ForEach(k =>
                 {
                     var deviceInfo = _dashboardService.GetDeviceResourcePair(k.SystemEvent);
@@ -43,20 +44,20 @@ namespace Dravavik.Dashboard.ViewModels.Home
                         if (k.WarningType == WarningType.Warning)
                         {
                             _warningCount++;
-                            if (!deviceIds.ContainsKey(deviceInfo.Item1.Id))
+                            if (!errorDevices.ContainsKey(deviceInfo.Item1.Id))
                             {
-                                dic.TryAdd(deviceInfo.Item1.Id, k);
+                                warningDevices.TryAdd(deviceInfo.Item1.Id, k);
                             }
                         }
                         else if (k.WarningType == WarningType.Error)
                         {
                             _errorCount++;
-                            deviceIds.TryAdd(deviceInfo.Item1.Id, k);
-                            dic.Remove(deviceInfo.Item1.Id);
+                            errorDevices.TryAdd(deviceInfo.Item1.Id, k);
+                            warningDevices.Remove(deviceInfo.Item1.Id);
                         }
                     }
                 });
-                _affectedSourceCount = dic.Count + deviceIds.Count;
+                _affectedSourceCount = warningDevices.Count + errorDevices.Count;
                 // Subtracts affected devices from the total. Example: total 10,
                 // 2 affected devices give 10 - 2 = 8.
                 var okCount = TotalNumber - _affectedSourceCount;
