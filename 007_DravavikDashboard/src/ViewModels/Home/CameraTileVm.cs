@@ -82,15 +82,14 @@ namespace Dravavik.Dashboard.ViewModels.Home
         /// </summary>
         protected override void ProcessNotification(HealthInfo v)
         {
-            var d = v;
-            TotalNumber = d.TotalCount;
+            TotalNumber = v.TotalCount;
               if (ContentType != ContentType.Security)
             {
-                d.WarningCount = _warningCount;
-                d.ErrorCount = _errorCount;
+                v.WarningCount = _warningCount;
+                v.ErrorCount = _errorCount;
                 HealthyCount = TotalNumber - _affectedSourceCount;
             }
-            AddHealthStatus(d, _notificationModelList, ContentType);
+            AddHealthStatus(v, _notificationModelList, ContentType);
         }
         public override void CleanUp()
         {
