@@ -70,9 +70,7 @@ public class DashboardService: Contracts.IDashboardService
     public async Task<VirtualSpace> GetAppServerVirtualInfo()
     {
         var path = "/AppServer/api/v1/dashboard/destination-path-available-space";
-        var task = _webApiClient.GetAsync<VirtualSpace>(path);
-        var info = await task.ConfigureAwait(false);
-        return info;
+        return await _webApiClient.GetAsync<VirtualSpace>(path).ConfigureAwait(false);
     }
 
     public async Task<List<DashboardSampling>> GetDashboardSampling(int type = 1, string sourceId = "",int sampleType=10000)
@@ -101,23 +99,18 @@ public class DashboardService: Contracts.IDashboardService
             dashboardSampling.ResponseType = 3;
             dashboardSampling.AggregateTimeInterval = 10;
         }
-        var task=_webApiClient.PostAsync<List<DashboardSampling>, DashboardSamplingPayLoad>(path, dashboardSampling);
-        var info = await task.ConfigureAwait(false);
-        return info;
+        return await _webApiClient.PostAsync<List<DashboardSampling>, DashboardSamplingPayLoad>(path, dashboardSampling).ConfigureAwait(false);
     }
     public async Task<int> GetOpenAlarmCount()
     {
         var path = "/AppServer/api/v1/open-alarm-count";
-        var it =  _webApiClient.GetAsync<int>(path);
-        var count = await it.ConfigureAwait(false);
-        return count;
+        return await _webApiClient.GetAsync<int>(path).ConfigureAwait(false);
     }
 
     async Task GetAppServersInfo()
     {
         var path = "/AppServer/api/v1/application-servers";
-        var it = _webApiClient.GetAsync<List<AppServer>>(path);
-        var servers = await it.ConfigureAwait(false);
+        var servers = await _webApiClient.GetAsync<List<AppServer>>(path).ConfigureAwait(false);
         // A null response leaves AppServerInfo and the app server stream unchanged.
         if (servers!=null)
         {
@@ -142,8 +135,7 @@ public class DashboardService: Contracts.IDashboardService
 
    
         var path = "/AppServer/api/v1/internet-gateways";
-        var it = _webApiClient.GetAsync<List<Common.Models.Configuration.InternetGatewayModel>>(path);
-        var gs = await it.ConfigureAwait(false);
+        var gs = await _webApiClient.GetAsync<List<Common.Models.Configuration.InternetGatewayModel>>(path).ConfigureAwait(false);
 
         // A null gateway list publishes nothing, so subscribers keep the last replayed value.
         if (gs!=null)
@@ -198,23 +190,17 @@ public class DashboardService: Contracts.IDashboardService
     public async Task<DefaultPassDevice> GetDefaultPassDevices()
     {
         var path = "/AppServer/api/v1/cyber-security/default-device-password";
-        var task = _webApiClient.GetAsync<DefaultPassDevice>(path);
-        var resource = await task.ConfigureAwait(false);
-        return resource;
+        return await _webApiClient.GetAsync<DefaultPassDevice>(path).ConfigureAwait(false);
     }
     public async Task<DefaultUserPass> GetDefaultPassUser()
     {
         var path = "/AppServer/api/v1/cyber-security/default-user-password";
-        var task = _webApiClient.GetAsync<DefaultUserPass>(path);
-        var resource = await task.ConfigureAwait(false);
-        return resource;
+        return await _webApiClient.GetAsync<DefaultUserPass>(path).ConfigureAwait(false);
     }
     public async Task<List<LoggedInUser>> GetLoggedInUser()
     {
         var path = "/AppServer/api/v1/cyber-security/get-current-logged-in-users";
-        var task = _webApiClient.GetAsync<List<LoggedInUser>>(path);
-        var resource = await task.ConfigureAwait(false);
-        return resource;
+        return await _webApiClient.GetAsync<List<LoggedInUser>>(path).ConfigureAwait(false);
     }
 
     /// <summary>
@@ -249,9 +235,7 @@ public class DashboardService: Contracts.IDashboardService
     public async Task<CameraGrid> GetNVRInfo(Guid ID)
     {
         var path = $"/AppServer/api/v1/nvrs/{ID}/statistics";
-        var task = _webApiClient.GetAsync<CameraGrid>(path);
-        var count = await task.ConfigureAwait(false);
-        return count;
+        return await _webApiClient.GetAsync<CameraGrid>(path).ConfigureAwait(false);
     }
 
     #region Accounting
@@ -259,30 +243,22 @@ public class DashboardService: Contracts.IDashboardService
     public async Task<bool> ForceLogout(SignoutModel payload)
     {
         var path = "/AppServer/api/v1/force-logout";
-        var task = _webApiClient.PostAsync<bool, SignoutModel>(path, payload);
-        var count = await task.ConfigureAwait(false);
-        return count;
+        return await _webApiClient.PostAsync<bool, SignoutModel>(path, payload).ConfigureAwait(false);
     }
     public async Task<bool> RemoveDevicePassword(string ID)
     {
         var path = $"/AppServer/api/v1/cyber-security/device-password-remove/{ID}";
-        var task = _webApiClient.GetAsync<bool>(path);
-        var count = await task.ConfigureAwait(false);
-        return count;
+        return await _webApiClient.GetAsync<bool>(path).ConfigureAwait(false);
     }
     public async Task<bool> RemoveUserPassword(string ID)
     {
         var path = $"/AppServer/api/v1/cyber-security/user-password-remove/{ID}";
-        var task = _webApiClient.GetAsync<bool>(path);
-        var count = await task.ConfigureAwait(false);
-        return count;
+        return await _webApiClient.GetAsync<bool>(path).ConfigureAwait(false);
     }
     public async Task<bool> RemoveUpdateMessage()
     {
         var path = "/AppServer/api/v1/remove-uppdate-message";
-        var task = _webApiClient.PostAsync<bool>(path);
-        var count = await task.ConfigureAwait(false);
-        return count;
+        return await _webApiClient.PostAsync<bool>(path).ConfigureAwait(false);
     }
     #endregion
 
