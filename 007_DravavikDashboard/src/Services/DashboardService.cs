@@ -135,14 +135,14 @@ public class DashboardService: Contracts.IDashboardService
 
    
         var path = "/AppServer/api/v1/internet-gateways";
-        var gs = await _webApiClient.GetAsync<List<Common.Models.Configuration.InternetGatewayModel>>(path).ConfigureAwait(false);
+        var gateways = await _webApiClient.GetAsync<List<Common.Models.Configuration.InternetGatewayModel>>(path).ConfigureAwait(false);
 
         // A null gateway list publishes nothing, so subscribers keep the last replayed value.
-        if (gs!=null)
+        if (gateways!=null)
         {
             HealthInfo healthInfo = new HealthInfo()
             {
-                TotalCount = gs.Count(),
+                TotalCount = gateways.Count(),
                 ResourceCategory = ResourceCategory.Gateway
             };
 
@@ -167,10 +167,10 @@ public class DashboardService: Contracts.IDashboardService
 
         var usercount=(await user)?.Data?.Count ?? 0;
 
-       var by= (await loggedUser)?.GroupBy(v => v.UserID,StringComparer.OrdinalIgnoreCase);
+       var sessionsByUser= (await loggedUser)?.GroupBy(v => v.UserID,StringComparer.OrdinalIgnoreCase);
 
-        var uniqueCount = by?.Count() ?? 0; 
-       var doult = by?.Where(s => s.Count() > 1).Count() ?? 0;
+        var uniqueCount = sessionsByUser?.Count() ?? 0; 
+       var duplicateLoginCount = sessionsByUser?.Where(s => s.Count() > 1).Count() ?? 0;
        
 
         // WarningCount adds default-password users and default-password devices; a null response
@@ -178,7 +178,7 @@ public class DashboardService: Contracts.IDashboardService
         HealthInfo healthInfo = new HealthInfo()
         {
             TotalCount = uniqueCount,
-            OkCount= uniqueCount- doult,
+            OkCount= uniqueCount- duplicateLoginCount,
             WarningCount = usercount+ deviceCount,
             ResourceCategory = ResourceCategory.Security
         };
@@ -224,11 +224,11 @@ public class DashboardService: Contracts.IDashboardService
         {
 
             
-            var healthInfoT = GetAppServersInfo();
+            var appServersT = GetAppServersInfo();
             var securityT = GetSyberSecurityHealthInfo();
             var gatewayT = GetInternetGatewayInfo();
 
-            await Task.WhenAll(healthInfoT, securityT, gatewayT);
+            await Task.WhenAll(appServersT, securityT, gatewayT);
         });
     }
 
