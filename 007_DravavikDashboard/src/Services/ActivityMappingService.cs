@@ -24,12 +24,12 @@ namespace Dravavik.Dashboard.Services
 
         public async Task<ActivityModel> GetActivitiesAsync(ActivityMappingRequestData requestData )
         {
-            string usersUrl = $"/AppServer/api/v1/audit-logs/audit-log-by-category";
+            string url = $"/AppServer/api/v1/audit-logs/audit-log-by-category";
 
             // Each value becomes a list: a comma-separated string is split and trimmed with empty
             // entries dropped ("a, b,,c" gives three items), an array is read as strings, and any
             // other token type maps to null. A null response yields an empty dictionary.
-            var data = ((IDictionary<string, JToken>)((await _webApiClient.PostAsync<object, ActivityMappingRequestData>(usersUrl, requestData, CancellationToken.None)) ?? new Dictionary<string, JToken>()))
+            var data = ((IDictionary<string, JToken>)((await _webApiClient.PostAsync<object, ActivityMappingRequestData>(url, requestData, CancellationToken.None)) ?? new Dictionary<string, JToken>()))
                 .ToDictionary(
                     kv => kv.Key,
                     kv => kv.Value.Type == JTokenType.String

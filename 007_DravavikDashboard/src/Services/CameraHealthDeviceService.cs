@@ -21,8 +21,8 @@ public class CameraHealthDeviceService : ICameraHealthDeviceService
     {
         try
         {
-            string usersUrl = $"/AppServer/api/v1/devices";
-            return await _webApiClient.GetAsync<List<CameraHealthDevices>>(usersUrl)
+            string url = $"/AppServer/api/v1/devices";
+            return await _webApiClient.GetAsync<List<CameraHealthDevices>>(url)
                 .ConfigureAwait(false);
         }
         catch (Exception e)
@@ -36,8 +36,8 @@ public class CameraHealthDeviceService : ICameraHealthDeviceService
     /// </summary>
     public async Task<CameraGrid> GetNVRInfo(string nvrId)
     {
-        string usersUrl = $"/AppServer/api/v1/nvrs/{nvrId}/statistics";
-        return await _webApiClient.GetAsync<CameraGrid>(usersUrl)
+        string url = $"/AppServer/api/v1/nvrs/{nvrId}/statistics";
+        return await _webApiClient.GetAsync<CameraGrid>(url)
             .ConfigureAwait(false);
     }
 }

@@ -20,8 +20,8 @@ public class CameraStatisticsService : ICameraStatisticsService
     {
         try
         {
-            string usersUrl = $"/AppServer/api/v1/nvrs/statistics";
-            return await _webApiClient.GetAsync<List<NvrStatistics>>(usersUrl)
+            string url = $"/AppServer/api/v1/nvrs/statistics";
+            return await _webApiClient.GetAsync<List<NvrStatistics>>(url)
                 .ConfigureAwait(false);
         }
         catch (Exception e)
