@@ -186,11 +186,11 @@ namespace Dravavik.Dashboard.ViewModels.ActivityMapping
                 var currentDate = date.ToString("yyyy-MM-dd");
                 // Days outside the displayed month, and a null response or Data, yield no
                 // activities. Keys must use yyyy-MM-dd.
-                List<string> tmp = date.Month == displayedMonth && response?.Data?.ContainsKey(currentDate) == true ? response.Data[currentDate] : [];
+                List<string> dayActivities = date.Month == displayedMonth && response?.Data?.ContainsKey(currentDate) == true ? response.Data[currentDate] : [];
                 newCalendarDays.Add(new CalendarDay
                 {
                     Date = date,
-                    Activities = tmp.Select(activity => new ActivityItemVm(_allowNavigationToAuditLog)
+                    Activities = dayActivities.Select(activity => new ActivityItemVm(_allowNavigationToAuditLog)
                     {
                         Name = activity,
                         Date = date,
