@@ -141,20 +141,20 @@ public class CameraDistribution : WidgetVm
         try
         {
             using var wb = new XLWorkbook();
-            var worksheet1 = wb.Worksheets.Add(All);
-            AddExcelHeader(worksheet1, All);
-            worksheet1.RangeUsed().SetAutoFilter();
-            AddExcelContent(worksheet1, CameraDistributions.ToList(), All);
+            var worksheet = wb.Worksheets.Add(All);
+            AddExcelHeader(worksheet, All);
+            worksheet.RangeUsed().SetAutoFilter();
+            AddExcelContent(worksheet, CameraDistributions.ToList(), All);
 
             // Names are grouped case-insensitively, so one sheet named by the upper-cased name can
             // hold several list entries. Sheets are ordered by that name, and rows within a sheet
             // by ascending count.
             foreach (var group in CameraDistributions.GroupBy(a => a.ModelName.ToUpperInvariant()).Select(group => new { SheetName = group.Key, Data = group.OrderBy(x => x.ModelCount) }).OrderBy(group => group.Data.First().ModelName.ToUpperInvariant()))
             {
-                worksheet1 = wb.Worksheets.Add(ExcelSheetName.Unique(wb, group.SheetName));
-                AddExcelHeader(worksheet1);
-                worksheet1.RangeUsed().SetAutoFilter();
-                AddExcelContent(worksheet1, group.Data.ToList());
+                worksheet = wb.Worksheets.Add(ExcelSheetName.Unique(wb, group.SheetName));
+                AddExcelHeader(worksheet);
+                worksheet.RangeUsed().SetAutoFilter();
+                AddExcelContent(worksheet, group.Data.ToList());
             }
 
             _fileService.SaveWorkbookAs(new FileDetails()

@@ -164,10 +164,10 @@ namespace Dravavik.Dashboard.ViewModels.ApplicationServer.Statistics
                     foreach (var item in perCategoryList)
                     {
 
-                        var alarmsWorksheet = workbook.Worksheets.Add(item.SheetName);
-                        AddExcelHeader(alarmsWorksheet);
-                        alarmsWorksheet.RangeUsed().SetAutoFilter(true);
-                        AddExcelContent(alarmsWorksheet, item.Data.ToList());
+                        var nvrWorksheet = workbook.Worksheets.Add(item.SheetName);
+                        AddExcelHeader(nvrWorksheet);
+                        nvrWorksheet.RangeUsed().SetAutoFilter(true);
+                        AddExcelContent(nvrWorksheet, item.Data.ToList());
                     }
 
                     _fileService.SaveWorkbookAs(new FileDetails

@@ -245,21 +245,21 @@ namespace Dravavik.Dashboard.ViewModels.CyberSecurity.Statistics
             try
             {
                 using var wb = new XLWorkbook();
-                var sizingWorksheet = wb.Worksheets.Add("All");
-                AddExcelHeader(sizingWorksheet, "All");
+                var worksheet = wb.Worksheets.Add("All");
+                AddExcelHeader(worksheet, "All");
                 // RangeUsed covers only the header here, so the auto-filter is set on row 1 before
                 // the data rows are added.
-                sizingWorksheet.RangeUsed().SetAutoFilter();
-                AddExcelContent(sizingWorksheet, [.. LoggedInUsers], "All");
+                worksheet.RangeUsed().SetAutoFilter();
+                AddExcelContent(worksheet, [.. LoggedInUsers], "All");
 
                 foreach (var settings in LoggedInUsers.GroupBy(a => a.UserName.ToUpperInvariant()).Select(group => new { SheetName = group.Key, Data = group.OrderBy(x => x.UserName) }).OrderBy(grouping => grouping.Data.First().UserName.ToUpperInvariant()))
                 {
-                    sizingWorksheet = wb.Worksheets.Add(ExcelSheetName.Unique(wb, settings.SheetName));
-                    AddExcelHeader(sizingWorksheet);
-                    sizingWorksheet.RangeUsed().SetAutoFilter();
+                    worksheet = wb.Worksheets.Add(ExcelSheetName.Unique(wb, settings.SheetName));
+                    AddExcelHeader(worksheet);
+                    worksheet.RangeUsed().SetAutoFilter();
                     // Within a group the rows are ordered by name with default comparison, which
                     // for one upper-cased key differs only in letter case.
-                    AddExcelContent(sizingWorksheet, [.. settings.Data]);
+                    AddExcelContent(worksheet, [.. settings.Data]);
                 }
 
 

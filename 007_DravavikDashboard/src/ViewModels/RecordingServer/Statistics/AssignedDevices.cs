@@ -140,12 +140,12 @@ public class AssignedDevices : WidgetVm
 		try
 		{
 			using XLWorkbook workbook = new XLWorkbook();
-			IXLWorksheet iXLWorksheet = workbook.Worksheets.Add("All");
-			AddExcelHeader(iXLWorksheet, "All");
+			IXLWorksheet worksheet = workbook.Worksheets.Add("All");
+			AddExcelHeader(worksheet, "All");
 			// The auto-filter is set on the header row alone, because content is written
 			// afterwards.
-			iXLWorksheet.RangeUsed().SetAutoFilter();
-			AddExcelContent(iXLWorksheet, NvrAndCameraDistributions.ToList(), "All");
+			worksheet.RangeUsed().SetAutoFilter();
+			AddExcelContent(worksheet, NvrAndCameraDistributions.ToList(), "All");
 			// Each distinct model name gets its own sheet, compared case-insensitively, so names
 			// differing only in case share one sheet named by the upper-cased key. Sheets are
 			// added alphabetically after "All".
@@ -158,10 +158,10 @@ public class AssignedDevices : WidgetVm
 				orderby sheet.Data.First().ModelName.ToUpperInvariant()
 				select sheet)
 			{
-				iXLWorksheet = workbook.Worksheets.Add(ExcelSheetName.Unique(workbook, item.SheetName));
-				AddExcelHeader(iXLWorksheet);
-				iXLWorksheet.RangeUsed().SetAutoFilter();
-				AddExcelContent(iXLWorksheet, item.Data.ToList());
+				worksheet = workbook.Worksheets.Add(ExcelSheetName.Unique(workbook, item.SheetName));
+				AddExcelHeader(worksheet);
+				worksheet.RangeUsed().SetAutoFilter();
+				AddExcelContent(worksheet, item.Data.ToList());
 			}
 			_fileService.SaveWorkbookAs(new FileDetails
 			{

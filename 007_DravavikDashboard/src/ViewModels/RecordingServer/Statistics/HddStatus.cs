@@ -128,12 +128,12 @@ public class HddStatus : WidgetVm
                 {
                     // The first sheet holds every disk and carries an extra leading column, so it
                     // has five columns against four on the group sheets.
-                    var Worksheets = workbook.Worksheets.Add(All);
-                    AddExcelHeader(Worksheets, All);
+                    var worksheet = workbook.Worksheets.Add(All);
+                    AddExcelHeader(worksheet, All);
                     // The filter range is taken after the header is written and before any data,
                     // so it covers only the header row.
-                    Worksheets.RangeUsed().SetAutoFilter(true);
-                    AddExcelContent(Worksheets, RecordingHDDCollection.ToList(), All);
+                    worksheet.RangeUsed().SetAutoFilter(true);
+                    AddExcelContent(worksheet, RecordingHDDCollection.ToList(), All);
                     // Disks are grouped by model ignoring case, one sheet per model, and the
                     // sheets are added in model order; two models that differ only in case share
                     // one sheet.
@@ -142,10 +142,10 @@ public class HddStatus : WidgetVm
                              .OrderBy(group => group.Data.First().Model.ToUpperInvariant()))
                     {
                         // The sheet is named after the upper-cased model text.
-                        Worksheets = workbook.Worksheets.Add(group.Key);
-                        AddExcelHeader(Worksheets);
-                        Worksheets.RangeUsed().SetAutoFilter(true);
-                        AddExcelContent(Worksheets, group.Data.ToList());
+                        worksheet = workbook.Worksheets.Add(group.Key);
+                        AddExcelHeader(worksheet);
+                        worksheet.RangeUsed().SetAutoFilter(true);
+                        AddExcelContent(worksheet, group.Data.ToList());
                     }
                     _fileService.SaveWorkbookAs(new FileDetails() { Name = $"Dashboard_Appserver_Recording_HDD_SMART_Status_{DateTime.Now:yyyy.MM.dd_HH.mm}.xlsx" }, workbook);
                 }

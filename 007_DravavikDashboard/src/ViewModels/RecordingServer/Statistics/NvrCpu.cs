@@ -137,10 +137,10 @@ public class NvrCpu : WidgetVm
             {
                 using (var workbook = new XLWorkbook())
                 {
-                    var Worksheets = workbook.Worksheets.Add(All);
-                    AddExcelHeader(Worksheets, All);
-                    Worksheets.RangeUsed().SetAutoFilter(true);
-                    AddExcelContent(Worksheets, GraphInfoList.ToList(), All);
+                    var worksheet = workbook.Worksheets.Add(All);
+                    AddExcelHeader(worksheet, All);
+                    worksheet.RangeUsed().SetAutoFilter(true);
+                    AddExcelContent(worksheet, GraphInfoList.ToList(), All);
                     // Each distinct time label becomes its own sheet, so a day of samples can
                     // produce many sheets.
                     foreach (var group in GraphInfoList.GroupBy(a => a.Category.ToUpperInvariant())
@@ -148,10 +148,10 @@ public class NvrCpu : WidgetVm
                              .OrderBy(group => group.Data.First().Category.ToUpperInvariant()))
                     {
                         // ':' is replaced because Excel does not accept it in sheet names.
-                        Worksheets = workbook.Worksheets.Add(group.Key.Replace(":","_"));
-                        AddExcelHeader(Worksheets);
-                        Worksheets.RangeUsed().SetAutoFilter(true);
-                        AddExcelContent(Worksheets, group.Data.ToList());
+                        worksheet = workbook.Worksheets.Add(group.Key.Replace(":","_"));
+                        AddExcelHeader(worksheet);
+                        worksheet.RangeUsed().SetAutoFilter(true);
+                        AddExcelContent(worksheet, group.Data.ToList());
                     }
                     _fileService.SaveWorkbookAs(new FileDetails() { Name = $"Dashboard_NVR_CPU_{DateTime.Now:yyyy.MM.dd_HH.mm}.xlsx" }, workbook);
                 }
