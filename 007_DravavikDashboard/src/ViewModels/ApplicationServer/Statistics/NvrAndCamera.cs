@@ -83,7 +83,7 @@ namespace Dravavik.Dashboard.ViewModels.ApplicationServer.Statistics
                         // under any other recorder on the same host are not counted. Grouping by
                         // model and then summing the group sizes gives the same total as a plain
                         // count of matching devices.
-                        var keyValuePairs = listNvrs
+                        var nvrCameraCounts = listNvrs
                         .GroupBy(v => v.EndPoint.Host)
                         .Select(v => new CameraModelInfo
                         {
@@ -102,8 +102,8 @@ namespace Dravavik.Dashboard.ViewModels.ApplicationServer.Statistics
                         NvrAndCameraDistributions.Clear();
                         // TotalCount is the number of distinct recorder hosts, not the number of
                         // cameras.
-                        TotalCount = keyValuePairs.Count;
-                        NvrAndCameraDistributions.AddRange(keyValuePairs);
+                        TotalCount = nvrCameraCounts.Count;
+                        NvrAndCameraDistributions.AddRange(nvrCameraCounts);
                     }
                     catch (Exception) { }
                 }
