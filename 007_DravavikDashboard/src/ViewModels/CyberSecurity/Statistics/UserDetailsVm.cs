@@ -252,14 +252,14 @@ namespace Dravavik.Dashboard.ViewModels.CyberSecurity.Statistics
                 worksheet.RangeUsed().SetAutoFilter();
                 AddExcelContent(worksheet, [.. LoggedInUsers], "All");
 
-                foreach (var settings in LoggedInUsers.GroupBy(a => a.UserName.ToUpperInvariant()).Select(group => new { SheetName = group.Key, Data = group.OrderBy(x => x.UserName) }).OrderBy(grouping => grouping.Data.First().UserName.ToUpperInvariant()))
+                foreach (var userGroup in LoggedInUsers.GroupBy(a => a.UserName.ToUpperInvariant()).Select(group => new { SheetName = group.Key, Data = group.OrderBy(x => x.UserName) }).OrderBy(grouping => grouping.Data.First().UserName.ToUpperInvariant()))
                 {
-                    worksheet = wb.Worksheets.Add(ExcelSheetName.Unique(wb, settings.SheetName));
+                    worksheet = wb.Worksheets.Add(ExcelSheetName.Unique(wb, userGroup.SheetName));
                     AddExcelHeader(worksheet);
                     worksheet.RangeUsed().SetAutoFilter();
                     // Within a group the rows are ordered by name with default comparison, which
                     // for one upper-cased key differs only in letter case.
-                    AddExcelContent(worksheet, [.. settings.Data]);
+                    AddExcelContent(worksheet, [.. userGroup.Data]);
                 }
 
 
