@@ -172,13 +172,13 @@ namespace Dravavik.Dashboard.ViewModels.CyberSecurity.Statistics
         /// Empty filter text matches everyone; otherwise any of the four fields may contain it,
         /// ignoring case. A null field throws.
         /// </summary>
-        private bool IsValid(LoggedInUser securityUsers)
+        private bool IsValid(LoggedInUser user)
         {
             return string.IsNullOrEmpty(FilterText)
-                || securityUsers.UserName.Contains(FilterText, StringComparison.OrdinalIgnoreCase)
-                || securityUsers.ClientIP.Contains(FilterText, StringComparison.OrdinalIgnoreCase)
-                || securityUsers.UserRoles.Contains(FilterText, StringComparison.OrdinalIgnoreCase)
-                || securityUsers.ClientName.Contains(FilterText, StringComparison.OrdinalIgnoreCase);
+                || user.UserName.Contains(FilterText, StringComparison.OrdinalIgnoreCase)
+                || user.ClientIP.Contains(FilterText, StringComparison.OrdinalIgnoreCase)
+                || user.UserRoles.Contains(FilterText, StringComparison.OrdinalIgnoreCase)
+                || user.ClientName.Contains(FilterText, StringComparison.OrdinalIgnoreCase);
         }
         protected override async void OnFilterTextChange() => _collectionViewVisitor?.MarkAndApply();
 
