@@ -158,7 +158,7 @@ internal class DeviceDetailsVm : BaseVm
         // The first ExtraData value of each event is read as DefaultPassDevice JSON. Devices
         // missing from DeviceInfo, or all devices when DeviceInfo is null, are skipped. Every
         // alert is typed "Warning", and its start time is when the payload was processed.
-        var securityUsers = notificationModelList
+        var deviceAlerts = notificationModelList
             .Where(v => v.SystemEvent.EventType == EventType.DefaultDevicePasswordAlert)
             .Select(v => Newtonsoft.Json.JsonConvert.DeserializeObject<DefaultPassDevice>(v.SystemEvent.ExtraData[0].Value))
             .Where(v => v.Data != null)
@@ -185,7 +185,7 @@ internal class DeviceDetailsVm : BaseVm
 
         // Alerts whose Id appears among this payload's restored events are removed. This ToList
         // also runs the deferred deserialization above.
-        var list = securityUsers.Where(v => !defaultDevicePasswordRemoveList.Contains(v.Id)).ToList();
+        var list = deviceAlerts.Where(v => !defaultDevicePasswordRemoveList.Contains(v.Id)).ToList();
 
         // Without a dispatcher the payload is dropped and the previous list stays.
         if (Application.Current?.Dispatcher != null)
