@@ -225,15 +225,15 @@ internal class DeviceDetailsVm : BaseVm
     /// An empty filter passes every row. Otherwise a row passes if Event, IPAddress or Remarks
     /// contains the text, ignoring case.
     /// </summary>
-    private bool IsValid(DeviceDefaultPaswordAlert securityUsers)
+    private bool IsValid(DeviceDefaultPaswordAlert alert)
     {
         if (string.IsNullOrEmpty(FilterText))
         {
             return true;
         }
-        return securityUsers != null && (securityUsers.Event.Contains(FilterText, StringComparison.OrdinalIgnoreCase)
-                                          || securityUsers.IPAddress.Contains(FilterText, StringComparison.OrdinalIgnoreCase)
-                                          || securityUsers.Remarks.Contains(FilterText, StringComparison.OrdinalIgnoreCase)
+        return alert != null && (alert.Event.Contains(FilterText, StringComparison.OrdinalIgnoreCase)
+                                  || alert.IPAddress.Contains(FilterText, StringComparison.OrdinalIgnoreCase)
+                                  || alert.Remarks.Contains(FilterText, StringComparison.OrdinalIgnoreCase)
                                           );
     }
 
