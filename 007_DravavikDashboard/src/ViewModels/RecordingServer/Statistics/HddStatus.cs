@@ -92,9 +92,9 @@ public class HddStatus : WidgetVm
             var rowtemplate =
                 @"<td><span>{0}</span></td><td style=""padding-left:15px;"">{1}</td><td style=""padding-left:15px;"">{2}</td><td style=""padding-left:15px;"">{3}</td>";
 
-            string String = string.Format(head, headerparam, Model, Serial, Type, Status);
+            string header = string.Format(head, headerparam, Model, Serial, Type, Status);
             var stringBuilder = new StringBuilder();
-            stringBuilder = stringBuilder.Append(String);
+            stringBuilder = stringBuilder.Append(header);
 
             foreach (var prop in RecordingHDDCollection)
             {

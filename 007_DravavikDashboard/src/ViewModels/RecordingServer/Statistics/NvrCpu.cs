@@ -219,9 +219,9 @@ public class NvrCpu : WidgetVm
 
             var headerparam = "CPU Performance";
             // The image source is put into the markup without quotes, exactly as it was passed in.
-            string String = string.Format(head, headerparam, "Graph", "Hour", chartImageInBase64);
+            string header = string.Format(head, headerparam, "Graph", "Hour", chartImageInBase64);
             var stringBuilder = new StringBuilder();
-            stringBuilder = stringBuilder.Append(String);
+            stringBuilder = stringBuilder.Append(header);
 
             foreach (var prop in GraphInfoList)
             {
