@@ -84,8 +84,8 @@ public class NvrCpu : WidgetVm
         if (!string.IsNullOrWhiteSpace(sampleType))
         {
             // "DAY" asks the service for range 2; every other value asks for range 1.
-            int a = sampleType == "DAY" ? 2 : 1;
-            _dashboardSamplings = await _dashboardService.GetDashboardSampling(a, this.NVRId, 10000);
+            int range = sampleType == "DAY" ? 2 : 1;
+            _dashboardSamplings = await _dashboardService.GetDashboardSampling(range, this.NVRId, 10000);
         }
 
         // An empty type also falls through to 30.
