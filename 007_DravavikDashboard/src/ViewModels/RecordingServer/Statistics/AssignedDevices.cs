@@ -91,31 +91,31 @@ public class AssignedDevices : WidgetVm
 
 	public override void ExecuteHTMLExportCommand(string chartImageInBase64)
 	{
-		string text = string.Empty;
+		string content = string.Empty;
 		// Any failure while building or saving the HTML is swallowed, so the export silently
 		// produces nothing.
 		try
 		{
 			// The template leaves the inner table, row, cell and outer tags unclosed apart from
 			// one closing table. {3} receives the chart image string as-is, unquoted.
-			string text2 = "<html><head></head><body><div style=\"margin:15px;\"><h2>{0}</h2> <table><thead><tr><th>{1}</th><th>{2}</th></tr></thead><tbody><tr><td><img src={3}></td><td><table><tbody><tr>";
+			string headerTemplate = "<html><head></head><body><div style=\"margin:15px;\"><h2>{0}</h2> <table><thead><tr><th>{1}</th><th>{2}</th></tr></thead><tbody><tr><td><img src={3}></td><td><table><tbody><tr>";
 			string arg = Header;
 			string arg2 = "Graph";
-			string text3 = string.Format(text2, arg, arg2, "Cameras", chartImageInBase64);
-			string text4 = "<td><span style=\"background-color:{0};box-shadow: 0px 0px 8px 0px {1}; height:12px;width:12px;border-radius:50%;display:inline-block;margin-right:10px;\"></span><span> {2}</span></td><td style =\"padding-left:15px;\"> {3} </td>";
+			string header = string.Format(headerTemplate, arg, arg2, "Cameras", chartImageInBase64);
+			string rowTemplate = "<td><span style=\"background-color:{0};box-shadow: 0px 0px 8px 0px {1}; height:12px;width:12px;border-radius:50%;display:inline-block;margin-right:10px;\"></span><span> {2}</span></td><td style =\"padding-left:15px;\"> {3} </td>";
 			StringBuilder stringBuilder = new StringBuilder();
-			stringBuilder = stringBuilder.Append(text3);
+			stringBuilder = stringBuilder.Append(header);
 			foreach (CameraModelInfo item in NvrAndCameraDistributions)
 			{
 				stringBuilder = stringBuilder.Append("<tr>");
-				stringBuilder.Append(string.Format(text4, ColorConstants.colorsInfo[item.Group], ColorConstants.colorsInfo[item.Group], item.ModelName, item.ModelCount));
+				stringBuilder.Append(string.Format(rowTemplate, ColorConstants.colorsInfo[item.Group], ColorConstants.colorsInfo[item.Group], item.ModelName, item.ModelCount));
 				stringBuilder = stringBuilder.Append("</tr>");
 			}
 			stringBuilder = stringBuilder.Append("</table>");
-			text = stringBuilder.ToString();
+			content = stringBuilder.ToString();
 			_fileService.SaveTextAs(new FileDetails
 			{
-				Content = text,
+				Content = content,
 				Name = $"Dashboard_NVR_Assigned_Devices_(by_model)_{DateTime.Now:yyyy.MM.dd_HH.mm}.html"
 			});
 		}
