@@ -99,9 +99,7 @@ public class AssignedDevices : WidgetVm
 			// The template leaves the inner table, row, cell and outer tags unclosed apart from
 			// one closing table. {3} receives the chart image string as-is, unquoted.
 			string headerTemplate = "<html><head></head><body><div style=\"margin:15px;\"><h2>{0}</h2> <table><thead><tr><th>{1}</th><th>{2}</th></tr></thead><tbody><tr><td><img src={3}></td><td><table><tbody><tr>";
-			string arg = Header;
-			string arg2 = "Graph";
-			string header = string.Format(headerTemplate, arg, arg2, "Cameras", chartImageInBase64);
+			string header = string.Format(headerTemplate, Header, "Graph", "Cameras", chartImageInBase64);
 			string rowTemplate = "<td><span style=\"background-color:{0};box-shadow: 0px 0px 8px 0px {1}; height:12px;width:12px;border-radius:50%;display:inline-block;margin-right:10px;\"></span><span> {2}</span></td><td style =\"padding-left:15px;\"> {3} </td>";
 			StringBuilder stringBuilder = new StringBuilder();
 			stringBuilder = stringBuilder.Append(header);
