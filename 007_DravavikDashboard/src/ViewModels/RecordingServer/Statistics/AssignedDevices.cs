@@ -210,10 +210,10 @@ public class AssignedDevices : WidgetVm
 		count = 2;
 		for (int j = 0; j < deviceinfo.Count; j++)
 		{
-			CameraModelInfo cameraModelInfo2 = deviceinfo[j];
-			worksheet.Cell($"A{count}").Value = cameraModelInfo2.ModelName;
-			worksheet.Cell($"B{count}").Value = cameraModelInfo2.ModelName;
-			worksheet.Cell($"C{count}").Value = cameraModelInfo2.ModelCount;
+			CameraModelInfo cameraModelInfo = deviceinfo[j];
+			worksheet.Cell($"A{count}").Value = cameraModelInfo.ModelName;
+			worksheet.Cell($"B{count}").Value = cameraModelInfo.ModelName;
+			worksheet.Cell($"C{count}").Value = cameraModelInfo.ModelCount;
 			count++;
 		}
 	}
