@@ -6,7 +6,6 @@ using System.Reactive.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows;
-using System.Windows.Threading;
 using ClosedXML.Excel;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Models;
@@ -61,7 +60,7 @@ public class AssignedDevices : WidgetVm
 		// Devices are filtered to those whose ParentId equals this NVR and grouped by Model. A
 		// null or empty model becomes "Unknown". The handler runs on the WPF dispatcher because it
 		// replaces a bound collection.
-		_subscription = resourceService.DevicesStream.ObserveOn(((DispatcherObject)Application.Current).Dispatcher).Subscribe(delegate(List<Device> v)
+		_subscription = resourceService.DevicesStream.ObserveOn(Application.Current.Dispatcher).Subscribe(delegate(List<Device> v)
 		{
 			List<CameraModelInfo> source = (from r in v.Where((Device r) => r.ParentId == (Guid?)contentVm.NvrId).ToList()
 				group r by r.Model).Select((IGrouping<string, Device> k) => new CameraModelInfo

@@ -5,7 +5,6 @@ using System.Reactive.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
-using System.Windows.Threading;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Models.Enums;
 using Dravavik.Common.Models.Notifications;
@@ -167,7 +166,7 @@ public class DetailsVm : BaseVm
 			{
 				return;
 			}
-			((DispatcherObject)Application.Current)?.Dispatcher?.InvokeAsync(delegate
+			Application.Current?.Dispatcher?.InvokeAsync(delegate
 			{
 				WidgetVms.ForEach(delegate(WidgetVm v)
 				{
