@@ -62,7 +62,7 @@ public class AssignedDevices : WidgetVm
 		// replaces a bound collection.
 		_subscription = resourceService.DevicesStream.ObserveOn(Application.Current.Dispatcher).Subscribe(delegate(List<Device> v)
 		{
-			List<CameraModelInfo> source = (from r in v.Where((Device r) => r.ParentId == (Guid?)contentVm.NvrId).ToList()
+			List<CameraModelInfo> source = (from r in v.Where((Device r) => r.ParentId == contentVm.NvrId).ToList()
 				group r by r.Model).Select((IGrouping<string, Device> k) => new CameraModelInfo
 			{
 				ModelName = (string.IsNullOrEmpty(k.Key) ? "Unknown" : k.Key),
