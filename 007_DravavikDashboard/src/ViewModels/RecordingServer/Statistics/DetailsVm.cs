@@ -99,11 +99,11 @@ public class DetailsVm : BaseVm
 	public async void Load(StatisticsItemVm contentVm)
 	{
 		_contentVm = contentVm;
-		Task<CameraGrid> task = _dashboardService.GetNVRInfo(contentVm.NvrId);
-		Task<List<DashboardSampling>> task2 = _dashboardService.GetDashboardSampling(1, contentVm.NvrId.ToString(), 10000);
-		await Task.WhenAll(task, task2);
-		CameraGrid result = await task;
-		List<DashboardSampling> result2 = await task2;
+		Task<CameraGrid> gridTask = _dashboardService.GetNVRInfo(contentVm.NvrId);
+		Task<List<DashboardSampling>> samplingTask = _dashboardService.GetDashboardSampling(1, contentVm.NvrId.ToString(), 10000);
+		await Task.WhenAll(gridTask, samplingTask);
+		CameraGrid grid = await gridTask;
+		List<DashboardSampling> samplings = await samplingTask;
 		DetailsHeader = contentVm.NVR;
 		// An empty LastUptime leaves the uptime part blank. Any non-empty value must be parseable
 		// by Convert.ToDateTime or Load throws here.
@@ -113,10 +113,10 @@ public class DetailsVm : BaseVm
 		{
 			NvrAndCameraVm,
 			new StorageDistribution(_resourceService, contentVm, _fileService, _dashboardService),
-			new RecordingBandwidth(_dashboardService, contentVm, _fileService, result),
-			new StandardDrive(_dashboardService, contentVm, _fileService, _resourceService, result),
-			new NvrRam(_dashboardService, _notificationService, contentVm, _fileService, result2),
-			new NvrCpu(_dashboardService, contentVm, _fileService, result2),
+			new RecordingBandwidth(_dashboardService, contentVm, _fileService, grid),
+			new StandardDrive(_dashboardService, contentVm, _fileService, _resourceService, grid),
+			new NvrRam(_dashboardService, _notificationService, contentVm, _fileService, samplings),
+			new NvrCpu(_dashboardService, contentVm, _fileService, samplings),
 			new NvrLatency(_dashboardService, contentVm, _fileService),
 			new HddStatus(_dashboardNotificationService, contentVm, _fileService)
 		};
