@@ -235,8 +235,8 @@ public class SummaryVm : LocaleVm
                     if (volume.StorageType == StorageType.Recording)
                     {
                         statisticsItem.AllocatedSize =
-                            (long)((volume.AllocatedSize) + statisticsItem.AllocatedSize);
-                        statisticsItem.AvailableSize = (long)((volume.TotalFreeSize ?? 0) + statisticsItem.AvailableSize);
+                            (volume.AllocatedSize) + statisticsItem.AllocatedSize;
+                        statisticsItem.AvailableSize = (volume.TotalFreeSize ?? 0) + statisticsItem.AvailableSize;
                     }
                 }
 
