@@ -120,16 +120,14 @@ public class SummaryVm : LocaleVm
 
                 Application.Current?.Dispatcher?.InvokeAsync(() =>
                 {
-                    var data = list;
-
                     // Replaces the whole collection instead of filling it, so the view rebinds
                     // once and the cached-event replay sees the new rows.
-                    NvrStatsCollectionData = new ObservableCollection<StatisticsItemVm>(data);
+                    NvrStatsCollectionData = new ObservableCollection<StatisticsItemVm>(list);
                     // Drops the per-server subscriptions from the previous load before new ones
                     // are made, so a server never has two subscriptions.
                     _nvrEventSubscriptions.Dispose();
                     _nvrEventSubscriptions = new CompositeDisposable();
-                    data.ForEach(k => _nvrEventSubscriptions.Add(_resourceNotificationService.SubscribeResourceEvents(k.NvrId)
+                    list.ForEach(k => _nvrEventSubscriptions.Add(_resourceNotificationService.SubscribeResourceEvents(k.NvrId)
                         .Where(t => t.SourceType == SourceType.NVR)
                         .Sample(TimeSpan.FromMilliseconds(800))
                         .ObserveOn(RxApp.MainThreadScheduler)
@@ -245,8 +243,7 @@ public class SummaryVm : LocaleVm
                 {
                     // The "is ... or ..." pattern applies to ResourceType alone, and the NvrId
                     // test is joined to it with &&.
-                    var dd = v.NvrId == nvr.Id && v.ResourceType is ResourceType.VideoInput or ResourceType.AudioInput;
-                    return dd;
+                    return v.NvrId == nvr.Id && v.ResourceType is ResourceType.VideoInput or ResourceType.AudioInput;
                 });
 
 
@@ -268,8 +265,7 @@ public class SummaryVm : LocaleVm
                 var CamCount = _resourceService.ResourceStreamModels.Count(v => v.NvrId == nvr.Id && v.ResourceType == ResourceType.HealthMonitoring);
                 var Counts = _resourceService.ResourceStreamModels.Count(v =>
                 {
-                    var dd = v.NvrId == nvr.Id && v.ResourceType is ResourceType.VideoInput or ResourceType.AudioInput;
-                    return dd;
+                    return v.NvrId == nvr.Id && v.ResourceType is ResourceType.VideoInput or ResourceType.AudioInput;
                 });
 
                 StatisticsItemVm statisticsItemVm = new()
