@@ -318,10 +318,10 @@ namespace Dravavik.Dashboard.ViewModels.RecordingServer.Statistics
                        // channels, which share whatever time is left.
                        if (resource.Limit < ToDays(totalRecordingSecNvr))
                        {
-                           double duration = resource.Average / 8 / 1024; // MB/s
+                           double channelMbPerSec = resource.Average / 8 / 1024; // MB/s
                            double usedSpace =
-                               resource.Limit * 60 * 60 * 24 * duration;
-                           totalRecordingSecNvr = (nvrStorageMb - usedSpace) / (nvrMbPerSec - duration);
+                               resource.Limit * 60 * 60 * 24 * channelMbPerSec;
+                           totalRecordingSecNvr = (nvrStorageMb - usedSpace) / (nvrMbPerSec - channelMbPerSec);
                        }
                        else
                        {
