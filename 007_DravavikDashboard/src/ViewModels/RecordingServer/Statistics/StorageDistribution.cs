@@ -119,11 +119,11 @@ namespace Dravavik.Dashboard.ViewModels.RecordingServer.Statistics
                 // used as the img source.
                 sb = sb.Append(string.Format(contentStarting, Header, "Graph", "Channels", chartImageInBase64));
 
-                foreach (var y in CameraDistributions)
+                foreach (var model in CameraDistributions)
                 {
                     sb = sb.Append("<tr>");
                     // The same colour is used for the badge fill and for its glow.
-                    sb.Append(string.Format(statusBadge, Colors.colorsInfo[y.Group], Colors.colorsInfo[y.Group], y.ModelName, y.Value.ToString() + " GB"));
+                    sb.Append(string.Format(statusBadge, Colors.colorsInfo[model.Group], Colors.colorsInfo[model.Group], model.ModelName, model.Value.ToString() + " GB"));
                     sb = sb.Append("</tr>");
                 }
 
@@ -471,33 +471,33 @@ namespace Dravavik.Dashboard.ViewModels.RecordingServer.Statistics
                 Dictionary<string, ResInfo> resourceModelsPerNvr = Calculation();
 
                 CameraDistributions.Clear();
-                foreach (var z in resourceModelsPerNvr)
+                foreach (var entry in resourceModelsPerNvr)
                 {
-                    ResInfo p = z.Value;
-                    if (_nvrId == p.NvrId.ToString())
+                    ResInfo resource = entry.Value;
+                    if (_nvrId == resource.NvrId.ToString())
                     {
                         // FIFO retention is held in seconds and converted to days here. A fixed
                         // limit is already in whole days.
-                        var retention = p.Limit < 0 ? p.Retention / 60 / 60 / 24 : p.Limit; //days, fifo
+                        var retention = resource.Limit < 0 ? resource.Retention / 60 / 60 / 24 : resource.Limit; //days, fifo
                         // This gives the GB needed for the retention period. For example, an
                         // Average of 8192 is 8192 / 8 / 1024 / 1024 GB/s × 86400 = 84.375 GB per
                         // day, so 10 days is 843.75 GB.
-                        var bandwidth = p.Average / 8 / 1024 / 1024 * 60 * 60 * 24 * retention;
+                        var bandwidth = resource.Average / 8 / 1024 / 1024 * 60 * 60 * 24 * retention;
 
                         CameraDistributions.Add(new CameraModelInfo
                         {
-                            ModelName = p.Name,
+                            ModelName = resource.Name,
                             ModelCount = Math.Round(bandwidth * 100 / TotalCount, 2),
                             Value = Math.Round(bandwidth, 2)
                         });
                         // Groups cycle 0–9 across all items in the list. The HTML export uses
                         // Group to index Colors.colorsInfo, so only ten colour slots are needed.
-                        var l = 0;
+                        var groupIndex = 0;
                         foreach (var cdItem in CameraDistributions)
                         {
-                            cdItem.Group = l;
-                            l++;
-                            if (l == 10) l = 0;
+                            cdItem.Group = groupIndex;
+                            groupIndex++;
+                            if (groupIndex == 10) groupIndex = 0;
                         }
                     }
                 }
