@@ -171,7 +171,7 @@ public class HealthMonitoringVm : BaseVm
         {
             // For these two codes a failover server gets a dedicated message naming its model and
             // host instead of the generic text for the code.
-            if (errorCode == "12000" || errorCode == "12020" )
+            if (errorCode == Constants.DashboardConstants.CommunicationFailure || errorCode == Constants.DashboardConstants.ServerUnauthorized )
             {
                 var nvr = _nvrStreams?.FirstOrDefault(v => v.Id == systemEvent.SourceId);
                 if (nvr?.Model == "Failover NVR")
