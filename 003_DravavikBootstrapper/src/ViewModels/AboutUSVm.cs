@@ -21,7 +21,7 @@ namespace Dravavik.Bootstrapper.ViewModels
         private readonly ISystemLogger _logger;
         private readonly IDialogService _dialogService;
         private readonly DialogVm _dialogVm;
-        private readonly DialogVm _dialogVm2;
+        private readonly DialogVm _copyrightDialogVm;
         private readonly IDisposable _subscription;
         private readonly IAppConfigService _appConfigService;
         private readonly IErrorReporter _errorReporter;
@@ -140,7 +140,7 @@ namespace Dravavik.Bootstrapper.ViewModels
 
             // Cancel and OK are bound to the same command, so either button only closes this
             // dialog.
-            _dialogVm2 = new DialogVm
+            _copyrightDialogVm = new DialogVm
             {
                 Margin = new Thickness(0, 150, 0, 0),
                 Width = 650,
@@ -218,7 +218,7 @@ namespace Dravavik.Bootstrapper.ViewModels
 
         private void _unsavedChangesVm_OnAction(object sender, EventArgs e)
         {
-            _dialogService.HideDialog(_dialogVm2);
+            _dialogService.HideDialog(_copyrightDialogVm);
         }
 
 
@@ -231,7 +231,7 @@ namespace Dravavik.Bootstrapper.ViewModels
 
         private void DoLogout()
         {
-            _dialogService?.HideDialog(_dialogVm2);
+            _dialogService?.HideDialog(_copyrightDialogVm);
             _dialogService?.HideDialog(_dialogVm);
         }
 
@@ -302,7 +302,7 @@ namespace Dravavik.Bootstrapper.ViewModels
 
         private void OpenCopyrightWindow()
         {
-            _dialogService.ShowDialog(_dialogVm2);
+            _dialogService.ShowDialog(_copyrightDialogVm);
         }
 
 
