@@ -136,7 +136,7 @@ namespace Dravavik.Bootstrapper.ViewModels
             };
             copyrightInfoVm.Load();
 
-            copyrightInfoVm.OnAction += _unsavedChangesVm_OnAction;
+            copyrightInfoVm.OnAction += CopyrightInfoVm_OnAction;
 
             // Cancel and OK are bound to the same command, so either button only closes this
             // dialog.
@@ -216,7 +216,7 @@ namespace Dravavik.Bootstrapper.ViewModels
             _logger.Info($"******************************************************");
         }
 
-        private void _unsavedChangesVm_OnAction(object sender, EventArgs e)
+        private void CopyrightInfoVm_OnAction(object sender, EventArgs e)
         {
             _dialogService.HideDialog(_copyrightDialogVm);
         }
