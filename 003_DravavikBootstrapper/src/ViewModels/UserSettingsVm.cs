@@ -23,7 +23,7 @@ namespace Dravavik.Bootstrapper.ViewModels
         private readonly IDialogService _dialogService;
         private readonly IUserSettingsService _userSettingsService;
         private readonly DialogVm _dialogVm;
-        private readonly DialogVm _dialogVm2;
+        private readonly DialogVm _unsavedChangesDialogVm;
         private int _previousTabIndex;
         private int _selectedTabIndex;
         private DelegateCommand<SettingsVmBase> _tabClickedCommand;
@@ -49,7 +49,7 @@ namespace Dravavik.Bootstrapper.ViewModels
 			_dialogVm = new DialogVm() { Margin = new Thickness(0, 100, 0, 0), Width = 800, Height = 610, ShowHeader = true, Header = "client_settings", CancelCommand = CloseDialogCommand, OkCommand = OkDialogCommand };
 			var unsavedChangesVm = new UnsavedChangesVm() { Content = "Would you like to save changes you made in the screen ?" };
 			unsavedChangesVm.OnAction += _unsavedChangesVm_OnAction;
-			_dialogVm2 = new DialogVm()
+			_unsavedChangesDialogVm = new DialogVm()
 			{
 				Margin = new Thickness(0, 150, 0, 0),
 				Width = 500,
@@ -115,7 +115,7 @@ namespace Dravavik.Bootstrapper.ViewModels
 
 		private void DoLogout()
 		{
-			this._dialogService?.HideDialog(_dialogVm2);
+			this._dialogService?.HideDialog(_unsavedChangesDialogVm);
 			this._dialogService?.HideDialog(_dialogVm);
 		}
 
@@ -142,7 +142,7 @@ namespace Dravavik.Bootstrapper.ViewModels
 					break;
 			}
 
-			this._dialogService.HideDialog(this._dialogVm2);
+			this._dialogService.HideDialog(this._unsavedChangesDialogVm);
 		}
 
 		public int SelectedTabIndex
@@ -170,7 +170,7 @@ namespace Dravavik.Bootstrapper.ViewModels
 			// The tab is not switched here; the prompt's handler decides what happens.
 			if (SettingsVm[SelectedTabIndex].IsDirtyVm())
 			{
-				_dialogService.ShowDialog(_dialogVm2);
+				_dialogService.ShowDialog(_unsavedChangesDialogVm);
 				return;
 			}
 
