@@ -49,12 +49,12 @@ namespace Dravavik.Bootstrapper.ViewModels.UserSettings
             }
         }
 
-        Dictionary<string, string> fieldName;
+        Dictionary<string, string> _localeList;
 
         public Dictionary<string, string> LocaleList
         {
-            get { return fieldName; }
-            set { SetProperty(ref fieldName, value); }
+            get { return _localeList; }
+            set { SetProperty(ref _localeList, value); }
         }
 
         /// <summary>
