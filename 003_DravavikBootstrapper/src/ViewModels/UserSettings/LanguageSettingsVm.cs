@@ -61,14 +61,14 @@ namespace Dravavik.Bootstrapper.ViewModels.UserSettings
         /// _localeExtensions is null when the service is not a LocaleService; Init and Cancel would
         /// then throw.
         /// </summary>
-        public LanguageSettingsVm(ILocaleService LocaleExtensions)
+        public LanguageSettingsVm(ILocaleService localeService)
         {
             SubscribeLocaleChange();
 
             Order = 4;
             IconKey = IconKeys.Language;
             Header = "language";
-            _localeExtensions = LocaleExtensions as LocaleService;
+            _localeExtensions = localeService as LocaleService;
             LocaleList = _localeExtensions?.LocaleStrings;
             
             Help = "Select the desired language from the available translations (Words missing translation will still be shown in English)";
