@@ -202,13 +202,13 @@ public class LoginVm : ModuleVmBase, INotifyDataErrorInfo
         {
             if (ShowPasswordChange)
             {
-                var match = false;
+                var mismatch = false;
                 if (!string.IsNullOrWhiteSpace(NewPassword) && !NewPassword.Equals(ConfirmPassword))
                 {
-                    match = true;
+                    mismatch = true;
                 }
 
-                if (match)
+                if (mismatch)
                 {
                     var msg = _localeService.GetLocaleString("passwords_dont_match_err_msg");
                     AddError(nameof(NewPassword), msg);
