@@ -147,12 +147,12 @@ public class LoginVm : ModuleVmBase, INotifyDataErrorInfo
 
             // These are server and user pairs from earlier sign-ins. The lists take distinct
             // names, so a server used by two users appears once.
-            var res = _cacheService.GetState<List<UserCreds>>("ServerList", false);
-            if (res != null)
+            var cachedServers = _cacheService.GetState<List<UserCreds>>("ServerList", false);
+            if (cachedServers != null)
             {
-                CacheServerList = res;
-                ServerList = new ObservableCollection<string>(res.Select(x => x.ServerName).Distinct());
-                UserList = new ObservableCollection<string>(res.Select(x => x.UserName).Distinct());
+                CacheServerList = cachedServers;
+                ServerList = new ObservableCollection<string>(cachedServers.Select(x => x.ServerName).Distinct());
+                UserList = new ObservableCollection<string>(cachedServers.Select(x => x.UserName).Distinct());
                 AllClearCommand?.RaiseCanExecuteChanged();
             }
 
