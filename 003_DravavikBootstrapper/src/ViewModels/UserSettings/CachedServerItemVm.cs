@@ -135,8 +135,8 @@ public class CachedServerItemVm : ChangeNotifier, INotifyDataErrorInfo
             
         // True means at least one required field is blank. Only then does the row stay in edit
         // mode.
-        var isValidAndErrorsSet = ValidateErrors();
-        if (!isValidAndErrorsSet)
+        var hasErrors = ValidateErrors();
+        if (!hasErrors)
         {
             // A failed accept leaves the model unchanged, so Cancel still returns to the last
             // accepted values.
@@ -145,7 +145,7 @@ public class CachedServerItemVm : ChangeNotifier, INotifyDataErrorInfo
             _model.UserName = Username;
             _model.Password = Password;
         }
-        IsEditing = isValidAndErrorsSet;
+        IsEditing = hasErrors;
         SetError(IsEditing);
     }
 
