@@ -124,15 +124,15 @@ namespace Dravavik.Bootstrapper.ViewModels.UserSettings
 						// Skips rows whose ServerName, UserName or Password is blank, or whose
 						// server and user pair (case-insensitive) is already in the list. Read or
 						// parse errors drop the whole import.
-						var userEntityDto = csv.GetRecords<CachedServer>().ToList().Where(v => !string.IsNullOrWhiteSpace(v.ServerName) && !string.IsNullOrWhiteSpace(v.UserName) && !string.IsNullOrWhiteSpace(v.Password) && !CachedServers.Any(k => string.Equals(k.ServerName, v.ServerName, StringComparison.OrdinalIgnoreCase) && string.Equals(k.Username, v.UserName, StringComparison.OrdinalIgnoreCase))).Select(v => 
+						var importedServers = csv.GetRecords<CachedServer>().ToList().Where(v => !string.IsNullOrWhiteSpace(v.ServerName) && !string.IsNullOrWhiteSpace(v.UserName) && !string.IsNullOrWhiteSpace(v.Password) && !CachedServers.Any(k => string.Equals(k.ServerName, v.ServerName, StringComparison.OrdinalIgnoreCase) && string.Equals(k.Username, v.UserName, StringComparison.OrdinalIgnoreCase))).Select(v => 
 						{
 							var vm = new CachedServerItemVm { DeleteRequestCommand = this.DeleteRequestCommand };
 							vm.LoadModel(v);
 							return vm;
 						}).ToList();
-						if (userEntityDto.Any())
+						if (importedServers.Any())
 						{
-							this.CachedServers.AddRange(userEntityDto);
+							this.CachedServers.AddRange(importedServers);
 						}
 					}
 				}
