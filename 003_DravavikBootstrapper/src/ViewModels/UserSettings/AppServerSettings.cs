@@ -197,7 +197,7 @@ namespace Dravavik.Bootstrapper.ViewModels.UserSettings
 
 		private void LoadModel(List<CachedServer> cachedItems)
 		{
-			var item = cachedItems.Select(v =>
+			var serverItemVms = cachedItems.Select(v =>
 			{
 				var serverItemVm = new CachedServerItemVm
 				{
@@ -206,7 +206,7 @@ namespace Dravavik.Bootstrapper.ViewModels.UserSettings
 				serverItemVm.LoadModel(v);
 				return serverItemVm;
 			}).ToList();
-			CachedServers.AddRange(item);
+			CachedServers.AddRange(serverItemVms);
 			RegisterProp();
 		}
 		
