@@ -204,13 +204,13 @@ namespace Dravavik.Bootstrapper.ViewModels.UserSettings
                 return false;
             }
 
-            var otherPLC_SerialInterface = other as PLC_Vn14XXInterfaceVm;
+            var otherVn14XXInterface = other as PLC_Vn14XXInterfaceVm;
 
-            if (SelectedBaudRate.Equals(otherPLC_SerialInterface.SelectedBaudRate) &&
-                SelectedDataBit.Equals(otherPLC_SerialInterface.SelectedDataBit) &&
-                string.Equals(SelectedParity, otherPLC_SerialInterface.SelectedParity) &&
-                SelectedPort.Equals(otherPLC_SerialInterface.SelectedPort) &&
-                string.Equals(SelectedStopBit, otherPLC_SerialInterface.SelectedStopBit))
+            if (SelectedBaudRate.Equals(otherVn14XXInterface.SelectedBaudRate) &&
+                SelectedDataBit.Equals(otherVn14XXInterface.SelectedDataBit) &&
+                string.Equals(SelectedParity, otherVn14XXInterface.SelectedParity) &&
+                SelectedPort.Equals(otherVn14XXInterface.SelectedPort) &&
+                string.Equals(SelectedStopBit, otherVn14XXInterface.SelectedStopBit))
             {
 
                 return true;
