@@ -184,8 +184,7 @@ namespace Dravavik.Bootstrapper.ViewModels.UserSettings
         public override object Clone()
         {
             string serialized = JsonConvert.SerializeObject(this);
-            var copy = JsonConvert.DeserializeObject<PLC_SerialInterfaceVm>(serialized);
-            return copy;
+            return JsonConvert.DeserializeObject<PLC_SerialInterfaceVm>(serialized);
         }
 
         /// <summary>

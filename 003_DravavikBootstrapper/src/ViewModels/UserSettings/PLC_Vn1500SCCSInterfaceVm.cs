@@ -46,8 +46,7 @@ namespace Dravavik.Bootstrapper.ViewModels.UserSettings
         public override object Clone()
         {
             string serialized = JsonConvert.SerializeObject(this);
-            var copy = JsonConvert.DeserializeObject<PLC_Vn1500SCCSInterfaceVm>(serialized);
-            return copy;
+            return JsonConvert.DeserializeObject<PLC_Vn1500SCCSInterfaceVm>(serialized);
         }
 
         /// <summary>

@@ -56,8 +56,7 @@ namespace Dravavik.Bootstrapper.ViewModels.UserSettings
         public override object Clone()
         {
             string serialized = JsonConvert.SerializeObject(this);
-            var copy = JsonConvert.DeserializeObject<PLC_VnKeypadInterfaceVm>(serialized);
-            return copy;
+            return JsonConvert.DeserializeObject<PLC_VnKeypadInterfaceVm>(serialized);
         }
 
         /// <summary>
