@@ -38,8 +38,7 @@ namespace Dravavik.Bootstrapper
             // IShellView is a singleton, so this is the same ShellWindow any later resolve
             // returns. It must be a DependencyObject, or the cast yields null and Prism gets no
             // shell.
-            var shell = Container.Resolve<IShellView>() as DependencyObject;
-            return shell;
+            return Container.Resolve<IShellView>() as DependencyObject;
         }
 
         /// <summary>

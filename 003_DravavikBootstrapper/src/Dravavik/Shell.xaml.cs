@@ -607,13 +607,12 @@ public partial class ShellWindow : MetroWindow, IShellView, IFloatingViewContain
         {
             if (layoutInfo == null || System.Windows.Application.Current?.Dispatcher == null)
                 return;
-            var v = layoutInfo;
             await System.Windows.Application.Current.Dispatcher.InvokeAsync(() =>
             {
-                Left = v.Screen.X;
-                Top = v.Screen.Y;
-                Width = v.Width;
-                Height = v.Height;
+                Left = layoutInfo.Screen.X;
+                Top = layoutInfo.Screen.Y;
+                Width = layoutInfo.Width;
+                Height = layoutInfo.Height;
 
                 // Bounds set above apply only to a normal window, so a maximized window is
                 // restored first.

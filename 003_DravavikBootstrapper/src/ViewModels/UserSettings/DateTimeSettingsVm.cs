@@ -149,8 +149,7 @@ public class DateTimeSettingsVm : SettingsVmBase
             // list.
             if (TimeZoneDetailsList == null)
             {
-                var tzList = userSettings.TimeZonesDetails;
-                TimeZoneDetailsList = tzList.OrderBy(x => x.Offset).ToList();
+                TimeZoneDetailsList = userSettings.TimeZonesDetails.OrderBy(x => x.Offset).ToList();
             }
             // The remote bag overrides the local flags and writes them back into the local
             // settings. Null or "server" means server, "local" means local, and any other string
