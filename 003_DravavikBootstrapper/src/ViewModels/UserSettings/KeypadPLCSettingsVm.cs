@@ -560,7 +560,7 @@ namespace Dravavik.Bootstrapper.ViewModels.UserSettings
 
         public virtual object Clone()
         {
-            return MemberwiseClone() as PLCInterfaceVm;
+            return MemberwiseClone();
         }
 
         public virtual bool Equals(PLCInterfaceVm other)
