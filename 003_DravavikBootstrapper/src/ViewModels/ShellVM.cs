@@ -346,7 +346,7 @@ namespace Dravavik.Bootstrapper.ViewModels
 
         #region Private Properties
 
-        private Thread _t = null;
+        private Thread _shutdownThread = null;
         private IDisposable _timerSubscription;
         private IDisposable _vaxNotifSubscription;
 
@@ -546,11 +546,11 @@ namespace Dravavik.Bootstrapper.ViewModels
                 _authService.Logout();
             }
 
-            _t = new Thread(() =>
+            _shutdownThread = new Thread(() =>
             {
                 Thread.Sleep(1000);
             });
-            _t.Start();
+            _shutdownThread.Start();
         }
 
         private void ShowVaxToastNotification(SystemEvent v)
