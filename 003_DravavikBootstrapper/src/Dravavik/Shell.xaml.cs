@@ -129,11 +129,11 @@ public partial class ShellWindow : MetroWindow, IShellView, IFloatingViewContain
         });
     }
 
-    private void HandlePlcCommand(FullScreenCommand b)
+    private void HandlePlcCommand(FullScreenCommand command)
     {
         // Only commands for this window's monitor are applied. _monitorId stays 0 until
         // MonitorIdNotify sets it.
-        if (b.MonitorNumber == _monitorId && _resizableScreen != null)
+        if (command.MonitorNumber == _monitorId && _resizableScreen != null)
             Resize_Click(this, null);
     }
 

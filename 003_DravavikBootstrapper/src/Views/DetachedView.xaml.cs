@@ -107,11 +107,11 @@ namespace Dravavik.Bootstrapper.Views
      
         }
 
-        private void HandlePlcCommand(FullScreenCommand b)
+        private void HandlePlcCommand(FullScreenCommand command)
         {
             // _monitorId stays 0 until MonitorIdNotify sets it, so a command for monitor 0 also
             // reaches windows that never received an id.
-            if (b.MonitorNumber == _monitorId)
+            if (command.MonitorNumber == _monitorId)
             {
                 // This acts like a click on the resize button: the window moves to the next state
                 // in the chain.
