@@ -578,12 +578,12 @@ public partial class ShellWindow : MetroWindow, IShellView, IFloatingViewContain
     public IViewManager ViewManager { get; set; }
     public event Action OnDispose;
 
-    private void diagCtrl_VisibilityChanged(bool obj)
+    private void diagCtrl_VisibilityChanged(bool isVisible)
     {
         // Overlay visibility is published with this window's hash as context.
         _eventAggregator.GetEvent<OverlayEvent>().Publish(new OverlayEventContext()
         {
-            Context = this.GetHashCode(), State = obj
+            Context = this.GetHashCode(), State = isVisible
         });
     }
 

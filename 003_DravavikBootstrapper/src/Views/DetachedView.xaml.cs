@@ -501,14 +501,14 @@ namespace Dravavik.Bootstrapper.Views
             }
         }
 
-        private void diagCtrl_VisibilityChanged(bool obj)
+        private void diagCtrl_VisibilityChanged(bool isVisible)
         {
             // The context is the same hash code set in Loaded, so listeners can tell which
             // window's dialog changed.
             _eventAggregator.GetEvent<OverlayEvent>().Publish(new OverlayEventContext()
             {
                 Context = this.GetHashCode(),
-                State = obj
+                State = isVisible
             });
         }
        
