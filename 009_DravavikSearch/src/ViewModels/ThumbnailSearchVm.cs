@@ -13,7 +13,6 @@ using Dravavik.Common.UI.Helpers;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Search.Helpers;
 using System;
-using System.Windows.Input;
 using System.Threading;
 using System.Xml;
 using System.Threading.Tasks;
@@ -86,9 +85,9 @@ public class ThumbnailSearchVm : SearchVm
             Height = 200,
             ShowHeader = true,
             Header = "Error",
-            CancelCommand = (ICommand)this.HideErrorDialogCommand,
-            OkCommand = (ICommand)this.HideErrorDialogCommand,
-            Content = (object)noSearchResultsVm
+            CancelCommand = this.HideErrorDialogCommand,
+            OkCommand = this.HideErrorDialogCommand,
+            Content = noSearchResultsVm
         };
         this.SearchType = SearchTypes.Thumbnail;
         // Only cameras that allow playback, and every AVG resource, can be searched. The &&
@@ -307,9 +306,9 @@ public class ThumbnailSearchVm : SearchVm
             new Action(this.ExecuteToggleHistoryQueryListCommand)));
 
     public DelegateCommand ToggleMaskCommand =>
-        this._toggleMaskCommand ?? (this._toggleMaskCommand = new DelegateCommand((Action)(() => this.ExecuteToggleMaskCommand()), (Func<bool>)(() => this.CanExecuteToggleMaskCommand())));
+        this._toggleMaskCommand ?? (this._toggleMaskCommand = new DelegateCommand(() => this.ExecuteToggleMaskCommand(), () => this.CanExecuteToggleMaskCommand()));
 
-    public DelegateCommand ToggleLayoutSelectionWindowCommand => this._toggleLayoutSelectionWindowCommand ?? (this._toggleLayoutSelectionWindowCommand = new DelegateCommand((Action)(() => this.ExecuteToggleLayoutSelectionWindowCommand())));
+    public DelegateCommand ToggleLayoutSelectionWindowCommand => this._toggleLayoutSelectionWindowCommand ?? (this._toggleLayoutSelectionWindowCommand = new DelegateCommand(() => this.ExecuteToggleLayoutSelectionWindowCommand()));
 
     public DelegateCommand BackCommand =>
         this._backCommand ?? (this._backCommand = new DelegateCommand(new Action(this.ExecuteBackCommand)));
@@ -786,7 +785,7 @@ public class ThumbnailSearchVm : SearchVm
             // Junctions sit between neighbouring tiles. Tile i gets the previous junction as Left
             // and its own as Right. A junction's start is its own tile's time and its end is the
             // next tile's time, so with times t1, t2 and t3 the junctions are [t1,t2] and [t2,t3].
-            Junction previousJunction = (Junction)null;
+            Junction previousJunction = null;
             int count = searchResult.Thumbnails.Count;
             for (int index = 1; index <= count; ++index)
             {
