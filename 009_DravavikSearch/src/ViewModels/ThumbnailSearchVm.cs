@@ -102,23 +102,23 @@ public class ThumbnailSearchVm : SearchVm
         this.SearchControlVm.SetRangeLimit(DateTime.Now.AddYears(-5), DateTime.Now);
         this.CurrentLayout = new ResultLayout()
         {
-            RequestCount = 18,
-            Caption = "6x3",
+            RequestCount = RequestCount18,
+            Caption = Caption6by3,
             ChangeLayoutCommand = this.ChangeLayoutCommand
         };
         this.ResultLayouts = new List<ResultLayout>()
         {
             new ResultLayout()
             {
-              RequestCount = 8,
-              Caption = "4x2",
+              RequestCount = RequestCount8,
+              Caption = Caption4by2,
               ChangeLayoutCommand = this.ChangeLayoutCommand
             },
             this.CurrentLayout,
             new ResultLayout()
             {
-              RequestCount = 32,
-              Caption = "8x4",
+              RequestCount = RequestCount32,
+              Caption = Caption8by4,
               ChangeLayoutCommand = this.ChangeLayoutCommand
             }
         };
@@ -956,7 +956,7 @@ public class ThumbnailSearchVm : SearchVm
         {
             ResourceName = resourceModel.Name,
             ResourceId = resourceModel.Id,
-            Key = $"{resourceModel.Name} | {(this.SearchQuery.ImageCount == 32 ? Caption8by4 : this.SearchQuery.ImageCount == 8 ? Caption4by2 : Caption6by3)} | {this.SearchQuery.StartTime}, {this.SearchQuery.EndTime}",
+            Key = $"{resourceModel.Name} | {(this.SearchQuery.ImageCount == RequestCount32 ? Caption8by4 : this.SearchQuery.ImageCount == RequestCount8 ? Caption4by2 : Caption6by3)} | {this.SearchQuery.StartTime}, {this.SearchQuery.EndTime}",
             Query = this.CloneQuery(this.SearchQuery),
             RunHistoryCommand = this.RunHistoryQueryCommand
         };
