@@ -733,7 +733,7 @@ public class EventAlarmSearchResultVm : ModuleVmBase
                     triggeredRendered = true;
                 }
             }
-            else if (alarmEvent.EventType == 8000)
+            else if (alarmEvent.EventType == (int)EventType.ExternalEvent)
             {
                 ResourceVm externalVm = ResourceHelper.GetExternalEventResourceVm(alarmEvent.SourceID);
                 resources.Add("Triggered", [externalVm]);
