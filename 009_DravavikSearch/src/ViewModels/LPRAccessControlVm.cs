@@ -85,13 +85,13 @@ namespace Dravavik.Search.ViewModels
 
             // Text fields get only equals, not equals and contains. The numeric fields, CountryId
             // and Confidence, get the full comparison set and pass true.
-            LPRRule lprRule = new LPRRule(_localeService.GetLocaleString("_Plate_Number_"), "PlateNumber", _localeService.GetLocaleString("enter_val"), GetLPRConfigOperators1());
+            LPRRule lprRule = new LPRRule(_localeService.GetLocaleString("_Plate_Number_"), "PlateNumber", _localeService.GetLocaleString("enter_val"), GetLPRTextConfigOperators());
             LPRRule id = new LPRRule(_localeService.GetLocaleString("_Country_Id_"), "CountryId", _localeService.GetLocaleString("enter_numeric_val"), GetLPRConfigOperators(), true);
-            LPRRule country = new LPRRule(_localeService.GetLocaleString("_Country_"), "Country", _localeService.GetLocaleString("enter_val"), GetLPRConfigOperators1());
-            LPRRule vehicleVendorName = new LPRRule(_localeService.GetLocaleString("_Vehicle_Vendor_Name_"), "VehicleVendorName", _localeService.GetLocaleString("enter_val"), GetLPRConfigOperators1());
-            LPRRule vehicleClass = new LPRRule(_localeService.GetLocaleString("_Vehicle_Class_"), "VehicleClass", _localeService.GetLocaleString("enter_val"), GetLPRConfigOperators1());
-            LPRRule vehicleColor = new LPRRule(_localeService.GetLocaleString("_Vehicle_Color_"), "VehicleColor", _localeService.GetLocaleString("enter_val"), GetLPRConfigOperators1());
-            LPRRule plateType = new LPRRule(_localeService.GetLocaleString("_Plate_Type_"), "PlateType", _localeService.GetLocaleString("enter_val"), GetLPRConfigOperators1());
+            LPRRule country = new LPRRule(_localeService.GetLocaleString("_Country_"), "Country", _localeService.GetLocaleString("enter_val"), GetLPRTextConfigOperators());
+            LPRRule vehicleVendorName = new LPRRule(_localeService.GetLocaleString("_Vehicle_Vendor_Name_"), "VehicleVendorName", _localeService.GetLocaleString("enter_val"), GetLPRTextConfigOperators());
+            LPRRule vehicleClass = new LPRRule(_localeService.GetLocaleString("_Vehicle_Class_"), "VehicleClass", _localeService.GetLocaleString("enter_val"), GetLPRTextConfigOperators());
+            LPRRule vehicleColor = new LPRRule(_localeService.GetLocaleString("_Vehicle_Color_"), "VehicleColor", _localeService.GetLocaleString("enter_val"), GetLPRTextConfigOperators());
+            LPRRule plateType = new LPRRule(_localeService.GetLocaleString("_Plate_Type_"), "PlateType", _localeService.GetLocaleString("enter_val"), GetLPRTextConfigOperators());
             LPRRule confidence = new LPRRule(_localeService.GetLocaleString("_Confidence_"), "Confidence", _localeService.GetLocaleString("enter_numeric_val"), GetLPRConfigOperators(), true);
 
 
@@ -223,7 +223,7 @@ namespace Dravavik.Search.ViewModels
         /// Reduced operator set for text fields. It has no ordering comparisons, only equality and
         /// contains.
         /// </summary>
-        private Dictionary<string, string> GetLPRConfigOperators1()
+        private Dictionary<string, string> GetLPRTextConfigOperators()
         {
             return new Dictionary<string, string>
             {
