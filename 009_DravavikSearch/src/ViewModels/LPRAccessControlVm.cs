@@ -85,7 +85,7 @@ namespace Dravavik.Search.ViewModels
 
             // Text fields get only equals, not equals and contains. The numeric fields, CountryId
             // and Confidence, get the full comparison set and pass true.
-            LPRRule lprRule = new LPRRule(_localeService.GetLocaleString("_Plate_Number_"), "PlateNumber", _localeService.GetLocaleString("enter_val"), GetLPRTextConfigOperators());
+            LPRRule plateNumber = new LPRRule(_localeService.GetLocaleString("_Plate_Number_"), "PlateNumber", _localeService.GetLocaleString("enter_val"), GetLPRTextConfigOperators());
             LPRRule id = new LPRRule(_localeService.GetLocaleString("_Country_Id_"), "CountryId", _localeService.GetLocaleString("enter_numeric_val"), GetLPRConfigOperators(), true);
             LPRRule country = new LPRRule(_localeService.GetLocaleString("_Country_"), "Country", _localeService.GetLocaleString("enter_val"), GetLPRTextConfigOperators());
             LPRRule vehicleVendorName = new LPRRule(_localeService.GetLocaleString("_Vehicle_Vendor_Name_"), "VehicleVendorName", _localeService.GetLocaleString("enter_val"), GetLPRTextConfigOperators());
@@ -105,9 +105,9 @@ namespace Dravavik.Search.ViewModels
                 {
                     case "PlateNumber":
                         {
-                            lprRule.SelectedRule = lprRule.GetValue(advancedFilterConditions.Operator.ToString());
-                            lprRule.SelectedValue = advancedFilterConditions.Value;
-                            ruleToSelect = lprRule;
+                            plateNumber.SelectedRule = plateNumber.GetValue(advancedFilterConditions.Operator.ToString());
+                            plateNumber.SelectedValue = advancedFilterConditions.Value;
+                            ruleToSelect = plateNumber;
                             break;
                         }
                     case "CountryId":
@@ -162,7 +162,7 @@ namespace Dravavik.Search.ViewModels
                 }
             }
 
-            ruleCollection.Add(lprRule);
+            ruleCollection.Add(plateNumber);
             ruleCollection.Add(id);
             ruleCollection.Add(country);
             ruleCollection.Add(vehicleVendorName);
