@@ -86,7 +86,7 @@ namespace Dravavik.Search.ViewModels
             // Text fields get only equals, not equals and contains. The numeric fields, CountryId
             // and Confidence, get the full comparison set and pass true.
             LPRRule plateNumber = new LPRRule(_localeService.GetLocaleString("_Plate_Number_"), "PlateNumber", _localeService.GetLocaleString("enter_val"), GetLPRTextConfigOperators());
-            LPRRule id = new LPRRule(_localeService.GetLocaleString("_Country_Id_"), "CountryId", _localeService.GetLocaleString("enter_numeric_val"), GetLPRConfigOperators(), true);
+            LPRRule countryId = new LPRRule(_localeService.GetLocaleString("_Country_Id_"), "CountryId", _localeService.GetLocaleString("enter_numeric_val"), GetLPRConfigOperators(), true);
             LPRRule country = new LPRRule(_localeService.GetLocaleString("_Country_"), "Country", _localeService.GetLocaleString("enter_val"), GetLPRTextConfigOperators());
             LPRRule vehicleVendorName = new LPRRule(_localeService.GetLocaleString("_Vehicle_Vendor_Name_"), "VehicleVendorName", _localeService.GetLocaleString("enter_val"), GetLPRTextConfigOperators());
             LPRRule vehicleClass = new LPRRule(_localeService.GetLocaleString("_Vehicle_Class_"), "VehicleClass", _localeService.GetLocaleString("enter_val"), GetLPRTextConfigOperators());
@@ -112,9 +112,9 @@ namespace Dravavik.Search.ViewModels
                         }
                     case "CountryId":
                         {
-                            id.SelectedRule = id.GetValue(advancedFilterConditions.Operator.ToString());
-                            id.SelectedValue = advancedFilterConditions.Value;
-                            ruleToSelect = id;
+                            countryId.SelectedRule = countryId.GetValue(advancedFilterConditions.Operator.ToString());
+                            countryId.SelectedValue = advancedFilterConditions.Value;
+                            ruleToSelect = countryId;
                             break;
                         }
                     case "Country":
@@ -163,7 +163,7 @@ namespace Dravavik.Search.ViewModels
             }
 
             ruleCollection.Add(plateNumber);
-            ruleCollection.Add(id);
+            ruleCollection.Add(countryId);
             ruleCollection.Add(country);
             ruleCollection.Add(vehicleVendorName);
             ruleCollection.Add(vehicleClass);
@@ -191,7 +191,7 @@ namespace Dravavik.Search.ViewModels
 
             // Taken from the numeric CountryId rule, so the defaults are the full seven-operator
             // set.
-            ruleWrapperVm.DefaultRuleOperations = id.RuleOperations;
+            ruleWrapperVm.DefaultRuleOperations = countryId.RuleOperations;
             // Non-default rows drop this handler in ExecuteRemoveCriteriaCommand. The default row
             // keeps it for the VM's lifetime.
             ruleWrapperVm.ValidationChanged += RuleWrapperVm_ValidationChanged;
