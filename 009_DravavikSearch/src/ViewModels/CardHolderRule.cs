@@ -215,8 +215,8 @@ namespace Dravavik.Search.ViewModels
         {
             // Collects the ids of selected users, excluding the select-all entry, joined with
             // commas. E.g. ids 4 and 9 give "4,9", and no selection gives an empty string.
-            var itemCount = VaxPartnerUserCollection?.Where(v => v != _dummyResource && v.IsSelected).ToList();
-            var ids = string.Join(",", itemCount.Select(d => d.Item.Id).ToArray());
+            var selectedItems = VaxPartnerUserCollection?.Where(v => v != _dummyResource && v.IsSelected).ToList();
+            var ids = string.Join(",", selectedItems.Select(d => d.Item.Id).ToArray());
             return new string[] { nameof(RuleTypes.UserId), SelectedRule != null && SelectedRule.Equals(SubRules[0]) ? "Equal" : "NotEqual", ids.ToString() };
         }
         internal override void UpdateData(BaseRule selectedRule)
