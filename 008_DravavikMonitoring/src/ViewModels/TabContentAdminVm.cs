@@ -206,8 +206,8 @@ namespace Dravavik.Monitoring.ViewModels
                 // whenever it changes.
                 SetProperty(ref _selectedVmdcResourceVm, value, () =>
                 {
-                    ((DelegateCommandBase)ChangeLayout).RaiseCanExecuteChanged();
-                    ((DelegateCommandBase)StopCommand).RaiseCanExecuteChanged();
+                    ChangeLayout.RaiseCanExecuteChanged();
+                    StopCommand.RaiseCanExecuteChanged();
                 }, nameof(SelectedVmdcResourceVm));
             }
         }
