@@ -101,7 +101,7 @@ public partial class GridContainerControl : UserControl
         DependencyProperty.Register("PreDispose",
             typeof(bool),
             typeof(GridContainerControl),
-            new PropertyMetadata((bool)false,
+            new PropertyMetadata(false,
                 (o, e) => { bool.Parse(e.NewValue.ToString()); }
             )
         );
