@@ -231,15 +231,14 @@ namespace Dravavik.Monitoring.Views
             ContentPresenter presenter = playerHolder.Children.Count > 0
                 ? playerHolder.Children[0] as ContentPresenter
                 : null;
-            var val2 = val;
 
             if (presenter != null)
             {
                 // Content is replaced only when the hash codes differ. Null against non-null
                 // content compares unequal, so clearing still goes through.
-                if (presenter.Content?.GetHashCode() != val2?.GetHashCode())
+                if (presenter.Content?.GetHashCode() != val?.GetHashCode())
                 {
-                    DataContent = val2;
+                    DataContent = val;
                     presenter.Content = DataContent;
                 }
             }
