@@ -56,7 +56,7 @@ public class GridVm : ModuleVmBase, IPersistenceAware<GridVmState>, IControlUser
     
     private Subject<object> _deletePrevRequestStream;
 
-    private IDisposable _disposable1;
+    private IDisposable _deletePrevRequestSubscription;
 
     private bool _isSyncMode;
 
@@ -141,10 +141,10 @@ public class GridVm : ModuleVmBase, IPersistenceAware<GridVmState>, IControlUser
                     // reuses a container pushes another signal, and Throttle waits until the reads
                     // have been quiet for 1 second. Only then does it announce the new layout,
                     // dispose the leftovers, tear itself down and save state.
-                    if (_disposable1 is null)
+                    if (_deletePrevRequestSubscription is null)
                     {
                         _deletePrevRequestStream = new();
-                        _disposable1 = _deletePrevRequestStream.ObserveOn(Scheduler.Default).Throttle(TimeSpan.FromSeconds(1)).Subscribe(v =>
+                        _deletePrevRequestSubscription = _deletePrevRequestStream.ObserveOn(Scheduler.Default).Throttle(TimeSpan.FromSeconds(1)).Subscribe(v =>
                         {
                             NotifyChangeVmdcLayout();
                             
@@ -156,9 +156,9 @@ public class GridVm : ModuleVmBase, IPersistenceAware<GridVmState>, IControlUser
                             
                             _deletePrevRequestStream = null;
                             
-                            _disposable1?.Dispose();
+                            _deletePrevRequestSubscription?.Dispose();
                             
-                            _disposable1 = null;
+                            _deletePrevRequestSubscription = null;
 
                             SaveState();
                         });
