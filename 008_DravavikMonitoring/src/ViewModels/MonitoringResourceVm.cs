@@ -61,11 +61,11 @@ public class MonitoringResourceVm : ModuleVmBase {
 	/// <summary>Internal lifetime of property allCollectionObjects</summary>
 	private List<ICollectionObject> _allCollectionObjects;
 
-	/// <summary>Internal lifetime of property collection1</summary>
-	private List<ICollectionObject> _collection1;
+	/// <summary>Internal lifetime of property groupItems</summary>
+	private List<ICollectionObject> _groupItems;
 
-	/// <summary>Internal lifetime of property collection2</summary>
-	private List<ICollectionObject> _collection2;
+	/// <summary>Internal lifetime of property categoryItems</summary>
+	private List<ICollectionObject> _categoryItems;
 	private string _filterText = string.Empty;
 
 	/// <summary>Internal lifetime of property index</summary>
@@ -387,8 +387,8 @@ public class MonitoringResourceVm : ModuleVmBase {
 
 	/// <summary>Assign view.</summary>
 	private void AssignView() {
-		// ShowInGroup false shows root1, built from _collection1 (resource groups). True shows
-		// root2, built from _collection2 (display categories).
+		// ShowInGroup false shows root1, built from _groupItems (resource groups). True shows
+		// root2, built from _categoryItems (display categories).
 		SelectedResourceTreeRoot = !_showInGroup ? _resourceTreeRoot1 : _resourceTreeRoot2;
 
 		HideProgressSpinner();
@@ -405,17 +405,17 @@ public class MonitoringResourceVm : ModuleVmBase {
 		ResourceTreeGroupItem treeGroupItem =
 			GetResourceTreeGroupItem(resourceGroupModel, resourceModels, _logger);
 
-		_collection1?.ForEach(v => v.Dispose());
-		_collection1 = GetTypeA(treeGroupItem);
+		_groupItems?.ForEach(v => v.Dispose());
+		_groupItems = GetTypeA(treeGroupItem);
 
-		// The root wrapper only collected the top-level items, which now live in _collection1.
+		// The root wrapper only collected the top-level items, which now live in _groupItems.
 		treeGroupItem?.Dispose(false);
 
-		_collection1.ForEach(v => v.CreateView());
+		_groupItems.ForEach(v => v.CreateView());
 
-		_collection2?.ForEach(v => v.Dispose());
-		_collection2 = GetTypeB(resourceCollection);
-		_collection2.ForEach(v => v.CreateView());
+		_categoryItems?.ForEach(v => v.Dispose());
+		_categoryItems = GetTypeB(resourceCollection);
+		_categoryItems.ForEach(v => v.CreateView());
 
 		await VerifyShowInGroup();
 
@@ -485,11 +485,11 @@ public class MonitoringResourceVm : ModuleVmBase {
 		_allCollectionObjects = null;
 
 		_ = Task.Run(() => {
-			_collection1?.ForEach(v => v.Dispose());
-			_collection1 = null;
+			_groupItems?.ForEach(v => v.Dispose());
+			_groupItems = null;
 
-			_collection2?.ForEach(v => v.Dispose());
-			_collection2 = null;
+			_categoryItems?.ForEach(v => v.Dispose());
+			_categoryItems = null;
 		});
 
 		// A new settings subscription is created at the next login.
@@ -564,8 +564,8 @@ public class MonitoringResourceVm : ModuleVmBase {
 	
 	
 	private async Task MaterializeViews() {
-		await _resourceTreeRoot1.MaterializeViews(_collection1);
-		await _resourceTreeRoot2.MaterializeViews(_collection2);
+		await _resourceTreeRoot1.MaterializeViews(_groupItems);
+		await _resourceTreeRoot2.MaterializeViews(_categoryItems);
 	}
 
 	/// <summary>Process resources.</summary>
@@ -632,18 +632,18 @@ public class MonitoringResourceVm : ModuleVmBase {
 		_showPlaybackChannels = considerSpecialGroups;
 
 		if (considerSpecialGroups) {
-			// An artificial group in _collection1 marks that the special groups are attached. This
+			// An artificial group in _groupItems marks that the special groups are attached. This
 			// keeps them from being added twice or removed when absent. The same group objects go
 			// into both collections.
-			if (!_collection1.Any(v => v is ResourceTreeGroupItem {
+			if (!_groupItems.Any(v => v is ResourceTreeGroupItem {
 				    IsArtificialGroup: true
 			    })) {
 				_specialGroups = GetAdditionalResourceGroups(_allCollectionObjects);
 
 				_specialGroups.ForEach(v => v.CreateView());
 
-				_collection1.AddRange(_specialGroups);
-				_collection2.AddRange(_specialGroups);
+				_groupItems.AddRange(_specialGroups);
+				_categoryItems.AddRange(_specialGroups);
 
 				await MaterializeViews();
 
@@ -651,12 +651,12 @@ public class MonitoringResourceVm : ModuleVmBase {
 			}
 		}
 		else {
-			if (_collection1.Any(v => v is ResourceTreeGroupItem {
+			if (_groupItems.Any(v => v is ResourceTreeGroupItem {
 				    IsArtificialGroup: true
 			    })) {
 				_specialGroups.ForEach(v => v.Dispose(false));
-				DynamicData.ListEx.Remove(_collection1, _specialGroups);
-				DynamicData.ListEx.Remove(_collection2, _specialGroups);
+				DynamicData.ListEx.Remove(_groupItems, _specialGroups);
+				DynamicData.ListEx.Remove(_categoryItems, _specialGroups);
 
 				await MaterializeViews();
 
