@@ -54,9 +54,9 @@ public class MonitoringResourceVm : ModuleVmBase {
 	/// <summary>Internal lifetime of property userSettingsService</summary>
 	private readonly IUserSettingsService _userSettingsService;
 
-	private readonly ResourceTreeRoot _resourceTreeRoot1 = new ResourceTreeRoot();
+	private readonly ResourceTreeRoot _groupTreeRoot = new ResourceTreeRoot();
 
-	private readonly ResourceTreeRoot _resourceTreeRoot2 = new ResourceTreeRoot();
+	private readonly ResourceTreeRoot _categoryTreeRoot = new ResourceTreeRoot();
 
 	/// <summary>Internal lifetime of property allCollectionObjects</summary>
 	private List<ICollectionObject> _allCollectionObjects;
@@ -227,8 +227,8 @@ public class MonitoringResourceVm : ModuleVmBase {
 		// DoLogout first empties the lists and posts the view reset, and only then are the two
 		// roots disposed.
 		DoLogout();
-		_resourceTreeRoot1.Dispose();
-		_resourceTreeRoot2.Dispose();
+		_groupTreeRoot.Dispose();
+		_categoryTreeRoot.Dispose();
 		_initialStateSubscription?.Dispose();
 		_initialStateSubscription = null;
 	}
@@ -387,9 +387,9 @@ public class MonitoringResourceVm : ModuleVmBase {
 
 	/// <summary>Assign view.</summary>
 	private void AssignView() {
-		// ShowInGroup false shows root1, built from _groupItems (resource groups). True shows
-		// root2, built from _categoryItems (display categories).
-		SelectedResourceTreeRoot = !_showInGroup ? _resourceTreeRoot1 : _resourceTreeRoot2;
+		// ShowInGroup false shows _groupTreeRoot, built from _groupItems (resource groups). True shows
+		// _categoryTreeRoot, built from _categoryItems (display categories).
+		SelectedResourceTreeRoot = !_showInGroup ? _groupTreeRoot : _categoryTreeRoot;
 
 		HideProgressSpinner();
 	}
@@ -448,8 +448,8 @@ public class MonitoringResourceVm : ModuleVmBase {
 	/// <returns>A Task representing the asynchronous operation.</returns>
 	private async Task ConstructCollectionView() {
 		await Task.Run(() => {
-			_resourceTreeRoot1.MarkAndApply(_filterText, true);
-			_resourceTreeRoot2.MarkAndApply(_filterText, true);
+			_groupTreeRoot.MarkAndApply(_filterText, true);
+			_categoryTreeRoot.MarkAndApply(_filterText, true);
 			AssignView();
 		});
 	}
@@ -460,8 +460,8 @@ public class MonitoringResourceVm : ModuleVmBase {
 		// finished. It detaches both roots and shows an empty one.
 		Application.Current?.Dispatcher.BeginInvoke(new System.Action(async () => {
 			try {
-				(_resourceTreeRoot1.ItemsView as CollectionView)?.DetachFromSourceCollection();
-				(_resourceTreeRoot2.ItemsView as CollectionView)?.DetachFromSourceCollection();
+				(_groupTreeRoot.ItemsView as CollectionView)?.DetachFromSourceCollection();
+				(_categoryTreeRoot.ItemsView as CollectionView)?.DetachFromSourceCollection();
 				SelectedResourceTreeRoot = new ResourceTreeRoot();
 				await SelectedResourceTreeRoot.MaterializeViews([]);
 			}
@@ -522,8 +522,8 @@ public class MonitoringResourceVm : ModuleVmBase {
 			ShowInGroup = show;
 
 			await Task.Run(() => {
-				_resourceTreeRoot1.MarkAndApply(_filterText, true);
-				_resourceTreeRoot2.MarkAndApply(_filterText, true);
+				_groupTreeRoot.MarkAndApply(_filterText, true);
+				_categoryTreeRoot.MarkAndApply(_filterText, true);
 				AssignView();
 			});
 		}
@@ -550,7 +550,7 @@ public class MonitoringResourceVm : ModuleVmBase {
 		try {
 			// Only the visible root is filtered here. The other root is reapplied when the view is
 			// switched in ExecuteToggleResourceGroup.
-			var root = !_showInGroup ? _resourceTreeRoot1 : _resourceTreeRoot2;
+			var root = !_showInGroup ? _groupTreeRoot : _categoryTreeRoot;
 
 			await Task.Run(() => {
 				root.MarkAndApply(_filterText, false);
@@ -564,8 +564,8 @@ public class MonitoringResourceVm : ModuleVmBase {
 	
 	
 	private async Task MaterializeViews() {
-		await _resourceTreeRoot1.MaterializeViews(_groupItems);
-		await _resourceTreeRoot2.MaterializeViews(_categoryItems);
+		await _groupTreeRoot.MaterializeViews(_groupItems);
+		await _categoryTreeRoot.MaterializeViews(_categoryItems);
 	}
 
 	/// <summary>Process resources.</summary>
