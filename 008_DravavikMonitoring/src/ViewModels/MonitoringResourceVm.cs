@@ -331,10 +331,10 @@ public class MonitoringResourceVm : ModuleVmBase {
 		return displayCategoryGroups;
 	}
 
-	/// <summary>Gets type A.</summary>
+	/// <summary>Gets the group tree items.</summary>
 	/// <param name="resourceTreeGroupItem">The resource tree group item.</param>
-	/// <returns>The type a.</returns>
-	private static List<ICollectionObject> GetTypeA(ResourceTreeGroupItem resourceTreeGroupItem) {
+	/// <returns>The group tree items.</returns>
+	private static List<ICollectionObject> GetGroupTreeItems(ResourceTreeGroupItem resourceTreeGroupItem) {
 		List<ICollectionObject> lst = [];
 
 		resourceTreeGroupItem?.Items?.ForEach(x => {
@@ -355,10 +355,10 @@ public class MonitoringResourceVm : ModuleVmBase {
 		return lst;
 	}
 
-	/// <summary>Gets type B.</summary>
+	/// <summary>Gets the display-category tree items.</summary>
 	/// <param name="collection">The collection.</param>
-	/// <returns>The type b.</returns>
-	private static List<ICollectionObject> GetTypeB(IEnumerable<ICollectionObject> collection) {
+	/// <returns>The display-category tree items.</returns>
+	private static List<ICollectionObject> GetCategoryTreeItems(IEnumerable<ICollectionObject> collection) {
 		// Special-group objects are left out here and reach the category tree only through
 		// ToggleSpecialGroups. Selection is cleared on these items, which are shared with
 		// _allCollectionObjects.
@@ -406,7 +406,7 @@ public class MonitoringResourceVm : ModuleVmBase {
 			GetResourceTreeGroupItem(resourceGroupModel, resourceModels, _logger);
 
 		_groupItems?.ForEach(v => v.Dispose());
-		_groupItems = GetTypeA(treeGroupItem);
+		_groupItems = GetGroupTreeItems(treeGroupItem);
 
 		// The root wrapper only collected the top-level items, which now live in _groupItems.
 		treeGroupItem?.Dispose(false);
@@ -414,7 +414,7 @@ public class MonitoringResourceVm : ModuleVmBase {
 		_groupItems.ForEach(v => v.CreateView());
 
 		_categoryItems?.ForEach(v => v.Dispose());
-		_categoryItems = GetTypeB(resourceCollection);
+		_categoryItems = GetCategoryTreeItems(resourceCollection);
 		_categoryItems.ForEach(v => v.CreateView());
 
 		await VerifyShowInGroup();
