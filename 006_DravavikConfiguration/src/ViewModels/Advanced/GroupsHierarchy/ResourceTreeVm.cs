@@ -41,7 +41,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
         private CancellationTokenSource _cts;
         private IDisposable _disposable1;
         private string _filterText = string.Empty;
-        private List<ResourceModel> _r = [];
+        private List<ResourceModel> _filteredResources = [];
         private List<ICollectionObject> _resourceList;
 
         #endregion
@@ -187,7 +187,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
 
         /// <summary>
         /// UI teardown is queued at Render priority, while the filter and expansion reset at once.
-        /// Clearing _r means the next non-empty feed emission cannot match it, so the tree is
+        /// Clearing _filteredResources means the next non-empty feed emission cannot match it, so the tree is
         /// rebuilt.
         /// </summary>
         private void DoLogout()
@@ -215,7 +215,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
                 _collection = null;
             });
 
-            _r.Clear();
+            _filteredResources.Clear();
         }
 
         /// <summary>
@@ -306,8 +306,8 @@ namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
             {
                 var re = r.Where(FilterResources).ToList();
 
-                if (_r.Count == re.Count &&
-                    !_r.Any(r1 => !re.Any(r2 => r2.Id == r1.Id && r2.Visible == r1.Visible)))
+                if (_filteredResources.Count == re.Count &&
+                    !_filteredResources.Any(r1 => !re.Any(r2 => r2.Id == r1.Id && r2.Visible == r1.Visible)))
                 {
                     return;
                 }
@@ -318,9 +318,9 @@ namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
                                                 .SelectMany(g => g.Items)
                                                 .FirstOrDefault(o => o.IsSelected);
 
-                // When the filtered list is empty, _r is still updated but the current tree is
+                // When the filtered list is empty, _filteredResources is still updated but the current tree is
                 // left untouched.
-                _r = re;
+                _filteredResources = re;
                 if (re.Any())
                 {
                     ConcurrentBag<ICollectionObject> vms = [];
