@@ -39,7 +39,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
 
         private List<ICollectionObject> _collection;
         private CancellationTokenSource _cts;
-        private IDisposable _disposable1;
+        private IDisposable _resourceStreamSubscription;
         private string _filterText = string.Empty;
         private List<ResourceModel> _filteredResources = [];
         private List<ICollectionObject> _resourceList;
@@ -60,7 +60,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
                 .Subscribe(v =>
                 {
                     IsShowRemovedChannels = v?.RemoteSettings?.Bag?.ShowPlaybackChannels ?? false;
-                    _disposable1?.Dispose();
+                    _resourceStreamSubscription?.Dispose();
                     LoadResources();
                 });
         }
@@ -125,7 +125,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
         public override void Dispose()
         {
             _disposable?.Dispose();
-            _disposable1?.Dispose();
+            _resourceStreamSubscription?.Dispose();
             _cts?.Dispose();
 
             base.Dispose();
@@ -287,7 +287,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
         /// Sample passes at most the latest list every 2 seconds and drops the lists in between.
         /// The lock covers only the part of ProcessResources that runs before its first await.
         /// </summary>
-        private void LoadResources() => _disposable1 = _resourceService.ResourceStream
+        private void LoadResources() => _resourceStreamSubscription = _resourceService.ResourceStream
                 .Sample(TimeSpan.FromSeconds(2))
                 .Subscribe(a =>
                 {
