@@ -304,10 +304,10 @@ namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
         {
             try
             {
-                var re = r.Where(FilterResources).ToList();
+                var filtered = r.Where(FilterResources).ToList();
 
-                if (_filteredResources.Count == re.Count &&
-                    !_filteredResources.Any(r1 => !re.Any(r2 => r2.Id == r1.Id && r2.Visible == r1.Visible)))
+                if (_filteredResources.Count == filtered.Count &&
+                    !_filteredResources.Any(r1 => !filtered.Any(r2 => r2.Id == r1.Id && r2.Visible == r1.Visible)))
                 {
                     return;
                 }
@@ -320,13 +320,13 @@ namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
 
                 // When the filtered list is empty, _filteredResources is still updated but the current tree is
                 // left untouched.
-                _filteredResources = re;
-                if (re.Any())
+                _filteredResources = filtered;
+                if (filtered.Any())
                 {
                     ConcurrentBag<ICollectionObject> vms = [];
                     // Items are built in parallel and the bag keeps no order. The grouping and
                     // name sorts below set the order. Null or invisible resources are skipped.
-                    Parallel.ForEach(re, s =>
+                    Parallel.ForEach(filtered, s =>
                     {
                         if (s?.Visible ?? false)
                         {
