@@ -42,8 +42,8 @@ namespace Dravavik.Configuration.Services.Maintenance
             // Only app server and RAS service events are kept; they are gathered into 800 ms
             // batches, and empty batches are dropped so that idle periods cause no work.
             notificationService.Subscribe(EventType.Changed, true)
-                .Where(v=>(long)v.SourceType == (long)Common.Models.Enums.SourceType.AppServer
-                || (long)v.SourceType == (long)Common.Models.Enums.SourceType.RasService)
+                .Where(v=>v.SourceType == Common.Models.Enums.SourceType.AppServer
+                || v.SourceType == Common.Models.Enums.SourceType.RasService)
                 .Buffer(TimeSpan.FromMilliseconds(800))
                 .Where(buffer => buffer.Count > 0)
                 .Subscribe(v => NotificationReceived(v.ToList()));
@@ -91,7 +91,7 @@ namespace Dravavik.Configuration.Services.Maintenance
         private void HandleChangeAppServer(List<SystemEvent> @event)
         {
             var appdata = @event
-                .Where(v => v.ExtraData != null && (long)v.SourceType == (long)SourceType.AppServer)
+                .Where(v => v.ExtraData != null && v.SourceType == SourceType.AppServer)
                 .Select(v => JsonConvert.DeserializeObject<AppServerData>(v.GetObject().Value))
                 .Where(v => v?.Data != null).ToList();
             // An update for an id not yet in the list is dropped rather than added.
@@ -99,7 +99,7 @@ namespace Dravavik.Configuration.Services.Maintenance
         }
         private void HandleAddedRasAgent(List<SystemEvent> @event)
         {
-            var agentRes = @event.Where(v => v.ExtraData != null && (long)v.SourceType == (long)SourceType.RasService)
+            var agentRes = @event.Where(v => v.ExtraData != null && v.SourceType == SourceType.RasService)
                 .Select(v => JsonConvert.DeserializeObject<RasAgentData>(v.GetObject().Value))
                 .Where(v => v?.Data != null).ToList();
             if (agentRes.Any())
@@ -109,7 +109,7 @@ namespace Dravavik.Configuration.Services.Maintenance
         }
         private void HandleAddedAppServer(List<SystemEvent> @event)
         {
-            var appRes = @event.Where(v=>v.ExtraData != null && (long)v.SourceType == (long)SourceType.AppServer)
+            var appRes = @event.Where(v=>v.ExtraData != null && v.SourceType == SourceType.AppServer)
                 .Select(v => JsonConvert.DeserializeObject<AppServerData>(v.GetObject().Value))
                 .Where(v => v?.Data != null).ToList();
             if (appRes.Any())
@@ -121,7 +121,7 @@ namespace Dravavik.Configuration.Services.Maintenance
         {
             // Deletes need only SourceId, so unlike adds and changes they are not filtered on
             // ExtraData.
-            var delRes = @event.Where(v=>(long)v.SourceType==(long)SourceType.RasService).Select(s => s.SourceId).ToList();
+            var delRes = @event.Where(v=>v.SourceType==SourceType.RasService).Select(s => s.SourceId).ToList();
             if (delRes.Any())
             {
                 DeleteRasAgent(delRes);
@@ -129,7 +129,7 @@ namespace Dravavik.Configuration.Services.Maintenance
         }
         private void HandleDeletedAppServer(List<SystemEvent> @event)
         {
-            var delRes = @event.Where(v=>(long)v.SourceType==(long)SourceType.AppServer).Select(s => s.SourceId).ToList();
+            var delRes = @event.Where(v=>v.SourceType==SourceType.AppServer).Select(s => s.SourceId).ToList();
             if (delRes.Any())
             {
                 DeleteAppServer(delRes);
