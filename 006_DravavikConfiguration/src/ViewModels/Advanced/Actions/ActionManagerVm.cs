@@ -170,7 +170,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Actions
             ResetChangeStatus();
             ActionItemList.ForEach(a =>
             {
-                ((LocaleVm)a).Dispose();
+                a.Dispose();
                 a.ResetChangeStatus();
             });
             _action = null;
