@@ -109,7 +109,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Rules
         public override void Dispose()
         {
             _disposables.Dispose();
-            ((LocaleVm)RuleDetailsVm).Dispose();
+            RuleDetailsVm.Dispose();
             base.Dispose();
         }
 
