@@ -27,36 +27,31 @@ internal class RecordingFailoverService : Contracts.IRecordingFailoverService
     {
         // Single-cluster calls put the cluster id in the path after the collection URL.
         var url = $"{RNVR_CLUSTER_URL}/{clusterId}";
-        var response = await _webApiClient.GetAsync<ClusterModel>(url, CancellationToken.None).ConfigureAwait(false);
-        return response;
+        return await _webApiClient.GetAsync<ClusterModel>(url, CancellationToken.None).ConfigureAwait(false);
     }
 
     public async Task<List<ClusterModel>> GetClusters()
     {
-        var response = await _webApiClient.GetAsync<List<ClusterModel>>(RNVR_CLUSTER_URL, CancellationToken.None).ConfigureAwait(false);
-        return response;
+        return await _webApiClient.GetAsync<List<ClusterModel>>(RNVR_CLUSTER_URL, CancellationToken.None).ConfigureAwait(false);
     }
 
     public async Task<CreateClutserResponse> CreateCluster(CreateClutser createClutser)
     {
         // Create posts to the collection URL; update uses PUT with the same request type on the
         // cluster's own URL.
-        var response = await _webApiClient.PostAsync<CreateClutserResponse, CreateClutser>(RNVR_CLUSTER_URL, createClutser, CancellationToken.None).ConfigureAwait(false);
-        return response;
+        return await _webApiClient.PostAsync<CreateClutserResponse, CreateClutser>(RNVR_CLUSTER_URL, createClutser, CancellationToken.None).ConfigureAwait(false);
     }
 
     public async Task<bool> UpdateCluster(Guid clusterId, CreateClutser createClutser)
     {
         var url = $"{RNVR_CLUSTER_URL}/{clusterId}";
         // The bool result is whatever the web client reports for the request.
-        var response = await _webApiClient.PutAsync(url, createClutser, CancellationToken.None).ConfigureAwait(false);
-        return response;
+        return await _webApiClient.PutAsync(url, createClutser, CancellationToken.None).ConfigureAwait(false);
     }
 
     public async Task<bool> DeleteCluster(Guid clusterId)
     {
         var url = $"{RNVR_CLUSTER_URL}/{clusterId}";
-        var response = await _webApiClient.DeleteAsync(url, CancellationToken.None).ConfigureAwait(false);
-        return response;
+        return await _webApiClient.DeleteAsync(url, CancellationToken.None).ConfigureAwait(false);
     }
 }
