@@ -23,23 +23,20 @@ namespace Dravavik.Configuration.Services.Resources
         {
             var url = $"/AppServer/api/v1/AlarmMonitoring/{monitorInfo.Id}";
             // Failures come back as the return value instead of an exception.
-            var responseModel = await _webApiClient.PutAsync<ResourceModel, MonitorInfoRequest>(url, monitorInfo, throwExceptionForFailedResult:false).ConfigureAwait(false);
-            return responseModel;
+            return await _webApiClient.PutAsync<ResourceModel, MonitorInfoRequest>(url, monitorInfo, throwExceptionForFailedResult:false).ConfigureAwait(false);
         }
 
         public async Task<bool> DeleteMonitor(string id)
         {
             var url = $"/AppServer/api/v1/AlarmMonitoring/{id}";
-            var result = await _webApiClient.DeleteAsync(url).ConfigureAwait(false);
-            return result;
+            return await _webApiClient.DeleteAsync(url).ConfigureAwait(false);
         }
 
         public async Task<bool> ReloadMonitor(VmdcStatePayload data)
         {
             // Posts a command payload to the server rather than reloading anything locally.
             var url = "/AppServer/api/v1/alarmmonitoring/vmdccommand";
-            var result = await _webApiClient.PostAsync(url, data).ConfigureAwait(false);
-            return result;
+            return await _webApiClient.PostAsync(url, data).ConfigureAwait(false);
         }
 
         /// <summary>
