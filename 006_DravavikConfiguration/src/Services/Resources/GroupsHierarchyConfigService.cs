@@ -31,15 +31,13 @@ namespace Dravavik.Configuration.Services.Resources
         public async Task<List<ResourceModel>> GetAllResourceGroups()
         {
             var url = "/AppServer/api/v1/resource-groups";
-            var resourceGroups = await _webApiClient.GetAsync<List<ResourceModel>>(url);
-            return resourceGroups;
+            return await _webApiClient.GetAsync<List<ResourceModel>>(url);
         }
 
         public async Task<GroupHierarchyModel> GetResourceGroupsNestedTree()
         {
             var url = "/AppServer/api/v1/resource-groups/tree";
-            var resourceGroups = await _webApiClient.GetAsync<GroupHierarchyModel>(url);
-            return resourceGroups;
+            return await _webApiClient.GetAsync<GroupHierarchyModel>(url);
         }
 
         public async Task<List<GroupHierarchyModel>> GetResourceGroupsFlatTree()
@@ -47,8 +45,7 @@ namespace Dravavik.Configuration.Services.Resources
             // Servers reporting two-way audio support get the versioned endpoint; this throws if
             // no features have arrived yet.
             var url = _serverFeatures.TwoWayAudioSupported ? "/AppServer/api/v1/resource-groups/tree-all-resource-items/version/25.100" : "/AppServer/api/v1/resource-groups/tree-all-resource-items";
-            var response = await _webApiClient.GetAsync<List<GroupHierarchyModel>>(url);
-            return response;
+            return await _webApiClient.GetAsync<List<GroupHierarchyModel>>(url);
         }
 
         public async Task<ResponseModel<ResponseStatus, ErrorModel>> AddResourceGroupsNodeUrl(
@@ -56,8 +53,7 @@ namespace Dravavik.Configuration.Services.Resources
         {
             var url = $"/AppServer/api/v1/resource-groups/resource-group-node";
             // Returns the error body in the response model instead of a plain success flag.
-            var response = await _webApiClient.PutAsyncWithErrorResponse<ResponseStatus, ErrorModel, List<GroupHierarchyModelBase>>(url, resourceGroupsNode);
-            return response;
+            return await _webApiClient.PutAsyncWithErrorResponse<ResponseStatus, ErrorModel, List<GroupHierarchyModelBase>>(url, resourceGroupsNode);
         }
     }
 }
