@@ -26,31 +26,26 @@ namespace Dravavik.Configuration.Services.Resources
             var url = $"/AppServer/api/v1/maps";
 
             // Failed results come back as the return value rather than as an exception.
-            var result = await _webApiClient.PostAsync<CreateResponse, MapCommonModel>(url, mapModel, throwExceptionForFailedResult:false).ConfigureAwait(false);
-            return result;
+            return await _webApiClient.PostAsync<CreateResponse, MapCommonModel>(url, mapModel, throwExceptionForFailedResult:false).ConfigureAwait(false);
         }
 
         public async Task<bool> UpdateMap(MapCommonModel mapModel)
         {
             var url = $"/AppServer/api/v1/maps/{mapModel.Id}";
-            var result = await _webApiClient.PutAsync(url, mapModel).ConfigureAwait(false);
-            return result;
+            return await _webApiClient.PutAsync(url, mapModel).ConfigureAwait(false);
         }
 
         public async Task<bool> UpdatedMapVisibility(Guid id, bool visibility)
         {
             // The visibility flag goes into the path, so it is sent as "True" or "False".
             var url = $"/AppServer/api/v1/maps/{id}/{visibility}";
-            var result = await _webApiClient.PutAsync(url).ConfigureAwait(false);
-            return result;
+            return await _webApiClient.PutAsync(url).ConfigureAwait(false);
         }
 
         public async Task<bool> DeleteMap(Guid mapId)
         {
             var url = $"/AppServer/api/v1/maps/{mapId}";
-            var result = await _webApiClient.DeleteAsync(url).ConfigureAwait(false);
-
-            return result;
+            return await _webApiClient.DeleteAsync(url).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -60,23 +55,20 @@ namespace Dravavik.Configuration.Services.Resources
         public async Task<ResponseModel<byte[], ErrorModel>> UploadMapFile(Guid mapId, string fileName)
         {
             var url = $"/AppServer/api/v1/map-files/{mapId}";
-            var result = await _webApiClient.UploadDataAsync<byte[], ErrorModel>(url, fileName).ConfigureAwait(false);
-            return result;
+            return await _webApiClient.UploadDataAsync<byte[], ErrorModel>(url, fileName).ConfigureAwait(false);
         }
 
         public async Task<ChangeIcon[]> UploadResourceIcon(MapIconUpdateModel[] payload)
         {
             var url = $"/AppServer/api/v1/map-icon-files";
             // Like CreateMap, failures are not thrown.
-            var result = await _webApiClient.PostAsync<ChangeIcon[], MapIconUpdateModel[]>(url, payload, throwExceptionForFailedResult: false).ConfigureAwait(false);
-            return result;
+            return await _webApiClient.PostAsync<ChangeIcon[], MapIconUpdateModel[]>(url, payload, throwExceptionForFailedResult: false).ConfigureAwait(false);
         }
 
         public async Task<ChangeIcon[]> GetResourceIcon()
         {
              var url = $"/AppServer/api/v1/map-icon-files";
-            var result = await _webApiClient.GetAsync<ChangeIcon[]>(url).ConfigureAwait(false);
-             return result;
+            return await _webApiClient.GetAsync<ChangeIcon[]>(url).ConfigureAwait(false);
         }
     }
 }
