@@ -33,14 +33,12 @@ namespace Dravavik.Configuration.Services.Resources
         {
             const string API = "/AppServer/api/v1/tours/{0}";
             string url = string.Format(API, tourUpdateModel.Id);
-            var result = await this._webApiClient.PutAsync(url, tourUpdateModel, CancellationToken.None);
-            return result;
+            return await this._webApiClient.PutAsync(url, tourUpdateModel, CancellationToken.None);
         }
         public async Task<AddResponseModel> CreateTour(TourUpdateModel tourUpdateModel)
         {
             const string API = "/AppServer/api/v1/tours";
-            var result = await this._webApiClient.PostAsync<AddResponseModel, TourUpdateModel>(API, tourUpdateModel, CancellationToken.None);
-            return result;
+            return await this._webApiClient.PostAsync<AddResponseModel, TourUpdateModel>(API, tourUpdateModel, CancellationToken.None);
         }
         public async Task<bool> DeleteTour(string tourId)
         {
@@ -48,8 +46,7 @@ namespace Dravavik.Configuration.Services.Resources
             // itself.
             const string API = "/AppServer/api/v1/tours/";
             string url = API + tourId;
-            bool result = await this._webApiClient.DeleteAsync(url, CancellationToken.None);
-            return result;
+            return await this._webApiClient.DeleteAsync(url, CancellationToken.None);
         }
         public void DeleteViewFromTour(Guid viewId)
         {
