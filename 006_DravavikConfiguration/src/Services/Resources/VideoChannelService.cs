@@ -68,22 +68,19 @@ namespace Dravavik.Configuration.Services.Resources
             // The preset token goes into the query string unescaped, so tokens containing reserved
             // URL characters change the query.
             string apiUrl = $"/AppServer/api/v1/videos/{Id}{string.Format("/ptz/presets?presetToken={0}", presetToken)}";
-            var result = await this._webApiClient.DeleteAsync(apiUrl, CancellationToken.None);
-            return result;
+            return await this._webApiClient.DeleteAsync(apiUrl, CancellationToken.None);
         }
         public async Task<bool> DeletePtzTourPreset(string tourToken, Guid Id)
         {
             // Same unescaped query placement as preset deletion, here for the preset-tour token.
             string apiUrl = $"/AppServer/api/v1/videos/{Id}{string.Format("/ptz/preset-tours?presetTourToken={0}", tourToken)}";
-            var result = await this._webApiClient.DeleteAsync(apiUrl, CancellationToken.None);
-            return result;
+            return await this._webApiClient.DeleteAsync(apiUrl, CancellationToken.None);
         }
         public async Task<bool> DeleteVideoStreamById(Guid streamId)
         {
             const string API = "/AppServer/api/v1/video-streams/{0}";
             string url = string.Format(API, streamId);
-            var result = await this._webApiClient.DeleteAsync(url, CancellationToken.None);
-            return result;
+            return await this._webApiClient.DeleteAsync(url, CancellationToken.None);
         }
         public async Task<bool> EditPtzPreset(string presetToken, Guid Id)
         {
@@ -97,53 +94,45 @@ namespace Dravavik.Configuration.Services.Resources
         {
             const string API = "/AppServer/api/v1/videos/{0}/compatible-options";
             string url = string.Format(API, resourceId);
-            var result = await this._webApiClient.GetAsync<List<CompatibleStreamingOption>>(url, CancellationToken.None);
-            return result;
+            return await this._webApiClient.GetAsync<List<CompatibleStreamingOption>>(url, CancellationToken.None);
         }
         public async Task<List<PresetDetails>> GetPresets(Guid Id)
         {
-            var result = await _resourceService.GetPresets(Id.ToString(), CancellationToken.None).ConfigureAwait(false);
-            return result;
+            return await _resourceService.GetPresets(Id.ToString(), CancellationToken.None).ConfigureAwait(false);
         }
         public async Task<List<PTZPresetTourDetails>> GetPresetTourDetails(Guid Id)
         {
-            var result = await this._resourceService.GetPresetTourDetails(Id.ToString(), CancellationToken.None).ConfigureAwait(false);
-            return result;
+            return await this._resourceService.GetPresetTourDetails(Id.ToString(), CancellationToken.None).ConfigureAwait(false);
         }
         public async Task<ResourceModel> GetResourceById(Guid id)
         {
             const string API = "/AppServer/api/v1/resources/{0}";
             string url = string.Format(API, id);
-            var result = await this._webApiClient.GetAsync<ResourceModel>(url, CancellationToken.None).ConfigureAwait(false);
-            return result;
+            return await this._webApiClient.GetAsync<ResourceModel>(url, CancellationToken.None).ConfigureAwait(false);
         }
         public async Task<StreamingOptions> GetStreamingOptions(Guid StreamId)
         {
             const string API = "/AppServer/api/v1/video-streams/{0}/options";
             string url = string.Format(API, StreamId);
-            var result = await this._webApiClient.GetAsync<StreamingOptions>(url, CancellationToken.None).ConfigureAwait(false);
-            return result;
+            return await this._webApiClient.GetAsync<StreamingOptions>(url, CancellationToken.None).ConfigureAwait(false);
         }
         public async Task<StreamComProtocol> GetStreamingProtocol(Guid Id)
         {
             const string API = "/AppServer/api/v1/videos/{0}/streaming-protocol";
             string url = string.Format(API, Id);
-            var result = await this._webApiClient.GetAsync<StreamComProtocol>(url, CancellationToken.None).ConfigureAwait(false);
-            return result;
+            return await this._webApiClient.GetAsync<StreamComProtocol>(url, CancellationToken.None).ConfigureAwait(false);
         }
         public async Task<VideoStream> GetVideoStreamById(string streamId)
         {
             const string API = "/AppServer/api/v1/streams/{0}";
             string url = string.Format(API, streamId);
-            var result = await this._webApiClient.GetAsync<VideoStream>(url, CancellationToken.None).ConfigureAwait(false);
-            return result;
+            return await this._webApiClient.GetAsync<VideoStream>(url, CancellationToken.None).ConfigureAwait(false);
         }
         public async Task<List<VideoStream>> GetVideoResourceStreams(Guid id)
         {
             const string API = "/AppServer/api/v1/resources/{0}/streams";
             string url = string.Format(API, id);
-            var result = await this._webApiClient.GetAsync<List<VideoStream>>(url, CancellationToken.None).ConfigureAwait(false);
-            return result;
+            return await this._webApiClient.GetAsync<List<VideoStream>>(url, CancellationToken.None).ConfigureAwait(false);
         }
         public List<VideoStream> GetVideoStreams(Guid resourceId)
         {
@@ -157,8 +146,7 @@ namespace Dravavik.Configuration.Services.Resources
         {
             var presetRequest = new { Token = presetToken };
             string apiUrl = $"/AppServer/api/v1/videos/{Id}/ptz/presets/goto";
-            var result = await this._webApiClient.PostAsync<object>(apiUrl, presetRequest, CancellationToken.None).ConfigureAwait(false);
-            return result;
+            return await this._webApiClient.PostAsync<object>(apiUrl, presetRequest, CancellationToken.None).ConfigureAwait(false);
         }
 
         public async Task<bool> PTZTourPlayPausePreset(string tourToken, string operationType, Guid Id)
@@ -167,15 +155,13 @@ namespace Dravavik.Configuration.Services.Resources
             // One endpoint serves play and pause; operationType is passed through to select the
             // action.
             string apiUrl = $"/AppServer/api/v1/videos/{Id}/ptz/preset-tours/start";
-            var result = await this._webApiClient.PostAsync<object>(apiUrl, presetTour, CancellationToken.None).ConfigureAwait(false);
-            return result;
+            return await this._webApiClient.PostAsync<object>(apiUrl, presetTour, CancellationToken.None).ConfigureAwait(false);
         }
 
         public async Task<bool> SavePtzPreset(PresetDetails presetDetails, Guid Id)
         {
             string apiUrl = $"/AppServer/api/v1/videos/{Id}/ptz/presets";
-            var result = await this._webApiClient.PutAsync<PresetDetails>(apiUrl, presetDetails, CancellationToken.None).ConfigureAwait(false);
-            return result;
+            return await this._webApiClient.PutAsync<PresetDetails>(apiUrl, presetDetails, CancellationToken.None).ConfigureAwait(false);
         }
         public async Task SetVideoStreamMove(Guid id, float x, float y, float zoom)
         {
@@ -195,52 +181,45 @@ namespace Dravavik.Configuration.Services.Resources
         public async Task<bool> UpdatePtzTour(PTZPresetTourDetails tours, Guid Id)
         {
             string apiUrl = $"/AppServer/api/v1/videos/{Id}/ptz/preset-tours";
-            var result = await this._webApiClient.PutAsync<PTZPresetTourDetails>(apiUrl, tours, CancellationToken.None).ConfigureAwait(false);
-            return result;
+            return await this._webApiClient.PutAsync<PTZPresetTourDetails>(apiUrl, tours, CancellationToken.None).ConfigureAwait(false);
         }
         public async Task<bool> UpdateStreamingProtocol(StreamComProtocol streamComProtocol,
           Guid Id)
         {
             const string API = "/AppServer/api/v1/videos/{0}/streaming-protocol";
             string url = string.Format(API, Id);
-            var result = await this._webApiClient.PutAsync(url, streamComProtocol, CancellationToken.None).ConfigureAwait(false);
-            return result;
+            return await this._webApiClient.PutAsync(url, streamComProtocol, CancellationToken.None).ConfigureAwait(false);
         }
         public async Task<SystemDefaultSettings> GetNetworkStreamingProtocol()
         {
             const string API = "/AppServer/api/v1/system-default-settings";
-            var result = await this._webApiClient.GetAsync<SystemDefaultSettings>(API, CancellationToken.None).ConfigureAwait(false);
-            return result;
+            return await this._webApiClient.GetAsync<SystemDefaultSettings>(API, CancellationToken.None).ConfigureAwait(false);
         }
         public async Task<bool> UpdateNetworkStreamingProtocol(SystemDefaultSettings systemDefaultSettings)
         {
             const string API = "/AppServer/api/v1/system-default-settings";
-            var result = await this._webApiClient.PutAsync(API, systemDefaultSettings, CancellationToken.None).ConfigureAwait(false);
-            return result;
+            return await this._webApiClient.PutAsync(API, systemDefaultSettings, CancellationToken.None).ConfigureAwait(false);
         }
         public async Task<string> UpdateStreamingSetting(OptionSettingsUpdateModel optionSetting,
           Guid resourceId)
         {
             const string API = "/AppServer/api/v1/videos/{0}";
             string url = string.Format(API, resourceId);
-            var result = await this._webApiClient.PostAsync<string, OptionSettingsUpdateModel>(url, optionSetting, CancellationToken.None).ConfigureAwait(false);
-            return result;
+            return await this._webApiClient.PostAsync<string, OptionSettingsUpdateModel>(url, optionSetting, CancellationToken.None).ConfigureAwait(false);
         }
         public async Task<bool> UpdateVideoRecordingSetting(RecordingSetting recordingSetting,
            Guid resourceId)
         {
             const string API = "/AppServer/api/v1/videos/{0}/recording-settings";
             string url = string.Format(API, resourceId);
-            var result = await this._webApiClient.PutAsync(url, recordingSetting, CancellationToken.None).ConfigureAwait(false);
-            return result;
+            return await this._webApiClient.PutAsync(url, recordingSetting, CancellationToken.None).ConfigureAwait(false);
         }
         public async Task<bool> UpdateVideoStream(OptionSettings stream,
           Guid streamId)
         {
             const string API = "/AppServer/api/v1/video-streams/{0}";
             string url = string.Format(API, streamId);
-            var result = await this._webApiClient.PutAsync(url, stream, CancellationToken.None).ConfigureAwait(false);
-            return result;
+            return await this._webApiClient.PutAsync(url, stream, CancellationToken.None).ConfigureAwait(false);
         }
 
 
@@ -248,8 +227,7 @@ namespace Dravavik.Configuration.Services.Resources
         {
             const string API = "/AppServer/api/v1/videos/{0}/ptz/presets/max";
             string url = string.Format(API, Id);
-            var result = await this._webApiClient.GetAsync<MaxPreset>(url, CancellationToken.None).ConfigureAwait(false);
-            return result;
+            return await this._webApiClient.GetAsync<MaxPreset>(url, CancellationToken.None).ConfigureAwait(false);
         }
 
         #region Video Resource services
@@ -274,16 +252,14 @@ namespace Dravavik.Configuration.Services.Resources
         {
             const string API = "/AppServer/api/v1/videos/{0}/imaging-settings/options";
             string url = string.Format(API, resourceId);
-            var result = await this._webApiClient.GetAsync<PictureSettingOptionsModel>(url, CancellationToken.None).ConfigureAwait(false);
-            return result;
+            return await this._webApiClient.GetAsync<PictureSettingOptionsModel>(url, CancellationToken.None).ConfigureAwait(false);
         }
 
         public async Task<PictureSettingModel> GetPictureSetting(string resourceId)
         {
             const string API = "/AppServer/api/v1/videos/{0}/imaging-settings";
             string url = string.Format(API, resourceId);
-            var result = await this._webApiClient.GetAsync<PictureSettingModel>(url, CancellationToken.None).ConfigureAwait(false);
-            return result;
+            return await this._webApiClient.GetAsync<PictureSettingModel>(url, CancellationToken.None).ConfigureAwait(false);
         }
 
         public async Task<bool> UpdatePictureSetting(string resourceId, PictureSettingModel pictureSetting)
@@ -297,16 +273,14 @@ namespace Dravavik.Configuration.Services.Resources
         {
             const string API = "/AppServer/api/v1/videos/{0}/rotation/options";
             string url = string.Format(API, resourceId);
-            var result = await this._webApiClient.GetAsync<RotationOptionsModel>(url, CancellationToken.None).ConfigureAwait(false);
-            return result;
+            return await this._webApiClient.GetAsync<RotationOptionsModel>(url, CancellationToken.None).ConfigureAwait(false);
         }
 
         public async Task<RotationModel> GetRotation(string resourceId)
         {
             const string API = "/AppServer/api/v1/videos/{0}/rotation";
             string url = string.Format(API, resourceId);
-            var result = await this._webApiClient.GetAsync<RotationModel>(url, CancellationToken.None).ConfigureAwait(false);
-            return result;
+            return await this._webApiClient.GetAsync<RotationModel>(url, CancellationToken.None).ConfigureAwait(false);
         }
 
         public async Task<bool> UpdateRotation(string resourceId, RotationModel rotation)
@@ -437,8 +411,7 @@ namespace Dravavik.Configuration.Services.Resources
         /// </summary>
         public async Task<List<EmailServerSettingUpdateModel>> GetEmailServerSettingList()
         {
-            var emailSettings = await this._webApiClient.GetAsync<List<EmailServerSettingUpdateModel>>("/AppServer/api/v1/email-server/settings", CancellationToken.None).ConfigureAwait(false);
-            return emailSettings;
+            return await this._webApiClient.GetAsync<List<EmailServerSettingUpdateModel>>("/AppServer/api/v1/email-server/settings", CancellationToken.None).ConfigureAwait(false);
         }
         #endregion
 
@@ -462,8 +435,7 @@ namespace Dravavik.Configuration.Services.Resources
         /// </summary>
         public async Task<List<VideoAIServerInfo>> GetVasServerSettings()
         {
-            var result = await this._webApiClient.GetAsync<List<VideoAIServerInfo>>("/AppServer/api/v1/video-analytics-servers", CancellationToken.None).ConfigureAwait(false);
-            return result;
+            return await this._webApiClient.GetAsync<List<VideoAIServerInfo>>("/AppServer/api/v1/video-analytics-servers", CancellationToken.None).ConfigureAwait(false);
         }
 
         #endregion
