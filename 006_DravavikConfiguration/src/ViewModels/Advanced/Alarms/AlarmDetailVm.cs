@@ -1284,8 +1284,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Alarms
         private static string GetMemberName(string memberName, bool isLpr)
         {
             var partnerStartUpType = isLpr ? LPRTypeEvent : AccessControlTypeEvent;
-            string combinedString = $"{partnerStartUpType}.{(memberName == "Message" ? MessageXml : memberName)}";
-            return combinedString;
+            return $"{partnerStartUpType}.{(memberName == "Message" ? MessageXml : memberName)}";
         }
 
         /// <summary>
