@@ -1238,7 +1238,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Alarms
                     }
                 ],
                 Condition = GetBulkAlarmRuleConditions(v.EventName, v.EventText, v.TriggeringResource),
-                OnActions = GetOnActionModel1(relatedResources != null && relatedResources.Any()),
+                OnActions = GetOnActionModels(relatedResources != null && relatedResources.Any()),
                 OffActions = GetUpdatedActionModel(OnOffActionVm.ActionOff),
                 Name = v.AlarmName,
                 Enabled = true,
@@ -1963,7 +1963,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Alarms
         /// The AlarmAction entry is always first. A LiveViewAction is added only when the import
         /// row lists related resources.
         /// </summary>
-        private List<ActionModel> GetOnActionModel1(bool isLiveActionAdded)
+        private List<ActionModel> GetOnActionModels(bool isLiveActionAdded)
         {
             List<ActionModel> actions = new()
                 {
