@@ -71,9 +71,9 @@ internal class ConfigNotificationService : IConfigNotificationService
     private void RegisterNotification()
     {
         // The alarm-monitor and gateway handlers each subscribe separately to the same
-        // notification type and filter on the raw numeric source type.
-        _notificationService.Subscribe(EventType.Notification, true).Where(v => (ulong)v.SourceType == 5000).Subscribe(OnAlarmMonitorUpdated);
-        _notificationService.Subscribe(EventType.Notification, true).Where(v => (ulong)v.SourceType == 2500).Subscribe(OnInternetGatewayUpdated);
+        // notification type and filter on the source type.
+        _notificationService.Subscribe(EventType.Notification, true).Where(v => v.SourceType == SourceType.AlarmMonitor).Subscribe(OnAlarmMonitorUpdated);
+        _notificationService.Subscribe(EventType.Notification, true).Where(v => v.SourceType == SourceType.InternetGateway).Subscribe(OnInternetGatewayUpdated);
         // Bulk, upgrade and status handlers move off the notification thread onto the default
         // scheduler, so subscribers must not assume the UI thread.
         _notificationService.Subscribe(EventType.BulkOperation, true).ObserveOn(System.Reactive.Concurrency.Scheduler.Default).Subscribe(BulkOperationStatusChanged);
@@ -115,7 +115,7 @@ internal class ConfigNotificationService : IConfigNotificationService
         _notificationService.Subscribe(EventType.UpgradeFileVerify, true).ObserveOn(System.Reactive.Concurrency.Scheduler.Default).Subscribe(UpgradeFileVerifyRecieved);
 
         _notificationService.Subscribe(EventType.DeviceStatus, true)
-            .Where(v => (ulong)v.SourceType == 1450 &&
+            .Where(v => v.SourceType == SourceType.RasAgent &&
             (v.EventState == EventState.Available | v.EventState == EventState.NotAvailable))
             .ObserveOn(System.Reactive.Concurrency.Scheduler.Default)
             .Subscribe(RasEventReceived);
