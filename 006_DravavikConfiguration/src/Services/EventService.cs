@@ -146,15 +146,15 @@ namespace Dravavik.Configuration.Services
         /// </summary>
         private static List<IEventItem> RemoveEvents(IList<IEventItem> eventList, List<string> events)
         {
-            // Despite its name, this holds the items that survive the filter.
-            var removedItems = eventList.Where(v => !events.Any(k => v.EventDisplayText == k)).ToList();
-            removedItems.ForEach(e =>
+            // Holds the items that survive the filter.
+            var keptItems = eventList.Where(v => !events.Any(k => v.EventDisplayText == k)).ToList();
+            keptItems.ForEach(e =>
             {
                 if (e is ConfigEventGroupVm evg)
                     evg.EventList?.Where(v => events.Any(k => v.EventDisplayText == k))?.ToList()
                         .ForEach(r => evg.EventList.Remove(r));
             });
-            return removedItems;
+            return keptItems;
         }
 
         /// <summary>
