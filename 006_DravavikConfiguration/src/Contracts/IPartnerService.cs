@@ -35,7 +35,7 @@ namespace Dravavik.Configuration.Contracts
         Task<bool> UpdateRelatedResources(List<string> relatedResourcesIds, Guid partnerId);
         Task<bool> UpdateExternalPartner(ExternalPartner externalPartner);
         Task<ResponseModel<ResponseStatus, ErrorModel>> UpdateExternalPartnerWithErrorResp(ExternalPartner externalPartner);
-        Task<bool> DeleteExternalPartner(Guid serverId);
+        Task<bool> DeleteExternalPartner(Guid partnerId);
         Task<bool> RefreshUserInfo(Guid serverId);
     }
 }

@@ -195,12 +195,11 @@ namespace Dravavik.Configuration.Services.NetworkDevices
         /// <summary>
         /// Deeltes External Partner from Server
         /// </summary>
-        /// <param name="serverId">external partner id </param>
+        /// <param name="partnerId">external partner id </param>
         /// <returns>success or failed</returns>
-        public async System.Threading.Tasks.Task<bool> DeleteExternalPartner(System.Guid serverId)
+        public async System.Threading.Tasks.Task<bool> DeleteExternalPartner(System.Guid partnerId)
         {
-            var apiRoute = $"/AppServer/api/v1/partners/{serverId}";
-            // Despite the name, serverId is the partner id used on the partners route.
+            var apiRoute = $"/AppServer/api/v1/partners/{partnerId}";
             return await _webApiClient.DeleteAsync(apiRoute).ConfigureAwait(false);
         }
         /// <summary>
