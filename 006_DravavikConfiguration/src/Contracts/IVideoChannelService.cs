@@ -290,10 +290,10 @@ namespace Dravavik.Configuration.Contracts
         /// method to get the dewarp payload
         /// </summary>
         /// <param name="sessionId"></param>
-        /// <param name="viewTypeint"></param>
+        /// <param name="viewType"></param>
         /// <param name="timeout"></param>
         /// <returns></returns>
-        Task<Dravavik.Common.Models.Resources.ViewConfig[]> GetDewarpPayload(string sessionId, ViewType viewTypeint, int timeout = int.MaxValue);
+        Task<Dravavik.Common.Models.Resources.ViewConfig[]> GetDewarpPayload(string sessionId, ViewType viewType, int timeout = int.MaxValue);
 
         /// <summary>
         /// method to get the export media destination path
