@@ -566,7 +566,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Alarms
         /// </summary>
         public RulePayloadModel GetModel()
         {
-            RulePayloadModel item = new RulePayloadModel
+            return new RulePayloadModel
             {
                 AlarmExtraData =
                 [
@@ -604,7 +604,6 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Alarms
                 Id = Id,
                 IsAlarm = true
             };
-            return item;
         }
 
         public void HandleSingleSelection(AlarmSearchModel alarmSearchModel)
@@ -1208,7 +1207,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Alarms
             var selectUsers = v.UserName?.Split(",", StringSplitOptions.RemoveEmptyEntries);
             // Users and roles are matched by exact, case-sensitive name. Unknown names are
             // ignored. Related resources are stored as ResourceIPs and add a live view action.
-            RulePayloadModel item = new RulePayloadModel
+            return new RulePayloadModel
             {
                 AlarmExtraData =
                 [
@@ -1246,8 +1245,6 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Alarms
                 Id = default,
                 IsAlarm = true
             };
-
-            return item;
         }
 
         private static string GetConditionOn(string memberName)
