@@ -1619,7 +1619,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Alarms
         /// </summary>
         private RuleCondition GetPartnerConfigConditions()
         {
-            RuleCondition ruleCondition = new RuleCondition
+            return new RuleCondition
             {
                 MemberName = _partnerConfig.MemberName,
                 Operator = _partnerConfig.Operator,
@@ -1633,8 +1633,6 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Alarms
                     TargetValue = v.TargetValue?.ToString(),
                 }).ToList()
             };
-
-            return ruleCondition;
         }
 
         internal static List<RuleCondition> GetResourceConditions(List<ResourceItem> resources, bool isAnyResource)
