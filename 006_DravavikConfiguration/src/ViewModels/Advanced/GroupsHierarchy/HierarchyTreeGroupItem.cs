@@ -407,12 +407,12 @@ namespace Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy
                 }
                 default:
                 {
-                    GroupHierarchyModel groupHierarchyModel1 = GetAddGroupHierarchyModel(i,
+                    GroupHierarchyModel groupHierarchyModel = GetAddGroupHierarchyModel(i,
                         t.Name,
                         t.ResourceModel.Id,
                         GroupHierarchyModel.Id, t.ResourceModel.ResourceType);
 
-                    model = GetObject(groupHierarchyModel1);
+                    model = GetObject(groupHierarchyModel);
                     model.OperationType = GroupOperationType.Add;
                     model.Order = i;
                     model.Parent = this;
