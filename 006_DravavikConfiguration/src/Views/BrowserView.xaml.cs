@@ -24,10 +24,10 @@ namespace Dravavik.Configuration.Views
             InitializeComponent();
 
             UniqueId = Guid.Parse("53da0440-2702-427c-a34a-121acff1a259");
-            Loaded += MainWindow_Loaded;
+            Loaded += BrowserView_Loaded;
         }
 
-        private void MainWindow_Loaded(object sender, RoutedEventArgs e)
+        private void BrowserView_Loaded(object sender, RoutedEventArgs e)
         {
 
             BrowserEmulation.SetBrowserEmulationVersion(BrowserEmulationVersion.Version11);
