@@ -7,7 +7,6 @@ using Dravavik.Common.Models;
 using Dravavik.Common.Models.Partners;
 using Dravavik.Common.UI.Contracts;
 using Dravavik.Common.UI.Helpers;
-using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
 using Dravavik.Configuration.Models.Rules;
