@@ -438,7 +438,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.Maps
         private bool _linkItemSelected;
         private bool _stickyItemSelected;
         private bool _resourceIconSelected;
-        private int _FileSize = 0;
+        private int _fillSize = 0;
         private ICommand _dialogSaveCommand;
         private string? _actualSizeContent = "Actual Size";
         /// <summary>
@@ -448,14 +448,14 @@ namespace Dravavik.Configuration.ViewModels.Resources.Maps
 
         public int FillSize
         {
-            get => _FileSize;
-            set => SetProperty(ref _FileSize, value, () =>
+            get => _fillSize;
+            set => SetProperty(ref _fillSize, value, () =>
             {
                 if (_selectedMapItem?.Type == "highlight" && !_isChangeRequested)
                 {
                     // The whole-number percentage is what gets sent, so a slider value of 45 is
                     // passed as "45", not "0.45".
-                    _resourceVm.ChangeHighlightOpacity(_FileSize.ToString());
+                    _resourceVm.ChangeHighlightOpacity(_fillSize.ToString());
                 }
             });
         }
