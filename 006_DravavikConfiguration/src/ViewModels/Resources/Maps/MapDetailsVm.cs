@@ -1017,7 +1017,6 @@ namespace Dravavik.Configuration.ViewModels.Resources.Maps
 
         internal MapCommonModel GetMapModel()
         {
-            var mapItemVms = MapItems;
             // A non-empty Id means the map already exists, so an update model is built with copies
             // of each item's data. A new map gets a MapModel that shares the existing Data
             // objects. Both require that Load was called with a non-null model.
