@@ -578,16 +578,15 @@ internal class MapsConfigVm : NavigationBaseVm<MapItemVm>
 
     private string GetUniqueName(string name)
     {
-        var name1 = name;
         int i = 1;
         // Contains matches substrings, so "Map1" also counts as taken when a name such as "Map12"
         // or "Old Map1" exists. For example, with "Map1" and "Map2" present the result is "Map3".
-        while (_itemsCollection.Any(v => v.Name.Contains($"{name1}{i}")))
+        while (_itemsCollection.Any(v => v.Name.Contains($"{name}{i}")))
         {
             i++;
         }
 
-        return $"{name1}{i}";
+        return $"{name}{i}";
     }
 
     ICommand _setMapToDirtyCommand;
