@@ -199,13 +199,13 @@ namespace Dravavik.Configuration.ViewModels.Resources
 
             // The first loaded condition decides which event is opened. With no conditions,
             // GetSelectedEvent falls back to MotionDetected.
-            var systemAbvacedSettings = _model?.FirstOrDefault();
+            var firstAppliedEvent = _model?.FirstOrDefault();
 
             // Opening an event requires the event list to be loaded first, so InitDravavikEvent
             // should run before LoadEvent.
             if (EventList != null)
             {
-                var selectedEvent = (ConfigEventVm)GetSelectedEvent(systemAbvacedSettings);
+                var selectedEvent = (ConfigEventVm)GetSelectedEvent(firstAppliedEvent);
                 SelectEventCommand?.Execute(selectedEvent);
             }
         }
