@@ -81,7 +81,7 @@ namespace Dravavik.Configuration.ViewModels.Resources
         {
             _eventService = eventService;
 
-            SelectedResourceItemList.CollectionChanged += SelectedResourceItemList1_CollectionChanged;
+            SelectedResourceItemList.CollectionChanged += SelectedResourceItemList_CollectionChanged;
 
             // Each non-null resource snapshot replaces the resource list. If the selected event
             // names related resources, its cached list is rebuilt with forceUpdate, so items that
@@ -103,7 +103,7 @@ namespace Dravavik.Configuration.ViewModels.Resources
         /// Forwards every add, remove and clear on the selected list to the owner's callback,
         /// including the clears done by Load, LoadEvent, Dispose and ResetState.
         /// </summary>
-        private void SelectedResourceItemList1_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        private void SelectedResourceItemList_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
             OnCollectionChangeAction?.Invoke();
         }
