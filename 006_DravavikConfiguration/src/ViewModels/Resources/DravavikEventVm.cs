@@ -291,10 +291,10 @@ namespace Dravavik.Configuration.ViewModels.Resources
         {
             // Both lists are built from a snapshot of the selected entries, so each call returns
             // one condition per selected entry, in display order.
-            return SelectedResourceItemList.ToList().Select(v => RecordingConditionList(v.ParentVm)).ToList();
+            return SelectedResourceItemList.ToList().Select(v => ToRecordingCondition(v.ParentVm)).ToList();
         }
 
-        private RecordingCondition RecordingConditionList(ResourceItem v)
+        private RecordingCondition ToRecordingCondition(ResourceItem v)
         {
             return new RecordingCondition()
             {
