@@ -8,7 +8,6 @@ using System.Reactive.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
-using System.Windows.Threading;
 using DynamicData;
 using Prism.Commands;
 using Dravavik.Common.Contracts;
@@ -400,7 +399,7 @@ namespace Dravavik.Configuration.ViewModels.Resources
             // view is not rebuilt.
             set => SetProperty(ref _resourceCollection, value, () =>
             {
-                (Application.Current?.Dispatcher as Dispatcher)?.Invoke(() =>
+                Application.Current?.Dispatcher?.Invoke(() =>
                 {
                     _collectionViewVisitor?.Dispose();
                     _collectionViewVisitor = new CollectionViewVisitor<ResourceItem>(_resourceCollection, IsValid);
@@ -789,7 +788,7 @@ namespace Dravavik.Configuration.ViewModels.Resources
 
         private void MarkAndApply()
         {
-            (Application.Current?.Dispatcher as Dispatcher)?.Invoke(async () =>
+            Application.Current?.Dispatcher?.Invoke(async () =>
             {
                 await _collectionViewVisitor?.MarkAndApply();
             });
