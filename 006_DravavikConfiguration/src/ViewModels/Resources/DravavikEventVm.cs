@@ -561,9 +561,7 @@ namespace Dravavik.Configuration.ViewModels.Resources
             ResourceDropdownEnabled = true;
             ShowAdvancedFilter = false;
 
-            var list = GetResourceList(forceUpdate);
-
-            ResourceCollection = list;
+            ResourceCollection = GetResourceList(forceUpdate);
         }
 
         /// <summary>
