@@ -61,7 +61,7 @@ internal class WebPageItemVm : ChangeNotifier, INavigationalItem
     /// Writes straight into the loaded model, so the rename is visible to anything holding it;
     /// throws if Load has not run yet.
     /// </summary>
-    internal void intiateData(string name)
+    internal void SetName(string name)
     {
         _resourceModel.Name = name;
     }

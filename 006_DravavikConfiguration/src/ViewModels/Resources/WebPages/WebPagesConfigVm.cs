@@ -322,7 +322,7 @@ internal class WebPagesConfigVm: NavigationBaseVm<WebPageItemVm>
         vm.Load(new ResourceModel() { Visible = true, ResourceType = ResourceType.Url });
         // Picks the first free "weblinkN" name. For example, with weblink1 and weblink2 present,
         // the new item gets weblink3.
-        vm.intiateData(GetUniqueScheduleName("weblink"));
+        vm.SetName(GetUniqueScheduleName("weblink"));
         vm.RemoveItemCommand = RemoveItemCommand;
         vm.SelectItemCommand = SelectItemCommand;
         vm.MultiSelectCommand = MultiSelectCommand;
