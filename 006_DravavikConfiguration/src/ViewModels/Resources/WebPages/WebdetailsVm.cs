@@ -141,8 +141,7 @@ public class WebdetailsVm : ChangeNotifier
         if (resourceModel != null)
         {
             ConfigResourceContainerVm.Reset();
-            var resourceVm = ResourceFactory.GetResourceVm(resourceModel, null, false);
-            ConfigResourceContainerVm.ResourceVm = resourceVm;
+            ConfigResourceContainerVm.ResourceVm = ResourceFactory.GetResourceVm(resourceModel, null, false);
         }
     }
 
@@ -264,7 +263,7 @@ public class WebdetailsVm : ChangeNotifier
         {
             RefreshIntervalMinutes = 1;
         }
-        var webPageModel = new WebPageModel
+        return new WebPageModel
         {
             Id = WebPageItemVm.Id,
             Name = Name,
@@ -278,8 +277,6 @@ public class WebdetailsVm : ChangeNotifier
             AllowedContent=EnableScript==false?
             ["Forms", "SameOrigin"] : ["Forms", "SameOrigin","Scripts"]
         };
-
-        return webPageModel;
     }
 
     /// <summary>
