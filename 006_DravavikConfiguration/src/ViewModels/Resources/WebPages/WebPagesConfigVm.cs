@@ -139,7 +139,7 @@ internal class WebPagesConfigVm: NavigationBaseVm<WebPageItemVm>
         if (_resourceModels?.Any() is true)
         {
             // Each item view model gets the shared commands and is registered with false, the same
-            // flag used when tracking starts at 182.
+            // flag used when collection tracking is switched back on below.
             var weblinkVms = _resourceModels.Select(v =>
             {
                 var vm = new WebPageItemVm();
@@ -152,7 +152,7 @@ internal class WebPagesConfigVm: NavigationBaseVm<WebPageItemVm>
             }).OrderBy(v => v.Name).ToList();
 
             // Collection tracking is switched with true while old items are disposed and replaced,
-            // and switched back with false at 182 once the new list and selection are in place.
+            // and switched back with false once the new list and selection are in place.
             RegisterCollection(ItemsCollection, true);
             ItemsCollection.ForEach(v => { v.Dispose(); });
             ItemsCollection.Clear();
