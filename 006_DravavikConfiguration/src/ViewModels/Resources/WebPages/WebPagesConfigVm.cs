@@ -213,8 +213,8 @@ internal class WebPagesConfigVm: NavigationBaseVm<WebPageItemVm>
             // Unsaved edits must be saved or discarded before the selection changes.
             if (IsDirty)
             {
-                var dirtyDataVm = await ProcessDirtyData();
-                if (!dirtyDataVm)
+                var canProceed = await ProcessDirtyData();
+                if (!canProceed)
                 {
                     // If the prompt is cancelled, the clicked item ends up unselected and the
                     // toggle below is not applied.
@@ -245,8 +245,8 @@ internal class WebPagesConfigVm: NavigationBaseVm<WebPageItemVm>
             {
                 if (IsDirty)
                 {
-                    var dirtyDataVm = await ProcessDirtyData();
-                    if (!dirtyDataVm)
+                    var canProceed = await ProcessDirtyData();
+                    if (!canProceed)
                     {
                         return;
                     }
