@@ -322,7 +322,7 @@ internal class WebPagesConfigVm: NavigationBaseVm<WebPageItemVm>
         vm.Load(new ResourceModel() { Visible = true, ResourceType = ResourceType.Url });
         // Picks the first free "weblinkN" name. For example, with weblink1 and weblink2 present,
         // the new item gets weblink3.
-        vm.SetName(GetUniqueScheduleName("weblink"));
+        vm.SetName(GetUniqueName("weblink"));
         vm.RemoveItemCommand = RemoveItemCommand;
         vm.SelectItemCommand = SelectItemCommand;
         vm.MultiSelectCommand = MultiSelectCommand;
@@ -338,7 +338,7 @@ internal class WebPagesConfigVm: NavigationBaseVm<WebPageItemVm>
         DetailsVm.Load(new[] { vm });
     }
 
-    private string GetUniqueScheduleName(string name)
+    private string GetUniqueName(string name)
     {
         var i = 1;
         while (_itemsCollection.Any(v => v.Name == $"{name}{i}"))
