@@ -134,8 +134,8 @@ public class SchedulesConfigVm : NavigationBaseVm<ScheduleItemVm>
 				ScheduleItemVm selectedScheduleItem = base.ItemsCollection.FirstOrDefault((ScheduleItemVm t) => t.IsSelected);
 				Unload();
 				LoadSchedules();
-				ScheduleItemVm scheduleItemVm2 = base.ItemsCollection.FirstOrDefault((ScheduleItemVm t) => t.Id == selectedScheduleItem?.Id) ?? base.ItemsCollection.FirstOrDefault();
-				HandleSingleSelection(scheduleItemVm2);
+				ScheduleItemVm itemToSelect = base.ItemsCollection.FirstOrDefault((ScheduleItemVm t) => t.Id == selectedScheduleItem?.Id) ?? base.ItemsCollection.FirstOrDefault();
+				HandleSingleSelection(itemToSelect);
 			}
 		});
 	}
