@@ -353,14 +353,14 @@ public class SchedulesConfigVm : NavigationBaseVm<ScheduleItemVm>
 			List<Guid> errorDeletingItems = new List<Guid>();
 			(await Task.WhenAll(serverSchedule.Select(async delegate(ScheduleItemVm v)
 			{
-				bool flag = await _scheduleService.DeleteSchedule(v.Id);
-				if (!flag)
+				bool deleted = await _scheduleService.DeleteSchedule(v.Id);
+				if (!deleted)
 				{
 					// Failed Ids are collected so that one error dialog is shown after the
 					// confirmation dialog closes, not one dialog per failure.
 					errorDeletingItems.Add(v.Id);
 				}
-				return flag ? v : null;
+				return deleted ? v : null;
 			}))).Where((ScheduleItemVm v) => v != null).ToList()
 				.ForEach(delegate(ScheduleItemVm v)
 				{
