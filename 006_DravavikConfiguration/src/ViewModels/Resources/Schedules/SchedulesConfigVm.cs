@@ -429,8 +429,7 @@ public class SchedulesConfigVm : NavigationBaseVm<ScheduleItemVm>
 
 	private void LoadSchedules()
 	{
-		List<Schedule> schedulesList = _schedulesList;
-		if (schedulesList != null && schedulesList.Any())
+		if (_schedulesList != null && _schedulesList.Any())
 		{
 			// The schedule with DefaultScheduleId is never listed, so it cannot be selected,
 			// edited or deleted from this screen. When the cached list is null or empty the
