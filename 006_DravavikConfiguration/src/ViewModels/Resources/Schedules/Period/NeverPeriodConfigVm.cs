@@ -3,7 +3,7 @@ using System.Windows;
 using Newtonsoft.Json;
 using Dravavik.Common.Helpers;
 using Dravavik.Configuration.Models;
-using DravavikControlSettings = Dravavik.Common.UI.ViewModels.DialogVm;
+using Dravavik.Common.UI.ViewModels;
 
 namespace Dravavik.Configuration.ViewModels.Resources.Schedules.Period;
 
@@ -25,7 +25,7 @@ public class NeverPeriodConfigVm : PeriodConfigVm
 
     public override void InitPeriodDialog()
     {
-        _dialogVm = new DravavikControlSettings
+        _dialogVm = new DialogVm
         {
             Margin = new Thickness(0, 150, 0, 0),
             Width = 747,
