@@ -49,14 +49,14 @@ public class WeeklyPeriodConfigVm : PeriodConfigVm
 
         // Sunday is the default, so a new period has at least one day.
         WeekDays.First().IsSelected = true;
-        WeekDays.ForEach(v => v.PropertyChanged += V_PropertyChanged);
+        WeekDays.ForEach(v => v.PropertyChanged += WeekDay_PropertyChanged);
         var now = DateTime.Now;
         // A weekly period must fit within one day, from midnight to 23:59:59.
         SetRangeLimit(new DateTime(now.Year, now.Month, now.Day), new DateTime(now.Year, now.Month, now.Day, 23, 59, 59));
 
     }
 
-    private void V_PropertyChanged(object sender, PropertyChangedEventArgs e)
+    private void WeekDay_PropertyChanged(object sender, PropertyChangedEventArgs e)
     {
         this.SelectedDays = this.GetSelectedDays();
         ValidateError();
