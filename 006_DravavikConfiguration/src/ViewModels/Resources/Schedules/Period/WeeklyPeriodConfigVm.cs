@@ -160,7 +160,7 @@ public class WeeklyPeriodConfigVm : PeriodConfigVm
         // Expects the format GetModel writes; a cron without "?" or with non-numeric time fields
         // throws.
         var parts = period.ScheduleCron.Trim().Split("?");
-        var dayAndMonths = parts[0].Trim().Split(" ");
+        var timeParts = parts[0].Trim().Split(" ");
         // Removing "*" from " * MON,WED *" leaves "MON,WED"; if nothing is left, the default
         // Sunday stays selected.
         var days = parts[1].Replace("*", "").Trim();
@@ -177,7 +177,7 @@ public class WeeklyPeriodConfigVm : PeriodConfigVm
 
         // The stored time goes on today's date to match the range limit; To follows From because
         // the From setter leaves To alone.
-        From = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, int.Parse(dayAndMonths[2]), int.Parse(dayAndMonths[1]), int.Parse(dayAndMonths[0]));
+        From = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, int.Parse(timeParts[2]), int.Parse(timeParts[1]), int.Parse(timeParts[0]));
         To = From.Add(duration);
 
         RegisterChanges();
