@@ -41,8 +41,8 @@ namespace Dravavik.Configuration.ViewModels.Resources.NumericId
         private int _index;
         private List<ResourceNumericIdVm> _resourceNumericIdVmList;
         private List<ICollectionObject> _specialGroups;
-        private List<ResourceModel> _ree;
-        private ResourceGroupModel _rgp;
+        private List<ResourceModel> _resources;
+        private ResourceGroupModel _rootGroup;
         private string _filterText = string.Empty;
         private ICommand _exportCommand;
         private bool _showGlobalSpinner;
@@ -183,7 +183,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.NumericId
             ResetChangeStatus();
 
             // Rebuilds from the last received models, discarding edits in the view models.
-            ProcessResources(_ree, _rgp);
+            ProcessResources(_resources, _rootGroup);
 
             ShowGlobalSpinner = false;
         }
@@ -270,17 +270,17 @@ namespace Dravavik.Configuration.ViewModels.Resources.NumericId
                 _disposable = _resourceService.ResourceStream.CombineLatest(_resourceService.ResourceGroupStream , (r, rg) => (r, rg))
                                                .Throttle(TimeSpan.FromMilliseconds(1500)).Subscribe(v =>
                                                {
-                                                   _ree = v.r;
-                                                   _rgp = v.rg;
+                                                   _resources = v.r;
+                                                   _rootGroup = v.rg;
 
-                                                   ProcessResources(_ree, _rgp);
+                                                   ProcessResources(_resources, _rootGroup);
                                                });
             }
             else
             {
                 // Reuses the cached pair. If nothing has arrived yet, ProcessResources sees nulls
                 // and returns early.
-                ProcessResources(_ree, _rgp);
+                ProcessResources(_resources, _rootGroup);
             }
         }
 
@@ -535,21 +535,21 @@ namespace Dravavik.Configuration.ViewModels.Resources.NumericId
             await _resourceTreeRoot.MaterializeViews(_collection);
         }
 
-        private async void ProcessResources(List<ResourceModel> ree, ResourceGroupModel rgp)
+        private async void ProcessResources(List<ResourceModel> resources, ResourceGroupModel rootGroup)
         {
             try
             {
                 #region Pre-Validations
 
                 // Nothing is built unless there are resources and the root group has children.
-                if (ree == null || !ree.Any() || rgp?.Children == null || !rgp.Children.Any())
+                if (resources == null || !resources.Any() || rootGroup?.Children == null || !rootGroup.Children.Any())
                 {
                     return;
                 }
 
                 #endregion
 
-                var resourceModels = ree.Where(k => IsValidResource(k.ResourceType)).ToList();
+                var resourceModels = resources.Where(k => IsValidResource(k.ResourceType)).ToList();
                 var vms = new ConcurrentBag<ICollectionObject>();
 
                 // Built in parallel into a ConcurrentBag, so the order of _allCollectionObjects is
@@ -566,7 +566,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.NumericId
                 _allCollectionObjects?.ForEach(k => k.Dispose());
                 _allCollectionObjects = vms.ToList();
 
-                await CalculateTreeItems(resourceModels, rgp, false);
+                await CalculateTreeItems(resourceModels, rootGroup, false);
             }
             catch (Exception)
             {
