@@ -34,7 +34,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.NumericId
         private readonly IUserSettingsService _userSettingsService;
         private readonly Subject<object> _stream = new();
         private IDisposable _disposable;
-        private readonly IDisposable _disposable1;
+        private readonly IDisposable _validatorSubscription;
         private readonly ResourceTreeRoot _resourceTreeRoot = new();
         private List<ICollectionObject> _allCollectionObjects;
         private List<ICollectionObject> _collection;
@@ -122,7 +122,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.NumericId
             // AssignView can fire several times in a burst. Throttling collapses them into one
             // UpdateValidators run 500 ms after the last one, on an Rx scheduler thread rather
             // than the caller's.
-            _disposable1 = _stream.Throttle(TimeSpan.FromMilliseconds(500)).Subscribe(_ => UpdateValidators());
+            _validatorSubscription = _stream.Throttle(TimeSpan.FromMilliseconds(500)).Subscribe(_ => UpdateValidators());
 
             TrackErrors = true;
         }
@@ -170,7 +170,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.NumericId
 
             base.Dispose();
 
-            _disposable1?.Dispose();
+            _validatorSubscription?.Dispose();
         }
 
         // this command is used to reset to last save status
