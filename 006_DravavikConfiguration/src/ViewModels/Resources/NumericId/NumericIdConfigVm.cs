@@ -468,10 +468,10 @@ namespace Dravavik.Configuration.ViewModels.Resources.NumericId
                 r.ShortcutNumber
             }).ToList();
 
-            ExportExcelAsync(header, rows);
+            ExportExcel(header, rows);
         }
 
-        private void ExportExcelAsync(List<string> header, List<List<string>> rows)
+        private void ExportExcel(List<string> header, List<List<string>> rows)
         {
             try
             {
