@@ -22,12 +22,12 @@ namespace Dravavik.Configuration.ViewModels.Resources.Views
         /// Created lazily on first access and then reused.
         /// </summary>
         public ICommand SelectLayoutCommand => _selectLayoutCommand
-            ?? (_selectLayoutCommand = new DelegateCommand<ViewCommandParameter<GridVm, DraggableResource>>(ExecuteCommandName));
+            ?? (_selectLayoutCommand = new DelegateCommand<ViewCommandParameter<GridVm, DraggableResource>>(ExecuteSelectLayoutCommand));
 
         /// <summary>
         /// Only Item1, the grid, is passed on; the dragged resource is ignored.
         /// </summary>
-        void ExecuteCommandName(ViewCommandParameter<GridVm, DraggableResource> viewCommandParameter)
+        void ExecuteSelectLayoutCommand(ViewCommandParameter<GridVm, DraggableResource> viewCommandParameter)
         => OnSelection?.Invoke(this, viewCommandParameter.Item1);
 
         DelegateCommand _cancelCommand;
