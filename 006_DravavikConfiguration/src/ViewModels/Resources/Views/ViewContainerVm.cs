@@ -177,7 +177,7 @@ public class ViewContainerVm : ChangeNotifier
         // Empty emissions are filtered out, so an empty list never replaces a populated one. The
         // audio grid is created once, on the first non-empty resource list.
         _subscriptions.Add(_resourceService.ResourceStream.Where(v => v.Any())
-            .Subscribe(_ => AudioGridVm ??= GetAudioResourceVm()));
+            .Subscribe(_ => AudioGridVm ??= GetAudioGridVm()));
         // LayoutItemId resolves slots against this list. Until a non-empty list arrives, every
         // slot resolves to an empty id.
         _subscriptions.Add(_resourceService.LayoutResources.Where(v => v.Any())
@@ -393,7 +393,7 @@ public class ViewContainerVm : ChangeNotifier
         return _configViewResourceVm?.ResourceModel?.Id == Guid.Empty;
     }
 
-    private AudioGridVm GetAudioResourceVm()
+    private AudioGridVm GetAudioGridVm()
     {
         if (_audioGridVm == null)
         {
