@@ -216,7 +216,7 @@ public class ViewContainerVm : ChangeNotifier
         combinedItems.AddRange(audioItems);
         var items = combinedItems.ToArray();
 
-        var payload = new ViewItemPayload
+        return new ViewItemPayload
         {
             Id = string.IsNullOrWhiteSpace(_configViewResourceVm.Id)
                 ? Guid.Empty
@@ -230,7 +230,6 @@ public class ViewContainerVm : ChangeNotifier
             ShortcutNumber = _shortcutNumber,
             ViewItems = items
         };
-        return payload;
     }
 
     public void LoadModel(params ConfigViewResourceVm[]? configViewResourceVms)
@@ -495,8 +494,7 @@ public class ViewContainerVm : ChangeNotifier
 
     private void HandleMultiSelection()
     {
-        var allVisible = !_configViewResourceVms.Any(v => !v.IsVisible);
-        IsMultiVisible = allVisible;
+        IsMultiVisible = !_configViewResourceVms.Any(v => !v.IsVisible);
         RegisterProp();
     }
 
