@@ -136,11 +136,11 @@ namespace Dravavik.Configuration.ViewModels.Resources.Views
             RaisePropertyChanged(string.Empty);
         }
 
-        protected ResourceContainerVm GetNextAvailableContainer(string guidI)
+        protected ResourceContainerVm GetNextAvailableContainer(string orderText)
         {
             // View item Order is 1-based. "3" maps to slot index 2. Zero or negative values clamp
             // to the first slot. Text that is not an integer makes int.Parse throw.
-            var order = int.Parse(guidI) - 1;
+            var order = int.Parse(orderText) - 1;
             if (order < 0)
                 order = 0;
 
