@@ -129,7 +129,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.Procedures
             {
                 var actionVm = new ActionItemVm(_procedureService) { Tag = Tag };
                 actionVm.RemoveActionCommand = RemoveActionCommand;
-                actionVm.InitData(GetUniqueScheduleName("action"));
+                actionVm.InitData(GetUniqueName("action"));
 
                 ProcedureActionVms.Add(actionVm);
             }
@@ -183,7 +183,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.Procedures
 
             var actionVm = new ActionItemVm( _procedureService) { Tag = Tag };
             actionVm.RemoveActionCommand = RemoveActionCommand;
-            actionVm.InitData(GetUniqueScheduleName("action"));
+            actionVm.InitData(GetUniqueName("action"));
 
             ProcedureActionVms.Add(actionVm);
         }
@@ -192,7 +192,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.Procedures
         /// Returns the lowest free suffix from 1. Example: with action1 and action3 present, it
         /// returns action2. Actions flagged deleted still count as taken.
         /// </summary>
-        private string GetUniqueScheduleName(string name)
+        private string GetUniqueName(string name)
         {
             int suffix = 1;
             while (ProcedureActionVms.Any(v => v.Name == $"{name}{suffix}"))
