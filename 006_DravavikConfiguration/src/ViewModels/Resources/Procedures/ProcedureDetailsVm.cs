@@ -21,7 +21,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.Procedures
     {
         private readonly IProcedureService _procedureService;
 
-        private ProcedureItemVm _procedureModel;
+        private ProcedureItemVm _procedureItemVm;
         private bool _areMultipleSelected;
         private bool _showDetailSection;
         private string _name;
@@ -42,8 +42,8 @@ namespace Dravavik.Configuration.ViewModels.Resources.Procedures
         }
         public ProcedureItemVm ProcedureItemVm
         {
-            get => _procedureModel;
-            set => SetProperty(ref _procedureModel, value);
+            get => _procedureItemVm;
+            set => SetProperty(ref _procedureItemVm, value);
         }
 
         public ObservableCollection<ActionItemVm> ProcedureActionVms
