@@ -173,8 +173,8 @@ internal class ActionItemVm : ChangeNotifier
 
         if (openFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
         {
-            var length = openFileDialog.FileName;
-            var info = new FileInfo(length);
+            var fileName = openFileDialog.FileName;
+            var info = new FileInfo(fileName);
             decimal len = info.Length;
             len /= 1024;
             len = Math.Round(len, 2);
