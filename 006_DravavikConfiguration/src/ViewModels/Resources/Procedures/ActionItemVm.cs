@@ -247,10 +247,10 @@ internal class ActionItemVm : ChangeNotifier
     {
         var name = Name;
         RegisterProp(nameof(Name), () => Name != name);
-        var umuck = UserMustAck;
-        RegisterProp(nameof(UserMustAck), () => UserMustAck != umuck);
-        var umuct = UserMustComment;
-        RegisterProp(nameof(UserMustComment), () => UserMustComment != umuct);
+        var userMustAck = UserMustAck;
+        RegisterProp(nameof(UserMustAck), () => UserMustAck != userMustAck);
+        var userMustComment = UserMustComment;
+        RegisterProp(nameof(UserMustComment), () => UserMustComment != userMustComment);
         var actionAfterAck = NextActionAfterAck;
         RegisterProp(nameof(NextActionAfterAck), () => NextActionAfterAck != actionAfterAck);
         var isAttachmentAllowed = IsAttachmentAllowed;
