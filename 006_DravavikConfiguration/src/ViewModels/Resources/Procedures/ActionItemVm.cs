@@ -231,7 +231,7 @@ internal class ActionItemVm : ChangeNotifier
             });
         }
 
-        var action = new Dravavik.Common.Models.Action()
+        return new Dravavik.Common.Models.Action()
         {
             Id = Id.ToString(),
             ActionName = Name,
@@ -239,8 +239,6 @@ internal class ActionItemVm : ChangeNotifier
             IsDeleted = IsDeleted,
             Documents = IsAttachmentAllowed ? DocVms?.Select(v => v.GetDoc()).ToList() : new List<Document>()
         };
-
-        return action;
     }
 
     private void RegisterProp()
