@@ -434,8 +434,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
         {
             // The last remaining plan cannot be deleted, so the delete command is enabled only
             // while more than one plan is in the list.
-            var res1 = RecordingSettingList?.Count > 1;
-            return res1;
+            return RecordingSettingList?.Count > 1;
         }
 
         /// <summary>
