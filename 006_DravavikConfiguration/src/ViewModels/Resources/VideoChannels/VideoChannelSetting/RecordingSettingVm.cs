@@ -651,16 +651,16 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
 
         private void RegisterProp()
         {
-            var v1 = RecordingEnable;
-            RegisterProp(nameof(RecordingEnable), () => !RecordingEnable.Equals(v1));
+            var recordingEnable = RecordingEnable;
+            RegisterProp(nameof(RecordingEnable), () => !RecordingEnable.Equals(recordingEnable));
 
-            var v2 = LimitRetention;
-            RegisterProp(nameof(LimitRetention), () => !LimitRetention.Equals(v2));
+            var limitRetention = LimitRetention;
+            RegisterProp(nameof(LimitRetention), () => !LimitRetention.Equals(limitRetention));
 
-            var v3 = RetentionDuration;
+            var retentionDuration = RetentionDuration;
             // Retention is only counted as changed when limiting was on at the last baseline,
             // because with limiting off the value is never saved. Save writes 0 days in that case.
-            RegisterProp(nameof(RetentionDuration), () => v2 && !RetentionDuration.Equals(v3));
+            RegisterProp(nameof(RetentionDuration), () => limitRetention && !RetentionDuration.Equals(retentionDuration));
 
             RegisterCollection(RecordingSettingList);
             RegisterCollection(RecordingSettingList, false);
