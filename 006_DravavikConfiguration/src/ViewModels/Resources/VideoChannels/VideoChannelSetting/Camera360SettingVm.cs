@@ -507,7 +507,7 @@ public class Camera360SettingVm : SettingBaseVm
                     Is360ModeEnabled = false;
 
                     Provider = ProviderList?.FirstOrDefault();
-                    // DOD-2818 The new lens Option "B9VVT" has been added and we will default it for o360
+                    // The lens option "B9VVT" (DefaultLens) is the default for o360, else the first lens.
                     LensType = LensTypeList?.FirstOrDefault(item => item.Contains(DefaultLens)) ?? LensTypeList?.FirstOrDefault();
                     // Always yields MountPosType.Ground while MountingList is non-empty.
                     Mounting = MountingList.Select(item => item = MountPosType.Ground).FirstOrDefault();
