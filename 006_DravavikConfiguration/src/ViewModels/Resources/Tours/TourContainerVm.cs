@@ -153,7 +153,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.Tours
                 return item;
             }).ToList();
 
-            var model = new TourUpdateModel
+            return new TourUpdateModel
             {
                 Name = Name,
                 Visible = !IsHidden,
@@ -162,7 +162,6 @@ namespace Dravavik.Configuration.ViewModels.Resources.Tours
                 Id = _configTourResourceVm.Id,
                 TourItems = tourItems
             };
-            return model;
         }
 
         public void LoadModel(params ConfigTourResourceVm?[] configTourResourceVms)
