@@ -77,7 +77,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
                 shortcutNumber = n;
             }
             
-            var result = new PTZPresetTourDetails()
+            return new PTZPresetTourDetails()
             {
                 Name = TourName,
                 AutoStart = AutoStart,
@@ -86,7 +86,6 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
                 Token = Token,
                 Presets = Presets?.Select(p => p.GetModel()).ToList()
             };
-            return result;
         }
 
         public void RegisterChanges()
