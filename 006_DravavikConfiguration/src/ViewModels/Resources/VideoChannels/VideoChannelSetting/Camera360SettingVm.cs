@@ -682,15 +682,13 @@ public class Camera360SettingVm : SettingBaseVm
             return null;
         }
 
-        var dewarpSettingsModel = new DewarpSettingsModel
+        return new DewarpSettingsModel
         {
             Provider = Provider, LensType = LensType?.Replace(DefaultString, ""),
             Presets = SelectedPreset is null ? new List<DewarpPresets>() : Get360PresetsModel([SelectedPreset]),
             Mounting = Mounting,
             HomePreset = Presets.FirstOrDefault(item => item.IsHomePreset)?.Id
         };
-
-        return dewarpSettingsModel;
     }
 
     private List<DewarpPresets> Get360PresetsModel(List<DewarpPresetVm> presets)
