@@ -301,15 +301,13 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
 
         private EventCondition GetScheduleRecording(string id)
         {
-            var recordingSchedule = new EventCondition
+            return new EventCondition
             {
                 EventState = EventState.Enabled,
                 EventType = EventType.ScheduleStart,
                 SourceId = id,
                 SourceType = SourceType.ScheduleType
             };
-
-            return recordingSchedule;
         }
 
         /// <summary>
@@ -455,7 +453,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
             var sourceName = resources?.FirstOrDefault(s => s.Id.ToString() == @event.SourceId)?.Name;
             var eventName = RecordingSettingsHelper.GetEventTypeName(@event.EventType, @event.EventState, @event.SourceType);
 
-            var fullName = @event.SourceType switch
+            return @event.SourceType switch
             {
                 SourceType.Video => $"{sourceName ?? "Any Video Resource"}" + "- " + eventName,
                 SourceType.SoundInput => $"{sourceName ?? "Any Audio Resource"}" + "- " + eventName,
@@ -465,8 +463,6 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
 
                 _ => string.Empty
             };
-
-            return fullName;
         }
 
         /// <summary>
@@ -474,15 +470,13 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
         /// </summary>
         private string GetRecordingMode(RecordingType recordingType)
         {
-            var type = recordingType switch
+            return recordingType switch
             {
                 RecordingType.ContinuesRecordingSettings => "Continuous",
                 RecordingType.EventRecordingSettings => "Event",
                 RecordingType.BoostRecordingSettings => "Continuous & event",
                 _ => "Event"
             };
-
-            return type;
         }
 
         /// <summary>
@@ -490,15 +484,13 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
         /// </summary>
         private RecordingType GetRecordingType(string recordingMode)
         {
-            var type = recordingMode switch
+            return recordingMode switch
             {
                 "Continuous" => RecordingType.ContinuesRecordingSettings,
                 "Event" => RecordingType.EventRecordingSettings,
                 "Continuous & event" => RecordingType.BoostRecordingSettings,
                 _ => RecordingType.ContinuesRecordingSettings
             };
-
-            return type;
         }
 
         /// <summary>
