@@ -417,7 +417,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
 				// throw.
 				var resolution = selectedItem.StreamResolution.Split("X", StringSplitOptions.RemoveEmptyEntries);
 
-				var settingModel = new OptionSettingsUpdateModel()
+				return new OptionSettingsUpdateModel()
 				{
 					OptionId = selectedItem.OptionId,
 					OptionSettings = new OptionSettings()
@@ -434,8 +434,6 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
 						ResolutionY = int.Parse(resolution[1])
 					}
 				};
-
-				return settingModel;
 			}
 
 			return null;
