@@ -500,8 +500,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.Tours
 
         private void HandleMultiSelection()
         {
-            var visible = !_configTourResourceVms!.Any(v => !v!.IsVisible);
-            IsMultiVisible = visible;
+            IsMultiVisible = !_configTourResourceVms!.Any(v => !v!.IsVisible);
             RegisterProp();
         }
 
