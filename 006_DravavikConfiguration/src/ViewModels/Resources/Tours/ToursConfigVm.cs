@@ -421,7 +421,7 @@ internal class ToursConfigVm : ConfigSectionBaseVm
 
         if (vm == null)
         {
-            // Fix the select all issue when logging in and directly clicking select
+            // With no tour to select (e.g. select-all right after login), the tour editor is reset.
             TourContainerVm.Reset();
             return;
         }
