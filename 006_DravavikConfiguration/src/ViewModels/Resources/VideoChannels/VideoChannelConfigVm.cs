@@ -244,9 +244,9 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels
                         // FindIndex returns -1 when the new list has no page of that type; it then
                         // falls back to page 0. For example, a page at index 3 of a PTZ list that
                         // a default channel lacks opens page 0.
-                        var currAssemblySettingBaseVmIndex = (typeInfo == null) ? 0 : videoResourceTypeVm.VideoChannelSettingList.FindIndex(v => v.GetType() == typeInfo);
+                        var newSettingBaseVmIndex = (typeInfo == null) ? 0 : videoResourceTypeVm.VideoChannelSettingList.FindIndex(v => v.GetType() == typeInfo);
 
-                        videoResourceTypeVm.SelectedBaseVm = videoResourceTypeVm.VideoChannelSettingList[currAssemblySettingBaseVmIndex >= 0 ? currAssemblySettingBaseVmIndex : 0];
+                        videoResourceTypeVm.SelectedBaseVm = videoResourceTypeVm.VideoChannelSettingList[newSettingBaseVmIndex >= 0 ? newSettingBaseVmIndex : 0];
                         videoResourceTypeVm.SelectedBaseVm.IsSelected = true;    
                     }
                     else
