@@ -1,7 +1,6 @@
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Models;
 using Dravavik.Common.UI.Helpers;
-using Dravavik.Common.UI.ViewModels;
 
 namespace Dravavik.Configuration.ViewModels.UserManagement.AuthorizationRules;
 
@@ -37,7 +36,7 @@ public class AuthTreeItem : ResourceTreeItem
     public override void Dispose()
     {
         base.Dispose();
-        ((LocaleVm)_authTreeItemVm)?.Dispose();
+        _authTreeItemVm?.Dispose();
         // Cleared after disposal through the property setter, so bindings get a change
         // notification and the node no longer holds the disposed view model.
         AuthTreeItemVm = null;
