@@ -113,10 +113,8 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.IntegrationPartners
                 VaxResourceTree = new ObservableCollection<VaxTreeItem>
                 {
                     new VaxTreeItem {
-                        // Door and action-plan items are matched by their raw numeric source type,
-                        // not by a named SourceType member.
                         Name = "Door",
-                        Items = resourceList.Where ( ( ResourceItem item ) => (long)item.SourceType == 10003 ).ToList ()
+                        Items = resourceList.Where ( ( ResourceItem item ) => item.SourceType == SourceType.Door ).ToList ()
                     },
                     new VaxTreeItem {
                         Name = "Digital Input",
@@ -128,7 +126,7 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.IntegrationPartners
                     },
                     new VaxTreeItem {
                         Name = "Vax Action Plans",
-                        Items = resourceList.Where ( ( ResourceItem item ) => (long)item.SourceType == 10004 ).ToList ()
+                        Items = resourceList.Where ( ( ResourceItem item ) => item.SourceType == SourceType.ActionPlan ).ToList ()
                     }
                 };
             }
