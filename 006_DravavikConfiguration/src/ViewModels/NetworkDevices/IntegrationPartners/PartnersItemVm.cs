@@ -474,7 +474,7 @@ internal class PartnersItemVm : ChangeNotifier, INavigationalItem
             if(_partnerResourcesVm.VaxTreeVm != null)
             {
                 ObservableCollection<ResourceItem> vaxResources = _partnerResourcesVm.VaxTreeVm.GetVaxResources();
-                CanRefresh = vaxResources?.Any(i => i.IsSelected && (long)i.SourceType == 10003) ?? false;
+                CanRefresh = vaxResources?.Any(i => i.IsSelected && i.SourceType == Dravavik.Common.Models.Enums.SourceType.Door) ?? false;
             }
             else
             {
