@@ -559,7 +559,7 @@ public class UserGroupManagerVm : ConfigSectionBaseVm, IUserManager, IChangeNoti
     {
         // Only events of one source type reach HandleUserGroup.
         _compositeDisposable.Add(_notificationService.Subscribe(EventType.EventChanged, true)
-            .Where(v => (int)v.SourceType == 1301).Subscribe(HandleUserGroup));
+            .Where(v => v.SourceType == SourceType.UserGroup).Subscribe(HandleUserGroup));
     }
 
     #endregion
