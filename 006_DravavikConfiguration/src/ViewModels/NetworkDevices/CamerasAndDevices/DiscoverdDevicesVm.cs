@@ -68,8 +68,7 @@ public class DiscoverdDevicesVm : LocaleVm
     public bool CheckValidIP(string input)
     {
         // Attempt to parse the input as an IP address
-        var isValidIPv4 = IPAddress.TryParse(input, out _);
-        return isValidIPv4;
+        return IPAddress.TryParse(input, out _);
     }
 
     public void LoadModel(DiscoveredDeviceInfo discoveredDeviceInfo, string selectedNvrIp)
@@ -82,8 +81,7 @@ public class DiscoverdDevicesVm : LocaleVm
                .ToList();
         // If no endpoint is left, IsIpv4 is false and SelectedIPAddress is null.
         IsIpv4 = IPAddressList.Any();
-        var hasSingleIp = IPAddressList.Count == 1;
-        IsSingleIp = hasSingleIp;
+        IsSingleIp = IPAddressList.Count == 1;
         SelectedIPAddress = IPAddressList.FirstOrDefault();
         Model = discoveredDeviceInfo.DeviceDetails.Name;
         Uuid = discoveredDeviceInfo.DeviceDetails.Uuid;
