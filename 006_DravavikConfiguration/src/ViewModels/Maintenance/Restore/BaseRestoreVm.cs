@@ -157,9 +157,7 @@ namespace Dravavik.Configuration.ViewModels.Maintenance.Restore
             var format = "yyyyMMdd.HHmmss";
             var provider = CultureInfo.InvariantCulture;
 
-            var dateTimeValue =  DateTime.ParseExact(imeString, format, provider);
-
-            return dateTimeValue;
+            return DateTime.ParseExact(imeString, format, provider);
         }
     }
 }
