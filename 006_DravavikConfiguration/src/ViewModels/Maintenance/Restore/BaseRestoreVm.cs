@@ -150,9 +150,9 @@ namespace Dravavik.Configuration.ViewModels.Maintenance.Restore
         {
             string baseStr = Path.GetFileNameWithoutExtension(filename);
 
-            var splitArr = baseStr.IndexOf(".");
+            var dotIndex = baseStr.IndexOf(".");
 
-            var imeString = baseStr.Substring(splitArr + 1);
+            var imeString = baseStr.Substring(dotIndex + 1);
 
             var format = "yyyyMMdd.HHmmss";
             var provider = CultureInfo.InvariantCulture;
