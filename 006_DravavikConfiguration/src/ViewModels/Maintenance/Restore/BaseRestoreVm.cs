@@ -152,12 +152,12 @@ namespace Dravavik.Configuration.ViewModels.Maintenance.Restore
 
             var dotIndex = baseStr.IndexOf(".");
 
-            var imeString = baseStr.Substring(dotIndex + 1);
+            var timeString = baseStr.Substring(dotIndex + 1);
 
             var format = "yyyyMMdd.HHmmss";
             var provider = CultureInfo.InvariantCulture;
 
-            return DateTime.ParseExact(imeString, format, provider);
+            return DateTime.ParseExact(timeString, format, provider);
         }
     }
 }
