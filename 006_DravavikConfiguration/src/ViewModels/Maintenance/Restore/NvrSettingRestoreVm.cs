@@ -60,9 +60,7 @@ namespace Dravavik.Configuration.ViewModels.Maintenance.Restore
                 {
                     var nvrServersList = backedUpServers.Where(bu =>
                     {
-                        var offlineNvrWithMatchingId = _nvrListWithStatus.Any(n => n.Status == string.Empty && n.Nvr.Id.ToString() == bu.Server.ServerId);
-
-                        return offlineNvrWithMatchingId;
+                        return _nvrListWithStatus.Any(n => n.Status == string.Empty && n.Nvr.Id.ToString() == bu.Server.ServerId);
                     });
                     if (nvrServersList != null && nvrServersList.Any())
                     {
