@@ -39,7 +39,6 @@ public class RestoreNvrsVm : ChangeNotifier
     public RestoreNvrsVm(IBackupService backupService, IResourceService resourceService, IFileService fileService, IResourceNotificationService resourceNotificationService)
     {
         _resourceService = resourceService;
-        var resourceNotificationService1 = resourceNotificationService;
 
         NvrSettingRestoreVm = new NvrSettingRestoreVm(backupService, fileService);
         NvrSettingReplaceVm = new NvrSettingReplaceVm(backupService, fileService);
@@ -74,7 +73,7 @@ public class RestoreNvrsVm : ChangeNotifier
                         _nvrList.Add(nvr.Id, new NvrWithStatusVM(nvr));
                     }
 
-                    _compositeDisposables.Add(resourceNotificationService1.SubscribeResourceEvents(nvr.Id)
+                    _compositeDisposables.Add(resourceNotificationService.SubscribeResourceEvents(nvr.Id)
                         .Where(t => t.SourceType == SourceType.NVR)
                         .Subscribe((SystemEvent ev) =>
                         {
