@@ -28,7 +28,7 @@ public class RestoreNvrsVm : ChangeNotifier
     private readonly Dictionary<Guid, NvrWithStatusVM> _nvrList = new();
     private readonly IResourceService _resourceService;
     private readonly IDisposable _disposable;
-    private readonly IDisposable _disposable1;
+    private readonly IDisposable _statusReloadSubscription;
     private CompositeDisposable _compositeDisposables = new();
     private readonly Subject<SystemEvent> _subject = new();
     private List<BackupInfo> _backupsInfoList;
@@ -84,7 +84,7 @@ public class RestoreNvrsVm : ChangeNotifier
             });
         // Status events come in bursts, so reloads are throttled to one per 800 ms of quiet, and
         // they only run once the view is loaded.
-        _disposable1 = _subject
+        _statusReloadSubscription = _subject
             .Where(_ => IsLoaded)
             .Throttle(TimeSpan.FromMilliseconds(800))
             .Subscribe(async _ =>
@@ -157,7 +157,7 @@ public class RestoreNvrsVm : ChangeNotifier
     public override void Dispose()
     {
         _disposable?.Dispose();
-        _disposable1?.Dispose();
+        _statusReloadSubscription?.Dispose();
         _compositeDisposables?.Dispose();
         base.Dispose();
     }
