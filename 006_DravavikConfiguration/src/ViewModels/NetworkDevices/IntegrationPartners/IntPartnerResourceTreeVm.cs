@@ -443,19 +443,19 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
         await _resourceTreeRoot2.MaterializeViews(_collection2);
     }
 
-    private async void ProcessResources(IReadOnlyList<ResourceModel>? ree, ResourceGroupModel rgp)
+    private async void ProcessResources(IReadOnlyList<ResourceModel>? resourceModels, ResourceGroupModel rgp)
     {
         await _processResourcesGate.WaitAsync();
         try
         {
             // An empty resource list or a group tree without children leaves the current tree as
             // it is.
-            if (ree == null || !ree.Any() || rgp?.Children == null || !rgp.Children.Any())
+            if (resourceModels == null || !resourceModels.Any() || rgp?.Children == null || !rgp.Children.Any())
             {
                 return;
             }
 
-            var resources = ree.Where(k => IsValidResource(k.ResourceType)).ToList();
+            var resources = resourceModels.Where(k => IsValidResource(k.ResourceType)).ToList();
 
             var showPlaybackChannels = _userSettingsService.UserSettings?.RemoteSettings?.Bag?.ShowPlaybackChannels ?? false;
 
