@@ -443,14 +443,14 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
         await _resourceTreeRoot2.MaterializeViews(_collection2);
     }
 
-    private async void ProcessResources(IReadOnlyList<ResourceModel>? resourceModels, ResourceGroupModel rgp)
+    private async void ProcessResources(IReadOnlyList<ResourceModel>? resourceModels, ResourceGroupModel resourceGroupModel)
     {
         await _processResourcesGate.WaitAsync();
         try
         {
             // An empty resource list or a group tree without children leaves the current tree as
             // it is.
-            if (resourceModels == null || !resourceModels.Any() || rgp?.Children == null || !rgp.Children.Any())
+            if (resourceModels == null || !resourceModels.Any() || resourceGroupModel?.Children == null || !resourceGroupModel.Children.Any())
             {
                 return;
             }
@@ -472,7 +472,7 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
 
             _allCollectionObjects = vms.ToList();
 
-            await CalculateTreeItems(resources, rgp, showPlaybackChannels);
+            await CalculateTreeItems(resources, resourceGroupModel, showPlaybackChannels);
 
             // The panel is collapsed while the tree is rebuilt, then set to the configured initial
             // state on the UI thread.
