@@ -248,7 +248,7 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
         // Categories are ordered by their key with the default comparer, and items within a
         // category by name ignoring case, so the unordered ConcurrentBag input does not matter
         // here.
-        var gr = resources.GroupBy(item => item.DisplayCategory)
+        return resources.GroupBy(item => item.DisplayCategory)
             .OrderBy(g => g.Key)
             .Select(g => new ResourceTreeGroupItem
             {
@@ -256,8 +256,6 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
                 Items = g.OrderBy(v => v.Name, StringComparer.OrdinalIgnoreCase).ToList(),
                 ResourceModel = null
             }).ToList<ICollectionObject>();
-
-        return gr;
     }
 
     private static bool IsValidResource(ResourceType? resourceType)
