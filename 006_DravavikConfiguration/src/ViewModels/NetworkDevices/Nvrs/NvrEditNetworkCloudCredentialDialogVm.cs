@@ -282,23 +282,23 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.Nvrs
                 // Hides the previous outcome while the new test runs.
                 ShowTestConnectionSuccessMsg = ShowTestConnectionErrorMsg = false;
                 ShowProgressSpinner();
-                ResponseModel<string, ErrorModel> error;
+                ResponseModel<string, ErrorModel> response;
                 if (IsCloud)
                 {
                     var payload = GetModelCloud();
-                    error = await _nvrService.TestConnection(payload, _nvr.Id);
+                    response = await _nvrService.TestConnection(payload, _nvr.Id);
                 }
                 else
                 {
                     var payload = GetModel();
-                    error = await _nvrService.TestConnection(payload, _nvr.Id);
+                    response = await _nvrService.TestConnection(payload, _nvr.Id);
                 }
 
                 HideProgressSpinner();
                 // Any non-null Result other than "false" counts as success, compared
                 // case-insensitively. For example, "False" fails and "true" passes. A missing
                 // response or a null Result fails.
-                if (error?.Result != null && error.Result.ToUpperInvariant() != "false".ToUpperInvariant())
+                if (response?.Result != null && response.Result.ToUpperInvariant() != "false".ToUpperInvariant())
                 {
                     ShowTestConnectionSuccessMsg = true;
                     ShowTestConnectionErrorMsg = false;
@@ -308,7 +308,7 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.Nvrs
                     ShowTestConnectionSuccessMsg = false;
                     ShowTestConnectionErrorMsg = true;
                     // Prefers the first error argument, then the error message, then a fixed text.
-                    ErrorMessage = error?.Error?.Arguments?.FirstOrDefault()?.Value ?? error?.Error?.Message ?? "Error Executing test connection";
+                    ErrorMessage = response?.Error?.Arguments?.FirstOrDefault()?.Value ?? response?.Error?.Message ?? "Error Executing test connection";
                 }
             }
             catch (Exception)

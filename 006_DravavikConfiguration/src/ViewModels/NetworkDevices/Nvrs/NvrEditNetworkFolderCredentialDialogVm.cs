@@ -168,15 +168,15 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.Nvrs
                     }
                 };
                 ShowProgressSpinner();
-                var error = await _nvrService.TestConnection(payload, _nvr.Id);
+                var response = await _nvrService.TestConnection(payload, _nvr.Id);
                 HideProgressSpinner();
                 // Only a returned Error marks failure. A null response, or one without Error,
                 // counts as success.
-                if (error?.Error != null)
+                if (response?.Error != null)
                 {
                     ShowTestConnectionSuccessMsg = false;
                     ShowTestConnectionErrorMsg = true;
-                    ErrorMessage = error.Error.Message;
+                    ErrorMessage = response.Error.Message;
                 }
                 else
                 {
