@@ -219,10 +219,9 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.Nvrs
                         Name = nvrItemVm.Name
                     };
 
-                    var res = flag;
                     // Once any save returns false, the flag stays false. The remaining NVRs are
                     // still saved, but change status is no longer reset.
-                    flag = res & await _nvrService.SaveNvrData(nvrModel);
+                    flag &= await _nvrService.SaveNvrData(nvrModel);
                     if (flag)
                         ResetChangeStatus();
                 }
