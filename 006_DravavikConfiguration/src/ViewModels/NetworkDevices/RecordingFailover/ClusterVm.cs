@@ -268,12 +268,12 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.RecordingFailover
                 return;
             }
 
-            var ntvr = this.NVRInfoCol.FirstOrDefault(item => item.Id == nVRId);
+            var nvrVm = this.NVRInfoCol.FirstOrDefault(item => item.Id == nVRId);
 
             // Both ids must be found in this cluster's lists, otherwise the status text is left as
             // it was.
-            if (rnvrVm is not null && ntvr is not null)
-                rnvrVm.RNVRActiveStatus = " (Actively backing up NVR - " + ntvr.IP + ") ";
+            if (rnvrVm is not null && nvrVm is not null)
+                rnvrVm.RNVRActiveStatus = " (Actively backing up NVR - " + nvrVm.IP + ") ";
         }
 
         public ICommand CancelCommand { get; set; }
