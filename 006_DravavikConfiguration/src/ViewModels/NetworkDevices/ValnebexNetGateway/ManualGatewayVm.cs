@@ -335,8 +335,8 @@ public class ManualGatewayVm : LocaleVm
 
     private bool CanExecuteManAddCommand()
     {
-        var splitIPList = NucleusIp?.Count(v => v.Equals('.'));
-        if (splitIPList != 3)
+        var dotCount = NucleusIp?.Count(v => v.Equals('.'));
+        if (dotCount != 3)
         {
             return false;
         }
