@@ -200,9 +200,9 @@ public class AccessControlAddDialogVm : ChangeNotifier
         this.ShowIPvalidationMessage = false;
         this.ShowMACvalidationMessage = false;
 
-        var list = this.IdentifierList.IndexOf(Identifier);
+        var identifierIndex = this.IdentifierList.IndexOf(Identifier);
 
-        switch (list)
+        switch (identifierIndex)
         {
             case 0:
                 val &= IsValidIpAddress(Details);
