@@ -24,7 +24,7 @@ internal class RedundancyConfigVm : ConfigSectionBaseVm
     private readonly AlertVm _confirmAlertVm;
     private readonly DialogVm _confirmDialogVm;
     private readonly DialogVm _dialogVm;
-    private readonly DialogVm _dialogVm2;
+    private readonly DialogVm _errorDialogVm;
     private readonly ILicenseService _licenseService;
     private readonly CompositeDisposable _disposables = new();
 
@@ -85,7 +85,7 @@ internal class RedundancyConfigVm : ConfigSectionBaseVm
             Content = _localeService.GetLocaleString("16000"),
             IsCancelVisible = false
         };
-        _dialogVm2 = new DialogVm
+        _errorDialogVm = new DialogVm
         {
             Margin = new Thickness(10, 50, 0, 0),
             Width = 450,
@@ -349,7 +349,7 @@ internal class RedundancyConfigVm : ConfigSectionBaseVm
 
     private void ExecuteWCancelCommand()
     {
-        HideDialog(_dialogVm2);
+        HideDialog(_errorDialogVm);
     }
 
     private async void Load()
@@ -402,7 +402,7 @@ internal class RedundancyConfigVm : ConfigSectionBaseVm
     private void ShowConnectErrorDialog()
     {
         _alertVm.Content = _localeService.GetLocaleString("16000");
-        ShowDialog(_dialogVm2);
+        ShowDialog(_errorDialogVm);
     }
 
     private void ShowSettingErrorDialog(int errorCode)
@@ -410,7 +410,7 @@ internal class RedundancyConfigVm : ConfigSectionBaseVm
         // The error code doubles as the locale key, so code 16001 reads key "16001". Its `{0}`
         // placeholder receives the selected primary IP.
         _alertVm.Content = string.Format(_localeService.GetLocaleString(errorCode.ToString()), _redundancyDialogVm.SelectedPrimaryIP);
-        ShowDialog(_dialogVm2);
+        ShowDialog(_errorDialogVm);
     }
 
     private void ShowSwitchConfirmDialog()
