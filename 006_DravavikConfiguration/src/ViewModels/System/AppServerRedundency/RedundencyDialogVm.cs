@@ -220,8 +220,8 @@ public class RedundencyDialogVm : LocaleVm
             {
                 // This is the prefix length of the backup's first adapter, first address. It is 0
                 // when that adapter has no IPv4 data.
-                var subnetMask = this._backServerInfo.FirstOrDefault().IPv4?.Addresses[0]?.SubnetBits ?? 0;
-                this.SubnetMask = Services.NetworkDevices.QuickConfigService.GetSubNetMask(subnetMask);
+                var subnetBits = this._backServerInfo.FirstOrDefault().IPv4?.Addresses[0]?.SubnetBits ?? 0;
+                this.SubnetMask = Services.NetworkDevices.QuickConfigService.GetSubNetMask(subnetBits);
                 this.Gateway = this._backServerInfo.FirstOrDefault().IPv4?.DefaultGateways?.FirstOrDefault();
 
                 // Active adapters come from the local list cached by Load. Both adapter selections
