@@ -162,7 +162,7 @@ namespace Dravavik.Configuration.ViewModels.SystemSettings.InternetGateway
 
             if (igCollection != null && igCollection.Any())
             {
-                var tmp = igCollection.Select(v =>
+                var itemVms = igCollection.Select(v =>
                 {
                     var item = new GatewayItemVm()
                     {
@@ -173,9 +173,9 @@ namespace Dravavik.Configuration.ViewModels.SystemSettings.InternetGateway
                     return item;
                 }).ToList();
 
-                if (tmp.Any())
+                if (itemVms.Any())
                 {
-                    ItemsCollection.AddRange(tmp.OrderBy(v => v.IpAddress));
+                    ItemsCollection.AddRange(itemVms.OrderBy(v => v.IpAddress));
 
                     if (selectedGwId.HasValue)
                     {
