@@ -9,7 +9,7 @@ using Dravavik.Configuration.Models;
 
 namespace Dravavik.Configuration.ViewModels.UserManagement.AuthorizationRules
 {
-    // DES-5729: Feature Permission list.
+    // One row of the feature permission list.
     public class FeatureInfoVm : ChangeNotifier
     {
         #region Private Fields
@@ -150,11 +150,11 @@ namespace Dravavik.Configuration.ViewModels.UserManagement.AuthorizationRules
                 case "Maintenance":
                 case "PartnerResources":
                 case "Advanced":
-                    // DES-12704: Configuration Page Component
+                    // The configuration pages are controlled by Configuration.
                     return featurePermission?.FirstOrDefault(v => v.Name == "Configuration");
 
                 case "NotSync":
-                    // DES-12604: Sync List View UI component.
+                    // The sync list view is controlled by NetworkDevices.
                     return featurePermission?.FirstOrDefault(v => v.Name == "NetworkDevices");
 
                 case "WiperAndWasher"://PTZ
