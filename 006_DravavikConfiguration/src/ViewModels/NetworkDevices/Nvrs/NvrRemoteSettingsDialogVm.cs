@@ -8,7 +8,7 @@ using Dravavik.Common.Contracts;
 using Dravavik.Common.Models.Resources;
 using Dravavik.Common.UI.Helpers;
 using Dravavik.Common.Extensions;
-using ct = Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices.AdvancedSettings;
+using AdvancedSettings = Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices.AdvancedSettings;
 
 namespace Dravavik.Configuration.ViewModels.NetworkDevices.Nvrs
 {
@@ -35,13 +35,13 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.Nvrs
 
         #region Properties
 
-        public ObservableCollection<ct.NetworkInterfaceVm> NetworkInterfaceCol
+        public ObservableCollection<AdvancedSettings.NetworkInterfaceVm> NetworkInterfaceCol
         {
             get { return _networkInterfaceCol; }
             set { SetProperty(ref _networkInterfaceCol, value); }
         }
 
-        public ct.NetworkInterfaceVm SelectedNWInterfaceVm
+        public AdvancedSettings.NetworkInterfaceVm SelectedNWInterfaceVm
         {
             get { return _selectedNWInterfaceVm; }
             set { SetProperty(ref _selectedNWInterfaceVm, value); }
@@ -184,11 +184,11 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.Nvrs
         /// Source order is kept, so the first interface the service returns becomes the default
         /// selection.
         /// </summary>
-        public ObservableCollection<ct.NetworkInterfaceVm> LoadNetworkInterfaces(List<Dravavik.Common.Models.Configuration.NetworkInterface> networkInterfaces)
+        public ObservableCollection<AdvancedSettings.NetworkInterfaceVm> LoadNetworkInterfaces(List<Dravavik.Common.Models.Configuration.NetworkInterface> networkInterfaces)
         {
-            return new ObservableCollection<ct.NetworkInterfaceVm>(networkInterfaces.Select((v) =>
+            return new ObservableCollection<AdvancedSettings.NetworkInterfaceVm>(networkInterfaces.Select((v) =>
             {
-                var item = new ct.NetworkInterfaceVm();
+                var item = new AdvancedSettings.NetworkInterfaceVm();
                 item.LoadModel(v);
                 // Each edit is judged against the values just loaded, so IsDirty marks a changed
                 // interface.
@@ -267,13 +267,13 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.Nvrs
         #region Private Properties
 
         private NvrItem _nvrItem;
-        private ct.NetworkInterfaceVm _selectedNWInterfaceVm;
+        private AdvancedSettings.NetworkInterfaceVm _selectedNWInterfaceVm;
         private bool _enablePasswords;
         private string _userName;
         private string _password;
         private string _cnfPassword;
         private DelegateCommand _saveNvrRemoteSettingCommand;
-        private ObservableCollection<ct.NetworkInterfaceVm> _networkInterfaceCol = new();
+        private ObservableCollection<AdvancedSettings.NetworkInterfaceVm> _networkInterfaceCol = new();
 
         #endregion Private Properties
     }
