@@ -50,7 +50,7 @@ internal class RedundancyConfigVm : ConfigSectionBaseVm
     private bool _switchOperationInProgress;
     private ICommand? _switchServerCommand;
 
-    private ICommand? _wCancelCommand;
+    private ICommand? _errorDialogCancelCommand;
 
     public RedundancyConfigVm(IQuickConfigService quickConfigService, IConfigNotificationService configNotificationService,
         ILoggerFactory loggerFactory, ILicenseService licenseService)
@@ -92,8 +92,8 @@ internal class RedundancyConfigVm : ConfigSectionBaseVm
             Height = 200,
             Content = _alertVm,
             Header = "Error on App Server Redundancy",
-            CancelCommand = WDialogCancelCommand,
-            OkCommand = WDialogCancelCommand,
+            CancelCommand = ErrorDialogCancelCommand,
+            OkCommand = ErrorDialogCancelCommand,
             ShowHeader = true,
             ShowActionButtons = false
         };
@@ -186,7 +186,7 @@ internal class RedundancyConfigVm : ConfigSectionBaseVm
 
     public ICommand SwitchServerCommand => _switchServerCommand ??= new DelegateCommand(ExecuteSwitchServerCommand);
 
-    public ICommand WDialogCancelCommand => _wCancelCommand ??= new DelegateCommand(ExecuteWCancelCommand);
+    public ICommand ErrorDialogCancelCommand => _errorDialogCancelCommand ??= new DelegateCommand(ExecuteErrorDialogCancelCommand);
 
     public override void Dispose()
     {
@@ -347,7 +347,7 @@ internal class RedundancyConfigVm : ConfigSectionBaseVm
         ShowSwitchConfirmDialog();
     }
 
-    private void ExecuteWCancelCommand()
+    private void ExecuteErrorDialogCancelCommand()
     {
         HideDialog(_errorDialogVm);
     }
