@@ -28,7 +28,7 @@ public class ChangeDbVm : ChangeNotifier
     private readonly DialogVm _saveResultDlgVm;
     private bool _isInitInProgress;
     private readonly ICommand _parentCancelCommand;
-    private ErrorModel? _saveSuccess;
+    private ErrorModel? _saveError;
     private readonly IAuditLogger _auditLogger;
 
     public ChangeDbVm(IEventsDbSettingsService eventDbService, ICommand cancelCommand)
@@ -68,7 +68,7 @@ public class ChangeDbVm : ChangeNotifier
                 HideDialog(_saveResultDlgVm);
                 // A null ErrorModel means the save succeeded; only then is the parent asked to
                 // close this screen, so after a failure the user stays and can retry.
-                if (_saveSuccess == null)
+                if (_saveError == null)
                 {
                     _parentCancelCommand.Execute(null);
                 }
@@ -85,7 +85,7 @@ public class ChangeDbVm : ChangeNotifier
         // they otherwise reject.
         _isInitInProgress = true;
         TestConnectionStatus = false;
-        _saveSuccess = null;
+        _saveError = null;
         EventDatabaseList = new List<string>
         { _localeService.GetLocaleString("select_event_database"),
           _localeService.GetLocaleString(ValnebexProvidedText),
@@ -316,14 +316,14 @@ public class ChangeDbVm : ChangeNotifier
             ShowGlobalSpinner = true;
             var requestModel = GetModel();
             // Returns null on success, or an ErrorModel describing the failure.
-            _saveSuccess = await _eventDbService.ChangeDatabase(requestModel);
+            _saveError = await _eventDbService.ChangeDatabase(requestModel);
             ShowGlobalSpinner = false;
 
             _saveResultDlgVm.Header = "event_database";
             _saveResultDlgVm.Content = new AlertVm()
             {
                 IsCancelVisible = false,
-                Content = _localeService.GetLocaleString((_saveSuccess == null) ? "db_changed_success" : "db_changed_failed"),
+                Content = _localeService.GetLocaleString((_saveError == null) ? "db_changed_success" : "db_changed_failed"),
             };
 
             ShowDialog(_saveResultDlgVm);

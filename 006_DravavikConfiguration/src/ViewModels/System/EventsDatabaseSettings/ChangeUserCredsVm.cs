@@ -20,7 +20,7 @@ public class ChangeUserCredsVm : ChangeNotifier
     private readonly IEventsDbSettingsService _eventDbService;
     private readonly DialogVm _errorDlgVm;
     private readonly DialogVm _saveResultDlgVm;
-    private ErrorModel? _saveSuccess;
+    private ErrorModel? _saveError;
     private bool _passwordsMatch;
     private readonly ICommand _parentCancelCommand;
     private readonly IAuditLogger _auditLogger;
@@ -66,7 +66,7 @@ public class ChangeUserCredsVm : ChangeNotifier
             {
                 HideDialog(_saveResultDlgVm);
                 // Null means the credential change succeeded; only then does the screen close.
-                if (_saveSuccess == null)
+                if (_saveError == null)
                 {
                     _parentCancelCommand.Execute(null);
                 }
@@ -79,7 +79,7 @@ public class ChangeUserCredsVm : ChangeNotifier
     {
         ClearRegistries();
         ResetChangeStatus();
-        _saveSuccess = null;
+        _saveError = null;
         CurrentUserName = "";
         CurrentPassword = "";
         NewUserName = "";
@@ -252,7 +252,7 @@ public class ChangeUserCredsVm : ChangeNotifier
             await AuditOnSave();
             ShowGlobalSpinner = true;
             var requestModel = GetModel();
-            _saveSuccess = await _eventDbService.ChangeDbUserCredentials(requestModel);
+            _saveError = await _eventDbService.ChangeDbUserCredentials(requestModel);
 
             ShowGlobalSpinner = false;
 
@@ -260,7 +260,7 @@ public class ChangeUserCredsVm : ChangeNotifier
             _saveResultDlgVm.Content = new AlertVm()
             {
                 IsCancelVisible = false,
-                Content = _localeService.GetLocaleString((_saveSuccess == null) ? "db_user_credential_changed_success" : "db_user_credential_changed_failed"),
+                Content = _localeService.GetLocaleString((_saveError == null) ? "db_user_credential_changed_success" : "db_user_credential_changed_failed"),
             };
 
             ShowDialog(_saveResultDlgVm);
