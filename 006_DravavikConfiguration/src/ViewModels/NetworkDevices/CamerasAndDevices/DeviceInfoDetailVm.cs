@@ -56,19 +56,19 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices
         /// the loaded values as the baseline. Index 0 is read when there is a single device, so the
         /// array must not be empty.
         /// </summary>
-        public void LoadModel(params DeviceInfoVm[] _deviceInfoCol)
+        public void LoadModel(params DeviceInfoVm[] deviceInfos)
         {
             // Runs before HandleSingleSelection assigns new stream sets, so it acts on the
             // previous streams.
             Deactivate();
-            IsMultipleSelected = _deviceInfoCol.Length > 1;
+            IsMultipleSelected = deviceInfos.Length > 1;
             if (IsMultipleSelected)
             {
-                HandleMultiSelection(_deviceInfoCol);
+                HandleMultiSelection(deviceInfos);
             }
             else
             {
-                HandleSingleSelection(_deviceInfoCol[0]);
+                HandleSingleSelection(deviceInfos[0]);
             }
             Activate();
         }
@@ -76,13 +76,13 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices
         /// Each flag is true only if every device has it true, e.g. overlays on for 2 of 3 devices
         /// shows off. Name, address and port are not set here.
         /// </summary>
-        public void HandleMultiSelection(params DeviceInfoVm[] _deviceInfoCol)
+        public void HandleMultiSelection(params DeviceInfoVm[] deviceInfos)
         {
-            OverlaysSupported = _deviceInfoCol.All(v => v.OverlaysSupported);
-            EnabledOverlays = _deviceInfoCol.All(v => v.EnabledOverlays);
-            EnabledDateOverlay = _deviceInfoCol.All(v => v.EnabledDateOverlay);
-            EnabledDevNameOverlay = _deviceInfoCol.All(v => v.EnabledDevNameOverlay);
-            IsSyncOn = _deviceInfoCol.All(v => v.IsSyncOn);
+            OverlaysSupported = deviceInfos.All(v => v.OverlaysSupported);
+            EnabledOverlays = deviceInfos.All(v => v.EnabledOverlays);
+            EnabledDateOverlay = deviceInfos.All(v => v.EnabledDateOverlay);
+            EnabledDevNameOverlay = deviceInfos.All(v => v.EnabledDevNameOverlay);
+            IsSyncOn = deviceInfos.All(v => v.IsSyncOn);
             ChangeCredential = false;
             Password = string.Empty;
 
