@@ -189,7 +189,7 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
 
     public void SelectItems(List<Guid> ids)
     {
-        var selectedTreeRoot = !_showInGroup ? _resourceTreeRoot1 : _resourceTreeRoot2;
+        var selectedTreeRoot = !_showInGroup ? _groupTreeRoot : _resourceTreeRoot2;
         // Selection is applied on the UI thread. Without a running Application, nothing happens.
         Application.Current?.Dispatcher?.BeginInvoke(() => selectedTreeRoot.SelectItems(ids));
     }
@@ -294,7 +294,7 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
 
     private void AssignView()
     {
-        SelectedResourceTreeRoot = !_showInGroup ? _resourceTreeRoot1 : _resourceTreeRoot2;
+        SelectedResourceTreeRoot = !_showInGroup ? _groupTreeRoot : _resourceTreeRoot2;
         HideProgressSpinner();
     }
 
@@ -332,7 +332,7 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
     {
         await Task.Run(() =>
         {
-            _resourceTreeRoot1.MarkAndApply(_filterText);
+            _groupTreeRoot.MarkAndApply(_filterText);
             _resourceTreeRoot2.MarkAndApply(_filterText);
 
             AssignView();
@@ -379,13 +379,13 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
                 RaisePropertyChanged(nameof(FilterText));
             }
 
-            var source = _showInGroup ? _resourceTreeRoot2 : _resourceTreeRoot1;
+            var source = _showInGroup ? _resourceTreeRoot2 : _groupTreeRoot;
 
             ShowInGroup = toggle;
 
             await Task.Run(() =>
             {
-                _resourceTreeRoot1.MarkAndApply(_filterText);
+                _groupTreeRoot.MarkAndApply(_filterText);
                 _resourceTreeRoot2.MarkAndApply(_filterText);
 
                 AssignView();
@@ -418,7 +418,7 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
     {
         try
         {
-            var resourceTreeRoot = !_showInGroup ? _resourceTreeRoot1 : _resourceTreeRoot2;
+            var resourceTreeRoot = !_showInGroup ? _groupTreeRoot : _resourceTreeRoot2;
 
             await Task.Run(() =>
             {
@@ -437,7 +437,7 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
 
     private async Task MaterializeViews()
     {
-        await _resourceTreeRoot1.MaterializeViews(_collection1);
+        await _groupTreeRoot.MaterializeViews(_collection1);
         await _resourceTreeRoot2.MaterializeViews(_collection2);
     }
 
@@ -564,7 +564,7 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
 
     private readonly CompositeDisposable _disposables = new();
     private readonly SemaphoreSlim _processResourcesGate = new(1, 1);
-    private readonly ResourceTreeRoot _resourceTreeRoot1 = new();
+    private readonly ResourceTreeRoot _groupTreeRoot = new();
     private readonly ResourceTreeRoot _resourceTreeRoot2 = new();
 
     private readonly IResourceService _resourceService;

@@ -18,7 +18,7 @@ namespace Dravavik.Configuration.ViewModels.UserManagement.AuthorizationRules;
 
 /// <summary>
 /// Holds two prebuilt trees over the same per-device items: the resource-group hierarchy
-/// (_resourceTreeRoot1, _collection1) and a flat grouping by display category (_resourceTreeRoot2,
+/// (_groupTreeRoot, _collection1) and a flat grouping by display category (_resourceTreeRoot2,
 /// _collection2). ShowInGroup chooses which one is shown.
 /// </summary>
 public class ResourceAuthVm : ChangeNotifier
@@ -27,7 +27,7 @@ public class ResourceAuthVm : ChangeNotifier
     private readonly IResourceService _resourceService;
     private readonly IResourceVmFactory _resourceVmFactory;
 
-    private readonly ResourceTreeRoot _resourceTreeRoot1 = new();
+    private readonly ResourceTreeRoot _groupTreeRoot = new();
     private readonly ResourceTreeRoot _resourceTreeRoot2 = new();
     private readonly List<AuthTreeItemVm> _authTreeItemVms = [];
     private List<ICollectionObject> _allCollectionObjects;
@@ -57,7 +57,7 @@ public class ResourceAuthVm : ChangeNotifier
         _resourceService = resourceService;
         _resourceVmFactory = resourceVmFactory;
         _logger = logger;
-        _resourceTreeRoot1.IsMultiSelect = true;
+        _groupTreeRoot.IsMultiSelect = true;
         _resourceTreeRoot2.IsMultiSelect = true;
     }
 
@@ -352,7 +352,7 @@ public class ResourceAuthVm : ChangeNotifier
         AllSelected = false;
         UpdateChildSelection(false);
         // assign view
-        SelectedResourceTreeRoot = !_showInGroup ? _resourceTreeRoot1 : _resourceTreeRoot2;
+        SelectedResourceTreeRoot = !_showInGroup ? _groupTreeRoot : _resourceTreeRoot2;
         HideProgressSpinner();
     }
 
@@ -402,7 +402,7 @@ public class ResourceAuthVm : ChangeNotifier
         // construct view in background
         await Task.Run(() =>
         {
-            _resourceTreeRoot1.MarkAndApply(_filterText);
+            _groupTreeRoot.MarkAndApply(_filterText);
             _resourceTreeRoot2.MarkAndApply(_filterText);
             AssignView();
         });
@@ -437,7 +437,7 @@ public class ResourceAuthVm : ChangeNotifier
             {
                 // construct view in background
                 // construct a new view here
-                _resourceTreeRoot1.MarkAndApply(_filterText);
+                _groupTreeRoot.MarkAndApply(_filterText);
                 _resourceTreeRoot2.MarkAndApply(_filterText);
                 AssignView();
                 IsExpanded = true;
@@ -474,7 +474,7 @@ public class ResourceAuthVm : ChangeNotifier
     {
         try
         {
-            var resourceTreeRoot = !_showInGroup ? _resourceTreeRoot1 : _resourceTreeRoot2;
+            var resourceTreeRoot = !_showInGroup ? _groupTreeRoot : _resourceTreeRoot2;
             await Task.Run(() => { resourceTreeRoot.MarkAndApply(_filterText, selectAll: false); });
             resourceTreeRoot.Refresh();
         }
@@ -486,7 +486,7 @@ public class ResourceAuthVm : ChangeNotifier
 
     private async Task MaterializeViews()
     {
-        await _resourceTreeRoot1.MaterializeViews(_collection1);
+        await _groupTreeRoot.MaterializeViews(_collection1);
         await _resourceTreeRoot2.MaterializeViews(_collection2);
     }
 
@@ -626,7 +626,7 @@ public class ResourceAuthVm : ChangeNotifier
     private void UpdateChildSelection(bool state)
     {
         if (SelectedResourceTreeRoot == null) return;
-        var lst = SelectedResourceTreeRoot == _resourceTreeRoot1 ? _collection1 : _collection2;
+        var lst = SelectedResourceTreeRoot == _groupTreeRoot ? _collection1 : _collection2;
         _skipUpdate = true;
         foreach (var item in lst)
         {
