@@ -189,7 +189,7 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
 
     public void SelectItems(List<Guid> ids)
     {
-        var selectedTreeRoot = !_showInGroup ? _groupTreeRoot : _resourceTreeRoot2;
+        var selectedTreeRoot = !_showInGroup ? _groupTreeRoot : _categoryTreeRoot;
         // Selection is applied on the UI thread. Without a running Application, nothing happens.
         Application.Current?.Dispatcher?.BeginInvoke(() => selectedTreeRoot.SelectItems(ids));
     }
@@ -294,7 +294,7 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
 
     private void AssignView()
     {
-        SelectedResourceTreeRoot = !_showInGroup ? _groupTreeRoot : _resourceTreeRoot2;
+        SelectedResourceTreeRoot = !_showInGroup ? _groupTreeRoot : _categoryTreeRoot;
         HideProgressSpinner();
     }
 
@@ -333,7 +333,7 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
         await Task.Run(() =>
         {
             _groupTreeRoot.MarkAndApply(_filterText);
-            _resourceTreeRoot2.MarkAndApply(_filterText);
+            _categoryTreeRoot.MarkAndApply(_filterText);
 
             AssignView();
         });
@@ -379,14 +379,14 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
                 RaisePropertyChanged(nameof(FilterText));
             }
 
-            var source = _showInGroup ? _resourceTreeRoot2 : _groupTreeRoot;
+            var source = _showInGroup ? _categoryTreeRoot : _groupTreeRoot;
 
             ShowInGroup = toggle;
 
             await Task.Run(() =>
             {
                 _groupTreeRoot.MarkAndApply(_filterText);
-                _resourceTreeRoot2.MarkAndApply(_filterText);
+                _categoryTreeRoot.MarkAndApply(_filterText);
 
                 AssignView();
 
@@ -418,7 +418,7 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
     {
         try
         {
-            var resourceTreeRoot = !_showInGroup ? _groupTreeRoot : _resourceTreeRoot2;
+            var resourceTreeRoot = !_showInGroup ? _groupTreeRoot : _categoryTreeRoot;
 
             await Task.Run(() =>
             {
@@ -438,7 +438,7 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
     private async Task MaterializeViews()
     {
         await _groupTreeRoot.MaterializeViews(_collection1);
-        await _resourceTreeRoot2.MaterializeViews(_collection2);
+        await _categoryTreeRoot.MaterializeViews(_collection2);
     }
 
     private async void ProcessResources(IReadOnlyList<ResourceModel>? resourceModels, ResourceGroupModel resourceGroupModel)
@@ -565,7 +565,7 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
     private readonly CompositeDisposable _disposables = new();
     private readonly SemaphoreSlim _processResourcesGate = new(1, 1);
     private readonly ResourceTreeRoot _groupTreeRoot = new();
-    private readonly ResourceTreeRoot _resourceTreeRoot2 = new();
+    private readonly ResourceTreeRoot _categoryTreeRoot = new();
 
     private readonly IResourceService _resourceService;
     private readonly IUserSettingsService _userSettingsService;

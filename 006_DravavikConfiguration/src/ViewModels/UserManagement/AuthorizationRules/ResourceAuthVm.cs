@@ -18,7 +18,7 @@ namespace Dravavik.Configuration.ViewModels.UserManagement.AuthorizationRules;
 
 /// <summary>
 /// Holds two prebuilt trees over the same per-device items: the resource-group hierarchy
-/// (_groupTreeRoot, _collection1) and a flat grouping by display category (_resourceTreeRoot2,
+/// (_groupTreeRoot, _collection1) and a flat grouping by display category (_categoryTreeRoot,
 /// _collection2). ShowInGroup chooses which one is shown.
 /// </summary>
 public class ResourceAuthVm : ChangeNotifier
@@ -28,7 +28,7 @@ public class ResourceAuthVm : ChangeNotifier
     private readonly IResourceVmFactory _resourceVmFactory;
 
     private readonly ResourceTreeRoot _groupTreeRoot = new();
-    private readonly ResourceTreeRoot _resourceTreeRoot2 = new();
+    private readonly ResourceTreeRoot _categoryTreeRoot = new();
     private readonly List<AuthTreeItemVm> _authTreeItemVms = [];
     private List<ICollectionObject> _allCollectionObjects;
     private bool _allSelected;
@@ -58,7 +58,7 @@ public class ResourceAuthVm : ChangeNotifier
         _resourceVmFactory = resourceVmFactory;
         _logger = logger;
         _groupTreeRoot.IsMultiSelect = true;
-        _resourceTreeRoot2.IsMultiSelect = true;
+        _categoryTreeRoot.IsMultiSelect = true;
     }
 
     public bool AllSelected
@@ -352,7 +352,7 @@ public class ResourceAuthVm : ChangeNotifier
         AllSelected = false;
         UpdateChildSelection(false);
         // assign view
-        SelectedResourceTreeRoot = !_showInGroup ? _groupTreeRoot : _resourceTreeRoot2;
+        SelectedResourceTreeRoot = !_showInGroup ? _groupTreeRoot : _categoryTreeRoot;
         HideProgressSpinner();
     }
 
@@ -403,7 +403,7 @@ public class ResourceAuthVm : ChangeNotifier
         await Task.Run(() =>
         {
             _groupTreeRoot.MarkAndApply(_filterText);
-            _resourceTreeRoot2.MarkAndApply(_filterText);
+            _categoryTreeRoot.MarkAndApply(_filterText);
             AssignView();
         });
         // The new item view models start without role data, so the current role is reloaded after
@@ -438,7 +438,7 @@ public class ResourceAuthVm : ChangeNotifier
                 // construct view in background
                 // construct a new view here
                 _groupTreeRoot.MarkAndApply(_filterText);
-                _resourceTreeRoot2.MarkAndApply(_filterText);
+                _categoryTreeRoot.MarkAndApply(_filterText);
                 AssignView();
                 IsExpanded = true;
             });
@@ -474,7 +474,7 @@ public class ResourceAuthVm : ChangeNotifier
     {
         try
         {
-            var resourceTreeRoot = !_showInGroup ? _groupTreeRoot : _resourceTreeRoot2;
+            var resourceTreeRoot = !_showInGroup ? _groupTreeRoot : _categoryTreeRoot;
             await Task.Run(() => { resourceTreeRoot.MarkAndApply(_filterText, selectAll: false); });
             resourceTreeRoot.Refresh();
         }
@@ -487,7 +487,7 @@ public class ResourceAuthVm : ChangeNotifier
     private async Task MaterializeViews()
     {
         await _groupTreeRoot.MaterializeViews(_collection1);
-        await _resourceTreeRoot2.MaterializeViews(_collection2);
+        await _categoryTreeRoot.MaterializeViews(_collection2);
     }
 
     private void ProcessPropChange(List<Tuple<AuthTreeItemVm, string>> v)
