@@ -305,11 +305,11 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
         var tree1 = GetResourceTreeGroupItem(resourceGroupModel, resourceModels, _logger);
 
         // The previous lists are disposed before they are replaced.
-        _collection1?.ForEach(v => v.Dispose());
-        _collection1 = GetTypeA(tree1);
-        // By this point its Items have already been copied into _collection1.
+        _groupTreeItems?.ForEach(v => v.Dispose());
+        _groupTreeItems = GetTypeA(tree1);
+        // By this point its Items have already been copied into _groupTreeItems.
         tree1?.Dispose(false);
-        _collection1.ForEach(v => v.CreateView());
+        _groupTreeItems.ForEach(v => v.CreateView());
 
         _collection2?.ForEach(v => v.Dispose());
         _collection2 = GetTypeB(resourceCollection);
@@ -437,7 +437,7 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
 
     private async Task MaterializeViews()
     {
-        await _groupTreeRoot.MaterializeViews(_collection1);
+        await _groupTreeRoot.MaterializeViews(_groupTreeItems);
         await _categoryTreeRoot.MaterializeViews(_collection2);
     }
 
@@ -507,7 +507,7 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
 
         if (considerSpecialGroups)
         {
-            var specialGroupExists = _collection1.Any(v =>
+            var specialGroupExists = _groupTreeItems.Any(v =>
                 v is ResourceTreeGroupItem { IsArtificialGroup: true });
 
             if (!specialGroupExists)
@@ -516,7 +516,7 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
                 // together.
                 _specialGroups = GetAdditionalResourceGroups(_allCollectionObjects);
                 _specialGroups.ForEach(v => v.CreateView());
-                _collection1.AddRange(_specialGroups);
+                _groupTreeItems.AddRange(_specialGroups);
                 _collection2.AddRange(_specialGroups);
                 await MaterializeViews();
                 return true;
@@ -524,13 +524,13 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
         }
         else
         {
-            var specialGroupExists = _collection1.Any(v =>
+            var specialGroupExists = _groupTreeItems.Any(v =>
                 v is ResourceTreeGroupItem { IsArtificialGroup: true });
 
             if (specialGroupExists)
             {
                 _specialGroups.ForEach(v => v.Dispose(false));
-                _collection1.Remove(_specialGroups);
+                _groupTreeItems.Remove(_specialGroups);
                 _collection2.Remove(_specialGroups);
                 await MaterializeViews();
                 return true;
@@ -572,7 +572,7 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
     private readonly ISystemLogger _logger;
     private readonly IResourceVmFactory _resourceVmFactory;
     private List<ICollectionObject> _allCollectionObjects;
-    private List<ICollectionObject> _collection1;
+    private List<ICollectionObject> _groupTreeItems;
     private List<ICollectionObject> _collection2;
     private DelegateCommand _clearFilterTextCommand;
     private string _filterText = string.Empty;

@@ -18,7 +18,7 @@ namespace Dravavik.Configuration.ViewModels.UserManagement.AuthorizationRules;
 
 /// <summary>
 /// Holds two prebuilt trees over the same per-device items: the resource-group hierarchy
-/// (_groupTreeRoot, _collection1) and a flat grouping by display category (_categoryTreeRoot,
+/// (_groupTreeRoot, _groupTreeItems) and a flat grouping by display category (_categoryTreeRoot,
 /// _collection2). ShowInGroup chooses which one is shown.
 /// </summary>
 public class ResourceAuthVm : ChangeNotifier
@@ -33,7 +33,7 @@ public class ResourceAuthVm : ChangeNotifier
     private List<ICollectionObject> _allCollectionObjects;
     private bool _allSelected;
 
-    private List<ICollectionObject> _collection1;
+    private List<ICollectionObject> _groupTreeItems;
     private List<ICollectionObject> _collection2;
 
     private CompositeDisposable _disposables = [];
@@ -363,19 +363,19 @@ public class ResourceAuthVm : ChangeNotifier
         AuthTreeGroupItem newResItem = GetResourceTreeGroupItem(resourceGroupModel, resourceModels, _logger);
 
         // reset the data binding
-        _collection1?.ForEach(v => v.PropertyChanged -= VOnPropertyChanged);
+        _groupTreeItems?.ForEach(v => v.PropertyChanged -= VOnPropertyChanged);
         _collection2?.ForEach(v => v.PropertyChanged -= VOnPropertyChanged);
 
-        _collection1?.ForEach(v => v.Dispose());
-        _collection1 = GetTypeA(newResItem);
+        _groupTreeItems?.ForEach(v => v.Dispose());
+        _groupTreeItems = GetTypeA(newResItem);
         newResItem.Dispose(false);
-        _collection1.ForEach(v => v.CreateView());
+        _groupTreeItems.ForEach(v => v.CreateView());
 
         _collection2?.ForEach(v => v.Dispose());
         _collection2 = GetTypeB(resourceCollection).OrderBy(v => v.Type).Cast<ICollectionObject>().ToList();
         _collection2.ForEach(v => v.CreateView());
 
-        _collection1.ForEach(v => v.PropertyChanged += VOnPropertyChanged);
+        _groupTreeItems.ForEach(v => v.PropertyChanged += VOnPropertyChanged);
 
         _collection2.ForEach(v => v.PropertyChanged += VOnPropertyChanged);
         await MaterializeViews();
@@ -486,7 +486,7 @@ public class ResourceAuthVm : ChangeNotifier
 
     private async Task MaterializeViews()
     {
-        await _groupTreeRoot.MaterializeViews(_collection1);
+        await _groupTreeRoot.MaterializeViews(_groupTreeItems);
         await _categoryTreeRoot.MaterializeViews(_collection2);
     }
 
@@ -626,7 +626,7 @@ public class ResourceAuthVm : ChangeNotifier
     private void UpdateChildSelection(bool state)
     {
         if (SelectedResourceTreeRoot == null) return;
-        var lst = SelectedResourceTreeRoot == _groupTreeRoot ? _collection1 : _collection2;
+        var lst = SelectedResourceTreeRoot == _groupTreeRoot ? _groupTreeItems : _collection2;
         _skipUpdate = true;
         foreach (var item in lst)
         {
