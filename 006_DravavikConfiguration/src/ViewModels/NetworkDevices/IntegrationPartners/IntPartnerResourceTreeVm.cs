@@ -311,9 +311,9 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
         tree1?.Dispose(false);
         _groupTreeItems.ForEach(v => v.CreateView());
 
-        _collection2?.ForEach(v => v.Dispose());
-        _collection2 = GetTypeB(resourceCollection);
-        _collection2.ForEach(v => v.CreateView());
+        _categoryItems?.ForEach(v => v.Dispose());
+        _categoryItems = GetTypeB(resourceCollection);
+        _categoryItems.ForEach(v => v.CreateView());
 
         await VerifyShowInGroup();
     }
@@ -438,7 +438,7 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
     private async Task MaterializeViews()
     {
         await _groupTreeRoot.MaterializeViews(_groupTreeItems);
-        await _categoryTreeRoot.MaterializeViews(_collection2);
+        await _categoryTreeRoot.MaterializeViews(_categoryItems);
     }
 
     private async void ProcessResources(IReadOnlyList<ResourceModel>? resourceModels, ResourceGroupModel resourceGroupModel)
@@ -517,7 +517,7 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
                 _specialGroups = GetAdditionalResourceGroups(_allCollectionObjects);
                 _specialGroups.ForEach(v => v.CreateView());
                 _groupTreeItems.AddRange(_specialGroups);
-                _collection2.AddRange(_specialGroups);
+                _categoryItems.AddRange(_specialGroups);
                 await MaterializeViews();
                 return true;
             }
@@ -531,7 +531,7 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
             {
                 _specialGroups.ForEach(v => v.Dispose(false));
                 _groupTreeItems.Remove(_specialGroups);
-                _collection2.Remove(_specialGroups);
+                _categoryItems.Remove(_specialGroups);
                 await MaterializeViews();
                 return true;
             }
@@ -573,7 +573,7 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
     private readonly IResourceVmFactory _resourceVmFactory;
     private List<ICollectionObject> _allCollectionObjects;
     private List<ICollectionObject> _groupTreeItems;
-    private List<ICollectionObject> _collection2;
+    private List<ICollectionObject> _categoryItems;
     private DelegateCommand _clearFilterTextCommand;
     private string _filterText = string.Empty;
     private int _index;

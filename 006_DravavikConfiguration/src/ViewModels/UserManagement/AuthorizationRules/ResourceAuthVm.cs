@@ -19,7 +19,7 @@ namespace Dravavik.Configuration.ViewModels.UserManagement.AuthorizationRules;
 /// <summary>
 /// Holds two prebuilt trees over the same per-device items: the resource-group hierarchy
 /// (_groupTreeRoot, _groupTreeItems) and a flat grouping by display category (_categoryTreeRoot,
-/// _collection2). ShowInGroup chooses which one is shown.
+/// _categoryItems). ShowInGroup chooses which one is shown.
 /// </summary>
 public class ResourceAuthVm : ChangeNotifier
 {
@@ -34,7 +34,7 @@ public class ResourceAuthVm : ChangeNotifier
     private bool _allSelected;
 
     private List<ICollectionObject> _groupTreeItems;
-    private List<ICollectionObject> _collection2;
+    private List<ICollectionObject> _categoryItems;
 
     private CompositeDisposable _disposables = [];
     private string _filterText = Empty;
@@ -364,20 +364,20 @@ public class ResourceAuthVm : ChangeNotifier
 
         // reset the data binding
         _groupTreeItems?.ForEach(v => v.PropertyChanged -= VOnPropertyChanged);
-        _collection2?.ForEach(v => v.PropertyChanged -= VOnPropertyChanged);
+        _categoryItems?.ForEach(v => v.PropertyChanged -= VOnPropertyChanged);
 
         _groupTreeItems?.ForEach(v => v.Dispose());
         _groupTreeItems = GetTypeA(newResItem);
         newResItem.Dispose(false);
         _groupTreeItems.ForEach(v => v.CreateView());
 
-        _collection2?.ForEach(v => v.Dispose());
-        _collection2 = GetTypeB(resourceCollection).OrderBy(v => v.Type).Cast<ICollectionObject>().ToList();
-        _collection2.ForEach(v => v.CreateView());
+        _categoryItems?.ForEach(v => v.Dispose());
+        _categoryItems = GetTypeB(resourceCollection).OrderBy(v => v.Type).Cast<ICollectionObject>().ToList();
+        _categoryItems.ForEach(v => v.CreateView());
 
         _groupTreeItems.ForEach(v => v.PropertyChanged += VOnPropertyChanged);
 
-        _collection2.ForEach(v => v.PropertyChanged += VOnPropertyChanged);
+        _categoryItems.ForEach(v => v.PropertyChanged += VOnPropertyChanged);
         await MaterializeViews();
     }
 
@@ -487,7 +487,7 @@ public class ResourceAuthVm : ChangeNotifier
     private async Task MaterializeViews()
     {
         await _groupTreeRoot.MaterializeViews(_groupTreeItems);
-        await _categoryTreeRoot.MaterializeViews(_collection2);
+        await _categoryTreeRoot.MaterializeViews(_categoryItems);
     }
 
     private void ProcessPropChange(List<Tuple<AuthTreeItemVm, string>> v)
@@ -626,7 +626,7 @@ public class ResourceAuthVm : ChangeNotifier
     private void UpdateChildSelection(bool state)
     {
         if (SelectedResourceTreeRoot == null) return;
-        var lst = SelectedResourceTreeRoot == _groupTreeRoot ? _groupTreeItems : _collection2;
+        var lst = SelectedResourceTreeRoot == _groupTreeRoot ? _groupTreeItems : _categoryItems;
         _skipUpdate = true;
         foreach (var item in lst)
         {
