@@ -302,13 +302,13 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
     {
         // ToDictionary throws on a duplicate Id; ProcessResources catches it and logs it.
         var resourceModels = models.ToDictionary(v => v.Id, v => v);
-        var tree1 = GetResourceTreeGroupItem(resourceGroupModel, resourceModels, _logger);
+        var groupTree = GetResourceTreeGroupItem(resourceGroupModel, resourceModels, _logger);
 
         // The previous lists are disposed before they are replaced.
         _groupTreeItems?.ForEach(v => v.Dispose());
-        _groupTreeItems = GetTypeA(tree1);
+        _groupTreeItems = GetTypeA(groupTree);
         // By this point its Items have already been copied into _groupTreeItems.
-        tree1?.Dispose(false);
+        groupTree?.Dispose(false);
         _groupTreeItems.ForEach(v => v.CreateView());
 
         _categoryItems?.ForEach(v => v.Dispose());
