@@ -509,7 +509,7 @@ internal class GatewayConfigVm : NavigationBaseVm<GatewayItemVm>
                     // no Application, the update is dropped.
                     Application.Current?.Dispatcher?.BeginInvoke(new Action(() =>
                     {
-                        var selectedId = (SelectedItem as GatewayItemVm)?.Id;
+                        var selectedId = SelectedItem?.Id;
                         Load(nvrs, devices);
                         var reloadedItem = ItemsCollection.FirstOrDefault(i => selectedId is not null && i.Id == selectedId);
                         if (reloadedItem is not null) SelectedItem = reloadedItem;
