@@ -28,7 +28,7 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices
     {
         readonly AdvancedSettingsVm _advancedSettingsVmDialogVm = new AdvancedSettingsVm();
         DeviceInfoVm[] _deviceInfoCol;
-        private DeviceInfoDetailVm SelectedDevInf;
+        private DeviceInfoDetailVm _selectedDeviceInfo;
         public DeviceInfoVm ClonedDeviceInfo;
         readonly ICameraAndDeviceService _cameraAndDeviceService;
         private readonly DialogVm? _dialogVm;
@@ -36,8 +36,8 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices
 
         public DeviceInfoDetailVm SelectedDeviceInfo
         {
-            get => SelectedDevInf;
-            set => SetProperty(ref SelectedDevInf, value);
+            get => _selectedDeviceInfo;
+            set => SetProperty(ref _selectedDeviceInfo, value);
         }
 
         bool nvrAvailable = false;
@@ -137,10 +137,10 @@ namespace Dravavik.Configuration.ViewModels.NetworkDevices.CamerasAndDevices
         /// </summary>
         private void ExecuteOverlaysCommand()
         {
-            if (!SelectedDevInf.EnabledOverlays)
+            if (!_selectedDeviceInfo.EnabledOverlays)
             {
-                SelectedDevInf.EnabledDateOverlay = false;
-                SelectedDevInf.EnabledDevNameOverlay = false;
+                _selectedDeviceInfo.EnabledDateOverlay = false;
+                _selectedDeviceInfo.EnabledDevNameOverlay = false;
             }
         }
 
