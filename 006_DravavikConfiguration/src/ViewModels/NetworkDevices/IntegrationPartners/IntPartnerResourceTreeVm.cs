@@ -550,9 +550,9 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
         }
     }
 
-    private static readonly Func<ResourceGroupModel, Dictionary<Guid, ResourceModel>, ResourceModel> ValidateResourceGroup = (v, lst) =>
+    private static readonly Func<ResourceGroupModel, Dictionary<Guid, ResourceModel>, ResourceModel> ValidateResourceGroup = (v, resourceModels) =>
     {
-        if (lst.TryGetValue(v.Id, out var resource) && ResourceHelper.IsValidGroupResource(v.Type))
+        if (resourceModels.TryGetValue(v.Id, out var resource) && ResourceHelper.IsValidGroupResource(v.Type))
         {
             return resource;
         }

@@ -523,10 +523,10 @@ public class ResourceAuthVm : ChangeNotifier
         }
     }
 
-    static readonly Func<ResourceGroupModel, Dictionary<Guid, ResourceModel>, ResourceModel> ValidateResourceGroup = (v, lst) =>
+    static readonly Func<ResourceGroupModel, Dictionary<Guid, ResourceModel>, ResourceModel> ValidateResourceGroup = (v, resourceModels) =>
     {
         ResourceModel resourceModel = null;
-        if (lst.TryGetValue(v.Id, out var rm) &&
+        if (resourceModels.TryGetValue(v.Id, out var rm) &&
             IsValidGroupResource(v.Type))
             resourceModel = rm;
         return resourceModel;
