@@ -29,7 +29,7 @@ namespace Dravavik.Configuration.ViewModels.Resources
         /// One group per display category (categories in order, items by name ignoring case); the
         /// playback-only categories are left to GetAdditionalResourceGroups.
         /// </summary>
-        public static List<ICollectionObject> GetTypeB(IEnumerable<ICollectionObject> collection, bool clearSelection)
+        public static List<ICollectionObject> GetCategoryTreeItems(IEnumerable<ICollectionObject> collection, bool clearSelection)
         {
             var objects = collection
                 .Where(v => !string.IsNullOrWhiteSpace(v?.DisplayCategory) && !v.ResourceType.IsSpecialGroupCategory())

@@ -215,7 +215,7 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
             .ToList<ICollectionObject>();
     }
 
-    private static List<ICollectionObject> GetTypeA(ResourceTreeGroupItem resourceTreeGroupItem)
+    private static List<ICollectionObject> GetGroupTreeItems(ResourceTreeGroupItem resourceTreeGroupItem)
     {
         var lst = new List<ICollectionObject>();
         resourceTreeGroupItem?.Items?.ForEach(x =>
@@ -234,7 +234,7 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
         return lst;
     }
 
-    private static List<ICollectionObject> GetTypeB(IEnumerable<ICollectionObject> collection)
+    private static List<ICollectionObject> GetCategoryTreeItems(IEnumerable<ICollectionObject> collection)
     {
         // Blank categories and special-group categories are left out; special groups are appended
         // separately by ToggleSpecialGroups.
@@ -306,13 +306,13 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
 
         // The previous lists are disposed before they are replaced.
         _groupTreeItems?.ForEach(v => v.Dispose());
-        _groupTreeItems = GetTypeA(groupTree);
+        _groupTreeItems = GetGroupTreeItems(groupTree);
         // By this point its Items have already been copied into _groupTreeItems.
         groupTree?.Dispose(false);
         _groupTreeItems.ForEach(v => v.CreateView());
 
         _categoryItems?.ForEach(v => v.Dispose());
-        _categoryItems = GetTypeB(resourceCollection);
+        _categoryItems = GetCategoryTreeItems(resourceCollection);
         _categoryItems.ForEach(v => v.CreateView());
 
         await VerifyShowInGroup();

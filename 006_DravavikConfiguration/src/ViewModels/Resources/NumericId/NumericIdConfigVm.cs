@@ -409,7 +409,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.NumericId
             // The previous top-level items are disposed before being replaced.
             _collection?.ForEach(v => v.Dispose());
 
-            _collection = ResourceTreeHelper.GetTypeB(resourceCollection, false);
+            _collection = ResourceTreeHelper.GetCategoryTreeItems(resourceCollection, false);
             _collection.ForEach(c => c.IsExpanded = IsExpanded);
             _collection.ForEach(v => v.CreateView());
 

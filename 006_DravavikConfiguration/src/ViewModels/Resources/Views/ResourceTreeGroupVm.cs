@@ -202,7 +202,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.Views
             _collection?.ForEach(k => k.Dispose());
             // Old grouped items are disposed before regrouping; each new top-level item must
             // create its view before it is materialized.
-            _collection = ResourceTreeHelper.GetTypeB(resourceCollection, true);
+            _collection = ResourceTreeHelper.GetCategoryTreeItems(resourceCollection, true);
             _collection.ForEach(k => k.CreateView());
             await VerifyShowInGroup();
         }

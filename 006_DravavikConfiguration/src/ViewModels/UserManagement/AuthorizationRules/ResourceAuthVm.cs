@@ -305,7 +305,7 @@ public class ResourceAuthVm : ChangeNotifier
         }).ToList();
     }
 
-    private static List<ICollectionObject> GetTypeA(AuthTreeGroupItem resourceTreeGroupItem)
+    private static List<ICollectionObject> GetGroupTreeItems(AuthTreeGroupItem resourceTreeGroupItem)
     {
         List<ICollectionObject> lst = [];
         resourceTreeGroupItem?.Items?.ForEach(x =>
@@ -324,7 +324,7 @@ public class ResourceAuthVm : ChangeNotifier
         return lst;
     }
 
-    private static List<AuthTreeGroupItem> GetTypeB(IEnumerable<ICollectionObject> collection)
+    private static List<AuthTreeGroupItem> GetCategoryTreeItems(IEnumerable<ICollectionObject> collection)
     {
         // Items without a display category are left out of the category view. Selection is cleared
         // on all the items kept.
@@ -367,12 +367,12 @@ public class ResourceAuthVm : ChangeNotifier
         _categoryItems?.ForEach(v => v.PropertyChanged -= VOnPropertyChanged);
 
         _groupTreeItems?.ForEach(v => v.Dispose());
-        _groupTreeItems = GetTypeA(newResItem);
+        _groupTreeItems = GetGroupTreeItems(newResItem);
         newResItem.Dispose(false);
         _groupTreeItems.ForEach(v => v.CreateView());
 
         _categoryItems?.ForEach(v => v.Dispose());
-        _categoryItems = GetTypeB(resourceCollection).OrderBy(v => v.Type).Cast<ICollectionObject>().ToList();
+        _categoryItems = GetCategoryTreeItems(resourceCollection).OrderBy(v => v.Type).Cast<ICollectionObject>().ToList();
         _categoryItems.ForEach(v => v.CreateView());
 
         _groupTreeItems.ForEach(v => v.PropertyChanged += VOnPropertyChanged);
@@ -550,7 +550,7 @@ public class ResourceAuthVm : ChangeNotifier
             });
             _authTreeItemVms.Clear();
             // Items are built in parallel. GetTreeItemVm locks the shared list, and the bag's
-            // order is unspecified; GetTypeB sorts afterwards.
+            // order is unspecified; GetCategoryTreeItems sorts afterwards.
             Parallel.ForEach(source, s =>
             {
                 var vm = GetResourceTreeItem(GetTreeItemVm(s), s, _logger, _resourceVmFactory);
