@@ -141,7 +141,7 @@ namespace Dravavik.Monitoring.ViewModels
             }
         }
 
-        protected override void L_OnSelection(object sender, GridVm e)
+        protected override void Layout_OnSelection(object sender, GridVm e)
         {
             // The layout change is sent only when the grid's selection is a monitor resource, but
             // the dialog is hidden either way.

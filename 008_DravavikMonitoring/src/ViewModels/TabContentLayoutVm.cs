@@ -150,7 +150,7 @@ namespace Dravavik.Monitoring.ViewModels
         public TabContentLayoutVm(IDialogService dialogService, IResourceService resourceService, IAuthZService authZService, IVmdcMonitoringService vmdcMonitoringService)
         {
             var overlayVm = new OverlayLayoutVm();
-            overlayVm.OnSelection += L_OnSelection;
+            overlayVm.OnSelection += Layout_OnSelection;
             _dialogVm = new DialogVm() { Margin = new Thickness(250, 150, 250, 100), Width = double.NaN, Height = double.NaN, Content = overlayVm, CancelCommand = overlayVm.CancelCommand };
             _logger = _loggerFactory.GetSystemLogger(ModuleName);
             _auditLogger = _loggerFactory.GetAuditLogger(LoggerCategory.MonitoringLogger);
@@ -425,7 +425,7 @@ namespace Dravavik.Monitoring.ViewModels
 
         internal void ChangeLayoutForAlarmMonitor(string layout)
         {
-            L_OnSelection(null, new GridVm
+            Layout_OnSelection(null, new GridVm
             {
                 TemplateKey = VmdcVmsRescuer.GetLayoutType(layout)
             });
@@ -486,7 +486,7 @@ namespace Dravavik.Monitoring.ViewModels
                     resourceContainerVm.SetMinMaxLayout();
                     return;
                 }
-                L_OnSelection(null, new GridVm
+                Layout_OnSelection(null, new GridVm
                 {
                     TemplateKey = c.LayoutKey,
                     Tag = Tag
@@ -498,7 +498,7 @@ namespace Dravavik.Monitoring.ViewModels
                 TemplateKey = c.LayoutKey,
                 Tag = Tag
             };
-            L_OnSelection(null, gridVm);
+            Layout_OnSelection(null, gridVm);
         }
 
         protected void HideDialog()
@@ -506,7 +506,7 @@ namespace Dravavik.Monitoring.ViewModels
             HideDialog(_dialogVm);
         }
 
-        protected virtual async void L_OnSelection(object sender, GridVm e)
+        protected virtual async void Layout_OnSelection(object sender, GridVm e)
         {
             try
             {
@@ -1008,7 +1008,7 @@ namespace Dravavik.Monitoring.ViewModels
                         TemplateKey = payload.LayoutId,
                         Tag = Tag
                     };
-                    L_OnSelection(null, gridVm);
+                    Layout_OnSelection(null, gridVm);
                     break;
                 case VmdcCommands.ResourceDropped:
                     HandleResourceDrop(vmdcMessage);

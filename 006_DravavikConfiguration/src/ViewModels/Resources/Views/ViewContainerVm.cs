@@ -66,7 +66,7 @@ public class ViewContainerVm : ChangeNotifier
 
         var olVm = new OverlayLayoutVm();
 
-        olVm.OnSelection += L_OnSelection;
+        olVm.OnSelection += Layout_OnSelection;
         _dialogVm = new DialogVm { Margin = new Thickness(250, 150, 250, 100), Width = double.NaN,
             Height = double.NaN, Content = olVm, CancelCommand = olVm.CancelCommand};
         _errorsAreCollective = false;
@@ -364,7 +364,7 @@ public class ViewContainerVm : ChangeNotifier
         IsLoaded = false;
     }
 
-    protected virtual void L_OnSelection(object? sender, GridVm? e)
+    protected virtual void Layout_OnSelection(object? sender, GridVm? e)
     {
         if (e != null)
         {
