@@ -2,6 +2,7 @@ using System.Linq;
 using Prism.Commands;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Common.Models;
+using Dravavik.Common.Models.Alarms;
 using Action = Dravavik.Common.Models.Action;
 
 namespace Dravavik.Alarms.ViewModels
@@ -30,10 +31,10 @@ namespace Dravavik.Alarms.ViewModels
             {
                 // Each flag is set only when a step with that fixed id is present; step order and
                 // duplicates make no difference.
-                IsAckMandatory = _action.Steps.Any(v => v.Id == Dravavik.Common.Models.Alarms.AlarmConstants.AckMandatoryId);
-                IsCommentMandatory = _action.Steps.Any(v => v.Id == Dravavik.Common.Models.Alarms.AlarmConstants.CommentMandatoryId);
-                CanShowNextAction = _action.Steps.Any(v => v.Id == Dravavik.Common.Models.Alarms.AlarmConstants.CanShowNextActionId);
-                IsAttachmentAllowed = _action.Steps.Any(v => v.Id == Dravavik.Common.Models.Alarms.AlarmConstants.AttachmentAllowedId);
+                IsAckMandatory = _action.Steps.Any(v => v.Id == AlarmConstants.AckMandatoryId);
+                IsCommentMandatory = _action.Steps.Any(v => v.Id == AlarmConstants.CommentMandatoryId);
+                CanShowNextAction = _action.Steps.Any(v => v.Id == AlarmConstants.CanShowNextActionId);
+                IsAttachmentAllowed = _action.Steps.Any(v => v.Id == AlarmConstants.AttachmentAllowedId);
             }
             // Only the first attached document is shown; with none, the file fields stay null.
             var file = _action.Documents?.FirstOrDefault();

@@ -4,6 +4,7 @@ using Prism.Navigation;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Models;
 using Dravavik.Common.Models.App;
+using Dravavik.Common.Models.Enums;
 using Dravavik.Common.Models.Notifications;
 using Dravavik.Common.Models.Partners;
 using Dravavik.Common.Models.Resources;
@@ -474,7 +475,7 @@ internal class PartnersItemVm : ChangeNotifier, INavigationalItem
             if(_partnerResourcesVm.VaxTreeVm != null)
             {
                 ObservableCollection<ResourceItem> vaxResources = _partnerResourcesVm.VaxTreeVm.GetVaxResources();
-                CanRefresh = vaxResources?.Any(i => i.IsSelected && i.SourceType == Dravavik.Common.Models.Enums.SourceType.Door) ?? false;
+                CanRefresh = vaxResources?.Any(i => i.IsSelected && i.SourceType == SourceType.Door) ?? false;
             }
             else
             {
