@@ -372,7 +372,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
             LoadScheduleList();
 
             var schedules = _scheduleManager.Schedules;
-            ScheduleInfo = schedules.FirstOrDefault((v) => v.Id == "10000000-0000-0000-0000-000000000001");
+            ScheduleInfo = schedules.FirstOrDefault((v) => v.Id == ScheduleManager.SelectScheduleId);
             RecordingModeList = ["Event", "Continuous", "Continuous & event"];
 
             RecordingMode = "Continuous";
@@ -659,7 +659,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
         /// </summary>
         private void ValidateError()
         {
-            var notSelectedSchedule = ScheduleInfo == null || ScheduleInfo.Id == "10000000-0000-0000-0000-000000000001";
+            var notSelectedSchedule = ScheduleInfo == null || ScheduleInfo.Id == ScheduleManager.SelectScheduleId;
 
             var requireNoRecordingConditions = RecordingMode != "Continuous" && RecordingConditions.Count == 0;
             SetError(notSelectedSchedule || requireNoRecordingConditions, false);

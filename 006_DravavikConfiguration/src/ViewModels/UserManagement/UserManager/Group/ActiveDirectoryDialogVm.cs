@@ -10,6 +10,7 @@ using Dravavik.Common.UI.Helpers;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
+using Dravavik.Configuration.ViewModels.UserManagement.Authentication;
 using System.Collections.ObjectModel;
 
 namespace Dravavik.Configuration.ViewModels.UserManagement.UserManager.Group;
@@ -145,7 +146,7 @@ public class ActiveDirectoryDialogVm : LocaleVm
             {
                 Name = v.Name,
                 Description = v.Description,
-                AuthenticationServiceId = "00000000-0000-0000-0000-000000000002"
+                AuthenticationServiceId = AuthConfigVm.ActiveDirectoryAuthId
             })
             .ToList();
     }

@@ -4,6 +4,7 @@ using System.Linq;
 using Prism.Commands;
 using Dravavik.Common.UI.Helpers;
 using Dravavik.Configuration.Models;
+using Dravavik.Configuration.ViewModels.UserManagement.Authentication;
 using Dravavik.Configuration.ViewModels.UserManagement.UserManager.User;
 
 namespace Dravavik.Configuration.ViewModels.UserManagement.UserManager.Group;
@@ -137,7 +138,7 @@ public class GroupDetailsVm : ChangeNotifier
             Id = _clonedActiveDirUserGroupVm.Id,
             Name = Name,
             Description = Description,
-            AuthenticationServiceId = "00000000-0000-0000-0000-000000000002",
+            AuthenticationServiceId = AuthConfigVm.ActiveDirectoryAuthId,
             AuthorizationRoleIds = AssignedAuthRoleList?.Select(item => item.Id.ToString()).ToList()
         };
 
