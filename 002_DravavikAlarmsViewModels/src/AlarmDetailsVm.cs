@@ -20,6 +20,7 @@ using Dravavik.Common.Models.Enums;
 using Dravavik.Common.Models.Notifications;
 using Dravavik.Common.Models.Resources;
 using Dravavik.Common.UI.Contracts;
+using Dravavik.Common.UI.Enums;
 using Dravavik.Common.UI.Helpers;
 using Dravavik.Common.UI.ViewModels;
 using Action = Dravavik.Common.Models.Action;
@@ -971,7 +972,7 @@ public class AlarmDetailsVm : LocaleVm
                     var addInfoQuery = new AlarmAdditionalInfoQuery
                     {
                         Ids = AlarmHistory.AlarmID.ToString(),
-                        InputType = 1
+                        InputType = AlarmAdditionalInfoInputType.Event
                     };
 
                     var result = await _alarmService.GetAdditionInformation(addInfoQuery);

@@ -5,7 +5,7 @@ namespace Dravavik.Common.UI.Enums;
 /// </summary>
 public static class AlarmAdditionalInfoInputType
 {
-    /// <summary>Alarm and event ids (the alarm details and search results send 1).</summary>
+    /// <summary>Alarm and event ids.</summary>
     public const int Event = 1;
 
     /// <summary>Access-control (VAX door) event ids.</summary>

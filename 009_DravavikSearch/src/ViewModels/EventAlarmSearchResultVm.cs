@@ -21,6 +21,7 @@ using Dravavik.Common.Models.Enums;
 using Dravavik.Common.Models.Resources;
 using Dravavik.Common.Models.Search;
 using Dravavik.Common.UI.Contracts;
+using Dravavik.Common.UI.Enums;
 using Dravavik.Common.UI.Helpers;
 using Dravavik.Common.UI.ViewModels;
 using Dravavik.Search.Helpers;
@@ -581,7 +582,7 @@ public class EventAlarmSearchResultVm : ModuleVmBase
             var alarmAdditionalInfoQuery = new AlarmAdditionalInfoQuery
             {
                 Ids       = alarmId,
-                InputType = 1
+                InputType = AlarmAdditionalInfoInputType.Event
             };
             var result = await _alarmService.GetAdditionInformation(alarmAdditionalInfoQuery);
             AlarmAdditionalInfo = result is { Length: > 0 } ? result[0] : null;
