@@ -60,7 +60,7 @@ public class NVRInfoVm : DeviceInfoVm
         set => SetProperty(ref _groupName, value);
     }
 
-    public new RedundantType RedundantType { get; set; }
+    public RedundantType RedundantType { get; set; }
     private bool _isSelected;
     public bool IsSelected {
         get => _isSelected;

@@ -142,7 +142,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
         /// Changes are judged against the values captured here. NumericId itself is not tracked,
         /// only its display form.
         /// </summary>
-        public new void RegisterProps()
+        public void RegisterProps()
         {
             TrackErrors = true;
 
