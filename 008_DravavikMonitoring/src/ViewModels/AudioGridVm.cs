@@ -129,7 +129,7 @@ public class AudioGridVm : GridVm, IPersistenceAware<AudioGridVmState>
     {
         var vm = base.GetResourceContainerVm();
         vm.RemoveCommand = RemoveAudioCommand;
-        vm.CanSwap = WhenBothAreAudio_Or_TargetIsNull;
+        vm.CanSwap = WhenBothAreAudio;
         vm.Tag = typeof(AudioResourceVm);
         vm.EmptyPlaceholderText = "Drag and drop your mic here";
         return vm;
@@ -235,6 +235,6 @@ public class AudioGridVm : GridVm, IPersistenceAware<AudioGridVmState>
     /// Swapping is allowed only between tiles with the same non-null Tag, which this grid sets to
     /// the audio type.
     /// </summary>
-    private bool WhenBothAreAudio_Or_TargetIsNull(ResourceContainerVm player1, ResourceContainerVm player2) =>
+    private bool WhenBothAreAudio(ResourceContainerVm player1, ResourceContainerVm player2) =>
         player1.Tag != null && player2.Tag != null && player1.Tag == player2.Tag;
 }

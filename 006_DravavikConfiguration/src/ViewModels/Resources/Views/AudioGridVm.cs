@@ -74,13 +74,13 @@ namespace Dravavik.Configuration.ViewModels.Resources.Views
         {
             var containerVm = base.GetResourceContainerVm();
             containerVm.RemoveCommand = RemoveAudioCommand;
-            containerVm.CanSwap = WhenBothAreAudio_Or_TargetIsNull;
+            containerVm.CanSwap = WhenBothAreAudio;
             containerVm.Tag = typeof(ConfigAudioResourceVm);
             containerVm.EmptyPlaceholderText = "Drag and drop your mic here";
             return containerVm;
         }
 
-        private static bool WhenBothAreAudio_Or_TargetIsNull(ResourceContainerVm player1, ResourceContainerVm player2)
+        private static bool WhenBothAreAudio(ResourceContainerVm player1, ResourceContainerVm player2)
         {
             // Swapping is allowed only when both containers carry a non-null Tag and it is the
             // same one. Every container built here gets typeof(ConfigAudioResourceVm), so audio
