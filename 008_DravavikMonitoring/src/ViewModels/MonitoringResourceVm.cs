@@ -61,11 +61,11 @@ public class MonitoringResourceVm : ModuleVmBase {
 	/// <summary>Internal lifetime of property allCollectionObjects</summary>
 	private List<ICollectionObject> _allCollectionObjects;
 
-	/// <summary>Internal lifetime of property groupItems</summary>
-	private List<ICollectionObject> _groupItems;
+	/// <summary>Internal lifetime of property groupTreeItems</summary>
+	private List<ICollectionObject> _groupTreeItems;
 
-	/// <summary>Internal lifetime of property categoryItems</summary>
-	private List<ICollectionObject> _categoryItems;
+	/// <summary>Internal lifetime of property categoryTreeItems</summary>
+	private List<ICollectionObject> _categoryTreeItems;
 	private string _filterText = string.Empty;
 
 	/// <summary>Internal lifetime of property index</summary>
@@ -387,8 +387,8 @@ public class MonitoringResourceVm : ModuleVmBase {
 
 	/// <summary>Assign view.</summary>
 	private void AssignView() {
-		// ShowInGroup false shows _groupTreeRoot, built from _groupItems (resource groups). True shows
-		// _categoryTreeRoot, built from _categoryItems (display categories).
+		// ShowInGroup false shows _groupTreeRoot, built from _groupTreeItems (resource groups). True shows
+		// _categoryTreeRoot, built from _categoryTreeItems (display categories).
 		SelectedResourceTreeRoot = !_showInGroup ? _groupTreeRoot : _categoryTreeRoot;
 
 		HideProgressSpinner();
@@ -405,17 +405,17 @@ public class MonitoringResourceVm : ModuleVmBase {
 		ResourceTreeGroupItem treeGroupItem =
 			GetResourceTreeGroupItem(resourceGroupModel, resourceModels, _logger);
 
-		_groupItems?.ForEach(v => v.Dispose());
-		_groupItems = GetGroupTreeItems(treeGroupItem);
+		_groupTreeItems?.ForEach(v => v.Dispose());
+		_groupTreeItems = GetGroupTreeItems(treeGroupItem);
 
-		// The root wrapper only collected the top-level items, which now live in _groupItems.
+		// The root wrapper only collected the top-level items, which now live in _groupTreeItems.
 		treeGroupItem?.Dispose(false);
 
-		_groupItems.ForEach(v => v.CreateView());
+		_groupTreeItems.ForEach(v => v.CreateView());
 
-		_categoryItems?.ForEach(v => v.Dispose());
-		_categoryItems = GetCategoryTreeItems(resourceCollection);
-		_categoryItems.ForEach(v => v.CreateView());
+		_categoryTreeItems?.ForEach(v => v.Dispose());
+		_categoryTreeItems = GetCategoryTreeItems(resourceCollection);
+		_categoryTreeItems.ForEach(v => v.CreateView());
 
 		await VerifyShowInGroup();
 
@@ -485,11 +485,11 @@ public class MonitoringResourceVm : ModuleVmBase {
 		_allCollectionObjects = null;
 
 		_ = Task.Run(() => {
-			_groupItems?.ForEach(v => v.Dispose());
-			_groupItems = null;
+			_groupTreeItems?.ForEach(v => v.Dispose());
+			_groupTreeItems = null;
 
-			_categoryItems?.ForEach(v => v.Dispose());
-			_categoryItems = null;
+			_categoryTreeItems?.ForEach(v => v.Dispose());
+			_categoryTreeItems = null;
 		});
 
 		// A new settings subscription is created at the next login.
@@ -564,8 +564,8 @@ public class MonitoringResourceVm : ModuleVmBase {
 	
 	
 	private async Task MaterializeViews() {
-		await _groupTreeRoot.MaterializeViews(_groupItems);
-		await _categoryTreeRoot.MaterializeViews(_categoryItems);
+		await _groupTreeRoot.MaterializeViews(_groupTreeItems);
+		await _categoryTreeRoot.MaterializeViews(_categoryTreeItems);
 	}
 
 	/// <summary>Process resources.</summary>
@@ -632,18 +632,18 @@ public class MonitoringResourceVm : ModuleVmBase {
 		_showPlaybackChannels = considerSpecialGroups;
 
 		if (considerSpecialGroups) {
-			// An artificial group in _groupItems marks that the special groups are attached. This
+			// An artificial group in _groupTreeItems marks that the special groups are attached. This
 			// keeps them from being added twice or removed when absent. The same group objects go
 			// into both collections.
-			if (!_groupItems.Any(v => v is ResourceTreeGroupItem {
+			if (!_groupTreeItems.Any(v => v is ResourceTreeGroupItem {
 				    IsArtificialGroup: true
 			    })) {
 				_specialGroups = GetAdditionalResourceGroups(_allCollectionObjects);
 
 				_specialGroups.ForEach(v => v.CreateView());
 
-				_groupItems.AddRange(_specialGroups);
-				_categoryItems.AddRange(_specialGroups);
+				_groupTreeItems.AddRange(_specialGroups);
+				_categoryTreeItems.AddRange(_specialGroups);
 
 				await MaterializeViews();
 
@@ -651,12 +651,12 @@ public class MonitoringResourceVm : ModuleVmBase {
 			}
 		}
 		else {
-			if (_groupItems.Any(v => v is ResourceTreeGroupItem {
+			if (_groupTreeItems.Any(v => v is ResourceTreeGroupItem {
 				    IsArtificialGroup: true
 			    })) {
 				_specialGroups.ForEach(v => v.Dispose(false));
-				DynamicData.ListEx.Remove(_groupItems, _specialGroups);
-				DynamicData.ListEx.Remove(_categoryItems, _specialGroups);
+				DynamicData.ListEx.Remove(_groupTreeItems, _specialGroups);
+				DynamicData.ListEx.Remove(_categoryTreeItems, _specialGroups);
 
 				await MaterializeViews();
 

@@ -311,9 +311,9 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
         groupTree?.Dispose(false);
         _groupTreeItems.ForEach(v => v.CreateView());
 
-        _categoryItems?.ForEach(v => v.Dispose());
-        _categoryItems = GetCategoryTreeItems(resourceCollection);
-        _categoryItems.ForEach(v => v.CreateView());
+        _categoryTreeItems?.ForEach(v => v.Dispose());
+        _categoryTreeItems = GetCategoryTreeItems(resourceCollection);
+        _categoryTreeItems.ForEach(v => v.CreateView());
 
         await VerifyShowInGroup();
     }
@@ -438,7 +438,7 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
     private async Task MaterializeViews()
     {
         await _groupTreeRoot.MaterializeViews(_groupTreeItems);
-        await _categoryTreeRoot.MaterializeViews(_categoryItems);
+        await _categoryTreeRoot.MaterializeViews(_categoryTreeItems);
     }
 
     private async void ProcessResources(IReadOnlyList<ResourceModel>? resourceModels, ResourceGroupModel resourceGroupModel)
@@ -517,7 +517,7 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
                 _specialGroups = GetAdditionalResourceGroups(_allCollectionObjects);
                 _specialGroups.ForEach(v => v.CreateView());
                 _groupTreeItems.AddRange(_specialGroups);
-                _categoryItems.AddRange(_specialGroups);
+                _categoryTreeItems.AddRange(_specialGroups);
                 await MaterializeViews();
                 return true;
             }
@@ -531,7 +531,7 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
             {
                 _specialGroups.ForEach(v => v.Dispose(false));
                 _groupTreeItems.Remove(_specialGroups);
-                _categoryItems.Remove(_specialGroups);
+                _categoryTreeItems.Remove(_specialGroups);
                 await MaterializeViews();
                 return true;
             }
@@ -573,7 +573,7 @@ public class IntPartnerResourceTreeVm : ChangeNotifier
     private readonly IResourceVmFactory _resourceVmFactory;
     private List<ICollectionObject> _allCollectionObjects;
     private List<ICollectionObject> _groupTreeItems;
-    private List<ICollectionObject> _categoryItems;
+    private List<ICollectionObject> _categoryTreeItems;
     private DelegateCommand _clearFilterTextCommand;
     private string _filterText = string.Empty;
     private int _index;

@@ -19,7 +19,7 @@ namespace Dravavik.Configuration.ViewModels.UserManagement.AuthorizationRules;
 /// <summary>
 /// Holds two prebuilt trees over the same per-device items: the resource-group hierarchy
 /// (_groupTreeRoot, _groupTreeItems) and a flat grouping by display category (_categoryTreeRoot,
-/// _categoryItems). ShowInGroup chooses which one is shown.
+/// _categoryTreeItems). ShowInGroup chooses which one is shown.
 /// </summary>
 public class ResourceAuthVm : ChangeNotifier
 {
@@ -34,7 +34,7 @@ public class ResourceAuthVm : ChangeNotifier
     private bool _allSelected;
 
     private List<ICollectionObject> _groupTreeItems;
-    private List<ICollectionObject> _categoryItems;
+    private List<ICollectionObject> _categoryTreeItems;
 
     private CompositeDisposable _disposables = [];
     private string _filterText = Empty;
@@ -364,20 +364,20 @@ public class ResourceAuthVm : ChangeNotifier
 
         // reset the data binding
         _groupTreeItems?.ForEach(v => v.PropertyChanged -= VOnPropertyChanged);
-        _categoryItems?.ForEach(v => v.PropertyChanged -= VOnPropertyChanged);
+        _categoryTreeItems?.ForEach(v => v.PropertyChanged -= VOnPropertyChanged);
 
         _groupTreeItems?.ForEach(v => v.Dispose());
         _groupTreeItems = GetGroupTreeItems(newResItem);
         newResItem.Dispose(false);
         _groupTreeItems.ForEach(v => v.CreateView());
 
-        _categoryItems?.ForEach(v => v.Dispose());
-        _categoryItems = GetCategoryTreeItems(resourceCollection).OrderBy(v => v.Type).Cast<ICollectionObject>().ToList();
-        _categoryItems.ForEach(v => v.CreateView());
+        _categoryTreeItems?.ForEach(v => v.Dispose());
+        _categoryTreeItems = GetCategoryTreeItems(resourceCollection).OrderBy(v => v.Type).Cast<ICollectionObject>().ToList();
+        _categoryTreeItems.ForEach(v => v.CreateView());
 
         _groupTreeItems.ForEach(v => v.PropertyChanged += VOnPropertyChanged);
 
-        _categoryItems.ForEach(v => v.PropertyChanged += VOnPropertyChanged);
+        _categoryTreeItems.ForEach(v => v.PropertyChanged += VOnPropertyChanged);
         await MaterializeViews();
     }
 
@@ -487,7 +487,7 @@ public class ResourceAuthVm : ChangeNotifier
     private async Task MaterializeViews()
     {
         await _groupTreeRoot.MaterializeViews(_groupTreeItems);
-        await _categoryTreeRoot.MaterializeViews(_categoryItems);
+        await _categoryTreeRoot.MaterializeViews(_categoryTreeItems);
     }
 
     private void ProcessPropChange(List<Tuple<AuthTreeItemVm, string>> v)
@@ -626,7 +626,7 @@ public class ResourceAuthVm : ChangeNotifier
     private void UpdateChildSelection(bool state)
     {
         if (SelectedResourceTreeRoot == null) return;
-        var lst = SelectedResourceTreeRoot == _groupTreeRoot ? _groupTreeItems : _categoryItems;
+        var lst = SelectedResourceTreeRoot == _groupTreeRoot ? _groupTreeItems : _categoryTreeItems;
         _skipUpdate = true;
         foreach (var item in lst)
         {
