@@ -29,7 +29,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.Views
 
         readonly Subject<object> _deleteMrvmRequestStream = new Subject<object>();
         IDisposable _disposable;
-        IDisposable _deletePrevSubscription;
+        IDisposable _deletePrevRequestSubscription;
 
         Subject<object> _deletePrevRequestStream;
         /// <summary>
@@ -104,13 +104,13 @@ namespace Dravavik.Configuration.ViewModels.Resources.Views
 
                         // after the usage, the reference to PreviousResourceContainerVmCollection must be removed
                         //
-                        if (_deletePrevSubscription == null)
+                        if (_deletePrevRequestSubscription == null)
                         {
 
                             _deletePrevRequestStream = new Subject<object>();
                             // Throttled by one second so that a burst of indexer reads leads to a
                             // single cleanup, run after the last read.
-                            _deletePrevSubscription = _deletePrevRequestStream
+                            _deletePrevRequestSubscription = _deletePrevRequestStream
                                 .ObserveOn(System.Reactive.Concurrency.Scheduler.Default)
                                 .Throttle(TimeSpan.FromSeconds(1))
                                 .Subscribe(_ =>
@@ -120,8 +120,8 @@ namespace Dravavik.Configuration.ViewModels.Resources.Views
                                      _deletePrevRequestStream.Dispose();
                                      _deletePrevRequestStream = null;
 
-                                     _deletePrevSubscription?.Dispose();
-                                     _deletePrevSubscription = null;
+                                     _deletePrevRequestSubscription?.Dispose();
+                                     _deletePrevRequestSubscription = null;
 
                                      // Registers the moved containers again once the previous ones
                                      // are gone.
