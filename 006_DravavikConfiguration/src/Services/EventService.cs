@@ -146,7 +146,6 @@ namespace Dravavik.Configuration.Services
         /// </summary>
         private static List<IEventItem> RemoveEvents(IList<IEventItem> eventList, List<string> events)
         {
-            // Holds the items that survive the filter.
             var keptItems = eventList.Where(v => !events.Any(k => v.EventDisplayText == k)).ToList();
             keptItems.ForEach(e =>
             {
