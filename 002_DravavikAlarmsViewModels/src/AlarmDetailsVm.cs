@@ -732,9 +732,8 @@ public class AlarmDetailsVm : LocaleVm
             vidResVm.ShowMasksCommand = null;
             vidResVm.PlaybackModeCommand = null;
             vidResVm.ShowVideoInfoCommand = null;
-            // AlarmExtraData[0] is indexed directly, so an empty list throws here rather than
-            // falling back to live.
-            if (AlarmHistory?.AlarmExtraData[0]?.VideoMode == VideoModeType.PLAYBACK)
+            // An empty AlarmExtraData list counts as no playback mode.
+            if (AlarmHistory?.AlarmExtraData.FirstOrDefault()?.VideoMode == VideoModeType.PLAYBACK)
             {
                 var startDateTime = AlarmHistory.AlarmStartDate;
                 var preAlarmPlayback = AlarmHistory?.AlarmExtraData[0]?.PreAlarmPlayback ?? 0;
@@ -797,7 +796,7 @@ public class AlarmDetailsVm : LocaleVm
 
             audResVm.ConfigurationCommand = null;
             audResVm.MuteVolumeCommand = null;
-            if (AlarmHistory?.AlarmExtraData[0]?.VideoMode == VideoModeType.PLAYBACK)
+            if (AlarmHistory?.AlarmExtraData.FirstOrDefault()?.VideoMode == VideoModeType.PLAYBACK)
             {
                 var startDateTime = AlarmHistory.AlarmStartDate;
                 var preAlarmPlayback = AlarmHistory?.AlarmExtraData[0]?.PreAlarmPlayback ?? 0;
