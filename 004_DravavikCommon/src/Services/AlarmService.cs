@@ -141,8 +141,8 @@ namespace Dravavik.Common.Services
         public async Task<AlarmDetailsPayload> GetAlarmDetails(string queryId)
         {
             const string url = "/AppServer/api/v1/alarm-details";
-            // The queryId argument is not sent; the request body is empty.
-            return await _webApiClient.PostAsync<AlarmDetailsPayload>(url, CancellationToken.None).ConfigureAwait(false);
+            // The queryId goes as the request body.
+            return await _webApiClient.PostAsync<AlarmDetailsPayload, string>(url, queryId, CancellationToken.None, false).ConfigureAwait(false);
         }
 
         public async Task<AlarmAdditionalInfo[]> GetAdditionInformation(AlarmAdditionalInfoQuery query)

@@ -32,4 +32,17 @@ public class AlarmServiceTests
         var alarms = await service.CachedAlarms.FirstAsync();
         Assert.Equal([kept.ToString()], alarms.Select(a => a.Id));
     }
+
+    [Fact]
+    public async Task AlarmDetailsSendTheQueryId()
+    {
+        object[] sent = null;
+        var service = new AlarmService(
+            Fake<IWebApiClient>.With(new() { [nameof(IWebApiClient.PostAsync)] = args => { sent = args; return null; } }),
+            Fake<INotificationService>.Create().Service);
+
+        await service.GetAlarmDetails("query-7");
+
+        Assert.Contains("query-7", sent);
+    }
 }
