@@ -233,7 +233,7 @@ namespace Dravavik.Bootstrapper.ViewModels
 		}
 
 		/// <summary>
-		/// async void: callers do not wait for the save, and any exception from it is dropped.
+		/// async void: callers do not wait for the save, and any exception from it is logged.
 		/// </summary>
 		private async void SaveAllUserSettings()
 		{
@@ -244,8 +244,9 @@ namespace Dravavik.Bootstrapper.ViewModels
 					await this._userSettingsService.SaveUserSettings();
 				}
 			}
-			catch (Exception)
+			catch (Exception e)
 			{
+				_loggerFactory.GetSystemLogger(Common.Modules.ShellModule).Error("Saving user settings failed...", e);
 			}
 		}
 	}
