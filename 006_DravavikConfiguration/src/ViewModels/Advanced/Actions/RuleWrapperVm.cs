@@ -183,7 +183,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Actions
                 if (condition?.Length > 4)
                 {
                     filter.ConditionOn = (condition[0]);
-                    filter.Operator = condition[1].Contains("Contains") ? Operator.DoesNotContain : Enum.Parse<Operator>(condition[1]);
+                    filter.Operator = condition[1].Contains("Contains") ? Operator.Contains : Enum.Parse<Operator>(condition[1]);
                     filter.NameDisplayText = SelectedRule.DisplayText;
                     filter.SelectedRuleDisplayText = condition[3];
                     filter.SelectedValueDisplayText = condition[4];
