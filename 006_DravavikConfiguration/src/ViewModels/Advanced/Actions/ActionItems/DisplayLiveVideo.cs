@@ -254,6 +254,9 @@ namespace Dravavik.Configuration.ViewModels.Advanced.Actions.ActionItems
                 _priority = action.Data.Priotiry;
                 Targets = action.Data.Targets;
             }
+            // Cleared so the monitor callback restores the stored tile even when the stored monitor
+            // is already selected, as on Reset.
+            _selectedMonitorId = null;
             SelectedMonitorId = _action != null ? MonitorIdList.FirstOrDefault(v => v.Value == _action.Data?.MonitorId) ??
                     MonitorIdList.FirstOrDefault() : MonitorIdList.FirstOrDefault();
             // A saved action uses SourceIds when it has one. When SourceIds is null, it falls back

@@ -229,6 +229,8 @@ public class OpenWebPage : ActionItemBase
             _action == null ? 
                 ResourceModelList.FirstOrDefault() :
                  ResourceModelList.FirstOrDefault(v => v.Value == _action.Data.SourceId);
+        // Cleared so the monitor callback runs even when the stored monitor is already selected.
+        _selectedMonitorId = null;
         SelectedMonitorId = action != null ?
              MonitorIdList.FirstOrDefault(v=>v.Value == _action.Data?.MonitorId) ??
              MonitorIdList.FirstOrDefault() : MonitorIdList.FirstOrDefault();
