@@ -235,7 +235,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.Procedures
                 return;
             }
 
-            // Without a target action this stays -1 and becomes 0 (front) when any action remains.
+            // Without a target action this is -1 and becomes 0 (front).
             var newLocationIndex = -1;
             if (draggableResource.MetaInfo is ActionItemVm actionItemVm)
             {
@@ -249,8 +249,8 @@ namespace Dravavik.Configuration.ViewModels.Resources.Procedures
             ProcedureActionVms.Remove(sourceItemVm);
 
             // The index is taken before removal. It is only incremented while it still fits the
-            // shortened list, so Insert never gets an index past Count.
-            if (newLocationIndex + 1 < ProcedureActionVms.Count)
+            // shortened list, or from -1, so Insert never gets an index outside 0 to Count.
+            if (newLocationIndex < 0 || newLocationIndex + 1 < ProcedureActionVms.Count)
             {
                 newLocationIndex++;
             }
