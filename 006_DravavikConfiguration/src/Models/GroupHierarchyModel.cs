@@ -57,7 +57,7 @@ public class GroupHierarchyModel : GroupHierarchyModelBase
     /// <summary>
     /// Gets or sets the children of this resource group.
     /// </summary>
-    public GroupHierarchyModelBase Children { get; set; }
+    public List<GroupHierarchyModel> Children { get; set; }
 
     /// <summary>
     /// Gets or sets a flag indicating whether the node has updates.

@@ -3,6 +3,7 @@ using Dravavik.Common.UI.Helpers;
 using Dravavik.Configuration.Models;
 using Dravavik.Configuration.ViewModels.Advanced.GroupsHierarchy;
 using Dravavik.Configuration.ViewModels.Common;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace Dravavik.Tests.Configuration;
@@ -69,5 +70,15 @@ public class AdvancedHierarchyTests
         Assert.Equal(first.GroupHierarchyModel.Id, deleted.Id);
         Assert.Equal(0, second.Order);
         Assert.DoesNotContain(root.GetModel() ?? [], m => m.OperationType == GroupOperationType.Delete);
+    }
+
+    [Fact]
+    public void NestedTreeNodeReadsSeveralChildren()
+    {
+        var root = JsonConvert.DeserializeObject<GroupHierarchyModel>(
+            """{"Name":"root","Children":[{"Name":"a","Children":[{"Name":"a1"}]},{"Name":"b"}]}""");
+
+        Assert.Equal(["a", "b"], root.Children.Select(c => c.Name));
+        Assert.Equal("a1", Assert.Single(root.Children[0].Children).Name);
     }
 }
