@@ -176,7 +176,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.ExternalEvents
                 Description = v.Description;
                 // Parsing falls back to Http when the stored transport type is null or doesn't
                 // parse. The setter also recomputes IsHttpSelected and the path error.
-                SelectedTransportType = Enum.TryParse(v.TransportType?.ToUpperInvariant(), out StreamingProtocol protocol) ? protocol : (SelectedTransportType = StreamingProtocol.HTTP);
+                SelectedTransportType = Enum.TryParse(v.TransportType, true, out StreamingProtocol protocol) ? protocol : (SelectedTransportType = StreamingProtocol.HTTP);
                 SelectedMessageType = v.MessageType;
                 MessageFormat = v.MessageFormat;
                 Port = v.Port;
