@@ -22,4 +22,14 @@ public class SystemAndExternalEventsTests
         Assert.Equal(StreamingProtocol.WebSocket, detail.SelectedTransportType);
         Assert.Equal("WebSocket", detail.GetModel().TransportType);
     }
+
+    [Fact]
+    public void EditedPathOfASavedListenerGoesIntoTheUpdate()
+    {
+        var detail = Listener("HTTP", "events");
+
+        detail.HttpUrlExtention = "doors";
+
+        Assert.Equal("doors", detail.GetModel().HttpUrlExtension);
+    }
 }

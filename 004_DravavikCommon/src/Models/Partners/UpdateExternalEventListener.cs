@@ -1,8 +1,7 @@
 namespace Dravavik.Common.Models.Partners
 {
     /// <summary>
-    /// Request body for changing an existing listener, picked out by Id; it has no
-    /// HttpUrlExtension, so that value cannot be changed through this shape.
+    /// Request body for changing an existing listener, picked out by Id.
     /// </summary>
     public class UpdateExternalEventListener
     {
@@ -10,6 +9,7 @@ namespace Dravavik.Common.Models.Partners
         public string MessageType { get; set; }
         public string Description { get; set; }
         public string TransportType { get; set; }
+        public string HttpUrlExtension { get; set; }
         public string Id { get; set; }
         public string Name { get; set; }
         public int Port { get; set; }

@@ -290,6 +290,7 @@ namespace Dravavik.Configuration.ViewModels.Advanced.ExternalEvents
                 MessageType = SelectedMessageType,
                 Description = Description,
                 TransportType = SelectedTransportType.ToString(),
+                HttpUrlExtension = HttpUrlExtention,
                 Id = Id.ToString(),
                 Name = Name,
                 Port = Port,
