@@ -239,7 +239,7 @@ internal class RestoreConfigVm : ConfigSectionBaseVm
                     // Guid requires that id to be in Guid format, otherwise it throws and the
                     // catch below reports it.
                     var id = RestoreAppServerVm
-                        .SelectedBackupFile.Servers
+                        .BackupFilesList.First(b => b.BackupId == model.BackupId).Servers
                         .FirstOrDefault(s =>
                             s.Server.ServerType ==
                             AppliedServerType.ApplicationServer)
