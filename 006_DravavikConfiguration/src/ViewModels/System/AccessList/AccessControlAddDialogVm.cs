@@ -6,6 +6,7 @@ using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
 using System.Text.RegularExpressions;
 using Dravavik.Common.UI.Constants;
+using Dravavik.Common.UI.ViewModels;
 
 
 namespace Dravavik.Configuration.ViewModels.SystemSettings.AccessList;
@@ -17,9 +18,21 @@ namespace Dravavik.Configuration.ViewModels.SystemSettings.AccessList;
 public class AccessControlAddDialogVm : ChangeNotifier
 {
     IAccessControlService accessControlService;
+    private readonly DialogVm _errorDialog;
     public AccessControlAddDialogVm(IAccessControlService accessControlService)
     {
         this.accessControlService = accessControlService;
+        _errorDialog = new DialogVm
+        {
+            Margin = new System.Windows.Thickness(0, 200, 0, 0),
+            Width = 400,
+            Height = 200,
+            Content = new AlertVm() { Content = "The entry could not be added", IsCancelVisible = false },
+            ShowHeader = true,
+            Header = "Error",
+            CancelCommand = new DelegateCommand(() => HideDialog(_errorDialog)),
+            OkCommand = new DelegateCommand(() => HideDialog(_errorDialog))
+        };
     }
 
 
@@ -258,14 +271,21 @@ public class AccessControlAddDialogVm : ChangeNotifier
 
             var model = GetModel();
             ShowProgressSpinner();
-            await accessControlService.AddAccessList(model);
+            var result = await accessControlService.AddAccessList(model);
             HideProgressSpinner();
-            // The dialog closes only after the service call completes.
+            // A failed call gives no result: the dialog stays open with the error shown.
+            if (result is null)
+            {
+                ShowDialog(_errorDialog);
+                return;
+            }
+            // The dialog closes only after the service call succeeds.
             CloseCommand.Execute(null);
         }
         catch (Exception)
         {
-
+            HideProgressSpinner();
+            ShowDialog(_errorDialog);
         }
 
     }
