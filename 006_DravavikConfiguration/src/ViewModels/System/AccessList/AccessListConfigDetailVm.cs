@@ -5,6 +5,7 @@ using Dravavik.Common;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Models.Notifications;
 using Dravavik.Common.UI.Helpers;
+using Dravavik.Common.UI.ViewModels;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Models;
 using SystemEvent = Dravavik.Common.Models.Notifications.SystemEvent;
@@ -22,6 +23,7 @@ public class AccessListConfigDetailVm : ChangeNotifier
     private DelegateCommand _saveCommand;
     private DelegateCommand _cancelCommand;
     private DelegateCommand<string> _enableDisableCommand;
+    private readonly DialogVm _errorDialog;
 
     /// <summary>
     /// The number of bulk requests sent and confirmations received. The reload fires once these
@@ -56,6 +58,17 @@ public class AccessListConfigDetailVm : ChangeNotifier
         _notificationService = notificationService;
         _configNotificationService = configNotificationService;
         TrackErrors = true;
+        _errorDialog = new DialogVm
+        {
+            Margin = new System.Windows.Thickness(0, 200, 0, 0),
+            Width = 400,
+            Height = 200,
+            Content = new AlertVm() { Content = "The changes could not be saved", IsCancelVisible = false },
+            ShowHeader = true,
+            Header = "Error",
+            CancelCommand = new DelegateCommand(() => HideDialog(_errorDialog)),
+            OkCommand = new DelegateCommand(() => HideDialog(_errorDialog))
+        };
     }
 
     /// <summary>
@@ -125,12 +138,17 @@ public class AccessListConfigDetailVm : ChangeNotifier
                 return;
             }
             var accessModel = GetModel();
-            await _accessControlService.SaveAccessControlItem(Id, accessModel);
-            // The audit entry is written only after the save call returns without throwing.
+            if (!await _accessControlService.SaveAccessControlItem(Id, accessModel))
+            {
+                ShowDialog(_errorDialog);
+                return;
+            }
+            // The audit entry is written only after the save call succeeds.
             await AuditOnSave();
         }
         catch (Exception)
         {
+            ShowDialog(_errorDialog);
         }
     }
 
@@ -169,9 +187,14 @@ public class AccessListConfigDetailVm : ChangeNotifier
             {
                 Subscribe(bulkModel.BulkId);
             }
+            else
+            {
+                ShowDialog(_errorDialog);
+            }
         }
         catch (Exception)
         {
+            ShowDialog(_errorDialog);
         }
     }
 
