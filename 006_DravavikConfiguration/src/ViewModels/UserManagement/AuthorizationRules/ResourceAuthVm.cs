@@ -368,7 +368,7 @@ public class ResourceAuthVm : ChangeNotifier
 
         _groupTreeItems?.ForEach(v => v.Dispose());
         _groupTreeItems = GetGroupTreeItems(newResItem);
-        newResItem.Dispose(false);
+        newResItem?.Dispose(false);
         _groupTreeItems.ForEach(v => v.CreateView());
 
         _categoryTreeItems?.ForEach(v => v.Dispose());
