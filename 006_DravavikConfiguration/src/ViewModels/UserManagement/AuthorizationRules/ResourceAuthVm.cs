@@ -144,7 +144,7 @@ public class ResourceAuthVm : ChangeNotifier
         if (_permission == null) return;
         // Unlike LoadRoleInfo, handlers stay attached here, so loaded values pass through the 500
         // ms cascade.
-        _authTreeItemVms.ToList().ForEach(v => { v.LoadModel(_permission, _isDefaultRole, isCopyFromSuperRole); });
+        GetAuthTreeItemVms().ForEach(v => { v.LoadModel(_permission, _isDefaultRole, isCopyFromSuperRole); });
         _selectedResourceTreeRoot?.ItemsView?.Refresh();
     }
 
@@ -180,7 +180,7 @@ public class ResourceAuthVm : ChangeNotifier
                 ICollectionObject s = null;
                 if (resourceModel != null)
                 {
-                    var authTreeItemVm = _authTreeItemVms.ToList().FirstOrDefault(k => k?.Id == resourceModel.Id);
+                    var authTreeItemVm = GetAuthTreeItemVms().FirstOrDefault(k => k?.Id == resourceModel.Id);
                     // Children with no matching item view model are dropped.
                     if (authTreeItemVm != null)
                     {
@@ -226,7 +226,7 @@ public class ResourceAuthVm : ChangeNotifier
         IsDefaultRole = isDefaultRole;
         _isCopyFromSuperRole = isCopyFromSuperRole;
         if (_permission == null) return;
-        _authTreeItemVms.ToList().ForEach(v =>
+        GetAuthTreeItemVms().ForEach(v =>
         {
             // Detaching before ResetChanges and LoadModel keeps the loaded values out of the
             // cascade batch. The -= before += also stops the handler being attached twice on
@@ -274,12 +274,15 @@ public class ResourceAuthVm : ChangeNotifier
         _disposables?.Dispose();
         // Nulling the container lets SubscribeOnLoad create a fresh one later.
         _disposables = null;
-        _authTreeItemVms.ForEach(vm =>
+        lock (_authTreeItemVms)
         {
-            vm.PropertyChanged -= Tgi_PropertyChanged;
-            vm.Dispose();
-        });
-        _authTreeItemVms.Clear();
+            _authTreeItemVms.ForEach(vm =>
+            {
+                vm.PropertyChanged -= Tgi_PropertyChanged;
+                vm.Dispose();
+            });
+            _authTreeItemVms.Clear();
+        }
     }
 
     internal List<ResPermissions> GetModel()
@@ -287,7 +290,7 @@ public class ResourceAuthVm : ChangeNotifier
         // Only view-enabled items are emitted. Rights are listed in a fixed order with View always
         // last, and unsupported rights are dropped even when enabled. For example, live and PTZ on
         // a camera supporting both gives "Live,PTZ,View".
-        var result = _authTreeItemVms.Where(r => r.IsViewEnable).ToList();
+        var result = GetAuthTreeItemVms().Where(r => r.IsViewEnable).ToList();
         return result.Select(v =>
         {
             var lst = new List<ResourcePermission>();
@@ -449,6 +452,16 @@ public class ResourceAuthVm : ChangeNotifier
         }
     }
 
+    private List<AuthTreeItemVm> GetAuthTreeItemVms()
+    {
+        // The list is cleared and refilled on the timer thread while the UI and the change batch
+        // read it, so it is copied under the lock GetTreeItemVm takes.
+        lock (_authTreeItemVms)
+        {
+            return _authTreeItemVms.ToList();
+        }
+    }
+
     private List<ICollectionObject> GetResourceList()
     {
         var collectionView = _selectedResourceTreeRoot?.ItemsView;
@@ -518,7 +531,7 @@ public class ResourceAuthVm : ChangeNotifier
                     _isPropertyChangeRequested = false;
                 }
 
-                MultipleSelected = _authTreeItemVms.ToList().Count(k => k is { IsSelected: true }) > 1;
+                MultipleSelected = GetAuthTreeItemVms().Count(k => k is { IsSelected: true }) > 1;
             }
         }
     }
@@ -543,12 +556,15 @@ public class ResourceAuthVm : ChangeNotifier
             var vms = new ConcurrentBag<ICollectionObject>();
             // Old item view models are detached and disposed before the rebuild, so stale items
             // cannot feed the change batch.
-            _authTreeItemVms.ForEach(vm =>
+            lock (_authTreeItemVms)
             {
-                vm.PropertyChanged -= Tgi_PropertyChanged;
-                vm.Dispose();
-            });
-            _authTreeItemVms.Clear();
+                _authTreeItemVms.ForEach(vm =>
+                {
+                    vm.PropertyChanged -= Tgi_PropertyChanged;
+                    vm.Dispose();
+                });
+                _authTreeItemVms.Clear();
+            }
             // Items are built in parallel. GetTreeItemVm locks the shared list, and the bag's
             // order is unspecified; GetCategoryTreeItems sorts afterwards.
             Parallel.ForEach(source, s =>
@@ -601,7 +617,7 @@ public class ResourceAuthVm : ChangeNotifier
     {
         // This acts only on selected items, and a string that does not parse to a permission is
         // ignored. Each change still passes through the cascade batch.
-        var items = _authTreeItemVms.Where(v => v.IsSelected).ToList();
+        var items = GetAuthTreeItemVms().Where(v => v.IsSelected).ToList();
         if (!Enum.TryParse(permission, out ResourcePermission p)) return;
         switch (p)
         {
