@@ -2,6 +2,7 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using Dravavik.Common.Contracts;
 using Dravavik.Common.Models;
+using Dravavik.Common.Models.Enums;
 using Dravavik.Configuration.Contracts;
 using Dravavik.Configuration.Helper;
 using Dravavik.Configuration.Models;
@@ -82,5 +83,19 @@ public class VideoChannelsTests
         var plan = new RecordingConfigVm(new ScheduleManager(new Schedules(new Schedule { Id = "s1" })), null);
 
         Assert.Null(Record.Exception(plan.Dispose));
+    }
+
+    [Fact]
+    public void TickingMotionOnANewPlanAddsAndUntickingRemovesTheChannelsMotionCondition()
+    {
+        var plan = new RecordingConfigVm(new ScheduleManager(new Schedules(new Schedule { Id = "s1" })), null);
+        plan.LoadModel([new VideoStream { Id = Guid.NewGuid() }], Camera);
+
+        plan.IsMotion = true;
+        var condition = Assert.Single(plan.RecordingConditions).EventRecordingCondition;
+        Assert.Equal((Camera.Id.ToString(), EventType.MotionDetection), (condition.SourceId, condition.EventType));
+
+        plan.IsMotion = false;
+        Assert.Empty(plan.RecordingConditions);
     }
 }

@@ -365,9 +365,9 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
         /// and the first other stream as event stream. RecordingMode is set before StreamInfo, so
         /// OnStreamInfoChanged does not rebuild the event list.
         /// </summary>
-        internal void LoadModel(List<VideoStream> videoStreams)
+        internal void LoadModel(List<VideoStream> videoStreams, ResourceModel resourceModel)
         {
-
+            _resourceModel = resourceModel;
             var streamInfo = ConvertVideoStreamIntoStreamingInfo(videoStreams);
             LoadScheduleList();
 
@@ -522,7 +522,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
 
         /// <summary>
         /// Adds at most one motion condition for this channel's resource and removes the first
-        /// match. It expects _resourceModel, which only the Plan overload of LoadModel sets.
+        /// match. It expects _resourceModel, which both overloads of LoadModel set.
         /// </summary>
         private void OnMotionChanged()
         {

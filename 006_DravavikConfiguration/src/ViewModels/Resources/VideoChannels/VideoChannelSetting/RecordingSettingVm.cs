@@ -502,7 +502,7 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
                 DeleteRecordingScheduleCommand = DeleteRecordingScheduleCommand,
                 SpecifyEventCommand = SpecifyEventCommand
             };
-            recordingConfigVm.LoadModel(_streamList);
+            recordingConfigVm.LoadModel(_streamList, _resourceModel);
             RecordingSettingList.Add(recordingConfigVm);
             ValidateError();
 
