@@ -338,12 +338,15 @@ namespace Dravavik.Configuration.ViewModels.Resources.VideoChannels.VideoChannel
                 Id = v.Settings.Data?.BoostProfileId,
                 StreamName = streamInfo.FirstOrDefault((s) => s.Id == v.Settings.Data?.BoostProfileId)?.StreamName
             };
-            // An empty PostAlarm keeps the field default of 60 seconds. Fractions are truncated,
-            // so 90.7 seconds loads as 90.
+            // An empty PostAlarm keeps the field default of 60 seconds, and an empty PreAlarm
+            // (every mode but Event saves none) that of 0. Fractions are truncated, so 90.7
+            // seconds loads as 90.
             PostAlarmDuration = string.IsNullOrEmpty(v.Settings?.Data?.PostAlarm)
                 ? _postAlarmDuration
                 : (int)v.Settings.Data.PostAlarm.ConvertToTimeSpanFromIsoTime().TotalSeconds;
-            PreAlarmDuration = (int)v.Settings.Data.PreAlarm.ConvertToTimeSpanFromIsoTime().TotalSeconds;
+            PreAlarmDuration = string.IsNullOrEmpty(v.Settings?.Data?.PreAlarm)
+                ? _preAlarmDuration
+                : (int)v.Settings.Data.PreAlarm.ConvertToTimeSpanFromIsoTime().TotalSeconds;
             var recordingConditions = v.EventRecordingConditions?.Where((k) => k.EventType != EventType.ScheduleStart).Select((k) => new RecordingCondition
             {
                 EventRecordingCondition = k,
