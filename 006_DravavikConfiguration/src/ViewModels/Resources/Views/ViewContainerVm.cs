@@ -336,7 +336,10 @@ public class ViewContainerVm : ChangeNotifier
                 }
             }
         }
-        catch (Exception) {}
+        catch (Exception e)
+        {
+            _logger.Error("Error occurred in Save method...", e);
+        }
 
         return success;
     }
