@@ -332,7 +332,7 @@ public class ViewContainerVm : ChangeNotifier
                 else
                 {
                     success = await _viewConfigService.UpdateView(payload);
-                    await AuditOnSave(false);
+                    if (success) await AuditOnSave(false);
                 }
             }
         }
