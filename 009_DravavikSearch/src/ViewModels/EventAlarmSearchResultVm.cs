@@ -1110,12 +1110,12 @@ public class EventAlarmSearchResultVm : ModuleVmBase
     }
 
     /// <summary>
-    /// The server pages the results. CurrentPage is sent as the row or group number to fetch from,
-    /// and DisplayCount as the batch size, so each page change costs one round trip.
+    /// The server pages the results. The 1-based number of CurrentPage's first row or group is sent
+    /// to fetch from, and DisplayCount as the batch size, so each page change costs one round trip.
     /// </summary>
     private async Task<EventSearchResult[]?> GetEventSearchResult()
     {
-        _eventSearchRequest.FetchFromRowOrGroupNumber = CurrentPage;
+        _eventSearchRequest.FetchFromRowOrGroupNumber = DisplayCount * CurrentPage - DisplayCount + 1;
         _eventSearchRequest.NumberOfRowsOrGroupsToFetch = DisplayCount;
         _eventSearchRequest.SortOrder = _sortOrder == ListSortDirection.Ascending ? "asc" : "desc";
         return await _eventAlarmService.PerformEventSearch(_eventSearchRequest);
