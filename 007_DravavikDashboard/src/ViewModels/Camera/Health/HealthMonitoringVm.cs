@@ -24,6 +24,7 @@ using Dravavik.Common.UI.ViewModels;
 using DynamicData;
 using System.Reactive;
 using System.Windows;
+using System.Windows.Threading;
 
 namespace Dravavik.Dashboard.ViewModels.Camera.Health
 {
@@ -69,7 +70,8 @@ namespace Dravavik.Dashboard.ViewModels.Camera.Health
             _subscriptions.Add(GetAuthZStream().Subscribe(ValidateAuthZ));
             _subscriptions.Add(_resourceService.DeviceUpdateStream.Subscribe(ProcessDeviceUpdateNotification));
             // Health events are observed on the task pool, so the lookups in ProcessNotification
-            // run off the UI thread. Only the collection changes are marshalled to the dispatcher.
+            // run off the UI thread. Only the row lookup and the collection changes are marshalled
+            // to the dispatcher.
             _subscriptions.Add(dashboardNotificationService.SubscribeHealthStatus(GetResourceCategory(ContentType.Device)).ObserveOn(TaskPoolScheduler.Default).Subscribe(ProcessNotification));
 
             // Sorting lives on the default collection view. The collection keeps arrival order,
@@ -244,7 +246,9 @@ namespace Dravavik.Dashboard.ViewModels.Camera.Health
                     return;
                 }
 
-                var monitorVm = DeviceNotificationCollection.FirstOrDefault(a => a.ErrorCode == v.EventSourceKey);
+                // Looked up on the dispatcher behind the rows still queued there for adding, so a row
+                // added by an earlier event is found and the collection is not read while it changes.
+                var monitorVm = Application.Current?.Dispatcher?.Invoke(() => DeviceNotificationCollection.FirstOrDefault(a => a.ErrorCode == v.EventSourceKey), DispatcherPriority.Normal);
                 if (monitorVm != null && v.WarningType == WarningType.None)
                 {
                     toRemove.Add(monitorVm);
