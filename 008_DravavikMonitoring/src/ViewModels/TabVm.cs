@@ -1021,6 +1021,7 @@ public class TabVm : ModuleVmBase, IPersistenceAware<TabState>, IPLCCommandHandl
         }
         catch (Exception ex)
         {
+            _logger.Error("Error in AddAlarmTab", ex);
         }
     }
 
