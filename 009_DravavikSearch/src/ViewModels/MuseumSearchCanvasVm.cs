@@ -12,8 +12,8 @@ namespace Dravavik.Search.ViewModels;
 /// </summary>
 public sealed class MuseumSearchCanvasVm: ModuleVmBase
 {
-    private BrushColor _defaultBrushColor;
-    private BrushSize _defaultBrushSize;
+    private static BrushColor _defaultBrushColor;
+    private static BrushSize _defaultBrushSize;
     private bool _makeDefault;
     private DelegateCommand _saveSettingCommand;
     private ICommand _searchEpisodesCommand;
@@ -27,8 +27,8 @@ public sealed class MuseumSearchCanvasVm: ModuleVmBase
     /// <param name="serverFeatures">The server features to use for the search.</param>
     public MuseumSearchCanvasVm(ServerFeatures serverFeatures)
     {
-        // The default brush fields hold their type defaults here, so the settings start from
-        // those.
+        // The settings start from the default brush last saved by any canvas, or from the type
+        // defaults before one is saved.
         _museumSearchSettingsVm = new MuseumSearchSettingsVm(_defaultBrushColor, _defaultBrushSize);
 
         // Without server support, the AI query view model stays null and EnableAIFilter stays
@@ -72,8 +72,8 @@ public sealed class MuseumSearchCanvasVm: ModuleVmBase
     /// </summary>
     private void ExecuteSaveSettingCommand()
     {
-        // Keeps the current brush as default in this instance only. The existing settings view
-        // model is not rebuilt from it.
+        // Keeps the current brush as default for the canvases created from now on. The existing
+        // settings view model is not rebuilt from it.
         _defaultBrushColor = MuseumSearchSettingsVm.SelectedBrushColor;
         _defaultBrushSize = MuseumSearchSettingsVm.SelectedBrushSize;
     }

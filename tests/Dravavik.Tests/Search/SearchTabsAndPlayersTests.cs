@@ -93,4 +93,18 @@ public class SearchTabsAndPlayersTests
 
         Assert.False(culture.HasObservers);
     }
+
+    [Fact]
+    public void ANewMuseumCanvasStartsFromTheBrushSavedAsDefault()
+    {
+        var canvas = new MuseumSearchCanvasVm(null);
+        canvas.MuseumSearchSettingsVm.SelectedBrushColor = BrushColor.Blue;
+        canvas.MuseumSearchSettingsVm.SelectedBrushSize = BrushSize.Large;
+        canvas.MakeDefault = true;
+        canvas.SaveSettingCommand.Execute();
+
+        // The search view builds a new canvas after a reset or a logout.
+        var settings = new MuseumSearchCanvasVm(null).MuseumSearchSettingsVm;
+        Assert.Equal((BrushColor.Blue, BrushSize.Large), (settings.SelectedBrushColor, settings.SelectedBrushSize));
+    }
 }
