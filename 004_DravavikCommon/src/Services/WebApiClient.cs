@@ -515,6 +515,10 @@ public class WebApiClient : IWebApiClient
                 await using var writerStream = writerFileInfo.Create();
                 await stream.CopyToAsync(writerStream, cancellationToken);
             }
+            else
+            {
+                throw new HttpRequestException("Download failed : " + url, null, httpResponse.StatusCode);
+            }
         }
         catch (TaskCanceledException)
         {
@@ -525,6 +529,7 @@ public class WebApiClient : IWebApiClient
         catch (Exception ex)
         {
             _logger.Error("Failed to run query : " + url + ", exception : ", ex);
+            throw;
         }
         finally
         {

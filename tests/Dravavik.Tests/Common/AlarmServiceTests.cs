@@ -11,8 +11,8 @@ using Xunit;
 namespace Dravavik.Tests.Common;
 
 /// <summary>
-/// The alarm list AlarmService keeps: loaded from the server, and an alarm deleted on the server
-/// taken out of it.
+/// The alarm list AlarmService keeps (loaded from the server, and an alarm deleted on the server
+/// taken out of it), the details query it sends, and the procedure files it downloads.
 /// </summary>
 public class AlarmServiceTests
 {
@@ -44,5 +44,19 @@ public class AlarmServiceTests
         await service.GetAlarmDetails("query-7");
 
         Assert.Contains("query-7", sent);
+    }
+
+    [Fact]
+    public async Task AProcedureDownloadWritesTheFileAndAFailedOneReachesTheCaller()
+    {
+        using var server = new TestServer((request, _) => request.Url.AbsolutePath.EndsWith("/kept") ? (200, "procedure") : (404, ""));
+        var service = new AlarmService(TestServer.Join(server.Address).Client, Fake<INotificationService>.Create().Service);
+        var folder = Directory.CreateTempSubdirectory().FullName;
+
+        await service.DownloadProcedure("kept", "kept.txt", folder);
+        await Assert.ThrowsAsync<HttpRequestException>(() => service.DownloadProcedure("missing", "missing.txt", folder));
+
+        Assert.Equal("procedure", File.ReadAllText(Path.Combine(folder, "kept.txt")));
+        Assert.False(File.Exists(Path.Combine(folder, "missing.txt")));
     }
 }
